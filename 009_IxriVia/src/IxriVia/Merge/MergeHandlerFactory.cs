@@ -1,0 +1,28 @@
+using SolvaTra.Common.Interfaces;
+using Excel = Microsoft.Office.Interop.Excel;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace IxriVia.Merge
+{
+    public static class MergeHandlerFactory
+    {
+        public static IMergeHandler GetMergeHandler(object documentObj)
+        {
+            if (documentObj != null)
+            {
+                // Type tests pick the handler; the null check above is redundant for "is", which
+                // is false on null anyway.
+                if (documentObj is Word.Document)
+                    return new WordMergeHandler(documentObj as Word.Document);
+                if (documentObj is Excel.Workbook)
+                {
+                    return new ExcelMergeHandler(documentObj as Excel.Workbook);
+                }
+            }
+
+            // Callers must handle null: returned for a missing document or any type other than
+            // Word or Excel.
+            return null;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.CompilerServices;
+using Bootstrap;
+using Identity;
+using StringResources;
+
+namespace KjRpE4PrwI4axTg1HMT
+{
+	internal sealed class GuidStatusProvider : IStatusProvider
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string GetNewId(bool ignored)
+		{
+			return Guid.NewGuid().ToString(ResourceStrings.ucqPVPIPs(71830));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Refresh()
+		{
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public GuidStatusProvider()
+		{
+			Startup.Initialize();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace SolvaTra.Common.Enums
+{
+	public enum OfficeColorTheme
+	{
+		/// <summary>
+		/// Office colour themes the UI can follow.
+		/// </summary>
+		Blue,
+		Silver,
+		Black,
+		White,
+		LightGray,
+		DarkGray
+	}
+}

@@ -1,0 +1,4 @@
+namespace SolvaTra.Common.Interfaces
+{
+    
+}

@@ -1,0 +1,74 @@
+using SolvaTra.Common.Enums;
+
+namespace SolvaTra.Common.Objects
+{
+    /// <summary>
+    /// An attachment taken from a mail item. It cannot be changed after construction.
+    /// </summary>
+    public class SolvaTraAttachment
+    {
+        public string FileName { get; private set; }
+
+        public string FilePath { get; private set; }
+
+        public int AttachmentIndex { get; private set; }
+
+        public string MimeTag { get; private set; }
+
+        public string ContentId { get; private set; }
+
+        public long FileSize { get; private set; }
+
+        public PerceivedType PerceivedType { get; private set; }
+
+        /// <summary>
+        /// PerceivedType keeps its enum default when this overload is used.
+        /// </summary>
+        public SolvaTraAttachment(string fileName, string data, int attachmentIndex, string mimeTag, string contentId, long fileSize)
+        {
+            this.FileName = fileName;
+            // The data argument is stored as the file path.
+            this.FilePath = data;
+            this.AttachmentIndex = attachmentIndex;
+            this.MimeTag = mimeTag;
+            this.ContentId = contentId;
+            this.FileSize = fileSize;
+        }
+
+        public SolvaTraAttachment(string fileName, string data, int attachmentIndex, string mimeTag, 
+            PerceivedType perceivedType, string contentId, long fileSize)
+        {
+            this.FileName = fileName;
+            this.FilePath = data;
+            this.AttachmentIndex = attachmentIndex;
+            this.MimeTag = mimeTag;
+            this.ContentId = contentId;
+            this.FileSize = fileSize;
+            this.PerceivedType = perceivedType;
+        }
+
+        public override string ToString()
+        {
+            return this.FileName;    
+        }
+
+        public override bool Equals(object obj)
+        {
+            if(obj == null || GetType() != obj.GetType())
+            {
+                return false;
+            }
+
+            // Attachments count as equal only when both have a non-null, matching ContentId. With
+            // a null ContentId, an attachment does not even equal itself.
+            return ContentId != null && ((SolvaTraAttachment)obj).ContentId != null && ContentId.Equals(((SolvaTraAttachment)obj).ContentId);
+        }
+
+        public override int GetHashCode()
+        {
+            // Without a ContentId this falls back to reference hashing, which is consistent with
+            // Equals returning false in that case.
+            return ContentId != null ? ContentId.GetHashCode() : base.GetHashCode();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SolvaTra.Common.Objects
+{
+    /// <summary>
+    /// Kind of email address of a contact.
+    /// </summary>
+    public enum SolvaTraEmailTypes
+    {
+        Home,
+        Work,
+        Other
+    }
+}

@@ -1,0 +1,12 @@
+namespace SolvaTra.Common
+{
+    /// <summary>
+    /// Identifies which backing service a component targets.
+    /// </summary>
+    public enum Provider
+    {
+        Dummy,
+        GoogleDocs,
+        GoogleSites
+    }
+}

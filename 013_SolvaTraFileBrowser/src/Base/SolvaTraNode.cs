@@ -1,0 +1,158 @@
+namespace SolvaTra.FileBrowser.Base
+{
+   using System.Drawing;
+   using System.Windows.Forms;
+
+   using SolvaTra.Common.Objects;
+   using SolvaTra.FileBrowser.Controls;
+   using SolvaTra.FileBrowser.Instances.Nodes;
+   using SolvaTra.Common.Utilities;
+   using System.Collections.Generic;
+   using SolvaTra.FileBrowser.Interfaces;
+
+   /// <summary>
+   /// Represents an SolvaTra folder or account in the tree view.
+   /// </summary>
+   public abstract class SolvaTraNode : TreeNode, ISolvaTraNode
+   {
+      private SolvaTraFolder folder;
+      private IToolbar toolbar;
+      private SolvatraAccount account;
+      private SolvaTraFileBrowser parentFileBrowser;
+
+      #region Abstract members
+
+      /// <summary>
+      /// Gets or sets a value indicating whether this node can be dragged.
+      /// </summary>
+      public abstract bool CanDrag { get; set; }
+
+      /// <summary>
+      /// Gets or sets a value indicating whether items can be dropped on this node.
+      /// </summary>
+      public abstract bool CanDrop { get; set; }
+
+      /// <summary>
+      /// Gets a value indicating whether this node is a premium folder.
+      /// </summary>
+      public abstract bool IsPremiumFolder { get; }
+
+      /// <summary>
+      /// Determines whether the given item can be dropped on this node.
+      /// </summary>
+      public abstract bool CanDropObject(object droppedItem);
+
+      /// <summary>
+      /// Expands the node.
+      /// </summary>
+      public abstract void ExpandNode();
+
+      /// <summary>
+      /// Gets a value indicating whether this node contains files.
+      /// </summary>
+      public abstract bool IsFileContainer { get; }
+
+      /// <summary>
+      /// Loads the files of this node.
+      /// </summary>
+      public abstract List<SolvaTraFileMetadata> LoadFiles();
+
+      /// <summary>
+      /// Shows the context menu of this node.
+      /// </summary>
+      public abstract void ShowContextMenu(Control control, Point location);
+
+      /// <summary>
+      /// Called when the node is selected.
+      /// </summary>
+      public abstract void Selected();
+
+      #endregion
+
+      #region Constructors
+
+      /// <summary>
+      /// Initializes a new instance of the <see cref="SolvaTraNode"/> class.
+      /// </summary>
+      protected SolvaTraNode()
+      {
+      }
+
+      /// <summary>
+      /// Only account and parentFileBrowser are checked; folder and toolbar may be null, as for
+      /// account-level nodes.
+      /// </summary>
+      protected SolvaTraNode(SolvaTraFolder folder, IToolbar toolbar, SolvatraAccount account, SolvaTraFileBrowser parentFileBrowser)
+      {
+         ArgChecker.AssertArgNotNull(account, "account");
+         // The name reported on failure differs from the parameter name, so error messages show
+         // "solvaTraFileBrowser".
+         ArgChecker.AssertArgNotNull(parentFileBrowser, "solvaTraFileBrowser");
+
+         // Assigns through the properties, so a subclass sees the same values whether it reads
+         // fields or properties.
+         this.Folder = folder;
+         this.Toolbar = toolbar;
+         this.Account = account;
+         this.ParentFileBrowser = parentFileBrowser;
+      }
+
+      #endregion
+
+      #region Properties
+
+      /// <summary>
+      /// Gets or sets the SolvaTraFolder decendent.
+      /// </summary>
+      /// <value>The folder.</value>
+      public SolvaTraFolder Folder
+      {
+         get { return this.folder; }
+         set { this.folder = value; }
+      }
+
+      /// <summary>
+      /// Gets or sets the toolbar.
+      /// </summary>
+      /// <value>The toolbar.</value>
+      public IToolbar Toolbar
+      {
+         get { return this.toolbar; }
+         set { this.toolbar = value; }
+      }
+
+      /// <summary>
+      /// Gets or sets the account.
+      /// </summary>
+      /// <value>The account.</value>
+      public SolvatraAccount Account
+      {
+         get { return this.account; }
+         set { this.account = value; }
+      }
+
+      /// <summary>
+      /// Gets or sets the parent file browser.
+      /// </summary>
+      /// <value>The parent file browser.</value>
+      public SolvaTraFileBrowser ParentFileBrowser
+      {
+         get { return this.parentFileBrowser; }
+         set { this.parentFileBrowser = value; }
+      }
+
+      /// <summary>
+      /// Is this node's container actually a container for the file brown RHS
+      /// </summary>
+      /// <noninheritancedoc />
+      public virtual bool IsFoldersTreeContainer
+      {
+         get
+         {
+            return false;
+         }
+      }
+
+      #endregion
+   }
+}
