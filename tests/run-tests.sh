@@ -1,0 +1,23 @@
+#!/bin/bash
+# Builds everything, then runs all tests under Mono and Xvfb; ends with "N passed, N failed".
+set -e
+cd "$(dirname "$0")/.."
+dotnet build SolvaTra.sln -nologo -v q -clp:NoSummary
+packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')"
+runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
+mkdir -p TestResults
+rm -f TestResults/results.xml
+MONO_IOMAP=all xvfb-run -a mono "$runner" tests/SolvaTra.Tests/bin/Debug/net48/SolvaTra.Tests.dll \
+    -noshadow -parallel none -xml TestResults/results.xml || true
+python3 - <<'PY'
+import sys, xml.etree.ElementTree as ET
+try:
+    root = ET.parse("TestResults/results.xml").getroot()
+except Exception as e:
+    print("0 passed, 1 failed"); sys.exit(1)
+a = root.findall("assembly")
+passed = sum(int(x.get("passed", 0)) for x in a)
+failed = sum(int(x.get("failed", 0)) + int(x.get("errors", 0)) for x in a)
+print(f"{passed} passed, {failed} failed")
+sys.exit(1 if failed or not passed else 0)
+PY
