@@ -22,5 +22,8 @@ namespace LicensingCommon
 
         public LicenseType LicenseType { get; set; }
 
+        /// <summary>Date the key was issued; evaluation and community terms run from it.</summary>
+        public DateTime LicenseDate { get; set; }
+
     }
 }

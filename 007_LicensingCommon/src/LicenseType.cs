@@ -12,6 +12,8 @@ namespace LicensingCommon
 		/// <summary>Regular license</summary>
 		Regular = 1,
 		/// <summary>Temporary license</summary>
-		Trial = 3
+		Trial = 3,
+		/// <summary>Community license (one year)</summary>
+		Community
 	}
 }

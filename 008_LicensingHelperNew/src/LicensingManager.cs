@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
 using SolvaTra.Common.Config;
-using SolvaTra.Common.Impersonate;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Utilities;
 using LicensingHelperNew.LicenserService;
@@ -143,7 +142,7 @@ namespace LicensingHelperNew
                 // cant't read file -> get it from server, check file time but its not a trial
                 LicensingCommon.LicensingCredentials credentials;
 
-                SolvaTraLicense licenseKey;
+                LicenserService.SolvaTraLicense licenseKey;
 
                 using (var service = CreateClient())
                 {
@@ -161,12 +160,11 @@ namespace LicensingHelperNew
                     licenseKey = service.GetLicenseByActivationIdentity(account, convertedCredentials);
                 }
 
-                // This only refreshes the lastcheck attribute of a still-readable file; it does
-                // not remove the file. Files already deleted above are left as they are.
-                DeleteLicenseFile(licenseFile);
-
                 if (licenseKey != null)
                 {
+                    // This only refreshes the lastcheck attribute of a still-readable file; it does
+                    // not remove the file. Files already deleted above are left as they are.
+                    DeleteLicenseFile(licenseFile);
                     isTrialLicense = licenseKey.LicenseType == LicenseType.Trial;
                     forceCheck = licenseKey.LicenseExperationDate < DateTime.Now;
                 }
@@ -231,7 +229,7 @@ namespace LicensingHelperNew
         {
             var credentials = new LicensingCommon.LicensingCredentials(user.User, user.Password);
 
-            LicenseKey license;
+            LicenserService.LicenseKey license;
             using (var service = CreateClient())
             {
                 license = service.CreateLicenseKey(account, trial, providerId, new LicensingHelperNew.LicenserService.LicensingCredentials()
@@ -291,7 +289,7 @@ namespace LicensingHelperNew
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void WriteLicenseFile(LicenseKey license, string file)
+        private static void WriteLicenseFile(LicenserService.LicenseKey license, string file)
         {
             var d = new XDocument();
             var root = new XElement("License");
@@ -326,9 +324,8 @@ namespace LicensingHelperNew
                 licenseExpireDate = DateTime.Parse(XmlUtilities.GetAttributeVal(rootNode, "LicenseExpireDate"));
                 LicenseType type = (LicenseType)XmlUtilities.GetAttributeIntVal(rootNode, "LicenseType");
                 isTrial = type == LicenseType.Trial;
-                // The path hashes the lower-cased account but this comparison does not, so a file
-                // for "User@x" is rejected when checked as "user@x".
-                return account == lic;
+                // The path hashes the lower-cased account, so the comparison ignores case too.
+                return string.Equals(account, lic, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception ex)
             {

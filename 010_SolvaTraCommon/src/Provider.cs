@@ -7,6 +7,7 @@ namespace SolvaTra.Common
     {
         Dummy,
         GoogleDocs,
-        GoogleSites
+        GoogleSites,
+        GOOGLE_SITES_DOCUMENTS = GoogleSites
     }
 }

@@ -5,6 +5,7 @@ namespace LicensingHelperNew.LicenserService {
     using System.Web.Services.Protocols;
     using System;
     using System.Xml.Serialization;
+    using LicensingCommon;
     
     
     [System.SerializableAttribute()]

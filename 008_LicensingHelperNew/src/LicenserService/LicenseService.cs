@@ -4,7 +4,7 @@ namespace LicensingHelperNew.LicenserService
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
-    public class LicenseService : System.Web.Services.Protocols.SoapHttpClientProtocol
+    public partial class LicenseService : System.Web.Services.Protocols.SoapHttpClientProtocol
     {
         
         private System.Threading.SendOrPostCallback GetLicensesOperationCompleted;

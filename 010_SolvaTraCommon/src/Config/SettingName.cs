@@ -3,6 +3,8 @@ using SolvaTra.Common.Cache;
 
 namespace SolvaTra.Common.Config
 {
+	public static partial class ConfigManager
+	{
 	/// <summary>
 	/// Keys for stored settings. A stored key is its name, so renaming an entry loses its saved
 	/// value.
@@ -180,5 +182,33 @@ namespace SolvaTra.Common.Config
 		/// Should SolvaTra operate in FIPS enabled state
 		/// </summary>
 		FIPSEnabled,
+		ConvertDocOnUpload,
+		WhatsNewDisplay,
+		WhatsNewDisplayedVersion,
+		AgreeToEula,
+		UserDisabledShowTrialExpired,
+		UserDisabledShowLicenseExpired,
+		LicenseCheckInterval,
+		LastTimeChecked,
+		IsAutoUpdateCache,
+		AutoUpdateCacheIntervalInSeconds,
+		MaxNumberOfFilesInCache,
+		IsSupportOfflineMode,
+		OfflineCheckInterval,
+		IsShow30SecondsInConflictResolutionForm,
+		AutoUpdateSyncDataTimeInMin,
+		UserNotbookBarVisible,
+		ExcelUserNoteBookBarVisible,
+		PowerPointUserNoteBookBarVisible,
+		GoogleHelperAuthToken,
+		Update_Sites,
+		UseProxy,
+		ProxyServer,
+		ProxyPort,
+		Use_Proxy,
+		Proxy_Address,
+		Proxy_Port,
+		Webrequest_AllowOfflineLogin,
+	}
 	}
 }

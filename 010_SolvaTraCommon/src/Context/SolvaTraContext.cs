@@ -303,6 +303,26 @@ namespace SolvaTra.Common.Context
         }
 
         /// <summary>
+        /// Raises the event on the main thread (or on the calling thread when onMainThread is
+        /// false); async posts it without waiting for the handlers.
+        /// </summary>
+        public void Invoke<T>(object sender, T args, bool onMainThread, bool async) where T : SolvaTraContextEventArgs
+        {
+            if (!onMainThread)
+            {
+                InvokeEvent(sender, args);
+            }
+            else if (async)
+            {
+                InvokeAsync(sender, args);
+            }
+            else
+            {
+                Invoke(sender, args);
+            }
+        }
+
+        /// <summary>
         /// Posts the event AND the args to the main thread.
         /// </summary>
         /// <typeparam name="T"></typeparam>

@@ -324,5 +324,22 @@ namespace SolvaTra.Common.Core
 		public abstract System.TimeSpan MaxContactCacheTime { get; }
 
 		public abstract SocialDataTypes[] SupportedDataTypes { get; }
+
+		// The newer ISocialProvider members (profiles by SocialProfileId); each provider implements them.
+		public abstract SolvaTra.Common.Config.Account.AccountSettings Account { get; }
+
+		public abstract SolvaTra.Common.Enums.ConnectionState ConnectionState { get; }
+
+		public abstract bool SupportFeeds { get; }
+
+		public abstract void SearchSocialProfile(Contact sender, string companyName, Action<SocialProfileId, SocialProfile> callback);
+
+		public abstract void Ping(Action<SolvaTra.Common.Enums.ConnectionState> callback);
+
+		public abstract void SearchSocialContact(string query, IOperationHandle operation, Action<SocialProfile[]> callback);
+
+		public abstract void GetProfile(SocialProfileId profileId, Action<SocialProfile> callback);
+
+		public abstract void GetFeeds(SocialProfileId profileId, Action<SocialFeedsCollection> callback);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using SolvaTra.Common.Logging;
+using SolvaTra.Common.SolvaTraCache;
 using SolvaTra.Common.Utilities;
 
 namespace SolvaTra.Common.DbHandler

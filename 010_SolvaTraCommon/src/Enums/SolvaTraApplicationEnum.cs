@@ -10,6 +10,7 @@ namespace SolvaTra.Common.Enums
         Excel,
         Outlook,
         FolderSync,
-        Unknown
+        Unknown,
+        None = Unknown
     }
 }

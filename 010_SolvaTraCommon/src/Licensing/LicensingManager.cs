@@ -1,6 +1,6 @@
 using System;
 using LicenserHelper;
-using LicenserHelper.com.solvatra;
+using LicensingCommon;
 using System.Windows.Forms;
 using System.IO;
 using OGURA;
@@ -49,7 +49,7 @@ namespace SolvaTra.Common.Licensing
                 lk = GetLicenseKeyFromFile(file.Name);
 
                 // The account does not correspond to the account from config file
-                if (!lk.Account.Equals(account, StringComparison.OrdinalIgnoreCase))
+                if (!lk.ActivationIdentity.Equals(account, StringComparison.OrdinalIgnoreCase))
                 {
                     // A file whose decrypted account differs from its name is removed, so it is
                     // not read again on later checks.
@@ -61,10 +61,10 @@ namespace SolvaTra.Common.Licensing
                 switch (lk.LicenseType)
                 {
                     // This is user license, good
-                    case LicenseType.Registered:
+                    case LicenseType.Regular:
                         return true;
                     // This is an evaluation license, but may be expired
-                    case LicenseType.Evaluation:
+                    case LicenseType.Trial:
                         // The evaluation has been used more than 31 days
                         if (DateTime.Now >= lk.LicenseDate.AddDays(31))
                         {
@@ -110,7 +110,7 @@ namespace SolvaTra.Common.Licensing
 
             // Builds the same account + suffix name that the lookup above matches
             // case-insensitively.
-            licenseFile = Path.Combine(GetLicensePath(), lk.Account + LICENSEDIRECTORY);
+            licenseFile = Path.Combine(GetLicensePath(), lk.ActivationIdentity + LICENSEDIRECTORY);
 
             // The EULA is shown only for a first license. An existing file is overwritten without
             // asking.

@@ -8,6 +8,8 @@ namespace SolvaTra.Common.Objects
         New,
         Updated,
         Deleted,
-        NoChange
+        NoChange,
+        Added = New,
+        Modified = Updated
     }
 }

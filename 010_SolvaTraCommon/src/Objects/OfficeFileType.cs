@@ -12,6 +12,19 @@ namespace SolvaTra.Common.Objects
         ExcelSpreadsheetX, //.xlsx
         ExcelSpreadsheetMacro, //.xlsm
         PowerPointPresentation, //.ppt
-        PowerPointPresentationX //.pptx
+        PowerPointPresentationX, //.pptx
+        OldExcel5, //.xls (Excel 5)
+        // Names by Office version used by the icon managers.
+        Word = WordDocument,
+        Word97 = WordDocument,
+        Word2007 = WordDocumentX,
+        WordDocument2007 = WordDocumentX,
+        Excel = ExcelSpreadsheet,
+        Excel97 = ExcelSpreadsheet,
+        Excel2007 = ExcelSpreadsheetX,
+        Excel2007Macro = ExcelSpreadsheetMacro,
+        PowerPoint = PowerPointPresentation,
+        PowerPoint97 = PowerPointPresentation,
+        PowerPoint2007 = PowerPointPresentationX
     }
 }

@@ -47,6 +47,44 @@ namespace SolvaTra.Common.Objects
             this.PerceivedType = perceivedType;
         }
 
+        /// <summary>
+        /// An attachment of a mail being sent, to be shared as an online document.
+        /// </summary>
+        public SolvaTraAttachment(string fileName, int attachmentIndex)
+        {
+            this.FileName = fileName;
+            this.AttachmentIndex = attachmentIndex;
+        }
+
+        /// <summary>
+        /// Where the attachment was saved on disk (same as FilePath).
+        /// </summary>
+        public string FullPath
+        {
+            get { return this.FilePath; }
+            set { this.FilePath = value; }
+        }
+
+        public string FileExtension
+        {
+            get { return System.IO.Path.GetExtension(this.FileName ?? string.Empty); }
+        }
+
+        /// <summary>
+        /// True for Office documents, the attachments that can be shared online.
+        /// </summary>
+        public bool IsDocumentFile
+        {
+            get { return SolvaTra.Common.Utilities.SolvaTraObjectHelper.GetTypeFromExtension(this.FileName ?? string.Empty) != OfficeFileType.Unknown; }
+        }
+
+        /// <summary>
+        /// The online document the attachment was shared as.
+        /// </summary>
+        public SolvaTraFileMetadata DocumentMetadata { get; set; }
+
+        public SolvaTraPremissions Premissions { get; set; }
+
         public override string ToString()
         {
             return this.FileName;    

@@ -11,5 +11,6 @@ namespace SolvaTra.Common.Objects
         MailToNewOnly,
         MailToNewAndUpdated,
         MailToAll,
+        DontSend = MailToNone,
     }
 }

@@ -7,6 +7,12 @@ namespace SolvaTra.Common.Objects
     {
         Owner,
         Read,
-        Write
+        Write,
+        UserSpecified,
+        NoPermissions,
+        ReadOnly = Read,
+        ReadWrite = Write,
+        Readwrite = Write,
+        ReadAndWrite = Write
     }
 }

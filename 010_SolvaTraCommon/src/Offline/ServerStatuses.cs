@@ -7,6 +7,8 @@ namespace SolvaTra.Common.Offline
     {
         Online,
         Offline,
-        Unknown
+        Unknown,
+        Manual,
+        StatusOffline = Offline
     }
 }

@@ -218,6 +218,11 @@ namespace SolvaTra.Common.SolvaTraCache {
             [MethodImpl(MethodImplOptions.NoInlining)]
             set => this._commandTimeout = value;
         }
+
+        /// <summary>
+        /// State of the shared connection; Closed while none is open.
+        /// </summary>
+        public ConnectionState ConnectionState => this._globalDbFileConnection?.State ?? ConnectionState.Closed;
         #endregion
 
         /// <summary>

@@ -89,5 +89,11 @@ namespace SolvaTra.Common.Telemetry
         /// User picked the 'Override with online' option
         /// </summary>
         MergeOverrideWithOnline,
+		OverwriteOffline,
+		UpdateClickCheckNow,
+		SearchOpened,
+		SearchOpenedFromShortcut,
+		SearchPasted,
+		SearchPastedFromShortcut,
     }
 }

@@ -1,4 +1,5 @@
 using SolvaTra.Common.Config;
+using SettingName = SolvaTra.Common.Config.ConfigManager.SettingName;
 using SolvaTra.Common.Logging;
 using System.Net;
 

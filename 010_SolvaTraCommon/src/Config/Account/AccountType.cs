@@ -9,6 +9,8 @@ namespace SolvaTra.Common.Config.Account
 		Twitter,
 		Facebook,
 		LinkedIn,
-		Producteev
+		Producteev,
+		ProductiveService,
+		OpenCalendar
 	}
 }

@@ -124,7 +124,7 @@ namespace SolvaTra.Common.Config.Account
             {
                 if(SecureCredential != null)
                 {
-                    Advapi32.WriteCred(GetCredentialUniqueKey(), SecureCredential);
+                    Advapi32.WriteCred(GetCredentialUniqueKey(), _secureCredential);
                 }
                 else
                 {

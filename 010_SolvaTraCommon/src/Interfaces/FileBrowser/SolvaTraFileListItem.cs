@@ -257,7 +257,7 @@ namespace SolvaTra.Common.Interfaces.FileBrowser
                 GalriTo.Instance.GetStringResource(
                     "SolvaTraFileListViewItem_Remove_Confirm_Message"), FileMetadata.Name);
 
-            if (confirmRemove == CustomDialogResult.No)
+            if (confirmRemove == DialogResult.No)
             {
                 return;
             }
