@@ -7,6 +7,9 @@ packages="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 mkdir -p TestResults
 rm -f TestResults/results.xml
+# The test run gets a home and application data folders of its own.
+run_home="$(mktemp -d)"
+HOME="$run_home" XDG_CONFIG_HOME="$run_home/.config" XDG_DATA_HOME="$run_home/.local/share" \
 MONO_IOMAP=all xvfb-run -a mono "$runner" tests/SolvaTra.Tests/bin/Debug/net48/SolvaTra.Tests.dll \
     -noshadow -parallel none -xml TestResults/results.xml || true
 python3 - <<'PY'
