@@ -26,8 +26,7 @@ namespace SolvaTra.Common.Config
         private static AccountsConfigChangeNotifier _watcher;
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Account types missing from this map are never counted as supported, whatever the machine
-        /// settings say.
+        /// The machine setting that turns off each account type that can be turned off.
         /// </summary>
         private static readonly Dictionary<AccountType, MachineSetting> _isProviderDisabledSettingMap = new Dictionary<AccountType, MachineSetting>
         {
@@ -137,10 +136,10 @@ namespace SolvaTra.Common.Config
         {
             _log.DebugFormat("Supported Account Types: {0}",SolvaTraContext.Context.SupportedAccountTypes.Count());
             // AsSafe guards against a null type list; disabled types are filtered out through
-            // _isProviderDisabledSettingMap.
+            // _isProviderDisabledSettingMap, types without a disable setting are always kept.
             return SolvaTraContext.Context.SupportedAccountTypes.AsSafe().Where(provider =>
-                                                                                 _isProviderDisabledSettingMap.
-                                                                                     ContainsKey(provider) &&
+                                                                                 !_isProviderDisabledSettingMap.
+                                                                                     ContainsKey(provider) ||
                                                                                  !ConfigManager.
                                                                                      IsSettingTrue(
                                                                                          _isProviderDisabledSettingMap

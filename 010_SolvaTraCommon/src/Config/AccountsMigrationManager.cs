@@ -40,7 +40,10 @@ namespace SolvaTra.Common.Config
                 }
                 // The old files are deleted only after a successful save. A failed save leaves
                 // them in place so migration can run again.
-                accountsFile.Save(path);
+                if (!accountsFile.Save(path))
+                {
+                    throw new IOException("The migrated accounts file could not be saved.");
+                }
                 // File.Delete does not throw when the file is absent, so a missing old file does
                 // not abort the migration.
                 File.Delete(GetUserSettingConfigPath());

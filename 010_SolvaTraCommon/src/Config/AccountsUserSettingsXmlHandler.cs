@@ -94,7 +94,7 @@ namespace SolvaTra.Common.Config
             public const string AccountsNode = "Accounts";
         }
 
-        public void Save(string path)
+        public bool Save(string path)
         {
             ArgChecker.AssertArgNotNullOrEmpty(path, "path");
 
@@ -108,13 +108,15 @@ namespace SolvaTra.Common.Config
             try
             {
                 // Up to 5 attempts with a one second pause between them, so a file briefly held by
-                // another process can still be written; a final failure is only logged and the
-                // caller is not told.
+                // another process can still be written; a final failure is logged and the
+                // caller gets false.
                 RetryHandler.RetryAction(() => xml.Save(path), 5, ex => Thread.Sleep(1000));
+                return true;
             }
             catch (Exception ex)
             {
                 _log.Error("Error saving file after 5 attempts",ex);
+                return false;
             }
 
         }

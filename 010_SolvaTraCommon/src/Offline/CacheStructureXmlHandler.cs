@@ -116,7 +116,7 @@ namespace SolvaTra.Common.Offline
         public void MergeWorkspaceStructure(List<SolvaTraWorkspace> workspaces, string providerId)
         {
             var doc = LoadCacheFolderStructureXml();
-            var documentCommonRoot = doc.Element(WORKSPACE);
+            var documentCommonRoot = doc.Element(CACHEROOT);
 
             var providerElement = FindProviderElement(documentCommonRoot, providerId);
             AddOrUpdateWorkspaces(providerElement, workspaces);
@@ -134,7 +134,7 @@ namespace SolvaTra.Common.Offline
         {
             var list = new List<string>();
             var doc = LoadCacheFileStructureXml();
-            var root = doc.Element(FILE);
+            var root = doc.Element(CACHEFILELOCATIONROOT);
             if (root != null)
             {
                 var fileElements = root.Elements(FILE);
@@ -298,7 +298,7 @@ namespace SolvaTra.Common.Offline
         public List<SolvaTraWorkspace> GetWorkspaceStructure(string providerId)
         {
             var doc = LoadCacheFolderStructureXml();
-            var providerElement = FindProviderElement(doc.Element(WORKSPACE), providerId);
+            var providerElement = FindProviderElement(doc.Element(CACHEROOT), providerId);
             var workspaceElements = providerElement.Elements();
             var workspaces = new List<SolvaTraWorkspace>();
 
@@ -346,7 +346,7 @@ namespace SolvaTra.Common.Offline
         public List<string> GetFilesFromFolderStructure(SolvaTraFolder folder, string providerId)
         {
             var doc = LoadCacheFolderStructureXml();
-            var providerElement = FindProviderElement(doc.Element(FOLDER), providerId);
+            var providerElement = FindProviderElement(doc.Element(CACHEROOT), providerId);
             return FindAllFilesUnderFolder(folder.UniqueId, providerElement);
         }
 
@@ -358,7 +358,7 @@ namespace SolvaTra.Common.Offline
         {
             Dictionary<string, DateTime> files = new Dictionary<string, DateTime>();
             var doc = LoadCacheFileStructureXml();
-            var rootElement = doc.Element(FILE);
+            var rootElement = doc.Element(CACHEFILELOCATIONROOT);
             if (rootElement != null)
             {
                 var elements = rootElement.Elements(FILE);
@@ -507,7 +507,7 @@ namespace SolvaTra.Common.Offline
         public SolvaTraFileMetadata GetFileFromFileStructure(string offlineId)
         {
             var doc = LoadCacheFileStructureXml();
-            var root = doc.Element(FILE);
+            var root = doc.Element(CACHEFILELOCATIONROOT);
             if (root != null)
             {
                 var fileElements = root.Elements(FILE);
@@ -586,7 +586,7 @@ namespace SolvaTra.Common.Offline
         #region other private methods
 
         /// <summary>
-        /// Get the parent folder for a given folder in the cache structure
+        /// Get the parent folder of a given file in the cache structure
         /// </summary>
         /// <param name="element">the parent element</param>
         /// <param name="providerId">the provider absolute id</param>
@@ -604,9 +604,9 @@ namespace SolvaTra.Common.Offline
 
             foreach (XElement childNode in childNodes)
             {
-                if (childNode.Name == FOLDER && pUniqueId != null)
+                if (childNode.Name == SolvaTraConstants.FILEREF && pUniqueId != null)
                 {
-                    var childId = GetAttributeValue(ID, childNode);
+                    var childId = GetAttributeValue(SolvaTraConstants.FI, childNode);
 
                     if (offlineFileId == childId)
                     {
@@ -638,7 +638,7 @@ namespace SolvaTra.Common.Offline
         {
             var isMarked = false;
             var file = LoadCacheFileStructureXml();
-            var root = file.Element(FILE);
+            var root = file.Element(CACHEFILELOCATIONROOT);
             if (root != null)
             {
                 var fileElements = root.Elements(FILE);
@@ -855,7 +855,7 @@ namespace SolvaTra.Common.Offline
 
             foreach (XElement childNode in childNodes)
             {
-                if (childNode.Name == FILE || childNode.Name == SolvaTraConstants.xFILE)
+                if (childNode.Name == FOLDER || childNode.Name == SolvaTraConstants.xFOLDER)
                 {
                     RemoveFileEntryFromFolder(childNode, id);
                 }
@@ -876,7 +876,7 @@ namespace SolvaTra.Common.Offline
         private void RemoveFileEntryFromFileStructure(string id)
         {
             var doc = LoadCacheFileStructureXml();
-            var root = doc.Element(FILE);
+            var root = doc.Element(CACHEFILELOCATIONROOT);
             if (root != null)
             {
                 var fileElements = root.Elements(FILE);
@@ -1016,7 +1016,7 @@ namespace SolvaTra.Common.Offline
                         if (fileId == solvaTraFileMetadata.UniqueIdWithProviderId)
                         {
                             fileElement = file;
-                            var isConverted = file.Attribute(SolvaTraConstants.ISCONVERTED);
+                            var isConverted = file.Attribute(SolvaTraConstants.ISPERMANENT);
                             if (isConverted != null)
                             {
                                 defaultIsConverted = Convert.ToBoolean(isConverted.Value);
@@ -1042,7 +1042,7 @@ namespace SolvaTra.Common.Offline
         /// </summary>
         /// <param name="element">xml element to be updated</param>
         /// <param name="solvaTraFileMetadata">File metadata objects residing in the cache</param>
-        /// <param name="isConverted">the default convert value</param>
+        /// <param name="isConverted">the permanent mark the existing entry has (false for a new entry)</param>
         private void CreateOrUpdateFileInFileStructure(XElement element, SolvaTraFileMetadata solvaTraFileMetadata,
                                                        bool isConverted)
         {
@@ -1397,7 +1397,7 @@ namespace SolvaTra.Common.Offline
         private string GetAttributeValueByOfflineId(string offlineId, string attrName)
         {
             var doc = LoadCacheFileStructureXml();
-            var root = doc.Element(FILE);
+            var root = doc.Element(CACHEFILELOCATIONROOT);
             if (root != null)
             {
                 var fileElements = root.Elements(FILE);

@@ -265,7 +265,7 @@ namespace SolvaTra.Common.SolvaTraCache
                         DisplayName = name,
                         Email = email,
                         Title = row.Field<string>("SocialTitle"),
-                        Company = row.Field<string>("SocialLocation"),
+                        AdditionalProperties = { { "Location", row.Field<string>("SocialLocation") } },
                         PhoneNumber = row.Field<string>("SocialPhone")
                     };
                 }

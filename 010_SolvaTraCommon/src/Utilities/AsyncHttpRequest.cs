@@ -103,7 +103,7 @@ namespace SolvaTra.Common.Utilities
                 null,
                 null,
                 downloadPath,
-                null,
+                opHandle,
                 s => callback?.Invoke(null),
                 (exception, s) => callback?.Invoke(exception),
                 response =>

@@ -159,7 +159,7 @@ namespace SolvaTra.Common.Utilities
                     if (propValue is string)
                     {
                         propertyType = RegistryValueKind.String;
-                        byteCount = ((string)propValue).Length;
+                        byteCount = Encoding.Default.GetByteCount((string)propValue) + 1;
                         pValue = Marshal.StringToHGlobalAnsi((string)propValue);
                     }
                     else if (propValue is byte[])

@@ -273,8 +273,8 @@ namespace SolvaTra.Common.Utilities
                                 }
                             }
                         }
-                        // An item taken just as Stop runs is dropped without being run, but the
-                        // finally still keeps the counter balanced.
+                        // An item taken just as Stop runs is dropped without being run; the else
+                        // below keeps the counter balanced.
                         if (next != null && IsRunning)
                         {
                             try
@@ -291,6 +291,10 @@ namespace SolvaTra.Common.Utilities
                             {
                                 Interlocked.Decrement(ref currentWorksInProgress);
                             }
+                        }
+                        else if (next != null)
+                        {
+                            Interlocked.Decrement(ref currentWorksInProgress);
                         }
                     }
                     else

@@ -19,9 +19,9 @@ namespace SolvaTra.Common.Utilities
         public static string HtmlDecode(this string encodedString)
         {
             // Entries are applied in table order, and each Replace scans the whole string, so text
-            // produced by an earlier entry is seen by later ones (&quot; is replaced before
-            // &amp;). Check the effect on existing input before reordering or adding entries. A
-            // null input throws from Replace.
+            // produced by an earlier entry is seen by later ones; &amp; comes last so that what it
+            // produces ("&amp;lt;" gives "&lt;") is not decoded again. A null input throws from
+            // Replace.
             ESCAPES.ForEach(escpae =>
             {
                 encodedString = encodedString.Replace(escpae[1], escpae[0]);
@@ -33,7 +33,6 @@ namespace SolvaTra.Common.Utilities
         #region PRIVATE
         private static string[][] ESCAPES = new string[][]{
             new string[] { "\"", "&quot;" },
-            new string[] { "&", "&amp;" },
             new string[] { "<", "&lt;" },
             new string[] { ">", "&gt;" },
             new string[] { "\u00A0", "&nbsp;" },
@@ -131,7 +130,8 @@ namespace SolvaTra.Common.Utilities
             new string[] { "ü", "&uuml;" },
             new string[] { "ý", "&yacute;" },
             new string[] { "þ", "&thorn;" },
-            new string[] { "ÿ", "&yuml;" } };
+            new string[] { "ÿ", "&yuml;" },
+            new string[] { "&", "&amp;" } };
         #endregion PRIVATE
     }
 }

@@ -1,0 +1,58 @@
+using System.Linq;
+using System.Windows.Forms;
+using IconsManager;
+using SolvaTra.Common.Interfaces;
+using SolvaTra.Common.Objects;
+using SolvaTra.Common.Objects.Documents;
+using SolvaTra.Common.Strings;
+using SolvaTra.Common.Utilities;
+using SolvaTra.Resources;
+using Xunit;
+
+namespace SolvaTra.Tests
+{
+    public class ResourcesTests
+    {
+        [Fact]
+        public void GalriTo_And_GStrings_ReturnTheirTexts()
+        {
+            Assert.Equal("Apply", GalriTo.Instance.GetStringResource(ResourcesConstants.Edit_modify_metadata_ApplyButtonLabel));
+            Assert.Null(GalriTo.Instance.GetStringResource("NoSuchResource"));
+            Assert.Equal("Container not found", new JivePublishValidationError(JivePublishValidateErrorCode.NO_CONTAINER_FOUND, "server text", null).FormatMessage());
+            Assert.Equal("Failed to add the account", GStrings.Accounts_FailedAddAccount);
+        }
+
+        [Fact]
+        public void HtmlDecode_DecodesEachEntityOnce()
+        {
+            Assert.Equal("\"Tom\" & <Jerry> &lt; café", "&quot;Tom&quot; &amp; &lt;Jerry&gt; &amp;lt; caf&eacute;".HtmlDecode());
+        }
+
+        [Fact]
+        public void GoogleIconsManager_GivesImagesForFilesFoldersWorkspacesAndProviders()
+        {
+            var icons = new SolvaTraGoogleIconsManager();
+            var provider = Fake.Of<ISolvaTraServiceProvider>(m => m == "get_IconsManager" ? icons : (object)"Google Docs");
+            var inbox = new SolvaTraFolder(provider);
+            inbox.Attributes[SolvaTraFolderAttributeNames.Kind] = SolvaTraFolderKind.INBOX;
+            var cabinet = new SolvaTraFolder(provider);
+            cabinet.Attributes[SolvaTraFolderAttributeNames.Kind] = "Cabinet";
+            var objects = new ISolvaTraObject[]
+            {
+                new SolvaTraFileMetadata(provider) { FileType = OfficeFileType.Word2007 },
+                new SolvaTraFileMetadata(provider) { FileType = OfficeFileType.Excel97, IsConverted = true },
+                inbox, cabinet, new SolvaTraWorkspace(provider), provider, null
+            };
+
+            Assert.Equal(new[] { "UnconvertedDOC.jpg", "ConvertedXLS.jpg", "folder.png", "fileCabinet.ico", "home2.png", "GoogleDocs.jpg", null },
+                icons.GetImage(objects).Select(image => (string)image?.Tag));
+            using (var list = new ImageList())
+            {
+                Assert.Equal("folder.png", icons.AddImageToImageList(inbox, list));
+                Assert.Equal("folder.png", icons.AddImageToImageList(inbox, list));
+                Assert.Single(list.Images);
+            }
+            Assert.Equal("UnconvertedPPT.jpg", SolvaTraIconsManager.GetIconForFileName("Deck.PPTX").Tag);
+        }
+    }
+}
