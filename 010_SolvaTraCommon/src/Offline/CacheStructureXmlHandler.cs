@@ -421,7 +421,7 @@ namespace SolvaTra.Common.Offline
         /// <returns>List of file ids representing the files present in the file structure</returns>
         public List<string> GetFilesByProvider(string providerId)
         {
-            var files = GetFilesByQuery(e => GetAttributeValue(PROVIDER, e) == providerId);
+            var files = GetFilesByQuery(e => GetAttributeValue(PROVIDERID, e) == providerId);
             return files;
         }
 
@@ -479,7 +479,7 @@ namespace SolvaTra.Common.Offline
         {
             var list = new List<string>();
             var doc = LoadCacheFileStructureXml();
-            var root = doc.Element(FILE);
+            var root = doc.Element(CACHEFILELOCATIONROOT);
             if (root != null)
             {
                 var fileElements = root.Elements(FILE);
