@@ -379,9 +379,9 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
 
 			switch (state)
 			{
-				case LicensingManager.LicenseState.Valid:
-				case LicensingManager.LicenseState.ValidButExpirationUnknown:
-					// Valid licenses, and those with an unknown expiration, are accepted. The
+				case LicensingManager.LicenseState.ActiveLicense:
+				case LicensingManager.LicenseState.ActiveTrial:
+					// Active licences and active trials are accepted. The
 					// confirmation is shown only on user request.
 					if (showMessages)
 					{
@@ -389,7 +389,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
 					}
 
 					return true;
-				case LicensingManager.LicenseState.NoLicenseFile:
+				case LicensingManager.LicenseState.NoLicense:
 					{
 						var result = false;
 						if (showMessages)
@@ -431,7 +431,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
 						return result;
 					}
 
-				case LicensingManager.LicenseState.TrialExpired:
+				case LicensingManager.LicenseState.ExpiredTrial:
 					if (showMessages)
 					{
 						bool doNotShowAgain;
@@ -457,7 +457,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
 					// automatic check in the same process shows no expired dialog.
 					licenseMessageShown = true;
 					return false;
-				case LicensingManager.LicenseState.LicenseExpired:
+				case LicensingManager.LicenseState.ExpiredLicense:
 					if (showMessages)
 					{
 						bool doNotShowAgain;

@@ -156,7 +156,7 @@ namespace SolvaTra.CredentialManagement
             catch (DuplicateAccountCreatedException e)
             {
                 _log.Error("Duplicate account detected.", e);
-                MessageBox.ShowErrorOk(GStrings.UsersForm_AddAccount_CannotAddAccountsSameUser);
+                CommonUI.MessageBox.ShowErrorOk(GStrings.UsersForm_AddAccount_CannotAddAccountsSameUser);
             }
         }
                 

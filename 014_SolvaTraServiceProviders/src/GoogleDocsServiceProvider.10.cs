@@ -10,7 +10,7 @@ using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Config.Account;
-using Solvatra.Providers.ServiceProviders.GoogleDocs.Account;
+using Solvatra.Providers.ServiceProviders.Google.GoogleDocs.Account;
 using NLog;
 using Google.Documents;
 using Google.GData.Documents;
@@ -164,7 +164,7 @@ namespace SolvaTra.ServiceProviders
 		private bool LoadPremierAccountFlag()
 		{
 			// Try to get the account from the config manager. 
-			AccountSettings accountSettings = AppManager.ConfigManager.Accounts.FirstOrDefault(IsSameAccount);
+			AccountSettings accountSettings = AccountsConfigManager.GetAccounts().FirstOrDefault(IsSameAccount);
 			
 			GoogleDocsAccountSettings googleDocsAccountSettings = null;
 			

@@ -2,7 +2,6 @@ using Google.GData.AccessControl;
 using Google.GData.Client;
 using Google.GData.Documents;
 using SolvaTra.Common.Config.Account;
-using SolvaTra.Common.DataSections.Impl;
 using SolvaTra.Common.Exceptions;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Objects;

@@ -7,10 +7,10 @@ using SolvaTra.Common.Log;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Enums;
-using ServiceProvidersCommon.Utilities;
 using Google.GData.AccessControl;
 using System.IO;
 using GoogleDocsServiceProvider;
+using Solvatra.Providers.ServiceProviders.Google.Common;
 using SolvaTra.CredentialManagement;
 
 namespace SolvaTra.ServiceProviders
@@ -386,9 +386,9 @@ namespace SolvaTra.ServiceProviders
                     docEnteries = GoogleProvidersCommon.GetByQuery(query, this.documentsRequest);
 
                     LoggerManager.Logger.Debug("docFeed.Entries.Count ", docEnteries.Length);
-                    // Entries with IsFile set are filtered out, and only the remaining entries are
-                    // mapped to metadata.
-                    retVal = docEnteries.Where(f => !f.IsFile).Select(
+                    // Folders are filtered out, and only the remaining entries are mapped to
+                    // metadata.
+                    retVal = docEnteries.Where(f => !f.IsFolder).Select(
                         f => this.ReadDocumentEntry(f)).ToList();
 					
                 }

@@ -9,6 +9,7 @@ using SolvaTra.Common.Extensions;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Objects;
+using Solvatra.Providers.ServiceProviders.Google.Common;
 
 namespace SolvaTra.ServiceProviders
 {
@@ -231,10 +232,9 @@ namespace SolvaTra.ServiceProviders
                 for (var i = 0; i < atomFeedDocsList.Length; i++)
                 {
                     var tmpEntry = atomFeedDocsList[i];
-                    // An entry counts as a child when any of its links equals the current entry's
-                    // first parent self URI. This needs Parents to hold at least one item, and the
-                    // recursion has no guard against cycles.
-                    if (tmpEntry.Links.Any(atomLink => atomLink.HRef.Equals(curEntry.Parents[0].SelfUri.Content)))
+                    // An entry counts as a child when one of its parent links names the current
+                    // entry. The recursion has no guard against cycles.
+                    if (tmpEntry.Links.Any(atomLink => atomLink.Rel == ParentRelSchema && atomLink.HRef.Equals(curEntry.SelfUri.Content)))
                     {
                         newFolder = BuildFolderHierarchy(atomFeedDocsList, tmpEntry);
                         if (newFolder != null)

@@ -11,7 +11,8 @@ using SolvaTra.Common.Objects;
 using SolvaTra.Common.Objects.DataSections;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common;
-using SolvaTra.Common.Utils;
+using MeldeDex;
+using SolvaTra.Contacts.Controls;
 
 namespace SolvaTra.ServiceProviders
 {
@@ -123,7 +124,7 @@ namespace SolvaTra.ServiceProviders
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] 
-        private static void SplitUrl(string url, out string address, out string host)
+        private void SplitUrl(string url, out string address, out string host)
         {
             WriteDebug(GetLogger(), "== GoogleDocsSP.DocumentNameFromFilename");
             AssertArgNotNullOrEmpty(url, StringTable.Messages.mk1X6cchw(79210));

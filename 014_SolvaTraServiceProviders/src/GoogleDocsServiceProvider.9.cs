@@ -100,7 +100,7 @@ namespace SolvaTra.ServiceProviders
 
             try
             {
-                string gauth_token = ConfigManager.LastInstance.GetSetting(ConfigManager.SettingName.GoogleHelperAuthToken);
+                string gauth_token = ConfigManager.GetSetting(ConfigManager.SettingName.GoogleHelperAuthToken);
 
                 // The setting holds entries like "user@@date" separated by "||". Empty entries are
                 // dropped, which absorbs the leading "||" that the rebuild below writes.
@@ -159,7 +159,7 @@ namespace SolvaTra.ServiceProviders
                         sOutTokens = sOutTokens + "||" + gauth_tokens[j];
                     }
 
-                    ConfigManager.LastInstance.SetSetting(ConfigManager.SettingName.GoogleHelperAuthToken, sOutTokens);
+                    ConfigManager.SetSetting(ConfigManager.SettingName.GoogleHelperAuthToken, sOutTokens);
                 }
             }
             catch (Exception e)

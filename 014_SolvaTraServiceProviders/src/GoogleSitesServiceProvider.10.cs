@@ -7,26 +7,21 @@ using Google.GData.AccessControl;
 using Google.GData.Client;
 using Google.GData.Documents;
 using Google.GData.Extensions;
-using Google.GData.Client.Batch;
 
 using SolvaTra.Common;
 using RawFeed = Google.GData.Client.AtomFeed;
 using SolvaTra.Common.Exceptions;
-using SolvaTra.IconsHandlers;
-using SolvaTra.Common.Misc;
 using IconsManager;
 
-using IconType = SolvaTra.Common.IconHandler.IconType;
-using SolvaTra.Common.WorkspaceDescription;
 
 namespace SolvaTra.ServiceProviders
 {
     /// <summary>
     /// Groups the Sites request and service types as nested classes so both are reached through
-    /// this provider's name. Neither nested class adds members of its own, so all request and feed
+    /// this provider's name. Only SitesRequest adds a member (its constructor), so all request and feed
     /// behaviour comes from FeedRequest and MediaService as inherited.
     /// </summary>
-    public class GoogleSitesServiceProvider : AbstractServiceProvider
+    public partial class GoogleSitesServiceProvider : AbstractServiceProvider
     {
         #region Internal class
         /// <summary>
@@ -34,6 +29,11 @@ namespace SolvaTra.ServiceProviders
         /// </summary>
         public class SitesRequest : FeedRequest<GoogleSitesServiceProvider.SitesService>
         {
+            public SitesRequest(RequestSettings settings)
+                : base(settings)
+            {
+            }
+
 #pragma warning disable CS1587 // XML comment is not placed on a valid language element
         }
         #endregion

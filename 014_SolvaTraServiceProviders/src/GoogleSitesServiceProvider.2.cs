@@ -5,6 +5,7 @@ using SolvaTra.Common.Objects;
 using Google.GData.Client;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Utilities;
+using Solvatra.Providers.ServiceProviders.Google.Common;
 using Google.GData.AccessControl;
 namespace SolvaTra.ServiceProviders
 {

@@ -11,6 +11,7 @@ using Google.GData.AccessControl;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
+using Solvatra.Providers.ServiceProviders.Google.Common;
 
 namespace SolvaTra.ServiceProviders
 {
@@ -273,7 +274,7 @@ namespace SolvaTra.ServiceProviders
                 {
                     uri = String.Format(@"https://sites.google.com/feeds/{0}/{1}/{2}?max-results=100000",
                                             "site", SitesFeedType.Site.ToString().ToLower(),
-                                             SitesFeedType.Site.ToString().ToLower());
+                                             "-");
                 }
 
                 FeedQuery query = new FeedQuery(uri);

@@ -48,7 +48,7 @@ namespace SolvaTra.ServiceProviders
 			siteEntry.Title = new AtomTextConstruct(AtomTextConstructElementType.Title, workspaceName);
 
 			XmlDocument entryDOM = new XmlDocument();
-			XmlNode newEntryTitle = entryDOM.CreateNode(XmlNodeType.Element, "title", "", "http://www.w3.org/2005/Atom");
+			XmlNode newEntryTitle = entryDOM.CreateNode(XmlNodeType.Element, "title", "http://www.w3.org/2005/Atom");
 			newEntryTitle.InnerText = DateTime.Now.ToString();
 			siteEntry.ExtensionElements.Add(new XmlExtension(newEntryTitle));
 

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using NLog;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Objects.DataSections;
+using MeldeDex;
 
 namespace SolvaTra.ServiceProviders
 {

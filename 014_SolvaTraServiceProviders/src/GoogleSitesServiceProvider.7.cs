@@ -36,7 +36,7 @@ namespace SolvaTra.ServiceProviders
         /// last-searched separator (all of value if none), and shortName is fullName cut at its own
         /// separator (all of fullName if none).
         /// </summary>
-        private static void SplitUserAndDomain(string value, out string fullName, out string shortName)
+        private void SplitUserAndDomain(string value, out string fullName, out string shortName)
         {
             qnKST4XMo0eWQKKb0sW(lRCrbAXXxsAQ6p5rYMC(), StringTable.Messages.mk1X6cchw(30950));
             // The length is taken after the ba transform, so a value that becomes empty there is

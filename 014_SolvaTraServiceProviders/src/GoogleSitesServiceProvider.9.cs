@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using Google.GData.Client;
-using Solvatra.Providers.ServiceProviders.GoogleSites.Account;
+using Solvatra.Providers.ServiceProviders.Google.GoogleSites.Account;
 using SolvaTra.Common;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Interfaces;

@@ -68,6 +68,12 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.Resources {
         /// <summary>
         ///   Looks up a localized string similar to Upgrade to VelnoDor Premium Edition to enable document synchronization..
         /// </summary>
+        internal static string DocumentServiceName {
+            get {
+                return ResourceManager.GetString("DocumentServiceName", resourceCulture);
+            }
+        }
+        
         internal static string IxriViaModule_SetTooltips_PermissionTooltip {
             get {
                 return ResourceManager.GetString("IxriViaModule.SetTooltips.PermissionTooltip", resourceCulture);

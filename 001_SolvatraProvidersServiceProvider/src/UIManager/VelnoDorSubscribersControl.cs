@@ -104,7 +104,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
 
             bool spaceChanged = false;
 
-            var spaceId = VelnoDorHelpers.GetFileSpaceId(fileMetadata);
+            var spaceId = fileMetadata.GetSpaceId();
 
             // The space id is remembered so that a file in the same space reuses the loaded member
             // list instead of fetching it again.
@@ -173,7 +173,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
             ArgChecker.AssertArgNotNull(folder, "folder");
             ArgChecker.AssertArgNotNull(provider, "solvaTraServiceProvider");
 
-            var spaceId = VelnoDorHelpers.GetFolderSpaceId(folder);
+            var spaceId = folder.GetSpaceId();
             var velnoDorSp = (VelnoDorServiceProvider)provider;
 
             // For a folder only the current user starts checked, both in a rebuilt list and in an

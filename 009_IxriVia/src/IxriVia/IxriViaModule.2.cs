@@ -1,4 +1,8 @@
 using System;
+using Excel = Microsoft.Office.Interop.Excel;
+using Office = Microsoft.Office.Core;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace IxriVia
 {
@@ -320,7 +324,7 @@ namespace IxriVia
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			set
 			{
-				CheckForUpdates.Enabled = value;
+				CheckForUpdatesItem.Enabled = value;
 				mnuCheckForUpdates.Enabled = value;
 				btnCheckUpdates.Enabled = value;
 			}

@@ -1,4 +1,7 @@
 using System;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Word = Microsoft.Office.Interop.Word;
 using System.Reflection;
 
 namespace IxriVia
@@ -310,7 +313,7 @@ namespace IxriVia
                 showPreview);
 
             previewMergeRibbonButton.Visible = showPreview;
-            OKuXRalbbe.Visible = showPreview;
+            previewMergeMainButton.Visible = showPreview;
             previewMergeContextButton.Visible = showPreview;
             previewMergeToolbarButton.Visible = showPreview;
             previewMergeSideButton.Visible = showPreview;
@@ -328,7 +331,7 @@ namespace IxriVia
 
             bool canQueryPreview = args != null && args.CanPreviewMerge;
             previewMergeRibbonButton.Enabled = canQueryPreview;
-            OKuXRalbbe.Enabled = canQueryPreview;
+            previewMergeMainButton.Enabled = canQueryPreview;
             previewMergeContextButton.Enabled = canQueryPreview;
             previewMergeToolbarButton.Enabled = canQueryPreview;
             previewMergeSideButton.Enabled = canQueryPreview;

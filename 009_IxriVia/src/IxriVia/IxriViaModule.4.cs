@@ -413,7 +413,7 @@ namespace IxriVia
             if (LastActiveDocument!=workbook)
             {
                 LastActiveDocument = workbook;
-                DocumentParameterDisplay(DocumentState.Get(DocumentHandlerCommon.GetDocumentHandler(workbook)));
+                UpdateControlsState(DocumentState.Get(DocumentHandlerCommon.GetDocumentHandler(workbook)));
                 if (workbook is Excel.Workbook)
                 {
                     ExcelDocumentHandler.ExcelWindowActivate((Excel.Workbook)workbook);

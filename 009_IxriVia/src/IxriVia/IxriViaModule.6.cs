@@ -1,13 +1,15 @@
 #region
 
 using System;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using System.Diagnostics;
 using System.Net;
 using System.Runtime.CompilerServices;
 using AddinExpress.MSO;
 using MergeCore;
 using SolvaTra.AddinCommon.DocumentHandler;
-using SolvaTra.AddinCommon.OfficeDocumentHelper;
+using static SolvaTra.AddinCommon.OfficeDocumentHelper;
 using SolvaTra.AddinCommon.Telemetry;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Config.Account;
@@ -285,7 +287,7 @@ namespace IxriVia
                 if (handler != null)
                 {
                     DocumentState state = DocumentState.Get(handler);
-                    pchPSin0ur(state);
+                    UpdateControlsState(state);
                 }
             }
         }
@@ -332,7 +334,7 @@ namespace IxriVia
                 IDocumentHandler handler = DocumentHandlerCommon.GetDocumentHandler(activeDocument);
                 if (state.IsSameDocument(handler))
                 {
-                    pchPSin0ur(state);
+                    UpdateControlsState(state);
                 }
             }
         }
@@ -350,7 +352,7 @@ namespace IxriVia
                 IDocumentHandler handler = DocumentHandlerCommon.GetDocumentHandler(activeDocument);
                 if (state.IsSameDocument(handler))
                 {
-                    pchPSin0ur(null);
+                    UpdateControlsState(null);
                 }
             }
         }
@@ -364,7 +366,7 @@ namespace IxriVia
                 IDocumentHandler handler = DocumentHandlerCommon.GetDocumentHandler(activeDocument);
                 if (state.IsSameDocument(handler))
                 {
-                    pchPSin0ur(state);
+                    UpdateControlsState(state);
                 }
             }
         }

@@ -4,7 +4,7 @@ using SolvaTra.Common.Logging;
 using Excel = Microsoft.Office.Interop.Excel;
 using SolvaTra.Common.Utilities;
 using System.Collections.Generic;
-using SolvaTra.AddinCommon.OfficeDocumentHelper;
+using static SolvaTra.AddinCommon.OfficeDocumentHelper;
 
 namespace SelectionOptions
 {

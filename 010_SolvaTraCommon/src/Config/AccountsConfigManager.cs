@@ -198,7 +198,7 @@ namespace SolvaTra.Common.Config
         /// </summary>
         /// <param name="accountSettingsArray">The array of AccountSettings to set
         /// to the settings account list.</param>
-        public static void SetAccounts(AccountSettings[] accountSettingsArray)
+        public static void SetAccounts(params AccountSettings[] accountSettingsArray)
         {
             var config = GetAccountsConfig();
             // Read from disk before any change, so each cached account can be compared with its

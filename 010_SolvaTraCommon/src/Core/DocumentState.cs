@@ -323,14 +323,16 @@ namespace SolvaTra.Common.Core
         {
             DocumentMonitor.Stop();
             bool wasOnline = !IsLocal;
-            FileMetadata = null;
-            NewMetadata = null;
-            CurrentUpdateToken = null;
+            // Raised while FileMetadata still names the file, so handlers (e.g. the VelnoDor lock
+            // manager) can tell which file was detached and release it.
             Action<DocumentState, bool> handler = OnDocumentDetached;
             if (wasOnline && handler != null)
             {
                 handler(this, closing);
             }
+            FileMetadata = null;
+            NewMetadata = null;
+            CurrentUpdateToken = null;
         }
 
         /// <summary>

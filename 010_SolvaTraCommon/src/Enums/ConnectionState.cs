@@ -9,6 +9,8 @@ namespace SolvaTra.Common.Enums
 		Disconnected,
 		NotAuthorized,
 		Connected,
-		NotSupported
+		NotSupported,
+		// The accounts dialog (012) shows an account whose first ping is still out as connecting.
+		Connecting = NotInitialized
 	}
 }

@@ -25,6 +25,27 @@ namespace SolvaTra.Common.Objects
         Excel2007Macro = ExcelSpreadsheetMacro,
         PowerPoint = PowerPointPresentation,
         PowerPoint97 = PowerPointPresentation,
-        PowerPoint2007 = PowerPointPresentationX
+        PowerPoint2007 = PowerPointPresentationX,
+        // Kinds of the Google Docs list (014).
+        Pdf,
+        Drawing,
+        Text,
+        Folder,
+        Other,
+        Document = WordDocument,
+        Doc = WordDocument,
+        Spreadsheet = ExcelSpreadsheet,
+        XLS = ExcelSpreadsheet,
+        Presentation = PowerPointPresentation,
+        PPT = PowerPointPresentation,
+        PDF = Pdf,
+        // Names of the Google Sites provider (014).
+        NONE = Unknown,
+        MICROSOFT_WORD = WordDocument,
+        MICROSOFT_EXCEL = ExcelSpreadsheet,
+        MICROSOFT_POWERPOINT = PowerPointPresentation,
+        MICROSOFT_WORD_NEW = WordDocumentX,
+        MICROSOFT_EXCEL_NEW = ExcelSpreadsheetX,
+        MICROSOFT_POWERPOINT_NEW = PowerPointPresentationX
     }
 }

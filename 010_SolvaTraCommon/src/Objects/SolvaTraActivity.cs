@@ -5,7 +5,7 @@ namespace SolvaTra.Common.Objects
     /// <summary>
     /// One entry of a site's activity feed: who did what to which item, and when.
     /// </summary>
-    public class SolvaTraActivity
+    public class SolvaTraActivity : SolvaTra.Common.Interfaces.ISolvaTraObject
     {
         public enum Type
         {

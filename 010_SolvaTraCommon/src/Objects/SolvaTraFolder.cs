@@ -30,10 +30,11 @@ namespace SolvaTra.Common.Objects
         public string Path { get; set; }
         public string Uri { get; set; }
         public string WorkspaceUri { get; set; }
-        public string SolvaTraId { get; set; }
-        public string ServerUniqueId { get; set; }
+        // The Google Docs provider (014) names the unique id and the name differently in its parts.
+        public string SolvaTraId { get { return this.UniqueId; } set { this.UniqueId = value; } }
+        public string ServerUniqueId { get { return this.UniqueId; } set { this.UniqueId = value; } }
         public string DirName { get; set; }
-        public string FolderName { get; set; }
+        public string FolderName { get { return this.Name; } set { this.Name = value; } }
         public bool isFolderConstructed;
         public object syncRoot { get; set; }
         public string relativePath { get; set; }

@@ -12,3 +12,7 @@ namespace SolvaTra.Common.OsUtilities
 namespace SolvaTra.Common.Util
 {
 }
+
+namespace SolvaTra.Common.Interfaces.Ribbon
+{
+}

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using SolvaTra.Common.Interfaces;
+using SolvaTra.Contacts.Interfaces;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Objects;
 

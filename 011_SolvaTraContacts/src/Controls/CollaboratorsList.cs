@@ -7,6 +7,7 @@ using DevExpress.XtraEditors;
 using SolvaTra.Common;
 using SolvaTra.Common.Controls;
 using SolvaTra.Common.Interfaces;
+using SolvaTra.Contacts.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Contacts.Forms;

@@ -9,6 +9,7 @@ namespace SolvaTra.Contacts.Controls
     using ResourceStrings;
 
     using SolvaTra.Common.Interfaces;
+    using SolvaTra.Contacts.Interfaces;
     using SolvaTra.Common.Log;
     using SolvaTra.Common.Objects;
 

@@ -6,6 +6,7 @@ namespace SolvaTra.Contacts.Forms
 {
     using SolvaTra.Common;
     using SolvaTra.Common.Interfaces;
+    using SolvaTra.Contacts.Interfaces;
     using SolvaTra.Common.Log;
     using SolvaTra.Common.Objects;
     public partial class ContactsListForm : Form

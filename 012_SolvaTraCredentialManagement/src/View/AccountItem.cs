@@ -188,7 +188,7 @@ namespace SolvaTra.CredentialManagement.View
                             var connected = (this._model.AccountStatus == AccountStatus.Connected);
                             // Logout appears only for a connected account and only when the
                             // offline-login setting is on.
-                            var enabled = ConfigManager.IsSettingTrue(SettingName.Webrequest_AllowOfflineLogin);
+                            var enabled = ConfigManager.IsSettingTrue(ConfigManager.SettingName.Webrequest_AllowOfflineLogin);
                             var productiveType = (_model.Account.AccountType == AccountType.ProductiveService);
                             menuItem.Visible = connected && enabled && productiveType;
                             break;

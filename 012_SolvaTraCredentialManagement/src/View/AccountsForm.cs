@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using CommonUI;
 using CommonUI.Properties;
 using SolvaTra.Common.Config;
+using Account = SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Strings;
 using SolvaTra.Common.Utilities;

@@ -17,4 +17,6 @@ namespace SolvaTra.FileBrowser.Base {
     public delegate void SetSaveControlStates(bool enable);
 
     public delegate void EnableSaveBox();
+
+    public delegate void FolderSelected(SolvaTraNode node);
 }

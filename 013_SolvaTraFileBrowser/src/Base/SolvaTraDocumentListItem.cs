@@ -19,6 +19,33 @@ namespace SolvaTra.FileBrowser.Base
 
         public event Action<SolvaTraFileMetadata> OnFileDeleted;
 
+        public bool CanRenameFile { get; set; }
+
+        /// <summary>
+        /// The plain row for a file: its name, renamable when the account's provider can rename.
+        /// </summary>
+        public static SolvaTraDocumentListItem GetDefault(SolvaTraFileMetadata fileMetadata, SolvaTraFolder folder, SolvatraAccount account)
+        {
+            return new SolvaTraDocumentListItem(folder)
+            {
+                Text = fileMetadata.Name,
+                FileMetadata = fileMetadata,
+                SolvatraAccount = account,
+                CanRenameFile = account.ServiceProvider.Capabilities.CanRenameFiles
+            };
+        }
+
+        /// <summary>
+        /// Renames the file through the account's provider; false for an empty name or a refusal.
+        /// </summary>
+        public bool RenameItem(string name)
+        {
+            if (string.IsNullOrEmpty(name) || !SolvatraAccount.ServiceProvider.RenameFile(FileMetadata, name))
+                return false;
+            FileMetadata.Name = name;
+            return true;
+        }
+
         public SolvaTraDocumentListItem(SolvaTraFolder solvaTraFolder)
         {
             Folder = solvaTraFolder;

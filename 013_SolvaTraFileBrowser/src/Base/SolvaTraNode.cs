@@ -3,6 +3,7 @@ namespace SolvaTra.FileBrowser.Base
    using System.Drawing;
    using System.Windows.Forms;
 
+   using SolvaTra.Common.Interfaces;
    using SolvaTra.Common.Objects;
    using SolvaTra.FileBrowser.Controls;
    using SolvaTra.FileBrowser.Instances.Nodes;
@@ -18,7 +19,7 @@ namespace SolvaTra.FileBrowser.Base
       private SolvaTraFolder folder;
       private IToolbar toolbar;
       private SolvatraAccount account;
-      private SolvaTraFileBrowser parentFileBrowser;
+      private ISolvaTraFileBrowser parentFileBrowser;
 
       #region Abstract members
 
@@ -82,7 +83,7 @@ namespace SolvaTra.FileBrowser.Base
       /// Only account and parentFileBrowser are checked; folder and toolbar may be null, as for
       /// account-level nodes.
       /// </summary>
-      protected SolvaTraNode(SolvaTraFolder folder, IToolbar toolbar, SolvatraAccount account, SolvaTraFileBrowser parentFileBrowser)
+      protected SolvaTraNode(SolvaTraFolder folder, IToolbar toolbar, SolvatraAccount account, ISolvaTraFileBrowser parentFileBrowser)
       {
          ArgChecker.AssertArgNotNull(account, "account");
          // The name reported on failure differs from the parameter name, so error messages show
@@ -135,7 +136,7 @@ namespace SolvaTra.FileBrowser.Base
       /// Gets or sets the parent file browser.
       /// </summary>
       /// <value>The parent file browser.</value>
-      public SolvaTraFileBrowser ParentFileBrowser
+      public ISolvaTraFileBrowser ParentFileBrowser
       {
          get { return this.parentFileBrowser; }
          set { this.parentFileBrowser = value; }
@@ -151,6 +152,24 @@ namespace SolvaTra.FileBrowser.Base
          {
             return false;
          }
+      }
+
+      // A folder that holds files takes uploads (the browser enables its save box for it).
+      public virtual bool CanUploadFiles
+      {
+         get { return this.IsFileContainer; }
+      }
+
+      // The topmost node of this folder tree (climbs through folder nodes only).
+      public virtual TreeNode GetTopParentTree()
+      {
+         TreeNode node = this;
+         while (node.Parent is SolvaTraNode)
+         {
+            node = node.Parent;
+         }
+
+         return node;
       }
 
       #endregion

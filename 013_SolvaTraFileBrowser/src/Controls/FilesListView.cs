@@ -13,6 +13,7 @@ using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
+using SolvaTra.FileBrowser.Base;
 using SolvaTra.FileBrowser.Interfaces;
 
 #endregion

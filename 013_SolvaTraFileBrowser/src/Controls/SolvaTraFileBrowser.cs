@@ -20,7 +20,6 @@ using FilesAdded = SolvaTra.FileBrowser.Interfaces.FilesAdded;
 using Keys = System.Windows.Forms.Keys;
 using TextBox = System.Windows.Forms.TextBox;
 using SolvaTraFolder = SolvaTra.Common.Objects.SolvaTraFolder;
-using static SolvaTra.Common.LanguageManager.TranslationManager;
 using static SolvaTra.FileBrowser.LanguageResources.SolvaTraFileBrowserResources;
 using static SolvaTra.Common.Utilities.CommonUtilities;
 using SolvatraAccount = SolvaTra.Common.Objects.SolvatraAccount;

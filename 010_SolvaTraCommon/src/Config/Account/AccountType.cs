@@ -10,7 +10,8 @@ namespace SolvaTra.Common.Config.Account
 		Facebook,
 		LinkedIn,
 		Producteev,
-		ProductiveService,
-		OpenCalendar
+		// The accounts dialog (012) names the Jive and Producteev kinds by their product names.
+		ProductiveService = Jive,
+		OpenCalendar = Producteev
 	}
 }

@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using System.Drawing;
+using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
 using SolvaTra.FileBrowser.Base;
@@ -46,4 +47,44 @@ namespace SolvaTra.FileBrowser.Instances.Nodes
          return loadImage;
       }
    }
+
+    /// <summary>
+    /// Placeholder child shown while a node's folders load; it also gives the node its expand
+    /// arrow. Providers replace it with the loaded folders.
+    /// </summary>
+    public class LoadingNode : SolvaTraBaseNode
+    {
+        public LoadingNode(TreeView treeView, ISolvaTraServiceProvider serviceProvider)
+        {
+            Text = "Loading...";
+            ImageKey = SelectedImageKey = LoadImage(treeView, serviceProvider.IconsManager.LoadingImage).Tag.ToString();
+        }
+    }
+
+    /// <summary>One user's group of service nodes; its Name is the account name it groups by.</summary>
+    public class UserNode : SolvaTraBaseNode
+    {
+        public UserNode(string accountName, TreeView treeView, ISolvaTraServiceProvider serviceProvider)
+        {
+            Name = Text = accountName;
+            ImageKey = SelectedImageKey = LoadImage(treeView, serviceProvider.IconsManager.UserImage).Tag.ToString();
+        }
+    }
+
+    /// <summary>The node of one account's service; its folder tree loads beneath it.</summary>
+    public class ServiceNode : SolvaTraBaseNode
+    {
+        public ServiceNode(string displayName, SolvatraAccount account)
+        {
+            Name = Text = displayName;
+            Account = account;
+        }
+
+        public SolvatraAccount Account { get; private set; }
+
+        public override bool IsFoldersTreeContainer
+        {
+            get { return true; }
+        }
+    }
 }

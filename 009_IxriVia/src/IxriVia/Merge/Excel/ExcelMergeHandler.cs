@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 
-using SolvaTra.AddinCommon.OfficeDocumentHelper;
+using static SolvaTra.AddinCommon.OfficeDocumentHelper;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
@@ -19,7 +19,7 @@ using WorkbookTools;
 
 namespace IxriVia.Merge.Excel
 {
-    using Excel = global::Excel;
+    using Excel = Microsoft.Office.Interop.Excel;
 
     public sealed partial class ExcelMergeHandler : IMergeHandler, IDisposable
     {

@@ -12,8 +12,8 @@ namespace IxriVia.TaskPanes.Excel
     /// </summary>
     public class ExcelMergePane : ADXExcelTaskPane
     {
-        internal static event Action<global::Excel.Workbook, MergeCore.MergeSession> ConflictsChanged;
-        private static readonly Dictionary<global::Excel.Workbook, MergeCore.MergeSession> ChangedExcelMap = new Dictionary<global::Excel.Workbook, MergeCore.MergeSession>();
+        internal static event Action<Microsoft.Office.Interop.Excel.Workbook, MergeCore.MergeSession> ConflictsChanged;
+        private static readonly Dictionary<Microsoft.Office.Interop.Excel.Workbook, MergeCore.MergeSession> ChangedExcelMap = new Dictionary<Microsoft.Office.Interop.Excel.Workbook, MergeCore.MergeSession>();
         private readonly ExcelMergeControl _excelMergeControl;
 
         public static event Action<bool> SetTaskPaneVisibility;
@@ -27,7 +27,7 @@ namespace IxriVia.TaskPanes.Excel
             ExcelDocumentHandler.OnExcelWindowActivate += ExcelDocumentHandler_OnExcelWindowActivate;
         }
 
-        public static void CloseConflictsPane(global::Excel.Workbook workbook)
+        public static void CloseConflictsPane(Microsoft.Office.Interop.Excel.Workbook workbook)
         {
             bool removed = ChangedExcelMap.Remove(workbook);
             // Listeners are told only when an entry existed, and get null as the session to mean
@@ -36,7 +36,7 @@ namespace IxriVia.TaskPanes.Excel
                 ConflictsChanged?.Invoke(workbook, null);
         }
         
-        internal static void RegisterConflicts(global::Excel.Workbook workbook, MergeCore.MergeSession update)
+        internal static void RegisterConflicts(Microsoft.Office.Interop.Excel.Workbook workbook, MergeCore.MergeSession update)
         {
             // Removing first lets a workbook be registered again without Add throwing on a
             // duplicate key; a null update just clears the entry and raises no event.
@@ -52,7 +52,7 @@ namespace IxriVia.TaskPanes.Excel
         private void ExcelMergePane_ADXBeforeTaskPaneShow(object sender, ADXBeforeTaskPaneShowEventArgs e)
         {
             //如果当前工作簿存在变更
-            global::Excel.Workbook currentWorkbook = ((global::Excel.Application)(ExcelAppObj)).ActiveWorkbook;
+            Microsoft.Office.Interop.Excel.Workbook currentWorkbook = ((Microsoft.Office.Interop.Excel.Application)(ExcelAppObj)).ActiveWorkbook;
             // A workbook with no recorded session hides the pane instead of showing an empty one.
             if (!ChangedExcelMap.ContainsKey(currentWorkbook))
             {
@@ -73,7 +73,7 @@ namespace IxriVia.TaskPanes.Excel
         /// Static so every window switch reports visibility from the shared map, regardless of pane
         /// instance.
         /// </summary>
-        private static void ExcelDocumentHandler_OnExcelWindowActivate(global::Excel.Workbook wb)
+        private static void ExcelDocumentHandler_OnExcelWindowActivate(Microsoft.Office.Interop.Excel.Workbook wb)
         {
             SetTaskPaneVisibility?.Invoke(ChangedExcelMap.ContainsKey(wb));
         }

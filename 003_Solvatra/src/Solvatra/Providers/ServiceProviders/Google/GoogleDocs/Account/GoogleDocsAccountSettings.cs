@@ -15,6 +15,11 @@ namespace Solvatra.Providers.ServiceProviders.Google.GoogleDocs.Account
                 // ReSharper restore InconsistentNaming
         }
 
+        public GoogleDocsAccountSettings(AccountSettings settings)
+            : base(settings)
+        {
+        }
+
         /// <summary>
         /// Null when there is no custom settings element, no IsPremier child, or its text does not
         /// parse as a boolean, so unset and unreadable values look the same.

@@ -25,6 +25,11 @@ namespace Solvatra.Providers.ServiceProviders.Google.GoogleSites.Account
             public const String AppsAccountElement = "IsAppsAccount";
         }
 
+        public GoogleSitesAccountSettings(AccountSettings settings)
+            : base(settings)
+        {
+        }
+
         /// <summary>
         /// Indicates whether account being used is Google Apps account
         /// </summary>

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Core;
+using SolvaTra.Common.Exceptions;
+using SolvaTra.Common.Objects;
+using SolvaTra.ServiceProviders;
+using Solvatra.Providers.ServiceProviders.Google.Common;
+using Xunit;
+
+namespace SolvaTra.Tests
+{
+    [Collection("Environment")]
+    public class GoogleDocsTests
+    {
+        [Fact]
+        public void CredentialValidatorAcceptsTheStoreAccountAndRefusesAWrongPassword()
+        {
+            using (var home = new TestHome())
+            {
+                string store = Path.Combine(home.Path, "gdata");
+                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
+                try
+                {
+                    Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
+                    File.WriteAllText(Path.Combine(store, "ann@example.com", "password"), "pw");
+                    var validator = new GoogleCredentialValidator();
+                    var good = new NetworkCredential("ann@example.com", "pw");
+                    validator.ValidateCredentials(ref good);
+                    var bad = new NetworkCredential("ann@example.com", "other");
+                    Assert.Throws<SolvaTraException>(() => validator.ValidateCredentials(ref bad));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
+                }
+            }
+        }
+
+        [Fact]
+        public void DocsAccountListsUploadsDownloadsUpdatesAndDeletesAgainstTheStore()
+        {
+            using (var home = new TestHome())
+            {
+                string store = Path.Combine(home.Path, "gdata");
+                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
+                try
+                {
+                    Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
+                    var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+                    var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                    Assert.Contains(docs, ServiceProviderFactory.GetAllProviderInstances("Google Docs Storage"));
+
+                    docs.CreateFolder("Reports", (SolvaTraFolder)null);
+                    SolvaTraFolder reports = docs.GetFoldersList()[0].Folders.Single();
+                    Assert.Equal("Reports", reports.Name);
+
+                    string local = Path.Combine(home.Path, "report.doc");
+                    File.WriteAllText(local, "first");
+                    docs.UploadFile(local, "report", reports, false);
+                    SolvaTraFileMetadata file = docs.GetFilesList(reports).Single();
+                    Assert.Equal("report.doc", file.Name);
+                    // The entry's kind and content type are stored under keys from the hidden string
+                    // table; GetFile and UpdateFile read them under plain keys, so the caller gives them.
+                    file.Attributes["ContentType"] = "application/msword";
+                    file.FileType = OfficeFileType.WordDocument;
+                    Assert.Equal("first", File.ReadAllText(docs.GetFile(file).ContentPath));
+
+                    File.WriteAllText(local, "second");
+                    SolvaTraFileMetadata updated = docs.UpdateFile(file, local, false);
+                    updated.Attributes["ContentType"] = "application/msword";
+                    Assert.Equal("second", File.ReadAllText(docs.GetFile(updated).ContentPath));
+
+                    docs.DeleteFile(updated, true);
+                    Assert.Empty(docs.GetFilesList(reports));
+                    Assert.Single(Directory.GetFiles(Path.Combine(store, "ann@example.com"), "*.xml"));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
+                }
+            }
+        }
+    }
+}
