@@ -42,6 +42,8 @@ namespace SolvaTra.ServiceProviders
         {
             ArgChecker.AssertArgNotNull(settings, "settings");
             ArgChecker.AssertArgNotNull(credential, "credential");
+            if (settings.ServiceProvider == Solvatra.Providers.ServiceProviders.VelnoDor.VelnoDorHelper.ProviderName)
+                return Solvatra.Providers.ServiceProviders.VelnoDor.VelnoDorServiceProvider.AddAccount(settings, credential);
             AbstractServiceProvider provider;
             if (settings.ServiceProvider == Provider.GoogleDocs.ToString())
             {

@@ -1,0 +1,224 @@
+using System;
+using System.Configuration;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using SolvaTra.Common.Interfaces;
+using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Core;
+using Solvatra.Providers.ServiceProviders.VelnoDor;
+using Xunit;
+
+namespace SolvaTra.Tests
+{
+    /// <summary>
+    /// The VelnoDor provider (001) against the VelnoDor server stand-in (stubs/VelnoDorServer),
+    /// reached through the provider's ServiceUrl setting.
+    /// </summary>
+    [Collection("Environment")]
+    public class VelnoDorTests : IDisposable
+    {
+        private readonly Process server;
+        private readonly string dataDir = Path.Combine(Path.GetTempPath(), "velnodor-" + Guid.NewGuid().ToString("N"));
+
+        public VelnoDorTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string exe = Path.Combine(RepoPaths.Root, "stubs", "VelnoDorServer", "bin", "Debug", "net48", "VelnoDorServer.exe");
+            server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" \"ann:pw1:Ann Lee\" \"bob:pw2:Bob Ray\"", exe, port, dataDir))
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            server.StandardOutput.ReadLine();
+            // The server writes a line per call; they are drained so it never blocks on a full pipe.
+            server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+            Setting("ServiceUrl", "http://127.0.0.1:" + port);
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+            server.WaitForExit();
+            Directory.Delete(dataDir, true);
+        }
+
+        private static VelnoDorServiceProvider SignIn(string user, string password)
+        {
+            var credential = new NetworkCredential(user, password);
+            new VelnoDorCredentialsValidator().ValidateCredentials(ref credential);
+            var account = new AccountSettings(AccountType.Jive) { UniqueId = "velnodor-" + Guid.NewGuid().ToString("N"), UserName = user, ServiceProvider = "VelnoDor" };
+            return VelnoDorServiceProvider.AddAccount(account, credential);
+        }
+
+        [Fact]
+        public void SignIn_ValidCredentialsGiveTokensAndUserName_WrongPasswordRefused()
+        {
+            var credential = new NetworkCredential("ann", "pw1");
+            new VelnoDorCredentialsValidator().ValidateCredentials(ref credential);
+            Assert.Equal("Ann Lee", credential.UserName);
+
+            var wrong = new NetworkCredential("ann", "nope");
+            var ex = Assert.Throws<SolvaTra.Common.Exceptions.SolvaTraException>(() => new VelnoDorCredentialsValidator().ValidateCredentials(ref wrong));
+            Assert.Contains("Invalid username or password", ex.Message);
+        }
+
+        [Fact]
+        public void Workspaces_FoldersAndFiles_UploadDownloadUpdate()
+        {
+            var ann = SignIn("ann", "pw1");
+            Assert.Contains(ann, ServiceProviderFactory.GetAllProviderInstances());
+            var shared = ann.GetWorkspaceList().Single(w => w.Name == "Shared");
+            var folder = ann.CreateFolder("Reports", shared);
+            var sub = ann.CreateFolder("2026", folder);
+            Assert.Equal(new[] { "2026" }, ann.GetFoldersList(shared).Single(f => f.Name == "Reports").Folders.Select(f => f.Name));
+
+            string local = Path.Combine(dataDir, "plan.docx");
+            File.WriteAllText(local, "first");
+            var file = ann.UploadFile(local, "plan.docx", sub, false);
+            Assert.Equal(new[] { "plan.docx" }, ann.GetFilesList(sub).Select(f => f.Name));
+            Assert.Equal("first", File.ReadAllText(ann.GetFile(file).LocalFilePath));
+
+            // Bob, a member of the same workspace, updates it; Ann sees the new version.
+            var bob = SignIn("bob", "pw2");
+            File.WriteAllText(local, "second");
+            var updated = bob.UpdateFile(bob.GetFilesList(sub).Single(), local, true);
+            Assert.Equal("2", updated.UpdateToken);
+            Assert.NotNull(ann.GetFileUpdate(file, file.UpdateToken));
+            Assert.Equal("second", File.ReadAllText(ann.GetFile(file).LocalFilePath));
+
+            ann.DeleteFile(file, false);
+            Assert.Empty(ann.GetFilesList(sub));
+            ann.DeleteFolder(folder);
+            Assert.DoesNotContain(ann.GetFoldersList(shared), f => f.Name == "Reports");
+        }
+
+        [Fact]
+        public void Locks_Comments_Subscribers_Favorites()
+        {
+            var ann = SignIn("ann", "pw1");
+            var bob = SignIn("bob", "pw2");
+            var shared = ann.GetWorkspaceList().Single(w => w.Name == "Shared");
+            string local = Path.Combine(dataDir, "sheet.xlsx");
+            File.WriteAllText(local, "x");
+            var file = ann.UploadFile(local, "sheet.xlsx", ann.CreateFolder("Team", shared), false);
+
+            VelnoDorLockManager.LockFile(bob, file);
+            Assert.Equal(new[] { bob.CurrentUserId }, ann.GetEditorIds(file));
+            bob.ReleaseSharedLock(file);
+            Assert.Empty(ann.GetEditorIds(file));
+
+            ann.AddComment(file, "Looks <b>good</b> &amp; done", true);
+            var comments = bob.GetComments(file);
+            Assert.Equal("Looks <b>good</b> &amp; done", comments.Single().Text);
+            Assert.Equal("Ann Lee", comments.Single().User.Name);
+
+            Assert.Equal(new[] { "Ann Lee" }, ann.GetSubscribers(file).Select(c => c.Name));
+            ann.SetSubscribers(file, new[] { bob.CurrentUserId }, new string[0]);
+            Assert.Equal(new[] { "Ann Lee", "Bob Ray" }, ann.GetFileCollaborators(file).Select(c => c.Contact.Name));
+            Assert.Equal(2, ann.GetSpaceMembers(shared.UniqueId).Length);
+
+            ann.AddToFavorites(file);
+            Assert.Equal(new[] { "sheet.xlsx" }, ann.GetFilesList(null).Select(f => f.Name));
+            Assert.Empty(bob.GetFilesList(null));
+        }
+
+        [Fact]
+        public void CoEditing_OpenDocumentKeepsSharedLockReportsEditorsAndReleasesOnClose()
+        {
+            Setting("CheckEditorsInterval", TimeSpan.FromMilliseconds(300));
+            var ann = SignIn("ann", "pw1");
+            var bob = SignIn("bob", "pw2");
+            string local = Path.Combine(dataDir, "memo.docx");
+            File.WriteAllText(local, "x");
+            var file = ann.UploadFile(local, "memo.docx", ann.CreateFolder("Memos", ann.GetWorkspaceList().Single(w => w.Name == "Shared")), false);
+
+            var state = DocumentState.Open(new OpenDocument { DocumentPath = local });
+            var bobJoined = new System.Threading.ManualResetEventSlim();
+            Assert.True(state.AttachMetadata(file));
+            var lockManager = (VelnoDorLockManager)file.Attributes["LockInfo"];
+            lockManager.OnEditorAdded += (f, editor) => { if (editor.Name == "Bob Ray") bobJoined.Set(); };
+            VelnoDorLockManager.LockFile(bob, file);
+            Assert.True(bobJoined.Wait(10000));
+            Assert.Equal(new[] { ann.CurrentUserId, bob.CurrentUserId }, bob.GetEditorIds(file).OrderBy(id => id == bob.CurrentUserId));
+
+            state.Close();
+            Assert.Equal(new[] { bob.CurrentUserId }, bob.GetEditorIds(file));
+        }
+
+        private static void Setting(string name, object value)
+        {
+            var settings = (ApplicationSettingsBase)typeof(VelnoDorServiceProvider).Assembly
+                .GetType("Solvatra.Providers.ServiceProviders.VelnoDor.Properties.Settings").GetProperty("Default").GetValue(null);
+            settings[name] = value;
+        }
+
+        private sealed class OpenDocument : SolvaTra.AddinCommon.DocumentHandler.IDocumentHandler
+        {
+            public object Document { get { return this; } }
+            public string DocumentPath { get; set; }
+            public bool IsVisible { get { return true; } }
+            public bool IsReadOnly { get { return false; } }
+        }
+
+        [Fact]
+        public void SubscribersControl_ListsSpaceMembersWithFileSubscribersChecked()
+        {
+            var ann = SignIn("ann", "pw1");
+            SignIn("bob", "pw2");
+            string local = Path.Combine(dataDir, "notes.pptx");
+            File.WriteAllText(local, "x");
+            var file = ann.UploadFile(local, "notes.pptx", ann.CreateFolder("Talks", ann.GetWorkspaceList().Single(w => w.Name == "Shared")), false);
+            using (var form = new System.Windows.Forms.Form())
+            {
+                var control = new Solvatra.Providers.ServiceProviders.VelnoDor.UIManager.VelnoDorSubscribersControl();
+                form.Controls.Add(control);
+                form.Show();
+                control.Initialize(null, ann, file);
+                var list = (System.Windows.Forms.ListView)form.Controls.Find("subscribersListView", true).Single();
+                var until = DateTime.Now.AddSeconds(10);
+                while (list.Items.Count < 2 && DateTime.Now < until)
+                    System.Windows.Forms.Application.DoEvents();
+                Assert.Equal(new[] { "Ann Lee", "Bob Ray" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text).OrderBy(n => n));
+                Assert.Equal(new[] { "Ann Lee" }, control.SelectedCollaborators.Select(c => c.Contact.Name));
+            }
+        }
+
+        [Fact]
+        public void Branding_AddinNamesRibbonImageAndResourceOverrides()
+        {
+            var calls = new Dictionary<string, object[]>();
+            var addin = (IOfficeAddIn)new Recorder(calls).GetTransparentProxy();
+            var branding = new VelnoDorAddinResourceProvider();
+            branding.InitializeOfficeAddin(addin);
+            Assert.Equal("CD", calls["set_AddinName"][0]);
+            Assert.Equal("CD", calls["set_RibbonTabKeyTip"][0]);
+            var images = (System.Windows.Forms.ImageList)calls["SetRibbonMenuImage"][0];
+            Assert.Equal(new System.Drawing.Size(32, 32), images.ImageSize);
+            Assert.True(images.Images.ContainsKey((string)calls["SetRibbonMenuImage"][1]));
+            // CD texts override the shared ones; other keys fall back to them.
+            var resources = branding.GetResourceProvider();
+            Assert.Equal("Workspaces", resources.GetObject("Addin_Dashboard"));
+            Assert.Equal(SolvaTra.Resources.GalriTo.Instance.GetObject("Addin_About"), resources.GetObject("Addin_About"));
+        }
+
+        /// <summary>Records the calls made on an interface (the Office add-in the branding sets up).</summary>
+        private sealed class Recorder : RealProxy
+        {
+            private readonly Dictionary<string, object[]> calls;
+            public Recorder(Dictionary<string, object[]> calls) : base(typeof(IOfficeAddIn)) { this.calls = calls; }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                calls[call.MethodName] = call.Args;
+                return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+            }
+        }
+    }
+}
