@@ -64,7 +64,8 @@ namespace SolvaTra.Tests
                             .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Right, 1, 50, 60, 0) });
                         var menu = (ContextMenuStrip)Field(Field(list, "_accountsItemsList"), "_actionsMenu");
                         Assert.Equal(new[] { "Set as default", "Edit", "Disable", "Remove" }, menu.Items.Cast<ToolStripItem>().Where(i => i.Available).Select(i => i.Text));
-                        menu.Items.Cast<ToolStripItem>().First().PerformClick();
+                        typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                            .Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(menu.Items[0]) });
                         menu.Close();
                         after = rows(list);
                         form.Close();

@@ -39,7 +39,8 @@ namespace SolvaTra.Tests
                     while (true)
                     {
                         HttpListenerContext c = _listener.GetContext();
-                        ThreadPool.QueueUserWorkItem(_ => { try { Serve(c); c.Response.Close(); } catch (Exception) { } });
+                        // A thread of its own per request: pool threads may be held by other work.
+                        new Thread(() => { try { Serve(c); c.Response.Close(); } catch (Exception) { } }) { IsBackground = true }.Start();
                     }
                 }
                 catch (Exception) { }

@@ -15,6 +15,8 @@ using SolvaTra.Common.SolvaTraCache;
 using SolvaTra.Common.Utilities;
 using NLog;
 using SolvaTra.Contacts.Interfaces;
+using Contact = Google.Contacts.Contact;
+using Group = Google.Contacts.Group;
 
 namespace SolvaTra.Contacts.ContactProviders
 {
@@ -87,8 +89,7 @@ namespace SolvaTra.Contacts.ContactProviders
 		/// <summary>
 		/// Returns the name of the provider - the user name of the account
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public string ProviderName => _credential.UserName;
+		public string ProviderName { [MethodImpl(MethodImplOptions.NoInlining)] get { return _credential.UserName; } }
 
 		#endregion Public Properties
 
@@ -296,8 +297,8 @@ namespace SolvaTra.Contacts.ContactProviders
 			if (updateCache)
 			{
 				LoggerManager.Logger.Debug("GetGroups: Updateing cache");
-				_cache.Remove(_credential.UserName + CacheKey4);
-				_cache.Add(_credential.UserName + CacheKey4, DateTime.Now.ToString(), typeof(string), true);
+				_cache.Remove(_credential.UserName + CacheKey3 + CacheKey4);
+				_cache.Add(_credential.UserName + CacheKey3 + CacheKey4, DateTime.Now.ToString(), typeof(string), true);
 				LoggerManager.Logger.Debug("GetGroups: Updateing cache part 2");
 				_cache.Remove(_credential.UserName + CacheKey3);
 				_cache.Add(_credential.UserName + CacheKey3, groups, typeof(List<SolvaTraContactsGroup>), true);

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using SolvaTra.Common.Objects;
-using Solvatra.Providers.ServiceProviders.GoogleSites.Account;
+using Solvatra.Providers.ServiceProviders.Google.GoogleSites.Account;
 using System.Diagnostics;
 using SolvaTra.Common.Config;
 using System.Drawing;
