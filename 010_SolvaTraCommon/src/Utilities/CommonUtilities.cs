@@ -65,12 +65,18 @@ namespace SolvaTra.Common.Utilities
         }
 
         /// <summary>
-        /// Runs the action on the control's UI thread (blocking) or directly when already there.
+        /// Runs the action on the control's UI thread (blocking) or directly when already there;
+        /// a control whose window is already gone has nothing left to update.
         /// </summary>
         public static void InvokeAction(Control control, Action action)
         {
             if (control.InvokeRequired)
             {
+                if (control.IsDisposed || !control.IsHandleCreated)
+                {
+                    return;
+                }
+
                 control.Invoke(action);
             }
             else
