@@ -49,6 +49,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
                 CanGetCollaborators = true, CanSearchAllFiles = true, CanStoreAnyFileType = true,
             };
             IconsManager = new VelnoDorIconManager();
+            UIManager = new UIManager.VelnoDorUIManager(this);
             DocumentState.OnOnlineDocumentAdded += StartLockManager;
         }
 

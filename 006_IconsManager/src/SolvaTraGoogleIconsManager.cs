@@ -62,9 +62,9 @@ namespace IconsManager
 
         public override Image GetIconForFolder(SolvaTraFolder folder)
         {
-            // Only folders whose Kind equals the INBOX name, ignoring case, keep the base folder
-            // icon; every other kind shows as a cabinet folder.
-            if (folder.Attributes[SolvaTraFolderAttributeNames.Kind].ToString().ToLower()==SolvaTraFolderKind.INBOX.ToString().ToLower())
+            // Folders with no Kind (Google Docs folders) or whose Kind equals the INBOX name,
+            // ignoring case, keep the base folder icon; every other kind shows as a cabinet folder.
+            if (folder.Attributes[SolvaTraFolderAttributeNames.Kind] == null || folder.Attributes[SolvaTraFolderAttributeNames.Kind].ToString().ToLower()==SolvaTraFolderKind.INBOX.ToString().ToLower())
                 return base.GetIconForFolder(folder);      
             
             return GoogleSiteCabinetFolder;

@@ -49,12 +49,14 @@ namespace SolvaTra.ServiceProviders
             {
                 var docs = new GoogleDocsServiceProvider();
                 docs.Login(credential);
+                docs.UIManager = new Solvatra.Providers.ServiceProviders.Google.GoogleDocs.UIManager.GoogleDocsUIManager(docs, new Solvatra.Providers.ServiceProviders.Google.GoogleDocs.Account.GoogleDocsAccountSettings(settings));
                 provider = docs;
             }
             else if (settings.ServiceProvider == Provider.GoogleSites.ToString())
             {
                 var sites = new GoogleSitesServiceProvider();
                 sites.Login(credential);
+                sites.UIManager = new Solvatra.Providers.ServiceProviders.Google.GoogleSites.UIManager.GoogleSitesUIManager(sites);
                 provider = sites;
             }
             else

@@ -16,6 +16,11 @@ namespace SolvaTra.ServiceProviders
 {
     public partial class GoogleDocsServiceProvider
     {
+        public GoogleDocsServiceProvider()
+        {
+            InitializeCapabilities();
+        }
+
         /// <summary>Addresses and headers of the Documents List feed queries.</summary>
         internal static class GoogleDocsQueryAttributes
         {

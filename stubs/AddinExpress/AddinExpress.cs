@@ -150,6 +150,20 @@ namespace AddinExpress.MSO
         }
 
         private void Raise(ADXHostActiveObject_EventHandler handler, object doc) { if (handler != null) handler(this, doc); }
+
+        /// <summary>
+        /// The module's ribbon control with this id (Office calls the add-in's ribbon by the ids
+        /// of the controls the module's designer declares).
+        /// </summary>
+        public ADXRibbonCustomControl FindRibbonControl(string id)
+        {
+            foreach (var field in GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+            {
+                var control = field.GetValue(this) as ADXRibbonCustomControl;
+                if (control != null && control.Id == id) return control;
+            }
+            return null;
+        }
     }
 
     /// <summary>Word application events (DocumentChange is raised when the active document changes).</summary>
@@ -321,6 +335,39 @@ namespace AddinExpress.XL
         public event ADXBeforeTaskPaneShowEventHandler ADXBeforeTaskPaneShow;
         public void RaiseBeforeShow() { var h = ADXBeforeTaskPaneShow; if (h != null) h(this, new ADXBeforeTaskPaneShowEventArgs()); }
     }
+
+    public class ADXExcelTaskPanesCollectionItem
+    {
+        public Type TaskPaneClassType { get; set; }
+        public ADXExcelTaskPane TaskPaneInstance { get; internal set; }
+    }
+
+    /// <summary>
+    /// The module's Excel task panes: each time a workbook window is activated every pane is
+    /// created (first time), told it is about to show, and shown.
+    /// </summary>
+    public class ADXExcelTaskPanesManager : System.ComponentModel.Component
+    {
+        private AddinExpress.MSO.ADXAddinModule module;
+        public System.Collections.Generic.List<ADXExcelTaskPanesCollectionItem> Items { get; } = new System.Collections.Generic.List<ADXExcelTaskPanesCollectionItem>();
+        public AddinExpress.MSO.ADXAddinModule AddinModule
+        {
+            get { return module; }
+            set { module = value; module.WindowActivate += (sender, doc, window) => ShowPanes(); }
+        }
+
+        private void ShowPanes()
+        {
+            if (!(module.HostApplication is Microsoft.Office.Interop.Excel._Application)) return;
+            foreach (var item in Items)
+            {
+                if (item.TaskPaneInstance == null) item.TaskPaneInstance = (ADXExcelTaskPane)Activator.CreateInstance(item.TaskPaneClassType);
+                item.TaskPaneInstance.ExcelAppObj = module.HostApplication;
+                item.TaskPaneInstance.RaiseBeforeShow();
+                item.TaskPaneInstance.Show();
+            }
+        }
+    }
 }
 
 namespace AddinExpress.WD
@@ -333,6 +380,36 @@ namespace AddinExpress.WD
         public object WordAppObj { get; set; }
         public event ADXBeforeTaskPaneShowEventHandler ADXBeforeTaskPaneShow;
         public void RaiseBeforeShow() { var h = ADXBeforeTaskPaneShow; if (h != null) h(this, new ADXBeforeTaskPaneShowEventArgs()); }
+    }
+
+    public class ADXWordTaskPanesCollectionItem
+    {
+        public Type TaskPaneClassType { get; set; }
+        public ADXWordTaskPane TaskPaneInstance { get; internal set; }
+    }
+
+    /// <summary>The module's Word task panes, shown as the Excel ones are when a document window is activated.</summary>
+    public class ADXWordTaskPanesManager : System.ComponentModel.Component
+    {
+        private AddinExpress.MSO.ADXAddinModule module;
+        public System.Collections.Generic.List<ADXWordTaskPanesCollectionItem> Items { get; } = new System.Collections.Generic.List<ADXWordTaskPanesCollectionItem>();
+        public AddinExpress.MSO.ADXAddinModule AddinModule
+        {
+            get { return module; }
+            set { module = value; module.WindowActivate += (sender, doc, window) => ShowPanes(); }
+        }
+
+        private void ShowPanes()
+        {
+            if (!(module.HostApplication is Microsoft.Office.Interop.Word._Application)) return;
+            foreach (var item in Items)
+            {
+                if (item.TaskPaneInstance == null) item.TaskPaneInstance = (ADXWordTaskPane)Activator.CreateInstance(item.TaskPaneClassType);
+                item.TaskPaneInstance.WordAppObj = module.HostApplication;
+                item.TaskPaneInstance.RaiseBeforeShow();
+                item.TaskPaneInstance.Show();
+            }
+        }
     }
 }
 

@@ -174,7 +174,7 @@ namespace Microsoft.Office.Interop.Excel
         internal Workbook(_Application app, string name, string fullName) : base(app, name, fullName) { }
     }
 
-    public class Sheets : IEnumerable
+    public partial class Sheets : IEnumerable
     {
         private readonly Workbook book;
         internal readonly List<Worksheet> List = new List<Worksheet>();
@@ -268,7 +268,7 @@ namespace Microsoft.Office.Interop.Excel
         public void Delete() { cell.ClearComments(); }
     }
 
-    public class _Worksheet
+    public partial class _Worksheet
     {
         internal readonly Dictionary<Tuple<int, int>, CellValue> CellData = new Dictionary<Tuple<int, int>, CellValue>();
         private string name;
@@ -319,12 +319,15 @@ namespace Microsoft.Office.Interop.Excel
             string stem = name.Length > 26 ? name.Substring(0, 26) : name;
             var copy = new Worksheet(target, target.Worksheets.List.Any(s => s.Name == name) ? stem + " (" + (target.Worksheets.Count + 1) + ")" : name);
             foreach (var c in CellData) copy.CellData[c.Key] = c.Value.Clone();
+            foreach (Shape s in Shapes) copy.Shapes.Add((Shape)s.Clone());
+            PivotTable.CopyWithin(Cells, copy.Cells);
             copy.Visible = Visible;
             target.Worksheets.Insert(copy, before, after);
             target.ActiveSheet = copy;
         }
         public void Paste(object destination = null, object link = null)
         {
+            if (Application.Clipboard is Shape) { Shapes.Add((Shape)((Shape)Application.Clipboard).Clone()); return; }
             Range source = Application.Clipboard as Range;
             Range dest = destination as Range ?? Application.Selection as Range;
             if (source != null && dest != null) source.CopyTo(dest, true, true);

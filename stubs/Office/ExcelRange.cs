@@ -25,7 +25,7 @@ namespace Microsoft.Office.Interop.Excel
         public Application Application { get { return Worksheet.Application; } }
         public int Row { get; private set; }
         public int Column { get; private set; }
-        public int Count { get { return RowCount * ColumnCount; } }
+        public int Count { get { return byRows ? RowCount : byColumns ? ColumnCount : RowCount * ColumnCount; } }
         public Range Rows { get { return new Range(Worksheet, Row, Column, RowCount, ColumnCount) { byRows = true }; } }
         public Range Columns { get { return new Range(Worksheet, Row, Column, RowCount, ColumnCount) { byColumns = true }; } }
         private bool byRows, byColumns;
@@ -50,9 +50,16 @@ namespace Microsoft.Office.Interop.Excel
             }
             set { ((Range)this[row, column]).Formula = value; }
         }
-        public Range Resize
+        /// <summary>Resize[rows, columns]: this range's top-left cell widened to that size.</summary>
+        public Sizer Resize
         {
-            get { return this; }
+            get { return new Sizer(this); }
+        }
+        public sealed class Sizer
+        {
+            private readonly Range range;
+            internal Sizer(Range range) { this.range = range; }
+            public Range this[object rows, object columns = null] { get { return range.get_Resize(rows, columns); } }
         }
         public Range get_Resize(object rows = null, object columns = null)
         {
@@ -123,7 +130,10 @@ namespace Microsoft.Office.Interop.Excel
         public Comment Comment { get { CellValue d = Data(false); return d == null || d.Comment == null ? null : new Comment(this); } }
         public Comment AddComment(object text = null) { Data(true).Comment = text == null ? string.Empty : (string)text; return new Comment(this); }
         public void ClearComments() { foreach (Range c in EachCell()) { CellValue d = c.Data(false); if (d != null) d.Comment = null; } }
-        public void Clear() { foreach (Range c in EachCell()) Worksheet.CellData.Remove(Tuple.Create(c.Row, c.Column)); }
+        public void Clear()
+        {
+            foreach (var key in Worksheet.CellData.Keys.Where(k => k.Item1 >= Row && k.Item1 < Row + RowCount && k.Item2 >= Column && k.Item2 < Column + ColumnCount).ToList()) Worksheet.CellData.Remove(key);
+        }
         public void ClearContents() { foreach (Range c in EachCell()) { CellValue d = c.Data(false); if (d != null) d.Formula = string.Empty; } }
         public object Select() { Worksheet.Parent.ActiveSheet = Worksheet; Application.Selection = this; return true; }
         public void Activate() { Select(); }
@@ -131,7 +141,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Copies to a destination range, or to the clipboard when none is given.</summary>
         public object Copy(object destination = null)
         {
-            if (destination is Range) CopyTo((Range)destination, true, true);
+            if (destination is Range) { CopyTo((Range)destination, true, true); PivotTable.CopyWithin(this, (Range)destination); }
             else Application.Clipboard = Snapshot();
             return true;
         }
@@ -199,6 +209,7 @@ namespace Microsoft.Office.Interop.Excel
             }
             Worksheet.CellData.Clear();
             foreach (var m in moved) Worksheet.CellData[m.Key] = m.Value;
+            if (Worksheet.Parent != null && Worksheet.Name != "~clip") ReferenceShift.Shift(this, vertical, by, delete);
         }
 
         public Range SpecialCells(XlCellType type, object value = null)

@@ -98,6 +98,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         public string Name { get { return Path.GetFileName(FullName); } }
         public string Content { get; set; } = string.Empty;
         public MsoTriState Saved { get; set; } = MsoTriState.msoTrue;
+        public MsoTriState ReadOnly { get; set; } = MsoTriState.msoFalse;
         public void Save() { app.SaveDocument(this, false); }
         public void Close()
         {

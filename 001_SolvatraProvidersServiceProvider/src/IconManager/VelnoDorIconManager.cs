@@ -70,12 +70,13 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.IconManager
         public override Image GetImageLogo(LogoType size)
         {
             // Logos are cached per size after the first load and the same Image instance is
-            // returned afterwards; a LogoType outside Small, Medium and Large adds nothing and the
-            // indexer then throws KeyNotFoundException.
+            // returned afterwards; the popup's Warnings logo is the small one. Any other LogoType
+            // adds nothing and the indexer then throws KeyNotFoundException.
             if (!_logos.ContainsKey(size))
             {
                 switch (size)
                 {
+                    case LogoType.Warnings:
                     case LogoType.Small:
                         _logos.Add(size, GetSkinnedImage("Small_CDLogo"));
                         break;

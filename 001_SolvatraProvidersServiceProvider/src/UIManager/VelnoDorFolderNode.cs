@@ -85,10 +85,8 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
         {
             contextMenu = new ContextMenu();
             var createNewFolderItem = new MenuItem(Resources.CreateNewFolder);
-            var renameFolderItem = new MenuItem(Resources.Rename);
+            var renameFolderItem = new MenuItem(Resources.DeleteFolder);
             createNewFolderItem.Click += OnCreateNewFolderMenuClick;
-            // The second item is labelled from Resources.Rename but is wired to the delete
-            // handler.
             renameFolderItem.Click += OnDeleteFolderMenuClick;
             contextMenu.MenuItems.Add(createNewFolderItem);
             contextMenu.MenuItems.Add(renameFolderItem);

@@ -5,6 +5,7 @@ using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Offline;
 using SolvaTra.Common.Utilities;
+using SolvaTra.FileBrowser.Base;
 using SolvaTra.FileBrowser.Instances.Nodes;
 using SolvaTra.Common.Log;
 
@@ -14,8 +15,10 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager {
 	/// by name.
 	/// </summary>
 	class VelnoDorNodesProvider : ISolvaTraNodesProvider {
-		public void GetFolderNodesAsync(ISolvaTraServiceProvider serviceProviderPointer, TreeView parentTreeView,
+		public void GetFolderNodesAsync(SolvatraAccount account, ISolvaTraFileBrowser fileBrowser,
 		Action<TreeNode> onFoldersRetrieved) {
+            ISolvaTraServiceProvider serviceProviderPointer = account.ServiceProvider;
+            TreeView parentTreeView = fileBrowser.NavigationTree;
             ArgChecker.AssertArgNotNull(serviceProviderPointer, "serviceProviderPointer");
             ArgChecker.AssertArgNotNull(parentTreeView, "parentTreeView");
 			ArgChecker.AssertArgNotNull(onFoldersRetrieved, "onFoldersRetrieved");
@@ -57,8 +60,13 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager {
 	        }, null);
 		}
 
-        public void InitializeServiceNode(TreeNode serviceNode, ISolvaTraServiceProvider serviceProviderPointer, TreeView parentTreeView)
+        public void InitializeServiceNode(TreeNode serviceNode, SolvatraAccount account, ISolvaTraFileBrowser fileBrowser)
         {
+        }
+
+        public SolvaTraDocumentListItem GetDocumentListItem(SolvaTraFileMetadata file, SolvaTraFolder folder, SolvatraAccount account)
+        {
+            return SolvaTraDocumentListItem.GetDefault(file, folder, account);
         }
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using SolvaTra.Common.Controls;
+using SolvaTra.Common.Controls.SaveAdvancedControls;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Interfaces.FileBrowser;
 using SolvaTra.Common.Objects;

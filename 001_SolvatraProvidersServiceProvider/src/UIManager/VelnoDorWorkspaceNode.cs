@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using GalriTo;
+using SolvaTra.Resources;
 
 namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
 {

@@ -6,6 +6,7 @@ using SolvaTra.Common.Controls;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
+using SolvaTra.FileBrowser.Base;
 
 namespace GoogleDocsNodes
 {

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Linq;
 using System.Windows.Forms;
-using SolvaTra.Common.Chain.Client.Text;
-using SolvaTra.Common.Default;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Objects;

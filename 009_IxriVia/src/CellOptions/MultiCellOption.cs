@@ -31,11 +31,11 @@ namespace CellOptions
                 // synced one, so option 100 later keeps that too.
                 if (!i.GetNewCell().HasFormula() && i.GetSyncedCell().HasFormula())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopier.CopyFormulaAndComment(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
+                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulaAndComment(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
                 }
                 if (!i.GetNewCell().HasFormat() && i.GetSyncedCell().HasFormat())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopier.PasteFormats(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
+                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.PasteFormats(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
                 }
             }
             // The snapshot spans the first to the last new cell, so the list must run in order
@@ -47,7 +47,7 @@ namespace CellOptions
         {
             get
             {
-                return string.Format(StringResources.ResourceStrings.Get(58768), cellChanges[0].GetNewCell().GetSheetName(), Reflection.FormulaRepairer.FormatAddressRange(cellChanges[0].GetNewCell(), cellChanges[cellChanges.Count - 1].GetNewCell()));
+                return string.Format(StringResources.ResourceStrings.Get(58768), cellChanges[0].GetNewCell().GetSheetName(), Reflection.FormulaRepairer.FormatRangeAddress(cellChanges[0].GetNewCell(), cellChanges[cellChanges.Count - 1].GetNewCell()));
             }
         }
 
@@ -87,7 +87,7 @@ namespace CellOptions
             {
                 // Pasting from the top-left cell, the whole captured block is restored in one
                 // copy.
-                FtSExqPv7coBLWxcL5d.RangeCopier.CopyFormulasAndFormats(savedSpan.GetRange(), cellChanges[0].GetNewCell().GetRange());
+                FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(savedSpan.GetRange(), cellChanges[0].GetNewCell().GetRange());
             }
             else
             {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using saErvtJejOxlRsB2GN;
-using a3VBnapF5oGM3rZ39D;
 using ReferenceOrdering;
 using JetBrains.Annotations;
 

@@ -9,6 +9,8 @@ using SolvaTra.Common.Utilities;
 using Bootstrap;
 using StringResources;
 using Reflection;
+using Excel = Microsoft.Office.Interop.Excel;
+using Office = Microsoft.Office.Core;
 
 namespace ExcelShapeHelpers
 {

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using SolvaTra.Common.Utilities;
 using StringResources;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace FtSExqPv7coBLWxcL5d {
 	internal static class RangeCopyExtensions {

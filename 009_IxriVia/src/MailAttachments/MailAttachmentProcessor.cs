@@ -11,7 +11,7 @@ namespace MailAttachments {
         /// its list again.
         /// </summary>
         private static Dictionary<Microsoft.Office.Interop.Outlook.MailItem, SolvaTra.Common.Collections.SolvatraAttachmentCollection> sharedAttachments = new Dictionary<Microsoft.Office.Interop.Outlook.MailItem, SolvaTra.Common.Collections.SolvatraAttachmentCollection>();
-        private static Comparison<SolvaTra.Common.Objects.SolvatraAttachment> descendingIndexComparison = ( e, g ) => g.AttachmentIndex.CompareTo( e.AttachmentIndex );
+        private static Comparison<SolvaTra.Common.Objects.SolvaTraAttachment> descendingIndexComparison = ( e, g ) => g.AttachmentIndex.CompareTo( e.AttachmentIndex );
 
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace MailAttachments {
             var attachments = e.Attachments;
             var currentAttachments = new SolvaTra.Common.Collections.SolvatraAttachmentCollection(  );
             foreach ( Microsoft.Office.Interop.Outlook.Attachment attachment in attachments ) {
-                var offiAttachment = new SolvaTra.Common.Objects.SolvatraAttachment( attachment.FileName, attachment.Index );
+                var offiAttachment = new SolvaTra.Common.Objects.SolvaTraAttachment( attachment.FileName, attachment.Index );
 
                 // Only document files are saved to temporary files and offered to the action.
                 // Other attachments stay on the message untouched.

@@ -31,7 +31,7 @@ namespace PivotSync
 		public override void Execute()
 		{
 			using (NDC.Push(ResourceStrings.GetString(73250)))
-			using (OperationDC op = new OperationDC(ResourceStrings.GetString(73274)))
+			using (ODC op = new ODC(ResourceStrings.GetString(73274)))
 			{
 				_logger.Debug(ResourceStrings.GetString(73298));
 				SyncPlan sourcePlan = BuildPlan(Source, Settings);
@@ -68,7 +68,7 @@ namespace PivotSync
 			SyncPlan plan = new SyncPlan();
 			foreach (SyncItem item in workbook.Items.GetAll())
 			{
-				if (item.Sheet != null && !item.Sheet.IsHidden && !item.Sheet.IsDeleted)
+				if (item.Sheet != null && !item.Sheet.IsHidden && !item.Sheet.IsDeleted())
 				{
 					SyncItem other = reference.Items.Find<SyncItem>(item.Name);
 					if (other == null)
@@ -99,7 +99,7 @@ namespace PivotSync
 		{
 			foreach (SyncItem item in sourcePlan.Changed)
 			{
-				AffectedSheets.Add(item.Sheet);
+				VisitedNodes.Add(item.Sheet);
 			}
 			foreach (SyncItem item in destinationPlan.Added)
 			{
@@ -107,14 +107,14 @@ namespace PivotSync
 				// dereferences the counterpart unconditionally.
 				if (item.Sheet.Counterpart != null)
 				{
-					AffectedSheets.Add(item.Sheet.Counterpart);
+					VisitedNodes.Add(item.Sheet.Counterpart);
 				}
 			}
 			foreach (SyncItem item in destinationPlan.Changed)
 			{
 				if (item.Sheet.Counterpart != null)
 				{
-					AffectedSheets.Add(item.Sheet.Counterpart);
+					VisitedNodes.Add(item.Sheet.Counterpart);
 				}
 			}
 		}
@@ -124,7 +124,7 @@ namespace PivotSync
 			foreach (SyncItem item in plan.Added)
 			{
 				SheetRef target = item.Sheet.Counterpart;
-				Excel.PivotTable pivot = PivotTableHelper.CopyPivotToSheet(item.PivotTable, target.Worksheet);
+				Excel.PivotTable pivot = PivotTableExtensionMethods.CopyPivotToSheet(item.PivotTable, target.Worksheet);
 				// The copied pivot's source data still refers to Source, so it is re-pointed to
 				// Destination.
 				FormulaRepairer.FixPivotSourceData(pivot, Source, Destination);
@@ -151,7 +151,7 @@ namespace PivotSync
 				SyncItem sourceItem = Source.Items.Find<SyncItem>(name);
 				// The pivot is cleared, not deleted; a name missing from Source gives a null item
 				// here.
-				PivotTableHelper.ClearPivotTable(sourceItem.PivotTable);
+				PivotTableExtensionMethods.ClearPivotTable(sourceItem.PivotTable);
 			}
 		}
 	}

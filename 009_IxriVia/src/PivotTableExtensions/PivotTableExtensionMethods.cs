@@ -3,6 +3,7 @@ using JetBrains.Annotations;
 using SolvaTra.Common.Utilities;
 using System.Reflection;
 using Reflection;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace PivotTableExtensions
 {

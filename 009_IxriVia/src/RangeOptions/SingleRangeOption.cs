@@ -37,7 +37,7 @@ namespace RangeOptions
             {
                 // A deleted cell has no current address, so the name is built from the old one.
                 var cell = currentCell.IsDeleted ? previousCell : currentCell;
-                return string.Format(StringResources.ResourceStrings.Get(58626), cell.GetSheetName(), Reflection.FormulaRepairer.FormatAddressRange(cell, null));
+                return string.Format(StringResources.ResourceStrings.Get(58626), cell.GetSheetName(), Reflection.FormulaRepairer.FormatRangeAddress(cell, null));
             }
         }
 
@@ -75,7 +75,7 @@ namespace RangeOptions
                 if (currentCell.IsDeleted)
                     GetTargetRange().Clear();
                 else
-                    FtSExqPv7coBLWxcL5d.RangeCopier.CopyFormulasAndFormats(savedSpan.GetRange(), GetTargetRange());
+                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(savedSpan.GetRange(), GetTargetRange());
             }
             else
             {
@@ -83,7 +83,7 @@ namespace RangeOptions
                 // existing one is cleared.
                 if (currentCell.IsDeleted)
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopier.CopyFormulasAndFormats(previousCell.GetRange(), GetTargetRange());
+                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(previousCell.GetRange(), GetTargetRange());
                 }
                 else
                 {

@@ -6,8 +6,8 @@ using JetBrains.Annotations;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 using System.Windows.Forms;
-using a3VBnapF5oGM3rZ39D;
 using ExcelShapeHelpers;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Reflection
 {

@@ -83,7 +83,7 @@ namespace SelectionOptions
             Action action = delegate()
             {
                 using (var ndc = NDC.Push(StringResources.ResourceStrings.Get(148480)))
-                using (var operation = new OperationDC(StringResources.ResourceStrings.Get(148524), GetType().Name))
+                using (var operation = new ODC(StringResources.ResourceStrings.Get(148524), GetType().Name))
                 {
                     operation.AddOperationData(option);
                     try

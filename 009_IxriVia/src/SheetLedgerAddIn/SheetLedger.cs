@@ -7,6 +7,7 @@ using System.Threading;
 using Identity;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace SheetLedgerAddIn
 {
@@ -71,7 +72,7 @@ namespace SheetLedgerAddIn
 
         #region Methods (9)
 
-        public string GetCell(bool incrementRowPosition = false)
+        public string GetNewId(bool incrementRowPosition = false)
         {
             // Increment comes before formatting, so the first call after a start count of 1 yields
             // 2.

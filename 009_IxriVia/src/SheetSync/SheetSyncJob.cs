@@ -5,6 +5,7 @@ using SolvaTra.Common.Logging;
 using StringResources;
 using WorkbookSessions;
 using WorksheetModel;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace SheetSync
 {

@@ -15,6 +15,7 @@ using WorkbookTools;
 using WorksheetModel;
 using WorksheetSync;
 using WorksheetTools;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace WorkbookDiffing
 {
@@ -45,7 +46,7 @@ namespace WorkbookDiffing
             mainDocument = mainWorkbook;
 
             using (NDC.Push($"OfflineSynchronizer({excelFileUrl})"))
-            using (var op = new OperationDC($"{excelFileUrl}"))
+            using (var op = new ODC($"{excelFileUrl}"))
             {
                 try
                 {

@@ -7,6 +7,7 @@ using StringResources;
 using SyncPlans;
 using WorkbookSessions;
 using WorksheetModel;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace WorkbookSync
 {
@@ -27,7 +28,7 @@ namespace WorkbookSync
         {
             using (NDC.Push(ResourceStrings.Get(75618)))
             {
-                using (OperationDC operation = new OperationDC(ResourceStrings.Get(75644)))
+                using (ODC operation = new ODC(ResourceStrings.Get(75644)))
                 {
                     logger.Debug(ResourceStrings.Get(75670));
                     // Both plans are built before anything is applied, so the comparison sees the
@@ -103,7 +104,7 @@ namespace WorkbookSync
         {
             foreach (ShapeItem item in sourcePlan.GetModified())
             {
-                GetAffectedSheets().Add(item.GetSheet());
+                GetVisitedNodes().Add(item.GetSheet());
             }
             foreach (ShapeItem item in destinationPlan.GetCreated())
             {
@@ -111,14 +112,14 @@ namespace WorkbookSync
                 // still reads its counterpart.
                 if (item.GetSheet().GetCounterpart() != null)
                 {
-                    GetAffectedSheets().Add(item.GetSheet().GetCounterpart());
+                    GetVisitedNodes().Add(item.GetSheet().GetCounterpart());
                 }
             }
             foreach (ShapeItem item in destinationPlan.GetModified())
             {
                 if (item.GetSheet().GetCounterpart() != null)
                 {
-                    GetAffectedSheets().Add(item.GetSheet().GetCounterpart());
+                    GetVisitedNodes().Add(item.GetSheet().GetCounterpart());
                 }
             }
         }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using WorksheetTools;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace WorkbookTools
 {

@@ -4,8 +4,10 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using SolvaTra.Common;
 using SolvaTra.Common.Logging;
+using StringResources;
 using Synchronization;
 using wnTafxPHHtC10cbfJ2G;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace WorksheetSync
 {
@@ -23,7 +25,7 @@ namespace WorksheetSync
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Execute()
         {
-            using (var operation = new OperationDC("Preprocessing Differences"))
+            using (var operation = new ODC("Preprocessing Differences"))
             {
                 bool bPerformedWork;
                 // Process leafs

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace WorksheetTools
 {
@@ -28,7 +29,7 @@ namespace WorksheetTools
 		{
 			foreach (Excel.PivotTable pivotTable in (Excel.PivotTables)worksheet.PivotTables(Missing.Value))
 			{
-				PivotTableHelper.FixPivotFormulas(pivotTable);
+				PivotTableExtensionMethods.FixPivotFormulas(pivotTable);
 			}
 		}
 
@@ -37,7 +38,7 @@ namespace WorksheetTools
 		{
 			foreach (Excel.PivotTable pivotTable in (Excel.PivotTables)worksheet.PivotTables(Missing.Value))
 			{
-				PivotTableHelper.ReplaceInPivot(pivotTable, oldText, newText);
+				PivotTableExtensionMethods.ReplaceInPivot(pivotTable, oldText, newText);
 			}
 		}
 

@@ -76,6 +76,12 @@ namespace SolvaTra.Common.Context
             }
         }
 
+        /// <summary>True once the host has set the process's context.</summary>
+        public static bool IsInitialized
+        {
+            get { return _context != null; }
+        }
+
         public virtual object HostApplication { get; set; }
 
         public int OfficeVersion

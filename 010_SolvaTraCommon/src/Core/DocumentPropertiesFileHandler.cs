@@ -120,7 +120,7 @@ namespace SolvaTra.Common.Core
                                         from property in properties
                                         select new XElement(PropertiesXml.Property,
                                             new XAttribute(PropertiesXml.PropertyName, property.Key),
-                                            new XAttribute(PropertiesXml.PropertyValue, property.Value))));
+                                            new XAttribute(PropertiesXml.PropertyValue, property.Value ?? string.Empty))));
             // An existing file is deleted before saving, so the previous hidden copy is replaced,
             // not merged; if Save then fails, no metadata file remains.
             if (File.Exists(documentPath))

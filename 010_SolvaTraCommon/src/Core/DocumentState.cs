@@ -408,7 +408,8 @@ namespace SolvaTra.Common.Core
 
             // The document keeps the token of the version it was taken from, whatever the server
             // now holds, so the monitor can tell a newer version.
-            SolvaTraFileMetadata metadata = provider.OfflineObjectsFactory.CreateFileMetadata(provider);
+            SolvaTraFileMetadata metadata = provider.OfflineObjectsFactory != null
+                ? provider.OfflineObjectsFactory.CreateFileMetadata(provider) : new SolvaTraFileMetadata(provider);
             metadata.UniqueId = fileId;
             metadata.UpdateToken = token;
             metadata.Name = System.IO.Path.GetFileName(documentPath);

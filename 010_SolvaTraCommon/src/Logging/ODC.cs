@@ -23,6 +23,10 @@ namespace SolvaTra.Common.Logging
         {
         }
 
+        public ODC(string operation, string subOperation) : this(operation, subOperation, null)
+        {
+        }
+
         public ODC(string operation, string subOperation, string operationData)
         {
             Operation = operation;
@@ -40,6 +44,22 @@ namespace SolvaTra.Common.Logging
 
         public bool Successful { get; set; }
 
+        private bool _cancelled;
+
+        /// <summary>The user called the operation off: logged as cancelled rather than failed.</summary>
+        public void Cancel()
+        {
+            _cancelled = true;
+        }
+
+        /// <summary>Appends data (a value or a list of values) to OperationData, comma-separated.</summary>
+        public void AddOperationData(object data)
+        {
+            string text = data is System.Collections.IEnumerable && !(data is string)
+                ? string.Join(", ", System.Linq.Enumerable.Cast<object>((System.Collections.IEnumerable)data)) : Convert.ToString(data);
+            OperationData = string.IsNullOrEmpty(OperationData) ? text : OperationData + ", " + text;
+        }
+
         public void Dispose()
         {
             if (_disposed)
@@ -53,7 +73,7 @@ namespace SolvaTra.Common.Logging
             ThreadContext.Properties["ExecutionTime"] = _stopwatch.ElapsedMilliseconds;
             try
             {
-                _log.InfoFormat("Operation [{0}] {1} in {2} ms", Operation, Successful ? "succeeded" : "failed", _stopwatch.ElapsedMilliseconds);
+                _log.InfoFormat("Operation [{0}] {1} in {2} ms", Operation, Successful ? "succeeded" : _cancelled ? "was cancelled" : "failed", _stopwatch.ElapsedMilliseconds);
             }
             finally
             {

@@ -25,6 +25,15 @@ namespace SolvaTra.Common.Utilities
             }
         }
 
+        public static void AssertArgNotNullOrEmpty<T>(System.Collections.Generic.IEnumerable<T> arg, string argName)
+        {
+            AssertArgNotNull(arg, argName);
+            if (!System.Linq.Enumerable.Any(arg))
+            {
+                throw new ArgumentException("Argument must not be empty", argName);
+            }
+        }
+
         public static T AssertArgOfType<T>(object arg, string argName)
         {
             AssertArgNotNull(arg, argName);

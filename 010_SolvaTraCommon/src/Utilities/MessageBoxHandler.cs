@@ -14,6 +14,12 @@ namespace SolvaTra.Common.Utilities
             Show(message, args, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
+        /// <summary>An error with the given buttons; returns the button the user chose.</summary>
+        public static DialogResult ShowError(MessageBoxButtons buttons, string message, params object[] args)
+        {
+            return Show(message, args, buttons, MessageBoxIcon.Error);
+        }
+
         public static void ShowWarn(string message, params object[] args)
         {
             Show(message, args, MessageBoxButtons.OK, MessageBoxIcon.Warning);

@@ -20,6 +20,8 @@ namespace SolvaTra.FileBrowser.Base
       private IToolbar toolbar;
       private SolvatraAccount account;
       private ISolvaTraFileBrowser parentFileBrowser;
+      private TreeView parentTreeView;
+      private Image nodeImage;
 
       #region Abstract members
 
@@ -36,12 +38,12 @@ namespace SolvaTra.FileBrowser.Base
       /// <summary>
       /// Gets a value indicating whether this node is a premium folder.
       /// </summary>
-      public abstract bool IsPremiumFolder { get; }
+      public virtual bool IsPremiumFolder { get { return false; } }
 
       /// <summary>
       /// Determines whether the given item can be dropped on this node.
       /// </summary>
-      public abstract bool CanDropObject(object droppedItem);
+      public virtual bool CanDropObject(object droppedItem) { return CanDrop; }
 
       /// <summary>
       /// Expands the node.
@@ -80,6 +82,14 @@ namespace SolvaTra.FileBrowser.Base
       }
 
       /// <summary>
+      /// A node of the given tree, before it is added to it (its images go to the tree's list).
+      /// </summary>
+      protected SolvaTraNode(TreeView parentTreeView)
+      {
+         this.parentTreeView = parentTreeView;
+      }
+
+      /// <summary>
       /// Only account and parentFileBrowser are checked; folder and toolbar may be null, as for
       /// account-level nodes.
       /// </summary>
@@ -106,10 +116,40 @@ namespace SolvaTra.FileBrowser.Base
       /// Gets or sets the SolvaTraFolder decendent.
       /// </summary>
       /// <value>The folder.</value>
-      public SolvaTraFolder Folder
+      public virtual SolvaTraFolder Folder
       {
          get { return this.folder; }
-         set { this.folder = value; }
+         protected set { this.folder = value; }
+      }
+
+      /// <summary>
+      /// The provider of the node's folders (nodes made for a tree rather than an account).
+      /// </summary>
+      public ISolvaTraServiceProvider ServiceProvider { get; set; }
+
+      /// <summary>
+      /// The workspace or folder the node stands for.
+      /// </summary>
+      public virtual ISolvaTraNodeObject AssociatedObject
+      {
+         get { return this.Folder; }
+      }
+
+      /// <summary>
+      /// The node's icon: kept in the tree's image list under the image's Tag.
+      /// </summary>
+      public Image NodeImage
+      {
+         get { return this.nodeImage; }
+         set
+         {
+            this.nodeImage = value;
+            string key = value.Tag.ToString();
+            ImageList images = this.parentTreeView.ImageList ?? (this.parentTreeView.ImageList = new ImageList());
+            if (!images.Images.ContainsKey(key))
+               images.Images.Add(key, value);
+            this.ImageKey = this.SelectedImageKey = key;
+         }
       }
 
       /// <summary>

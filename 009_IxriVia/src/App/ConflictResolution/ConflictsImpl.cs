@@ -9,6 +9,8 @@ using ExcelShapeHelpers;
 using SelectionOptions;
 using StringResources;
 using WorksheetTools;
+using Excel = Microsoft.Office.Interop.Excel;
+using Office = Microsoft.Office.Core;
 
 namespace App.ConflictResolution
 {
@@ -303,7 +305,7 @@ namespace App.SheetCopying
 			worksheet.Copy(file.GetWorksheet());
 			dest = (Excel.Worksheet) file.GetWorksheet().Previous;
 			WorksheetExtensions.SetUniqueSheetName(dest, file.GetName() + postfix);
-			WorksheetExtensions.SetSheetKey(dest, Guid.NewGuid().ToString(ResourceStrings.GetString(60578)));
+			WorksheetExtensions.SetSheetLabel(dest, Guid.NewGuid().ToString(ResourceStrings.GetString(60578)));
 			// The copy is then moved to just after the original sheet.
 			dest.Move(Type.Missing, file.GetWorksheet());
 			WorksheetExtensions.SetSheetIndex(dest, 0xFF0000);

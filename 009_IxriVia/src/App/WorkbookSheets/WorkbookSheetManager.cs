@@ -9,6 +9,7 @@ using SolvaTra.Common.Utilities;
 using SheetLedgerAddIn;
 using StringResources;
 using WorksheetTools;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace App.WorkbookSheets
 {
@@ -83,7 +84,7 @@ namespace App.WorkbookSheets
 			{
 				// A fresh status provider is used instead of the ledger's stored status when
 				// useFreshStatus is set.
-				statusProvider = new KjRpE4PrwI4axTg1HMT.StatusProvider();
+				statusProvider = new KjRpE4PrwI4axTg1HMT.GuidStatusProvider();
 			}
 			else
 			{

@@ -14,9 +14,9 @@ namespace IxriVia.Merge
                 // is false on null anyway.
                 if (documentObj is Word.Document)
                     return new WordMergeHandler(documentObj as Word.Document);
-                if (documentObj is Excel.Workbook)
+                if (documentObj is Microsoft.Office.Interop.Excel.Workbook)
                 {
-                    return new ExcelMergeHandler(documentObj as Excel.Workbook);
+                    return new Excel.ExcelMergeHandler(documentObj as Microsoft.Office.Interop.Excel.Workbook);
                 }
             }
 

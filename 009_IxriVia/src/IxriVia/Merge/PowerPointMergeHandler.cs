@@ -23,18 +23,18 @@ namespace IxriVia.Merge
         /// Tells the SolvaTra framework what capabilities the MergeHandler have. This also
         /// affects how and when the various Merge functions will be called. 
         /// </summary>
-        public MergeHandlerCapabilities Capabilities
+        public MergeCapabilities Capabilities
         {
             get
             {
                 // A fresh instance on every read, so a caller that changes the returned flags does
                 // not affect later reads.
-                var capabilities = new MergeHandlerCapabilities();
+                var capabilities = new MergeCapabilities();
 
                 capabilities.CanPreviewMerge = false;
                 // With CanMerge false, only content replacement is offered, matching the null
                 // returned by Merge.
-                capabilities.CanMerge = false;
+                capabilities.CanAutoMerge = false;
                 capabilities.CanReplaceContent = true;
 
                 return capabilities;

@@ -23,7 +23,7 @@ namespace SheetSync.Reconciliation
         {
             using (NDC.Push("SolvaTra AddIn"))
             {
-                using (OperationDC operation = new OperationDC("Document merge"))
+                using (ODC operation = new ODC("Document merge"))
                 {
                     Log.Debug("Generating Local change Set");
                     // Settings is passed as the baseline. Both sides are compared against the last

@@ -175,7 +175,7 @@ namespace IxriVia.Merge.Excel
                 {
                     using (NDC.Push(ResourceStrings.GetString(64360)))
                     {
-                        using (OperationDC opContext = new OperationDC(ResourceStrings.GetString(64394)))
+                        using (ODC opContext = new ODC(ResourceStrings.GetString(64394)))
                         {
                             using (new ExcelUIHelper(false))
                             {
@@ -213,11 +213,11 @@ namespace IxriVia.Merge.Excel
         /// <param name="newVersionPath"></param>
         public void AutoMerge(string newVersionPath)
         {
-            using (new GuidDC())
+            using (new GDC())
             using (ThreadProp.Add(ResourceStrings.GetString(64798), _wrapper.GetWorkbook().Name))
             using (ThreadProp.Add(ResourceStrings.GetString(64810), Path.GetFileName(this._baseLineFilePath)))
             using (NDC.Push(ResourceStrings.GetString(64830)))
-            using (OperationDC opContext = new OperationDC(ResourceStrings.GetString(64852), this._wrapper.GetWorkbook().Name))
+            using (ODC opContext = new ODC(ResourceStrings.GetString(64852), this._wrapper.GetWorkbook().Name))
             {
                 // An open conflicts pane is closed first, so its session does not outlive the diff
                 // session it displays.
@@ -360,7 +360,7 @@ namespace IxriVia.Merge.Excel
             // The return value tells the caller to cancel the save: true cancels it, false lets it
             // proceed.
             using (NDC.Push(ResourceStrings.GetString(66044)))
-            using (OperationDC opContext = new OperationDC(ResourceStrings.GetString(66056)))
+            using (ODC opContext = new ODC(ResourceStrings.GetString(66056)))
             {
                 opContext.AddOperationData(new string[] { this._wrapper.GetWorkbook().Name });
                 using (new ExcelUIHelper(false))
@@ -413,7 +413,7 @@ namespace IxriVia.Merge.Excel
         public void ReplaceContent(string newVersionPath)
         {
             using (NDC.Push(ResourceStrings.GetString(66296)))
-            using (OperationDC opContext = new OperationDC(ResourceStrings.GetString(66328)))
+            using (ODC opContext = new ODC(ResourceStrings.GetString(66328)))
             {
                 if (this._merger != null)
                 {

@@ -80,7 +80,7 @@ namespace IxriVia.TaskPanes.Excel
             SuspendLayout();
 
             // A mode other than 1, 2 or 3 leaves the quick buttons as they are.
-            switch (session.ViewMode())
+            switch (session.ViewMode)
             {
                 case 1:
                     firstOptionButton.Checked = true;
@@ -96,13 +96,13 @@ namespace IxriVia.TaskPanes.Excel
             // Conflict boxes are rebuilt from scratch on every refresh, so the controls never
             // carry state between refreshes; the selection is read back from each group.
             conflictsPanel.Controls.Clear();
-            if (session.ViewMode() == 3)
+            if (session.ViewMode == 3)
             {
                 Font smallTextFont = new Font(ResourceStrings.Get(146612), 9);
                 Font headingFont = new Font(ResourceStrings.Get(146628), 10, FontStyle.Bold);
 
                 int top = 0;
-                foreach (OptionBase group in session.Conflicts())
+                foreach (OptionBase group in session.Conflicts)
                 {
                     GroupControl groupBox = new GroupControl();
                     groupBox.Text = group.Name;
@@ -131,7 +131,7 @@ namespace IxriVia.TaskPanes.Excel
                         // back.
                         rb.ImageIndex = option.Key;
                         rb.Tag = group;
-                        rb.Checked = option.Key == group.GetSelectedOption();
+                        rb.Checked = option.Key == group.CurrentOption;
                         rb.Padding = new Padding(5, 0, 5, 0);
                         rb.Dock = DockStyle.Top;
                         rb.Font = smallTextFont;
@@ -186,7 +186,7 @@ namespace IxriVia.TaskPanes.Excel
                 foreach (object rb in selectedButton.Parent.Controls)
                 {
                     RadioButton radioButton = rb as RadioButton;
-                    if (radioButton != null && radioButton.ImageIndex == group.GetSelectedOption())
+                    if (radioButton != null && radioButton.ImageIndex == group.CurrentOption)
                     {
                         // Checking the applied button raises this handler again with the same key
                         // and unchecks its siblings in the same panel.
@@ -204,7 +204,7 @@ namespace IxriVia.TaskPanes.Excel
         private void UpdateButtonClicked(object e, EventArgs g)
         {
             // CloseCallback returns the action that finishes the merge, and it is run at once.
-            session.CloseCallback()();
+            session.CloseCallback();
         }
 
         /// <summary>

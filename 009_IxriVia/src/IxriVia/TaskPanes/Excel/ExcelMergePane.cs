@@ -65,7 +65,7 @@ namespace IxriVia.TaskPanes.Excel
             _excelMergeControl.SetModel(changedSheets);
 
             // Full width while conflicts remain, otherwise a narrow 80-pixel strip.
-            Width = changedSheets.Conflicts().Count > 0 ? 400 : 80;
+            Width = changedSheets.Conflicts.Count > 0 ? 400 : 80;
             SetTaskPaneVisibility?.Invoke(true);
         }
 

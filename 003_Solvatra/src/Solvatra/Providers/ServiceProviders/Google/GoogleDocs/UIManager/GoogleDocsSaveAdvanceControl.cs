@@ -44,7 +44,7 @@ namespace Solvatra.Providers.ServiceProviders.Google.GoogleDocs.UIManager
 
         public override void Initialize(Accounts accounts, SolvatraAccount currentAccount, SolvaTraFolder currentFolder, SolvaTraFileMetadata currentFile)
         {
-            _collaboratorsList.Initialize(accounts, currentAccount, currentFile);
+            _collaboratorsList.Initialize(accounts.GetAllAccounts().ConvertAll(a => a.ServiceProvider).ToArray(), currentAccount.ServiceProvider, currentFile);
         }
 
         public override void SelectedFileDeleted(SolvatraAccount currentAccount)
@@ -81,7 +81,7 @@ namespace Solvatra.Providers.ServiceProviders.Google.GoogleDocs.UIManager
                             List<SolvaTraCollaborator> collaborators = asyncAction.EndInvoke(result);
                             CommonUtilities.InvokeAction(_collaboratorsList, updateAction);
                             Action setCollaboratorsAction = (() => _collaboratorsList.SetCollaborators(collaborators.ToArray(),
-                                         account, false));
+                                         account.ServiceProvider, false));
                             CommonUtilities.InvokeAction(_collaboratorsList, setCollaboratorsAction);
                         }
                         catch (Exception ex)

@@ -1,5 +1,5 @@
 using GoogleDocsServiceProvider;
-using LicenserHelper.Licensing;
+using SolvaTra.Common.Licensing;
 using Solvatra.Providers.ServiceProviders.Google.GoogleDocs.Account;
 using SolvaTra.Common.Controls;
 using SolvaTra.Common.Controls.SaveAdvancedControls;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using LicenserHelper.Licensing;
+using SolvaTra.Common.Licensing;
 using Solvatra.Providers.ServiceProviders.Google.GoogleDocs.Account;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Controls.SaveAdvancedControls;

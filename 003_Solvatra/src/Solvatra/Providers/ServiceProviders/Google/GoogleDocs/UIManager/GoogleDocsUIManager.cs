@@ -6,7 +6,7 @@ using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Contacts.Controls;
-using LicenserHelper.Licensing;
+using SolvaTra.Common.Licensing;
 using GoogleDocsNodes;
 
 namespace Solvatra.Providers.ServiceProviders.Google.GoogleDocs.UIManager

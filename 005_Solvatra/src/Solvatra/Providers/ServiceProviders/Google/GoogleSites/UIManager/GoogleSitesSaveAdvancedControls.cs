@@ -1,11 +1,12 @@
 using SolvaTra.ServiceProviders.Common;
 using SolvaTra.Common.Constants;
 using SolvaTra.Common.Controls;
+using SolvaTra.Common.Controls.SaveAdvancedControls;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Log;
 using SolvaTra.Common.Config;
 
-using LicenserHelper.Licensing;
+using SolvaTra.Common.Licensing;
 namespace Solvatra.Providers.ServiceProviders.Google.GoogleSites.UIManager
 {
     public class GoogleSitesSaveAdvancedControls : SaveAdvancedControls

@@ -1,10 +1,11 @@
 using SolvaTra.Common.Controls;
+using SolvaTra.Common.Controls.SaveAdvancedControls;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.ServiceProviders;
 using System.Runtime.CompilerServices;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Objects;
-using LicenserHelper.Licensing;
+using SolvaTra.Common.Licensing;
 using SolvaTra.Common.Config;
 using GoogleSitesProviders;
 

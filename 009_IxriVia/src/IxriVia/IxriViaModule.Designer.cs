@@ -35,6 +35,8 @@ namespace IxriVia
         private ADXWordAppEvents wordAppEvents;
         private DevExpress.LookAndFeel.DefaultLookAndFeel LookAndFeelProvider;
         private AddinExpress.PP.ADXPowerPointTaskPanesCollectionItem conflictsTaskPaneItem;
+        private AddinExpress.XL.ADXExcelTaskPanesManager excelTaskPanesManager;
+        private AddinExpress.WD.ADXWordTaskPanesManager wordTaskPanesManager;
         private ADXCommandBarBuiltInControl saveCommand;
         private ADXRibbonCommand fileSaveCommand;
         private ADXRibbonButton AboutItem;
@@ -346,6 +348,13 @@ namespace IxriVia
             this.LookAndFeelProvider = new DevExpress.LookAndFeel.DefaultLookAndFeel();
             this.conflictsTaskPaneItem = new AddinExpress.PP.ADXPowerPointTaskPanesCollectionItem();
             this.conflictsTaskPaneItem.TaskPaneClassType = typeof(IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane);
+            this.excelTaskPanesManager = new AddinExpress.XL.ADXExcelTaskPanesManager();
+            this.excelTaskPanesManager.Items.Add(new AddinExpress.XL.ADXExcelTaskPanesCollectionItem { TaskPaneClassType = typeof(IxriVia.TaskPanes.Excel.ExcelMergePane) });
+            this.excelTaskPanesManager.Items.Add(new AddinExpress.XL.ADXExcelTaskPanesCollectionItem { TaskPaneClassType = typeof(IxriVia.TaskPanes.ExcelProviderInfoTaskPane) });
+            this.excelTaskPanesManager.AddinModule = this;
+            this.wordTaskPanesManager = new AddinExpress.WD.ADXWordTaskPanesManager();
+            this.wordTaskPanesManager.Items.Add(new AddinExpress.WD.ADXWordTaskPanesCollectionItem { TaskPaneClassType = typeof(IxriVia.TaskPanes.WordProviderInfoTaskPane) });
+            this.wordTaskPanesManager.AddinModule = this;
             this.saveCommand = new ADXCommandBarBuiltInControl();
             this.saveCommand.Id = 3;
             this.saveCommand.ActionEx += new ADXCancel_EventHandler(this.MarkSaveRequested);

@@ -1,0 +1,351 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using SolvaTra.AddinCommon;
+using SolvaTra.AddinCommon.DocumentHandler;
+using SolvaTra.AddinCommon.Telemetry;
+using SolvaTra.Common.Config;
+using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Context;
+using SolvaTra.Common.Core;
+using SolvaTra.Common.Enums;
+using SolvaTra.Common.Interfaces;
+using SolvaTra.Common.Log;
+using SolvaTra.Common.Objects;
+using SolvaTra.Common.Offline;
+using SolvaTra.Common.Telemetry;
+using SolvaTra.Common.Utilities;
+using SolvaTra.Contacts.Controls;
+using SolvaTra.Resources;
+using Excel = Microsoft.Office.Interop.Excel;
+using PowerPoint = Microsoft.Office.Interop.PowerPoint;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace IxriVia
+{
+    /// <summary>
+    /// The add-in's work behind its commands: saving documents online through their provider (or
+    /// into the offline cache), closing, links, e-mail, sharing, accounts, update checks, and the
+    /// co-authoring of newer server versions.
+    /// </summary>
+    internal sealed class ServiceCore
+    {
+        private const string SupportAddress = "support@solvatra.com";
+        private static readonly TimeSpan FocusPollInterval = TimeSpan.FromSeconds(1);
+        private readonly SolvaTraApplicationEnum application;
+        private readonly IxriVia.Core.WindowStatePoller focusPoller;
+
+        public ServiceCore(SolvaTraApplicationEnum application, Action startupCompleted)
+        {
+            this.application = application;
+            if (!SolvaTraContext.IsInitialized)
+            {
+                SolvaTraContext.Context = new AddinContext();
+            }
+            SolvaTraContext.Context.InitSynchronizationContext();
+            CoAuthoringHandler = new CoAuthoringHandler();
+            AccountsConfigManager.DetectedAccountDeleted += (sender, e) => RemoveAccount(e.Account);
+            // Office's window getting the focus back refreshes what the add-in shows of the documents.
+            focusPoller = new IxriVia.Core.WindowStatePoller(FocusPollInterval);
+            focusPoller.OnFocusGained += DocumentState.FocusGained;
+            focusPoller.Start();
+            TelemetryManager.CountAction(new TelemetryAction(TelemetryActionEnum.Run));
+            LoggerManager.Logger.Info("Service core started for {0}", application);
+            startupCompleted();
+        }
+
+        public CoAuthoringHandler CoAuthoringHandler { get; private set; }
+
+        /// <summary>
+        /// Office's own Save As on an online document: the copy goes where the user saves it and
+        /// no longer stands for the online file.
+        /// </summary>
+        public bool OnOfficeSaveAsClicked(DocumentState state)
+        {
+            state.SavedToDifferentLocation();
+            return true;
+        }
+
+        /// <summary>
+        /// Saves the document and puts it online: a local document is uploaded to the first
+        /// account; an online one updates its file, as a new version or over the server's one.
+        /// While the server is unreachable the file waits in the offline cache, flagged.
+        /// </summary>
+        public void SaveDocumentOnline(object document, bool checkIn, bool newVersion, bool silent, bool showErrors)
+        {
+            IDocumentHandler handler = DocumentHandlerCommon.GetDocumentHandler(document);
+            DocumentState state = DocumentState.Get(handler) ?? DocumentState.Open(handler);
+            SaveLocally(document);
+            string path = handler.DocumentPath;
+            try
+            {
+                if (state.IsLocal)
+                {
+                    ISolvaTraServiceProvider provider = ServiceProviderFactory.GetAllProviderInstances().FirstOrDefault();
+                    if (provider == null)
+                    {
+                        throw new InvalidOperationException(GalriTo.Instance.GetStringResource("IxriViaModule_IsDocumentOnline_SaveDocumentOnlineBeforeUsingFeature"));
+                    }
+                    SolvaTraFolder folder = provider.GetFoldersList().FirstOrDefault();
+                    SolvaTraFileMetadata uploaded = provider.UploadFile(path, Path.GetFileNameWithoutExtension(path), folder, false);
+                    state.AttachMetadata(uploaded);
+                    SolvaTraCachingManager.Instance.StoreFile(uploaded, path, true);
+                    TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.FileAction, provider.ProviderName, provider.AccountName));
+                    return;
+                }
+
+                SolvaTraFileMetadata metadata = state.FileMetadata;
+                if (IsOffline())
+                {
+                    SolvaTraCachingManager.Instance.StoreFile(metadata, path, false);
+                    SolvaTraCachingManager.Instance.FlagFile(metadata, true);
+                    return;
+                }
+                state.StartFileUpdate();
+                try
+                {
+                    // A check-in or a new version keeps the server's newer changes (the update is
+                    // refused); "update file" overwrites them.
+                    SolvaTraFileMetadata updated = metadata.Provider.UpdateFile(metadata, path, !newVersion && !checkIn);
+                    state.DocumentMetadataUpdated(updated);
+                    SolvaTraCachingManager.Instance.StoreFile(updated, path, true);
+                }
+                finally
+                {
+                    state.StopFileUpdate();
+                }
+                TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.FileAction, metadata.Provider.ProviderName, metadata.Provider.AccountName));
+            }
+            catch (Exception ex)
+            {
+                LoggerManager.Logger.Error("Saving online failed: " + path, ex);
+                if (showErrors && !silent)
+                {
+                    MessageBoxHandler.ShowError(GalriTo.Instance.GetStringResource("IxriViaModule_OfficeEvents_BeforeSave_ErrorDuringSave") + Environment.NewLine + ex.Message);
+                }
+                if (checkIn)
+                {
+                    throw;
+                }
+            }
+        }
+
+        /// <summary>The document closes: its state goes. Never cancels the close.</summary>
+        public bool DocumentBeforeClose(object document)
+        {
+            DocumentState state = DocumentState.GetByDocumentObject(document);
+            if (document is Excel.Workbook)
+            {
+                IxriVia.TaskPanes.Excel.ExcelMergePane.CloseConflictsPane((Excel.Workbook)document);
+            }
+            if (state != null)
+            {
+                state.Close();
+            }
+            return false;
+        }
+
+        public void OnShutdown()
+        {
+            focusPoller.Dispose();
+            DocumentState.OfficeShutdown();
+            LoggerManager.Logger.Info("Service core stopped for {0}", application);
+        }
+
+        /// <summary>Lets the user change who shares the online file, then updates it.</summary>
+        public void CollaborateDocument(object document)
+        {
+            DocumentState state = DocumentState.GetByDocumentObject(document);
+            SolvaTraFileMetadata metadata = state.FileMetadata;
+            metadata.Collaborators = metadata.Provider.GetFileCollaborators(metadata);
+            using (var form = new Form { Text = metadata.Name, Size = new System.Drawing.Size(420, 360), StartPosition = FormStartPosition.CenterScreen })
+            {
+                var list = new CollaboratorsList { Dock = DockStyle.Fill };
+                list.Initialize(ServiceProviderFactory.GetAllProviderInstances(), metadata.Provider, metadata);
+                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+                form.Controls.Add(list);
+                form.Controls.Add(ok);
+                if (form.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+                metadata.Collaborators = list.GetCollaborators();
+            }
+            state.DocumentMetadataUpdated(metadata.Provider.UpdateFile(metadata, state.DocumentHandler.DocumentPath, true));
+        }
+
+        /// <summary>Opens a new mail carrying the document's link.</summary>
+        public void EmailDocument(object document)
+        {
+            SolvaTraFileMetadata metadata = GetOnlineMetadata(document);
+            Process.Start("mailto:?subject=" + Uri.EscapeDataString(metadata.Name) + "&body=" + Uri.EscapeDataString(GetUrl(metadata)));
+            TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.SendEmail, metadata.Provider.ProviderName, metadata.Provider.AccountName));
+        }
+
+        public void OpenUrlInBrowser(object document)
+        {
+            SolvaTraFileMetadata metadata = GetOnlineMetadata(document);
+            Process.Start(GetUrl(metadata));
+            TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.OpenOnline, metadata.Provider.ProviderName, metadata.Provider.AccountName));
+        }
+
+        public void CopyUrlToClipboard(object document)
+        {
+            SolvaTraFileMetadata metadata = GetOnlineMetadata(document);
+            Clipboard.SetText(GetUrl(metadata));
+            TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.CopyDocumentUrl, metadata.Provider.ProviderName, metadata.Provider.AccountName));
+        }
+
+        /// <summary>Lets the user pick an online file of the accounts, then opens it as an online document.</summary>
+        public void OpenOnlineDocument()
+        {
+            var files = ServiceProviderFactory.GetAllProviderInstances()
+                .SelectMany(p => p.GetFoldersList().SelectMany(folder => p.GetFilesList(folder))).ToArray();
+            SolvaTraFileMetadata chosen;
+            using (var form = new Form { Text = GalriTo.Instance.GetStringResource("IxriViaModule_SetLocalizedCaptions_BrowseOnlineDocumentsDesc"), Size = new System.Drawing.Size(420, 360), StartPosition = FormStartPosition.CenterScreen })
+            {
+                var list = new ListBox { Dock = DockStyle.Fill };
+                list.Items.AddRange(files);
+                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+                form.Controls.Add(list);
+                form.Controls.Add(ok);
+                if (form.ShowDialog() != DialogResult.OK || list.SelectedItem == null)
+                {
+                    return;
+                }
+                chosen = (SolvaTraFileMetadata)list.SelectedItem;
+            }
+            OpenOnline(chosen);
+        }
+
+        /// <summary>Downloads the online file next to the cache, marks it online and opens it in the host.</summary>
+        internal static object OpenOnline(SolvaTraFileMetadata metadata)
+        {
+            string path = CoAuthoringHandler.Download(metadata);
+            DocumentPropertiesFileHandler.SetPropertiesByFile(path, metadata);
+            object document = OfficeDocumentHelper.OpenDocument(path, false);
+            TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.OpenOnline, metadata.Provider.ProviderName, metadata.Provider.AccountName));
+            return document;
+        }
+
+        public void ShowHelp()
+        {
+            MessageBoxHandler.ShowInfo(ConfigManager.GlobalConfiguration.ProductDisplayName + ": " + GalriTo.Instance.GetStringResource("IxriViaModule_SetLocalizedCaptions_Document"));
+        }
+
+        public void ShowAbout()
+        {
+            MessageBoxHandler.ShowInfo("{0} {1}", ConfigManager.GlobalConfiguration.ProductDisplayName, GetType().Assembly.GetName().Version);
+        }
+
+        /// <summary>The accounts are the add-in's options.</summary>
+        public void ShowOptions()
+        {
+            SolvaTra.CredentialManagement.AccountsController.ShowAccounts();
+        }
+
+        /// <summary>Reads the update feed the settings name; a newer version is downloaded and installed.</summary>
+        public void CheckForUpdates()
+        {
+            string feed = ConfigManager.GetSetting(ConfigManager.SettingName.GlobalAutoUpdateUrl);
+            if (string.IsNullOrEmpty(feed))
+            {
+                LoggerManager.Logger.Warn("No update feed is set");
+                return;
+            }
+            using (var updater = new Solvatra.Setup.AutoUpdate.FenteRel(null, TimeSpan.Zero, feed))
+            {
+                object update;
+                string version = updater.GetUpdatedVersion(out update);
+                LoggerManager.Logger.Info("Update check: {0}", version ?? "up to date");
+                if (update != null && updater.Download(update))
+                {
+                    updater.Install(update);
+                }
+            }
+        }
+
+        public void SendFeedback()
+        {
+            Process.Start("mailto:" + SupportAddress + "?subject=" + Uri.EscapeDataString(ConfigManager.GlobalConfiguration.ProductDisplayName + " feedback"));
+        }
+
+        /// <summary>Opens a bug report mail to support, carrying the Office build and the add-in version.</summary>
+        public void BugReport()
+        {
+            string body = string.Format("Office {0} {1}, add-in {2}", CommonUtilities.OfficeVersion, CommonUtilities.OfficeBuild, GetType().Assembly.GetName().Version);
+            Process.Start("mailto:" + SupportAddress + "?subject=" + Uri.EscapeDataString(ConfigManager.GlobalConfiguration.ProductDisplayName + " bug report") + "&body=" + Uri.EscapeDataString(body));
+        }
+
+        /// <summary>Signs the account in and keeps it in the settings.</summary>
+        public void AddAccount(AccountSettings settings, NetworkCredential credential)
+        {
+            ISolvaTraServiceProvider provider = SolvaTra.ServiceProviders.AbstractServiceProvider.AddAccount(settings, credential);
+            AccountsConfigManager.AddAccount(settings);
+            TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.AccountAdded, provider.ProviderName, provider.AccountName));
+        }
+
+        /// <summary>The account's providers go, with their files in the offline cache.</summary>
+        public void RemoveAccount(AccountSettings settings)
+        {
+            ISolvaTraServiceProvider provider = ServiceProviderFactory.GetProviderInstance(settings);
+            if (provider != null)
+            {
+                SolvaTraCachingManager.Instance.RemoveProviderFromCache(provider);
+                ServiceProviderFactory.RemoveProviderInstance(provider);
+            }
+        }
+
+        /// <summary>Asks the server for a version newer than the document's; one found opens the merge choices.</summary>
+        public void CheckFileUpdates(object document, bool showMessage)
+        {
+            DocumentState state = DocumentState.GetByDocumentObject(document);
+            SolvaTraFileMetadata newer = state.FileMetadata.Provider.GetFileUpdate(state.FileMetadata, state.CurrentUpdateToken);
+            if (newer != null)
+            {
+                state.NewMetadata = newer;
+                CoAuthoringHandler.NewVersionFound(state, newer);
+            }
+            else if (showMessage)
+            {
+                MessageBoxHandler.ShowInfo(GalriTo.Instance.GetStringResource("IxriViaModule_IsCoAuthoringEnabled_DocumentNotUpdated"));
+            }
+        }
+
+        /// <summary>Writes the host document to its file without the add-in taking the save over.</summary>
+        private static void SaveLocally(object document)
+        {
+            OfficeDocumentHelper.IgnoreSave = true;
+            try
+            {
+                if (document is Word.Document) ((Word.Document)document).Save();
+                else if (document is Excel.Workbook) ((Excel.Workbook)document).Save();
+                else if (document is PowerPoint.Presentation) ((PowerPoint.Presentation)document).Save();
+            }
+            finally
+            {
+                OfficeDocumentHelper.IgnoreSave = false;
+            }
+        }
+
+        /// <summary>The server cannot be reached, or the user chose to work offline.</summary>
+        internal static bool IsOffline()
+        {
+            ServerStatuses status = SolvaTraCachingManager.Instance.CurrentStatus;
+            return status == ServerStatuses.Offline || status == ServerStatuses.Manual;
+        }
+
+        private static SolvaTraFileMetadata GetOnlineMetadata(object document)
+        {
+            return DocumentState.GetByDocumentObject(document).FileMetadata;
+        }
+
+        private static string GetUrl(SolvaTraFileMetadata metadata)
+        {
+            return metadata.Url ?? metadata.AlternateUrl ?? metadata.Uri;
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using AddinExpress.MSO;
+using IxriVia;
+using SolvaTra.Common.Config;
+using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Core;
+using SolvaTra.Common.Interfaces;
+using SolvaTra.ServiceProviders;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace SolvaTra.Tests
+{
+    /// <summary>
+    /// The add-in started as Office starts it (OnConnection, OnStartupComplete) in the Word
+    /// stand-in, with a Google Docs account on the local GData store; its ribbon clicked.
+    /// </summary>
+    [Collection("Environment")]
+    public class AddinTests
+    {
+        [Fact]
+        public void SaveOnlineUploadsTheOpenDocumentThroughTheAccount()
+        {
+            Run((word, module, docs, home, store) =>
+            {
+                string path = Path.Combine(home, "letter.doc");
+                File.WriteAllText(path, "draft");
+                Word.Document document = word.Open(path);
+                Assert.True(DocumentState.GetByDocumentObject(document).IsLocal);
+
+                Click(module, "adxsaveAsRibbonButton");
+
+                DocumentState state = DocumentState.GetByDocumentObject(document);
+                Assert.False(state.IsLocal);
+                Assert.Same(docs, state.FileMetadata.Provider);
+                Assert.Equal("letter.doc", docs.GetFilesList(docs.GetFoldersList()[0]).Single().Name);
+                document.Close();
+                Assert.Null(DocumentState.GetByDocumentObject(document));
+            });
+        }
+
+        [Fact]
+        public void UpdateFileSendsTheEditedOnlineDocumentOverTheServerVersion()
+        {
+            Run((word, module, docs, home, store) =>
+            {
+                string path = Path.Combine(home, "plan.doc");
+                File.WriteAllText(path, "first");
+                var uploaded = docs.UploadFile(path, "plan", docs.GetFoldersList()[0], false);
+                DocumentPropertiesFileHandler.SetPropertiesByFile(path, uploaded);
+                Word.Document document = word.Open(path);
+                DocumentState state = DocumentState.GetByDocumentObject(document);
+                Assert.False(state.IsLocal);
+
+                document.Content = "second";
+                Click(module, "adxsaveRibbonButton");
+
+                var online = docs.GetFilesList(docs.GetFoldersList()[0]).Single();
+                online.Attributes["ContentType"] = "application/msword";
+                Assert.Equal("second", File.ReadAllText(docs.GetFile(online).ContentPath));
+                document.Close();
+            });
+        }
+
+        private static void Click(ADXAddinModule module, string id)
+        {
+            ((ADXRibbonButton)module.FindRibbonControl(id)).PerformClick();
+            module.ProcessMessages();
+        }
+
+        private static void Run(Action<Word.Application, IxriViaModule, ISolvaTraServiceProvider, string, string> test)
+        {
+            using (var home = new TestHome())
+            {
+                string store = Path.Combine(home.Path, "gdata");
+                Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
+                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
+                ISolvaTraServiceProvider docs = null;
+                var module = new IxriViaModule();
+                try
+                {
+                    ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
+                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
+                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriViaModule).Assembly.GetName().Version.ToString());
+                    var settings = new AccountSettings(AccountType.Jive) { UniqueId = "addin-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+                    docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                    var word = new Word.Application();
+                    module.OnConnection(word);
+                    module.OnStartupComplete();
+                    test(word, module, docs, home.Path, store);
+                }
+                finally
+                {
+                    module.OnBeginShutdown();
+                    if (docs != null) ServiceProviderFactory.RemoveProviderInstance(docs);
+                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace SolvaTra.Tests
+{
+    public class ExcelMergeTests
+    {
+        private static readonly Assembly Lib = typeof(SolvaTra.Common.Utilities.ArgChecker).Assembly;
+
+        private static object New(string type, params object[] args)
+        {
+            return Activator.CreateInstance(Lib.GetType(type, true), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
+        }
+
+        private static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethods().First(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(target, args);
+        }
+
+        private static Excel.Range Cell(Excel.Workbook book, int row, int column)
+        {
+            return (Excel.Range)((Excel.Worksheet)book.Worksheets["Sheet1"]).Cells[row, column];
+        }
+
+        // The cell pass of a merge (as WorkbookDiffSession runs it): server book = Source, the
+        // user's book = Destination, the last synced copy = Settings, all three saved from one
+        // tracked book so their cells share ids.
+        [Fact]
+        public void ReconciliationAppliesUserOnlyChangeAndOffersChoiceForBothSides()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "merge-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var app = new Excel.Application();
+            Excel.Workbook book = app.Workbooks.Add();
+            Cell(book, 1, 1).Formula = "a";
+            Cell(book, 2, 2).Formula = "b";
+            Call(New("WorkbookSessions.WorkbookHandle", "tracked", book), "RefreshPane", true);
+            book.SaveAs(Path.Combine(dir, "base.xml"));
+            File.Copy(Path.Combine(dir, "base.xml"), Path.Combine(dir, "server.xml"));
+            File.Copy(Path.Combine(dir, "base.xml"), Path.Combine(dir, "user.xml"));
+            Excel.Workbook server = app.Workbooks.Open(Path.Combine(dir, "server.xml")), user = app.Workbooks.Open(Path.Combine(dir, "user.xml"));
+            Cell(server, 1, 1).Formula = "server";
+            Cell(user, 1, 1).Formula = "user";
+            Cell(user, 2, 2).Formula = "user only";
+
+            object serverHandle = New("WorkbookSessions.WorkbookHandle", "server", server);
+            object userHandle = New("WorkbookSessions.WorkbookHandle", "user", user);
+            object baseHandle = New("WorkbookSessions.WorkbookHandle", "base", app.Workbooks.Open(Path.Combine(dir, "base.xml")));
+            Call(serverHandle, "SetSuppressUI", false);
+            // Sheet pairing as WorkbookDiffSession.SettingsDependentOperation leaves it.
+            object serverSheet = Call(serverHandle, "GetSheet", "Sheet1"), userSheet = Call(userHandle, "GetSheet", "Sheet1"), baseSheet = Call(baseHandle, "GetSheet", "Sheet1");
+            Call(serverSheet, "SetCacheRef", baseSheet);
+            Call(serverSheet, "SetCounterpart", userSheet);
+            Call(userSheet, "SetCacheRef", baseSheet);
+            Call(userSheet, "SetCounterpart", serverSheet);
+
+            object job = New("SheetSync.Reconciliation.SheetSyncJob", serverHandle, userHandle, baseHandle);
+            Call(job, "Execute");
+
+            Assert.Equal("user only", Cell(server, 2, 2).Formula);
+            Assert.Equal("server", Cell(server, 1, 1).Formula);
+            Assert.Equal("CellOptions.MultiCellOption", ((IList)Call(job, "GetEntries")).Cast<object>().Single().GetType().FullName);
+            Directory.Delete(dir, true);
+        }
+
+        // The row pass (as WorkbookDiffSession runs it): a row the user inserted above tracked rows
+        // is inserted in the server book too, pushing the server's rows down, and the baseline's
+        // tracking follows.
+        [Fact]
+        public void RowSyncJobInsertsUserRowIntoServerBook()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "rows-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var app = new Excel.Application();
+            Excel.Workbook book = app.Workbooks.Add();
+            Cell(book, 1, 1).Formula = "a";
+            Cell(book, 2, 1).Formula = "b";
+            Cell(book, 3, 1).Formula = "c";
+            Call(New("WorkbookSessions.WorkbookHandle", "tracked", book), "RefreshPane", true);
+            book.SaveAs(Path.Combine(dir, "base.xml"));
+            File.Copy(Path.Combine(dir, "base.xml"), Path.Combine(dir, "server.xml"));
+            File.Copy(Path.Combine(dir, "base.xml"), Path.Combine(dir, "user.xml"));
+            Excel.Workbook server = app.Workbooks.Open(Path.Combine(dir, "server.xml")), user = app.Workbooks.Open(Path.Combine(dir, "user.xml"));
+            Cell(user, 2, 1).EntireRow.Insert();
+            Cell(user, 2, 1).Formula = "new";
+            Cell(server, 3, 1).Formula = "c2";
+
+            object serverHandle = New("WorkbookSessions.WorkbookHandle", "server", server);
+            object userHandle = New("WorkbookSessions.WorkbookHandle", "user", user);
+            object baseHandle = New("WorkbookSessions.WorkbookHandle", "base", app.Workbooks.Open(Path.Combine(dir, "base.xml")));
+            object serverSheet = Call(serverHandle, "GetSheet", "Sheet1"), userSheet = Call(userHandle, "GetSheet", "Sheet1"), baseSheet = Call(baseHandle, "GetSheet", "Sheet1");
+            Call(serverSheet, "SetCacheRef", baseSheet);
+            Call(serverSheet, "SetCounterpart", userSheet);
+            Call(userSheet, "SetCacheRef", baseSheet);
+            Call(userSheet, "SetCounterpart", serverSheet);
+
+            Call(New("WorksheetSync.RowSyncJob", serverHandle, userHandle, baseHandle), "Execute");
+
+            Assert.Equal(new[] { "a", "", "b", "c2" }, Enumerable.Range(1, 4).Select(r => (string)Cell(server, r, 1).Formula));
+            object userRow = Call(Call(userHandle, "GetCatalog"), "S4hAQiG7e", "Sheet1", 2, false);
+            object serverRow = Call(Call(serverHandle, "GetCatalog"), "S4hAQiG7e", "Sheet1", 2, false);
+            Assert.Equal(Call(userRow, "NgLv68MS9"), Call(serverRow, "NgLv68MS9"));
+            // The tracked cell "b" now sits in row 3 of the server book and of the baseline's tracking.
+            object serverB = ((IEnumerable)Call(Call(serverHandle, "GetCatalog"), "GetItems")).Cast<object>().Single(c => (int)Call(c, "GetRow") == 3);
+            object baseB = ((IEnumerable)Call(Call(baseHandle, "GetCatalog"), "GetItems")).Cast<object>().Single(c => Call(c, "GetId").Equals(Call(serverB, "GetId")));
+            Assert.Equal(3, Call(baseB, "GetRow"));
+            Directory.Delete(dir, true);
+        }
+    }
+}
