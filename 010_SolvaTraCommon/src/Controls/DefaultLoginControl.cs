@@ -5,17 +5,18 @@ using SolvaTra.Common.Interfaces;
 namespace SolvaTra.Common.Controls
 {
     /// <summary>
-    /// The plain sign-in fields of a storage account: e-mail (user name) and password.
+    /// The plain sign-in fields of a storage account: user name (an e-mail unless the provider
+    /// names it otherwise) and password.
     /// </summary>
     public class DefaultLoginControl : UserControl, ILoginControl
     {
         private readonly TextBox userName = new TextBox { Left = 90, Top = 8, Width = 200 };
         private readonly TextBox password = new TextBox { Left = 90, Top = 36, Width = 200, UseSystemPasswordChar = true };
 
-        public DefaultLoginControl()
+        public DefaultLoginControl(string userNameLabel = "E-mail:")
         {
             Size = new System.Drawing.Size(300, 64);
-            Controls.Add(new Label { Text = "E-mail:", Left = 4, Top = 11, AutoSize = true });
+            Controls.Add(new Label { Text = userNameLabel, Left = 4, Top = 11, AutoSize = true });
             Controls.Add(new Label { Text = "Password:", Left = 4, Top = 39, AutoSize = true });
             Controls.Add(userName);
             Controls.Add(password);
