@@ -26,6 +26,8 @@ namespace SolvaTra.Tests
 
         public HttpTests()
         {
+            // Callbacks run on pool threads, which work left by other tests may hold.
+            ThreadPool.SetMinThreads(32, 32);
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             _url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
