@@ -11,7 +11,7 @@ rm -f TestResults/results.xml
 run_home="$(mktemp -d)"
 tests_dll="$PWD/tests/SolvaTra.Tests/bin/Debug/net48/SolvaTra.Tests.dll"
 HOME="$run_home" XDG_CONFIG_HOME="$run_home/.config" XDG_DATA_HOME="$run_home/.local/share" \
-MONO_IOMAP=all timeout 1800 xvfb-run -a mono "$runner" "$tests_dll" \
+MONO_IOMAP=all timeout 1200 xvfb-run -a mono "$runner" "$tests_dll" \
     -noshadow -parallel none -xml TestResults/results.xml &
 runner_pid=$!
 # Once the results are written, a thread the product left running may not hold the run open.

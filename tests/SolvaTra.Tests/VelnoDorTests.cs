@@ -181,8 +181,10 @@ namespace SolvaTra.Tests
                 form.Show();
                 control.Initialize(null, ann, file);
                 var list = (System.Windows.Forms.ListView)form.Controls.Find("subscribersListView", true).Single();
+                var selectAll = form.Controls.Find("selectAll", true).Single();
                 var until = DateTime.Now.AddSeconds(10);
-                while (list.Items.Count < 2 && DateTime.Now < until)
+                // Loading ends with the links enabled again; the form stays until then.
+                while ((list.Items.Count < 2 || !selectAll.Enabled) && DateTime.Now < until)
                     System.Windows.Forms.Application.DoEvents();
                 Assert.Equal(new[] { "Ann Lee", "Bob Ray" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text).OrderBy(n => n));
                 Assert.Equal(new[] { "Ann Lee" }, control.SelectedCollaborators.Select(c => c.Contact.Name));

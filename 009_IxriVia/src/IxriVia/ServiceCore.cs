@@ -9,6 +9,7 @@ using SolvaTra.AddinCommon.DocumentHandler;
 using SolvaTra.AddinCommon.Telemetry;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Config.Notifications;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Core;
 using SolvaTra.Common.Enums;
@@ -47,7 +48,15 @@ namespace IxriVia
             }
             SolvaTraContext.Context.InitSynchronizationContext();
             CoAuthoringHandler = new CoAuthoringHandler();
-            AccountsConfigManager.DetectedAccountDeleted += (sender, e) => RemoveAccount(e.Account);
+            // The add-in follows the accounts file: the accounts saved there sign in now, and those
+            // the accounts dialog (or its login program) adds, changes or removes follow.
+            AccountsConfigManager.DetectedAccountAdded += OnAccountAdded;
+            AccountsConfigManager.DetectedAccountModified += OnAccountModified;
+            AccountsConfigManager.DetectedAccountDeleted += OnAccountDeleted;
+            foreach (AccountSettings account in AccountsConfigManager.GetSupportedAccounts())
+            {
+                OpenAccount(account);
+            }
             // Office's window getting the focus back refreshes what the add-in shows of the documents.
             focusPoller = new IxriVia.Core.WindowStatePoller(FocusPollInterval);
             focusPoller.OnFocusGained += DocumentState.FocusGained;
@@ -150,6 +159,9 @@ namespace IxriVia
 
         public void OnShutdown()
         {
+            AccountsConfigManager.DetectedAccountAdded -= OnAccountAdded;
+            AccountsConfigManager.DetectedAccountModified -= OnAccountModified;
+            AccountsConfigManager.DetectedAccountDeleted -= OnAccountDeleted;
             focusPoller.Dispose();
             DocumentState.OfficeShutdown();
             LoggerManager.Logger.Info("Service core stopped for {0}", application);
@@ -284,6 +296,8 @@ namespace IxriVia
         public void AddAccount(AccountSettings settings, NetworkCredential credential)
         {
             ISolvaTraServiceProvider provider = SolvaTra.ServiceProviders.AbstractServiceProvider.AddAccount(settings, credential);
+            // The password goes to the credential store with the account, for the next start.
+            settings.Credentials = settings.Credentials ?? new BasicCredentialsInfo { UserName = credential.UserName, Password = credential.Password };
             AccountsConfigManager.AddAccount(settings);
             TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.AccountAdded, provider.ProviderName, provider.AccountName));
         }
@@ -296,6 +310,48 @@ namespace IxriVia
             {
                 SolvaTraCachingManager.Instance.RemoveProviderFromCache(provider);
                 ServiceProviderFactory.RemoveProviderInstance(provider);
+            }
+        }
+
+        private void OnAccountAdded(object sender, AccountSettingAddedEventArgs e)
+        {
+            OpenAccount(e.Account);
+        }
+
+        /// <summary>A changed account signs in again with its new settings.</summary>
+        private void OnAccountModified(object sender, AccountSettingModifiedEventArgs e)
+        {
+            ISolvaTraServiceProvider old = ServiceProviderFactory.GetAllProviderInstances().FirstOrDefault(p => p.IsDefinedBySettings(e.OldAccount));
+            if (old != null)
+            {
+                ServiceProviderFactory.RemoveProviderInstance(old);
+            }
+            OpenAccount(e.NewAccount);
+        }
+
+        private void OnAccountDeleted(object sender, AccountSettingDeletedEventArgs e)
+        {
+            RemoveAccount(e.Account);
+        }
+
+        /// <summary>
+        /// Signs a saved account in with the credential kept in its settings, unless it already has
+        /// its provider. An account that cannot sign in is logged and left out.
+        /// </summary>
+        private static void OpenAccount(AccountSettings settings)
+        {
+            var basic = settings.Credentials as BasicCredentialsInfo;
+            if (basic == null || ServiceProviderFactory.GetAllProviderInstances().Any(p => p.IsDefinedBySettings(settings)))
+            {
+                return;
+            }
+            try
+            {
+                SolvaTra.ServiceProviders.AbstractServiceProvider.AddAccount(settings, new NetworkCredential(basic.UserName, basic.Password));
+            }
+            catch (Exception ex)
+            {
+                LoggerManager.Logger.Error("The account could not sign in: " + settings, ex);
             }
         }
 

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using IxriVia;
+using SolvaTra.Common.Config;
+using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Core;
+using SolvaTra.Common.Interfaces;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace SolvaTra.Tests
+{
+    /// <summary>
+    /// A Google Docs account saved in the accounts file (its password in the credential store)
+    /// signs in when the add-in starts, and goes with its removal from the file.
+    /// </summary>
+    [Collection("Environment")]
+    public class AddinStartupTests
+    {
+        [Fact]
+        public void SavedAccountHasItsProviderAfterTheAddinStarts()
+        {
+            using (var home = new TestHome())
+            {
+                string store = Path.Combine(home.Path, "gdata");
+                Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
+                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
+                var settings = new AccountSettings(AccountType.Jive)
+                {
+                    UniqueId = "saved-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs",
+                    Credentials = new BasicCredentialsInfo { UserName = "ann@example.com", Password = "pw" }
+                };
+                var module = new IxriViaModule();
+                try
+                {
+                    ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
+                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
+                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriViaModule).Assembly.GetName().Version.ToString());
+                    Assert.True(AccountsConfigManager.AddAccount(settings));
+                    Assert.Null(ServiceProviderFactory.GetProviderInstance(settings));
+
+                    module.OnConnection(new Word.Application());
+                    module.OnStartupComplete();
+
+                    ISolvaTraServiceProvider docs = ServiceProviderFactory.GetProviderInstance(settings);
+                    Assert.Equal("Google Docs Storage", docs.ProviderName);
+                    Assert.Equal("ann@example.com", docs.AccountName);
+                    Assert.True(AccountsConfigManager.RemoveAccount(settings));
+                    Assert.Null(ServiceProviderFactory.GetProviderInstance(settings));
+                }
+                finally
+                {
+                    module.OnBeginShutdown();
+                    AccountsConfigManager.RemoveAccount(settings);
+                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
+                }
+            }
+        }
+    }
+}
