@@ -20,11 +20,9 @@ namespace SolvaTra.Tests
         [Fact]
         public void SavedAccountHasItsProviderAfterTheAddinStarts()
         {
-            using (var home = new TestHome())
+            using (var store = new GDataStore())
             {
-                string store = Path.Combine(home.Path, "gdata");
-                Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
-                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
+                store.AddAccount("ann@example.com");
                 var settings = new AccountSettings(AccountType.Jive)
                 {
                     UniqueId = "saved-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs",
@@ -52,7 +50,6 @@ namespace SolvaTra.Tests
                 {
                     module.OnBeginShutdown();
                     AccountsConfigManager.RemoveAccount(settings);
-                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
                 }
             }
         }

@@ -73,11 +73,9 @@ namespace SolvaTra.Tests
 
         private static void Run(Action<Word.Application, IxriViaModule, ISolvaTraServiceProvider, string, string> test)
         {
-            using (var home = new TestHome())
+            using (var store = new GDataStore())
             {
-                string store = Path.Combine(home.Path, "gdata");
-                Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
-                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
+                store.AddAccount("ann@example.com");
                 ISolvaTraServiceProvider docs = null;
                 var module = new IxriViaModule();
                 try
@@ -90,13 +88,12 @@ namespace SolvaTra.Tests
                     var word = new Word.Application();
                     module.OnConnection(word);
                     module.OnStartupComplete();
-                    test(word, module, docs, home.Path, store);
+                    test(word, module, docs, store.Home, store.Path);
                 }
                 finally
                 {
                     module.OnBeginShutdown();
                     if (docs != null) ServiceProviderFactory.RemoveProviderInstance(docs);
-                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
                 }
             }
         }

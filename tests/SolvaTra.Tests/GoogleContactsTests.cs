@@ -20,11 +20,10 @@ namespace SolvaTra.Tests
         [Fact]
         public void GoogleContacts_AreFetchedOnce_KeptInTheCache_AndOnlyTheirChangesFetchedAfterTheRefreshTime()
         {
-            using (var home = new TestHome())
+            using (var store = new GDataStore())
             {
-                string store = Path.Combine(home.Path, "gdata"), user = Guid.NewGuid().ToString("N") + "@example.com";
-                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
-                Directory.CreateDirectory(Path.Combine(store, user));
+                string user = Guid.NewGuid().ToString("N") + "@example.com";
+                store.AddAccount(user);
                 var service = new ContactsService { Credentials = new GDataCredentials(user, "pw") };
                 Action<string, string, string> add = (feed, name, mail) =>
                 {
@@ -64,7 +63,6 @@ namespace SolvaTra.Tests
                 finally
                 {
                     ConfigManager.SetSetting(ConfigManager.SettingName.AutoUpdateSyncDataTimeInMin, null);
-                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
                 }
             }
         }

@@ -18,69 +18,50 @@ namespace SolvaTra.Tests
         [Fact]
         public void CredentialValidatorAcceptsTheStoreAccountAndRefusesAWrongPassword()
         {
-            using (var home = new TestHome())
+            using (var store = new GDataStore())
             {
-                string store = Path.Combine(home.Path, "gdata");
-                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
-                try
-                {
-                    Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
-                    File.WriteAllText(Path.Combine(store, "ann@example.com", "password"), "pw");
-                    var validator = new GoogleCredentialValidator();
-                    var good = new NetworkCredential("ann@example.com", "pw");
-                    validator.ValidateCredentials(ref good);
-                    var bad = new NetworkCredential("ann@example.com", "other");
-                    Assert.Throws<SolvaTraException>(() => validator.ValidateCredentials(ref bad));
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
-                }
+                store.AddAccount("ann@example.com", "pw");
+                var validator = new GoogleCredentialValidator();
+                var good = new NetworkCredential("ann@example.com", "pw");
+                validator.ValidateCredentials(ref good);
+                var bad = new NetworkCredential("ann@example.com", "other");
+                Assert.Throws<SolvaTraException>(() => validator.ValidateCredentials(ref bad));
             }
         }
 
         [Fact]
         public void DocsAccountListsUploadsDownloadsUpdatesAndDeletesAgainstTheStore()
         {
-            using (var home = new TestHome())
+            using (var store = new GDataStore())
             {
-                string store = Path.Combine(home.Path, "gdata");
-                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
-                try
-                {
-                    Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
-                    var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
-                    var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
-                    Assert.Contains(docs, ServiceProviderFactory.GetAllProviderInstances("Google Docs Storage"));
+                store.AddAccount("ann@example.com");
+                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                Assert.Contains(docs, ServiceProviderFactory.GetAllProviderInstances("Google Docs Storage"));
 
-                    docs.CreateFolder("Reports", (SolvaTraFolder)null);
-                    SolvaTraFolder reports = docs.GetFoldersList()[0].Folders.Single();
-                    Assert.Equal("Reports", reports.Name);
+                docs.CreateFolder("Reports", (SolvaTraFolder)null);
+                SolvaTraFolder reports = docs.GetFoldersList()[0].Folders.Single();
+                Assert.Equal("Reports", reports.Name);
 
-                    string local = Path.Combine(home.Path, "report.doc");
-                    File.WriteAllText(local, "first");
-                    docs.UploadFile(local, "report", reports, false);
-                    SolvaTraFileMetadata file = docs.GetFilesList(reports).Single();
-                    Assert.Equal("report.doc", file.Name);
-                    // The entry's kind and content type are stored under keys from the hidden string
-                    // table; GetFile and UpdateFile read them under plain keys, so the caller gives them.
-                    file.Attributes["ContentType"] = "application/msword";
-                    file.FileType = OfficeFileType.WordDocument;
-                    Assert.Equal("first", File.ReadAllText(docs.GetFile(file).ContentPath));
+                string local = Path.Combine(store.Home, "report.doc");
+                File.WriteAllText(local, "first");
+                docs.UploadFile(local, "report", reports, false);
+                SolvaTraFileMetadata file = docs.GetFilesList(reports).Single();
+                Assert.Equal("report.doc", file.Name);
+                // The entry's kind and content type are stored under keys from the hidden string
+                // table; GetFile and UpdateFile read them under plain keys, so the caller gives them.
+                file.Attributes["ContentType"] = "application/msword";
+                file.FileType = OfficeFileType.WordDocument;
+                Assert.Equal("first", File.ReadAllText(docs.GetFile(file).ContentPath));
 
-                    File.WriteAllText(local, "second");
-                    SolvaTraFileMetadata updated = docs.UpdateFile(file, local, false);
-                    updated.Attributes["ContentType"] = "application/msword";
-                    Assert.Equal("second", File.ReadAllText(docs.GetFile(updated).ContentPath));
+                File.WriteAllText(local, "second");
+                SolvaTraFileMetadata updated = docs.UpdateFile(file, local, false);
+                updated.Attributes["ContentType"] = "application/msword";
+                Assert.Equal("second", File.ReadAllText(docs.GetFile(updated).ContentPath));
 
-                    docs.DeleteFile(updated, true);
-                    Assert.Empty(docs.GetFilesList(reports));
-                    Assert.Single(Directory.GetFiles(Path.Combine(store, "ann@example.com"), "*.xml"));
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
-                }
+                docs.DeleteFile(updated, true);
+                Assert.Empty(docs.GetFilesList(reports));
+                Assert.Single(Directory.GetFiles(Path.Combine(store.Path, "ann@example.com"), "*.xml"));
             }
         }
     }

@@ -16,28 +16,18 @@ namespace SolvaTra.Tests
         [Fact]
         public void SitesAccountCreatesAndListsSitesInTheStore()
         {
-            using (var home = new TestHome())
+            using (var store = new GDataStore())
             {
-                string store = Path.Combine(home.Path, "gdata");
-                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
-                try
-                {
-                    Directory.CreateDirectory(Path.Combine(store, "bob@example.com"));
-                    File.WriteAllText(Path.Combine(store, "bob@example.com", "password"), "secret");
-                    var settings = new AccountSettings(AccountType.Jive) { UniqueId = "sites-" + Guid.NewGuid().ToString("N"), UserName = "bob@example.com", ServiceProvider = "GoogleSites" };
-                    var sites = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("bob@example.com", "secret"));
-                    Assert.Contains(sites, ServiceProviderFactory.GetAllProviderInstances("Google Sites"));
+                store.AddAccount("bob@example.com", "secret");
+                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "sites-" + Guid.NewGuid().ToString("N"), UserName = "bob@example.com", ServiceProvider = "GoogleSites" };
+                var sites = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("bob@example.com", "secret"));
+                Assert.Contains(sites, ServiceProviderFactory.GetAllProviderInstances("Google Sites"));
 
-                    SolvaTraWorkspace created = sites.CreateWorkspace("Team");
-                    Assert.Equal("Team", created.Name);
-                    SolvaTraWorkspace listed = sites.GetWorkspaceList().Single();
-                    Assert.Equal("Team", listed.Name);
-                    Assert.False(string.IsNullOrEmpty(listed.Uri));
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
-                }
+                SolvaTraWorkspace created = sites.CreateWorkspace("Team");
+                Assert.Equal("Team", created.Name);
+                SolvaTraWorkspace listed = sites.GetWorkspaceList().Single();
+                Assert.Equal("Team", listed.Name);
+                Assert.False(string.IsNullOrEmpty(listed.Uri));
             }
         }
     }

@@ -131,36 +131,27 @@ namespace SolvaTra.Tests
         [Fact]
         public void GoogleDocs_NodesProviderBuildsTheDocListTree_SaveControlsConvertForAPlainAccount()
         {
-            using (var home = new TestHome())
+            using (var store = new GDataStore())
             {
-                string store = Path.Combine(home.Path, "gdata");
-                Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", store);
-                try
-                {
-                    Directory.CreateDirectory(Path.Combine(store, "ann@example.com"));
-                    var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docsui-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
-                    var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
-                    docs.CreateFolder("Reports", (SolvaTraFolder)null);
+                store.AddAccount("ann@example.com");
+                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docsui-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                docs.CreateFolder("Reports", (SolvaTraFolder)null);
 
-                    var browser = new Browser();
-                    TreeNode root = null;
-                    docs.UIManager.GetNodesProvider().GetFolderNodesAsync(new SolvatraAccount(docs, settings), browser, node => root = node);
-                    Pump(() => root != null);
-                    var docList = root.Nodes.Cast<TreeNode>().Single();
-                    Assert.Equal("[doclist]", docList.Text);
-                    Assert.Equal(new[] { "Reports" }, docList.Nodes.Cast<SolvaTraNode>().Select(n => n.Folder.Name));
+                var browser = new Browser();
+                TreeNode root = null;
+                docs.UIManager.GetNodesProvider().GetFolderNodesAsync(new SolvatraAccount(docs, settings), browser, node => root = node);
+                Pump(() => root != null);
+                var docList = root.Nodes.Cast<TreeNode>().Single();
+                Assert.Equal("[doclist]", docList.Text);
+                Assert.Equal(new[] { "Reports" }, docList.Nodes.Cast<SolvaTraNode>().Select(n => n.Folder.Name));
 
-                    var save = ((GoogleDocsUIManager)docs.UIManager).GetSaveAdvancedControls();
-                    save.ExtraControl.Initialize(null, new SolvatraAccount(docs, settings), null, null);
-                    Assert.True(save.ValidateControls());
-                    var data = (GoogleDocsAdvancedSaveData)save.GetAdvancedSaveData();
-                    Assert.True(data.ConvertDocument);
-                    Assert.Empty(data.Collaborators);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
-                }
+                var save = ((GoogleDocsUIManager)docs.UIManager).GetSaveAdvancedControls();
+                save.ExtraControl.Initialize(null, new SolvatraAccount(docs, settings), null, null);
+                Assert.True(save.ValidateControls());
+                var data = (GoogleDocsAdvancedSaveData)save.GetAdvancedSaveData();
+                Assert.True(data.ConvertDocument);
+                Assert.Empty(data.Collaborators);
             }
         }
     }

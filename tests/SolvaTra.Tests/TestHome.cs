@@ -27,3 +27,43 @@ namespace SolvaTra.Tests
         }
     }
 }
+
+namespace SolvaTra.Tests
+{
+    /// <summary>
+    /// A fresh HOME (TestHome) holding an empty store of the GData stand-in, which
+    /// SOLVATRA_GDATA_STORE points at until disposed.
+    /// </summary>
+    public sealed class GDataStore : IDisposable
+    {
+        private readonly TestHome _home = new TestHome();
+
+        public string Home => _home.Path;
+
+        public string Path { get; }
+
+        public GDataStore()
+        {
+            Path = System.IO.Path.Combine(_home.Path, "gdata");
+            Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", Path);
+        }
+
+        /// <summary>
+        /// Adds an account to the store; with a password, sign-in must give that password.
+        /// </summary>
+        public void AddAccount(string user, string password = null)
+        {
+            Directory.CreateDirectory(System.IO.Path.Combine(Path, user));
+            if (password != null)
+            {
+                File.WriteAllText(System.IO.Path.Combine(Path, user, "password"), password);
+            }
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("SOLVATRA_GDATA_STORE", null);
+            _home.Dispose();
+        }
+    }
+}
