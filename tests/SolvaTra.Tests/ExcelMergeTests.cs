@@ -27,6 +27,20 @@ namespace SolvaTra.Tests
             return (Excel.Range)((Excel.Worksheet)book.Worksheets["Sheet1"]).Cells[row, column];
         }
 
+        // The handles of the server, user and baseline books, their sheets paired as
+        // WorkbookDiffSession.SettingsDependentOperation leaves them.
+        private static void Pair(Excel.Application app, string dir, Excel.Workbook server, Excel.Workbook user, out object serverHandle, out object userHandle, out object baseHandle)
+        {
+            serverHandle = New("WorkbookSessions.WorkbookHandle", "server", server);
+            userHandle = New("WorkbookSessions.WorkbookHandle", "user", user);
+            baseHandle = New("WorkbookSessions.WorkbookHandle", "base", app.Workbooks.Open(Path.Combine(dir, "base.xml")));
+            object serverSheet = Call(serverHandle, "GetSheet", "Sheet1"), userSheet = Call(userHandle, "GetSheet", "Sheet1"), baseSheet = Call(baseHandle, "GetSheet", "Sheet1");
+            Call(serverSheet, "SetCacheRef", baseSheet);
+            Call(serverSheet, "SetCounterpart", userSheet);
+            Call(userSheet, "SetCacheRef", baseSheet);
+            Call(userSheet, "SetCounterpart", serverSheet);
+        }
+
         // The cell pass of a merge (as WorkbookDiffSession runs it): server book = Source, the
         // user's book = Destination, the last synced copy = Settings, all three saved from one
         // tracked book so their cells share ids.
@@ -48,16 +62,9 @@ namespace SolvaTra.Tests
             Cell(user, 1, 1).Formula = "user";
             Cell(user, 2, 2).Formula = "user only";
 
-            object serverHandle = New("WorkbookSessions.WorkbookHandle", "server", server);
-            object userHandle = New("WorkbookSessions.WorkbookHandle", "user", user);
-            object baseHandle = New("WorkbookSessions.WorkbookHandle", "base", app.Workbooks.Open(Path.Combine(dir, "base.xml")));
+            object serverHandle, userHandle, baseHandle;
+            Pair(app, dir, server, user, out serverHandle, out userHandle, out baseHandle);
             Call(serverHandle, "SetSuppressUI", false);
-            // Sheet pairing as WorkbookDiffSession.SettingsDependentOperation leaves it.
-            object serverSheet = Call(serverHandle, "GetSheet", "Sheet1"), userSheet = Call(userHandle, "GetSheet", "Sheet1"), baseSheet = Call(baseHandle, "GetSheet", "Sheet1");
-            Call(serverSheet, "SetCacheRef", baseSheet);
-            Call(serverSheet, "SetCounterpart", userSheet);
-            Call(userSheet, "SetCacheRef", baseSheet);
-            Call(userSheet, "SetCounterpart", serverSheet);
 
             object job = New("SheetSync.Reconciliation.SheetSyncJob", serverHandle, userHandle, baseHandle);
             Call(job, "Execute");
@@ -90,14 +97,8 @@ namespace SolvaTra.Tests
             Cell(user, 2, 1).Formula = "new";
             Cell(server, 3, 1).Formula = "c2";
 
-            object serverHandle = New("WorkbookSessions.WorkbookHandle", "server", server);
-            object userHandle = New("WorkbookSessions.WorkbookHandle", "user", user);
-            object baseHandle = New("WorkbookSessions.WorkbookHandle", "base", app.Workbooks.Open(Path.Combine(dir, "base.xml")));
-            object serverSheet = Call(serverHandle, "GetSheet", "Sheet1"), userSheet = Call(userHandle, "GetSheet", "Sheet1"), baseSheet = Call(baseHandle, "GetSheet", "Sheet1");
-            Call(serverSheet, "SetCacheRef", baseSheet);
-            Call(serverSheet, "SetCounterpart", userSheet);
-            Call(userSheet, "SetCacheRef", baseSheet);
-            Call(userSheet, "SetCounterpart", serverSheet);
+            object serverHandle, userHandle, baseHandle;
+            Pair(app, dir, server, user, out serverHandle, out userHandle, out baseHandle);
 
             Call(New("WorksheetSync.RowSyncJob", serverHandle, userHandle, baseHandle), "Execute");
 
