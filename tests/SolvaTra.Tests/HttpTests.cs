@@ -26,8 +26,10 @@ namespace SolvaTra.Tests
 
         public HttpTests()
         {
-            // Callbacks run on pool threads, which work left by other tests may hold.
+            // Callbacks run on pool threads, which work left by other tests may hold; requests to
+            // the test server must not queue behind connections earlier tests left open.
             ThreadPool.SetMinThreads(32, 32);
+            ServicePointManager.DefaultConnectionLimit = 32;
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             _url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";

@@ -77,7 +77,18 @@ namespace SolvaTra.Common.Utilities
                     return;
                 }
 
-                control.Invoke(action);
+                // Waits as Invoke does, but not for a control disposed while the call was queued:
+                // its thread no longer runs the call.
+                IAsyncResult result = control.BeginInvoke(action);
+                while (!result.AsyncWaitHandle.WaitOne(100))
+                {
+                    if (control.IsDisposed)
+                    {
+                        return;
+                    }
+                }
+
+                control.EndInvoke(result);
             }
             else
             {
