@@ -62,6 +62,15 @@ namespace AddinExpress.MSO
     public delegate void ADXRibbonGalleryOnAction_EventHandler(object sender, IRibbonControl control, string selectedId, int selectedIndex);
     public delegate void ADXProtectedView_EventHandler<T>(object sender, T e);
 
+    public class ADXErrorEventArgs : EventArgs
+    {
+        public ADXErrorEventArgs(Exception error) { ADXError = error; }
+        public Exception ADXError { get; private set; }
+        public bool Handled { get; set; }
+    }
+
+    public delegate void ADXError_EventHandler(object sender, ADXErrorEventArgs e);
+
     /// <summary>
     /// The add-in module. Office connects it to a host (OnConnection), tells it that start-up is
     /// complete (OnStartupComplete) and that it shuts down (OnBeginShutdown); in between the
@@ -73,6 +82,10 @@ namespace AddinExpress.MSO
         public object HostApplication { get; private set; }
         public OfficeColorScheme OfficeColorScheme { get; private set; } = OfficeColorScheme.Colorful;
         public string AddinName { get; set; }
+        /// <summary>The module the host loaded last; its handlers' errors are reported to it.</summary>
+        internal static ADXAddinModule Current { get; private set; }
+        /// <summary>An add-in handler threw; unless it is handled here, the error is shown and Office goes on.</summary>
+        public event ADXError_EventHandler OnError;
 
         public event EventHandler AddinInitialize;
         public event EventHandler AddinStartupComplete;
@@ -100,24 +113,25 @@ namespace AddinExpress.MSO
         public void OnConnection(object application)
         {
             HostApplication = application;
+            Current = this;
             var host = application as HostApplicationBase;
             if (host != null)
             {
                 bool powerPoint = application is Microsoft.Office.Interop.PowerPoint._Application;
                 host.DocumentOpened += doc => Raise(DocumentOpen, doc);
-                host.DocumentActivated += doc => { var h = WindowActivate; if (h != null) h(this, doc, null); };
+                host.DocumentActivated += doc => Guard(() => { var h = WindowActivate; if (h != null) h(this, doc, null); });
                 host.DocumentBeforeSave += (doc, saveAsUI) =>
                 {
-                    if (powerPoint) { var a = new ADXHostBeforeActionEventArgs(doc); var p = PresentationBeforeSave; if (p != null) p(this, a); return a.Cancel; }
+                    if (powerPoint) { var a = new ADXHostBeforeActionEventArgs(doc); Guard(() => { var p = PresentationBeforeSave; if (p != null) p(this, a); }); return a.Cancel; }
                     var e = new ADXHostBeforeSaveEventArgs(doc, saveAsUI);
-                    var h = HostBeforeSave; if (h != null) h(this, e);
+                    Guard(() => { var h = HostBeforeSave; if (h != null) h(this, e); });
                     return e.Cancel;
                 };
                 host.DocumentBeforeClose += doc =>
                 {
                     if (powerPoint) { Raise(PresentationBeforeClose, doc); return false; }
                     var e = new ADXHostBeforeActionEventArgs(doc);
-                    var h = HostBeforeClose; if (h != null) h(this, e);
+                    Guard(() => { var h = HostBeforeClose; if (h != null) h(this, e); });
                     return e.Cancel;
                 };
             }
@@ -145,11 +159,33 @@ namespace AddinExpress.MSO
             {
                 int message;
                 lock (messages) { if (messages.Count == 0) return; message = messages.Dequeue(); }
-                var h = OnSendMessage; if (h != null) h(this, new ADXSendMessageEventArgs(message));
+                Guard(() => { var h = OnSendMessage; if (h != null) h(this, new ADXSendMessageEventArgs(message)); });
             }
         }
 
-        private void Raise(ADXHostActiveObject_EventHandler handler, object doc) { if (handler != null) handler(this, doc); }
+        private void Raise(ADXHostActiveObject_EventHandler handler, object doc) { Guard(() => { if (handler != null) handler(this, doc); }); }
+
+        /// <summary>
+        /// Runs an add-in handler as Add-in Express does: what it throws does not reach Office. The
+        /// module's OnError hears it; unless handled there, the error is shown and the host goes on.
+        /// </summary>
+        internal static void Guard(Action handler)
+        {
+            try
+            {
+                handler();
+            }
+            catch (Exception ex)
+            {
+                ADXAddinModule module = Current;
+                var e = new ADXErrorEventArgs(ex);
+                var h = module == null ? null : module.OnError;
+                if (h != null) h(module, e);
+                if (e.Handled) return;
+                Console.Error.WriteLine("Add-in error: " + ex);
+                MessageBox.Show(ex.Message, module == null ? null : module.AddinName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+        }
 
         /// <summary>
         /// The module's ribbon control with this id (Office calls the add-in's ribbon by the ids
@@ -213,7 +249,7 @@ namespace AddinExpress.MSO
         {
             if (!Enabled) return;
             if (ToggleButton) Pressed = !Pressed;
-            var h = OnClick; if (h != null) h(this, this, Pressed);
+            ADXAddinModule.Guard(() => { var h = OnClick; if (h != null) h(this, this, Pressed); });
         }
     }
 
@@ -224,7 +260,7 @@ namespace AddinExpress.MSO
         public void PerformAction(int index)
         {
             if (!Enabled) return;
-            var h = OnAction; if (h != null) h(this, this, index < Controls.Count ? Controls[index].Id : null, index);
+            ADXAddinModule.Guard(() => { var h = OnAction; if (h != null) h(this, this, index < Controls.Count ? Controls[index].Id : null, index); });
         }
     }
 
@@ -236,7 +272,7 @@ namespace AddinExpress.MSO
         public void PerformClick(ADXRibbonItem item)
         {
             if (!Enabled || !Items.Contains(item)) return;
-            var h = OnClick; if (h != null) h(this, this, item.Id, Items.IndexOf(item));
+            ADXAddinModule.Guard(() => { var h = OnClick; if (h != null) h(this, this, item.Id, Items.IndexOf(item)); });
         }
     }
 
@@ -249,7 +285,7 @@ namespace AddinExpress.MSO
         public bool RaiseAction()
         {
             var e = new ADXCancelEventArgs();
-            var h = OnAction; if (h != null) h(this, this, false, e);
+            ADXAddinModule.Guard(() => { var h = OnAction; if (h != null) h(this, this, false, e); });
             return e.Cancel;
         }
     }
@@ -287,7 +323,7 @@ namespace AddinExpress.MSO
         public void PerformClick()
         {
             if (!Enabled) return;
-            var h = Click; if (h != null) h(this);
+            ADXAddinModule.Guard(() => { var h = Click; if (h != null) h(this); });
         }
     }
 
@@ -298,7 +334,7 @@ namespace AddinExpress.MSO
         public bool RaiseAction()
         {
             var e = new ADXCancelEventArgs();
-            var h = ActionEx; if (h != null) h(this, e);
+            ADXAddinModule.Guard(() => { var h = ActionEx; if (h != null) h(this, e); });
             return e.Cancel;
         }
     }

@@ -5,7 +5,7 @@ namespace SolvaTra.Common.Utilities
 {
     /// <summary>
     /// The product's message boxes: the text is formatted with the arguments and shown under the
-    /// product name.
+    /// product name; a null text (a resource that is missing) is shown as it is.
     /// </summary>
     public static class MessageBoxHandler
     {
@@ -40,7 +40,7 @@ namespace SolvaTra.Common.Utilities
 
         private static DialogResult Show(string message, object[] args, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
-            string text = args != null && args.Length > 0 ? string.Format(message, args) : message;
+            string text = message != null && args != null && args.Length > 0 ? string.Format(message, args) : message;
             return MessageBox.Show(text, ConfigManager.GlobalConfiguration.ProductDisplayName, buttons, icon);
         }
     }
