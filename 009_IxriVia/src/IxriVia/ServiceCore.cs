@@ -193,14 +193,14 @@ namespace IxriVia
         public void EmailDocument(object document)
         {
             SolvaTraFileMetadata metadata = GetOnlineMetadata(document);
-            Process.Start("mailto:?subject=" + Uri.EscapeDataString(metadata.Name) + "&body=" + Uri.EscapeDataString(GetUrl(metadata)));
+            ProcessHelper.OpenUrl("mailto:?subject=" + Uri.EscapeDataString(metadata.Name) + "&body=" + Uri.EscapeDataString(GetUrl(metadata)));
             TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.SendEmail, metadata.Provider.ProviderName, metadata.Provider.AccountName));
         }
 
         public void OpenUrlInBrowser(object document)
         {
             SolvaTraFileMetadata metadata = GetOnlineMetadata(document);
-            Process.Start(GetUrl(metadata));
+            ProcessHelper.OpenUrl(GetUrl(metadata));
             TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.OpenOnline, metadata.Provider.ProviderName, metadata.Provider.AccountName));
         }
 
@@ -282,14 +282,14 @@ namespace IxriVia
 
         public void SendFeedback()
         {
-            Process.Start("mailto:" + SupportAddress + "?subject=" + Uri.EscapeDataString(ConfigManager.GlobalConfiguration.ProductDisplayName + " feedback"));
+            ProcessHelper.OpenUrl("mailto:" + SupportAddress + "?subject=" + Uri.EscapeDataString(ConfigManager.GlobalConfiguration.ProductDisplayName + " feedback"));
         }
 
         /// <summary>Opens a bug report mail to support, carrying the Office build and the add-in version.</summary>
         public void BugReport()
         {
             string body = string.Format("Office {0} {1}, add-in {2}", CommonUtilities.OfficeVersion, CommonUtilities.OfficeBuild, GetType().Assembly.GetName().Version);
-            Process.Start("mailto:" + SupportAddress + "?subject=" + Uri.EscapeDataString(ConfigManager.GlobalConfiguration.ProductDisplayName + " bug report") + "&body=" + Uri.EscapeDataString(body));
+            ProcessHelper.OpenUrl("mailto:" + SupportAddress + "?subject=" + Uri.EscapeDataString(ConfigManager.GlobalConfiguration.ProductDisplayName + " bug report") + "&body=" + Uri.EscapeDataString(body));
         }
 
         /// <summary>Signs the account in and keeps it in the settings.</summary>
