@@ -10,20 +10,16 @@ rm -f TestResults/results.xml
 # The test run gets a home and application data folders of its own.
 run_home="$(mktemp -d)"
 tests_dll="$PWD/tests/SolvaTra.Tests/bin/Debug/net48/SolvaTra.Tests.dll"
-HOME="$run_home" XDG_CONFIG_HOME="$run_home/.config" XDG_DATA_HOME="$run_home/.local/share" \
-MONO_IOMAP=all timeout 1200 xvfb-run -a mono "$runner" "$tests_dll" \
-    -noshadow -parallel none -xml TestResults/results.xml &
-runner_pid=$!
-# Once the results are written, a thread the product left running may not hold the run open.
-while kill -0 "$runner_pid" 2>/dev/null; do
-    if python3 -c 'import xml.etree.ElementTree as E; E.parse("TestResults/results.xml")' 2>/dev/null; then
-        sleep 15
-        pkill -f "xunit.console.exe $tests_dll" || true
-        break
-    fi
-    sleep 2
-done
-wait "$runner_pid" || true
+# The run's own X server on a display it picks itself (-displayfd); only it and the runner, both
+# started here, are ended here, by their ids.
+display_file="$run_home/display"
+Xvfb -displayfd 3 -screen 0 1280x1024x24 -nolisten tcp 3>"$display_file" >/dev/null 2>&1 &
+xvfb_pid=$!
+trap 'kill "$xvfb_pid" 2>/dev/null || true' EXIT
+for _ in $(seq 100); do [ -s "$display_file" ] && break; sleep 0.1; done
+DISPLAY=":$(head -n1 "$display_file")" HOME="$run_home" XDG_CONFIG_HOME="$run_home/.config" \
+XDG_DATA_HOME="$run_home/.local/share" MONO_IOMAP=all \
+    timeout 1200 mono "$runner" "$tests_dll" -noshadow -parallel none -xml TestResults/results.xml || true
 python3 - <<'PY'
 import sys, xml.etree.ElementTree as ET
 try:
