@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 using Microsoft.Win32;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Win32;
@@ -23,7 +24,8 @@ namespace SolvaTra.Tests
                 RegistryUtils.SetValue(RegHkey.CurrentUser, ExcelAddin, "FriendlyName", "VelnoDor");
                 RegistryUtils.SetValue(RegHkey.CurrentUser, ExcelAddin, "LoadBehavior", 2);
                 RegistryUtils.SetValue(RegHkey.CurrentUser, WordAddin, "LoadBehavior", 2);
-                SetBinary(ExcelResiliency + "\\DisabledItems", "6E2B4A1", new byte[] { 1, 0, 0, 0, 0x2A });
+                SetBinary(ExcelResiliency + "\\DisabledItems", "6E2B4A1", Encoding.Unicode.GetBytes("\u0001C:\\Addins\\adxloader.dll\0VelnoDor\0"));
+                SetBinary(ExcelResiliency + "\\DisabledItems", "1F00C33", Encoding.Unicode.GetBytes("\u0001C:\\Other\\other.dll\0Other Add-in\0"));
                 SetBinary(ExcelResiliency + "\\CrashingAddinList", "ixriviamodule", new byte[] { 7 });
 
                 IxriViaRegistryHandler.ResetAddin();
@@ -31,7 +33,8 @@ namespace SolvaTra.Tests
                 Assert.Equal(3, RegistryUtils.GetValue<int>(RegHkey.CurrentUser, ExcelAddin, "LoadBehavior"));
                 Assert.Equal(3, RegistryUtils.GetValue<int>(RegHkey.CurrentUser, WordAddin, "LoadBehavior"));
                 Assert.Equal("VelnoDor", RegistryUtils.GetValue<string>(RegHkey.CurrentUser, ExcelAddin, "FriendlyName"));
-                Assert.Empty(RegistryUtils.GetKeyProperties(RegHkey.CurrentUser, ExcelResiliency + "\\DisabledItems"));
+                // Only this add-in's disabled item goes; another add-in stays disabled.
+                Assert.Equal(new[] { "1F00C33" }, RegistryUtils.GetKeyProperties(RegHkey.CurrentUser, ExcelResiliency + "\\DisabledItems"));
                 Assert.Empty(RegistryUtils.GetKeyProperties(RegHkey.CurrentUser, ExcelResiliency + "\\CrashingAddinList"));
                 // Not registered for PowerPoint: nothing is created there.
                 Assert.Empty(RegistryUtils.GetSubKeys(RegHkey.CurrentUser, "Software\\Microsoft\\Office\\PowerPoint\\Addins"));

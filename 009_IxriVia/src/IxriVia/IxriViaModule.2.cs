@@ -406,8 +406,8 @@ namespace IxriVia
 			}
 			
 			// The dialog is reached only when the EULA is configured to show and no accepted value
-			// is stored. A refusal warns the user and returns false. Acceptance is not written to
-			// the setting here.
+			// is stored. A refusal warns the user and returns false. The form stores an acceptance
+			// in the setting read above.
 			SolvaTra.Common.Eula.EulaForm eulaForm = new SolvaTra.Common.Eula.EulaForm(false, true);
 			bool bAgree;
 			eulaForm.ShowDialog(out bAgree);

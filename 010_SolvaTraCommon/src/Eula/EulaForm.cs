@@ -29,11 +29,18 @@ namespace SolvaTra.Common.Eula
             CancelButton = decline;
         }
 
-        /// <summary>Shows the agreement modally; <paramref name="agree"/> is true only when the user accepted it.</summary>
+        /// <summary>
+        /// Shows the agreement modally; <paramref name="agree"/> is true only when the user accepted
+        /// it. An acceptance is kept in the AgreeToEula setting, so the agreement is not asked again.
+        /// </summary>
         public DialogResult ShowDialog(out bool agree)
         {
             DialogResult result = ShowDialog();
             agree = result == DialogResult.OK;
+            if (agree)
+            {
+                Config.ConfigManager.SetSetting(Config.ConfigManager.SettingName.AgreeToEula, true.ToString().ToLower());
+            }
             return result;
         }
     }

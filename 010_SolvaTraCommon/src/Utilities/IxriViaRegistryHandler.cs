@@ -1,3 +1,8 @@
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using Microsoft.Win32;
 using SolvaTra.Common.Win32;
 
 namespace SolvaTra.Common.Utilities
@@ -22,35 +27,84 @@ namespace SolvaTra.Common.Utilities
 
         /// <summary>
         /// Sets the add-in's LoadBehavior back to load at start-up in every application it is
-        /// registered for, and removes the disabled and crashing items Office keeps for it.
+        /// registered for, and removes the disabled and crashing items Office keeps for it. Of the
+        /// disabled items only those that name the add-in (its ProgId or registered friendly name)
+        /// go; other add-ins stay disabled.
         /// </summary>
         public static void ResetAddin()
         {
             foreach (var application in OfficeApplications)
             {
+                string[] names = { AddinProgId };
                 foreach (var root in new[] { RegHkey.CurrentUser, RegHkey.LocalMachine })
                 {
                     string addinKey = $"Software\\Microsoft\\Office\\{application}\\Addins\\{AddinProgId}";
                     if (RegistryUtils.GetKeyProperties(root, addinKey).Count > 0)
                     {
                         RegistryUtils.SetValue(root, addinKey, "LoadBehavior", LoadAtStartup);
+                        string friendlyName = RegistryUtils.TryGetValue<string>(root, addinKey, "FriendlyName");
+                        if (!string.IsNullOrEmpty(friendlyName))
+                        {
+                            names = names.Concat(new[] { friendlyName }).ToArray();
+                        }
                     }
                 }
 
                 foreach (var version in OfficeVersions)
                 {
                     string resiliencyKey = $"Software\\Microsoft\\Office\\{version}\\{application}\\Resiliency";
-                    ClearValues($"{resiliencyKey}\\DisabledItems");
-                    ClearValues($"{resiliencyKey}\\CrashingAddinList");
+                    ClearValues($"{resiliencyKey}\\DisabledItems", names);
+                    ClearValues($"{resiliencyKey}\\CrashingAddinList", null);
                 }
             }
         }
 
-        private static void ClearValues(string keyPath)
+        /// <summary>Removes the key's values; with <paramref name="names"/>, only those whose data names one of them.</summary>
+        private static void ClearValues(string keyPath, string[] names)
         {
             foreach (var valueName in RegistryUtils.GetKeyProperties(RegHkey.CurrentUser, keyPath))
             {
-                RegistryUtils.DeleteValue(RegHkey.CurrentUser, keyPath, valueName);
+                if (names == null || NamesAny(keyPath, valueName, names))
+                {
+                    RegistryUtils.DeleteValue(RegHkey.CurrentUser, keyPath, valueName);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the value's data (Office writes the disabled item's path and name as UTF-16
+        /// text in a binary value) holds one of the names.
+        /// </summary>
+        private static bool NamesAny(string keyPath, string valueName, string[] names)
+        {
+            UIntPtr key;
+            if (Advapi32.RegOpenKeyEx(new UIntPtr((uint)RegHkey.CurrentUser), keyPath, 0, RegSam.QueryValue | RegSam.Wow6464Key, out key) != Win32Error.SUCCESS)
+            {
+                return false;
+            }
+            IntPtr buffer = IntPtr.Zero;
+            try
+            {
+                RegistryValueKind kind;
+                uint size = 0;
+                Advapi32.RegQueryValueEx(key, valueName, 0, out kind, IntPtr.Zero, ref size);
+                buffer = Marshal.AllocHGlobal((int)size + 2);
+                if (Advapi32.RegQueryValueEx(key, valueName, 0, out kind, buffer, ref size) != Win32Error.SUCCESS)
+                {
+                    return false;
+                }
+                var data = new byte[size];
+                Marshal.Copy(buffer, data, 0, data.Length);
+                string text = Encoding.Unicode.GetString(data);
+                return names.Any(name => text.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
+            }
+            finally
+            {
+                if (buffer != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(buffer);
+                }
+                Advapi32.RegCloseKey(key);
             }
         }
     }

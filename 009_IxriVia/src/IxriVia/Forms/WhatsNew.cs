@@ -4,11 +4,12 @@ using System.Windows.Forms;
 namespace IxriVia.Forms
 {
     /// <summary>
-    /// Tells the user what the installed version brings; the user may ask not to see it again.
+    /// Tells the user what the installed version brings; the user may ask not to see it again
+    /// for this version.
     /// </summary>
     public class WhatsNew : Form
     {
-        private readonly CheckBox showAgain;
+        private readonly CheckBox dontShowAgain;
 
         public WhatsNew(string productName)
         {
@@ -17,17 +18,24 @@ namespace IxriVia.Forms
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(420, 160);
             var message = new Label { Location = new Point(12, 12), Size = new Size(396, 70), Text = productName + " " + typeof(WhatsNew).Assembly.GetName().Version + " is installed." };
-            showAgain = new CheckBox { Location = new Point(12, 95), AutoSize = true, Checked = true, Text = "Show this again after the next update" };
+            dontShowAgain = new CheckBox { Location = new Point(12, 95), AutoSize = true, Text = SolvaTra.Resources.GalriTo.Instance.GetStringResource("PopUpHideHelpForm_LocalizeForm_DontShowAgain") };
             var ok = new Button { Location = new Point(333, 125), Text = "OK", DialogResult = DialogResult.OK };
-            Controls.AddRange(new Control[] { message, showAgain, ok });
+            Controls.AddRange(new Control[] { message, dontShowAgain, ok });
             AcceptButton = ok;
         }
 
-        /// <summary>Shows the form; true while the user wants to see it again.</summary>
+        /// <summary>
+        /// Shows the form; true when the user ticked not to see it again, which is kept as
+        /// WhatsNewDisplay "1" (the module then skips the form until the version changes).
+        /// </summary>
         public bool ShowWhatsNew()
         {
             ShowDialog();
-            return showAgain.Checked;
+            if (dontShowAgain.Checked)
+            {
+                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplay, "1");
+            }
+            return dontShowAgain.Checked;
         }
     }
 }
