@@ -243,14 +243,19 @@ namespace IxriVia
             return document;
         }
 
+        /// <summary>No file names a help page or file for this add-in: the user is told help could not be opened.</summary>
         public void ShowHelp()
         {
-            MessageBoxHandler.ShowInfo(ConfigManager.GlobalConfiguration.ProductDisplayName + ": " + GalriTo.Instance.GetStringResource("IxriViaModule_SetLocalizedCaptions_Document"));
+            MessageBoxHandler.ShowWarn(GalriTo.Instance.GetStringResource("ServiceCore_ShowHelp_HelpCouldNotBeOpened"));
         }
 
+        /// <summary>The About box, with the version the installer recorded, else the add-in's own.</summary>
         public void ShowAbout()
         {
-            MessageBoxHandler.ShowInfo("{0} {1}", ConfigManager.GlobalConfiguration.ProductDisplayName, GetType().Assembly.GetName().Version);
+            using (var form = new IxriVia.Forms.AboutForm(ConfigManager.GlobalConfiguration.ProductDisplayName, Solvatra.Common.VersionManager.VersionNumber ?? GetType().Assembly.GetName().Version))
+            {
+                form.ShowDialog();
+            }
         }
 
         /// <summary>The accounts are the add-in's options.</summary>
@@ -259,24 +264,64 @@ namespace IxriVia
             SolvaTra.CredentialManagement.AccountsController.ShowAccounts();
         }
 
-        /// <summary>Reads the update feed the settings name; a newer version is downloaded and installed.</summary>
+        /// <summary>
+        /// Reads the update feed the settings name; a newer version is downloaded (the user sees its
+        /// progress) and installed when the user asks. Each failure is reported to the user.
+        /// </summary>
         public void CheckForUpdates()
         {
+            var texts = GalriTo.Instance;
             string feed = ConfigManager.GetSetting(ConfigManager.SettingName.GlobalAutoUpdateUrl);
             if (string.IsNullOrEmpty(feed))
             {
                 LoggerManager.Logger.Warn("No update feed is set");
+                MessageBoxHandler.ShowWarn(texts.GetStringResource("ServiceCore_CheckForUpdates_CantCheckForUpdates"));
                 return;
             }
             using (var updater = new Solvatra.Setup.AutoUpdate.FenteRel(null, TimeSpan.Zero, feed))
             {
-                object update;
-                string version = updater.GetUpdatedVersion(out update);
-                LoggerManager.Logger.Info("Update check: {0}", version ?? "up to date");
-                if (update != null && updater.Download(update))
+                object update = null;
+                string version = null;
+                Exception error = WaitFormHandler.RunWithWaitForm(texts.GetStringResource("ServiceCore_CheckForUpdates_CheckingForUpdates"), () => version = updater.GetUpdatedVersion(out update));
+                if (error != null)
                 {
-                    updater.Install(update);
+                    LoggerManager.Logger.Error("Update check failed: {0}", error);
+                    MessageBoxHandler.ShowError(texts.GetStringResource("ServiceCore_CheckForUpdates_ErrorWhileCheckingUpdates"));
+                    return;
                 }
+                LoggerManager.Logger.Info("Update check: {0}", version ?? "up to date");
+                if (version == null)
+                {
+                    MessageBoxHandler.ShowInfo(texts.GetStringResource("ServiceCore_CheckForUpdates_RunningLatestVersion"));
+                    return;
+                }
+                SolvaTraUpdateAvailable(updater, version, update);
+            }
+        }
+
+        /// <summary>Downloads the newer version with the user watching; installs it when the user asks.</summary>
+        private static void SolvaTraUpdateAvailable(Solvatra.Setup.AutoUpdate.FenteRel updater, string version, object update)
+        {
+            var texts = GalriTo.Instance;
+            using (var form = new IxriVia.Forms.AutoUpdateForm(updater, version, update))
+            {
+                if (form.ShowDialog() != DialogResult.OK)
+                {
+                    if (form.Error != null)
+                    {
+                        MessageBoxHandler.ShowError(texts.GetStringResource("ServiceCore_SolvaTraUpdateAvailable_ErrorDownloadingUpdate"));
+                    }
+                    return;
+                }
+            }
+            try
+            {
+                updater.Install(update);
+            }
+            catch (Exception ex)
+            {
+                LoggerManager.Logger.Error("Installing version {0} failed: {1}", version, ex);
+                MessageBoxHandler.ShowError(texts.GetStringResource("ServiceCore_SolvaTraUpdateAvailable_ErrorInstallingUpdate"));
             }
         }
 
