@@ -65,6 +65,36 @@ namespace SolvaTra.Tests
             });
         }
 
+        [Fact]
+        public void DashboardToggleShowsAndHidesTheProviderPaneAndFollowsItsClose()
+        {
+            Run((word, module, docs, home, store) =>
+            {
+                string path = Path.Combine(home, "plan.doc");
+                File.WriteAllText(path, "first");
+                DocumentPropertiesFileHandler.SetPropertiesByFile(path, docs.UploadFile(path, "plan", docs.GetFoldersList()[0], false));
+                Word.Document document = word.Open(path);
+                DocumentState state = DocumentState.GetByDocumentObject(document);
+                var toggle = (ADXRibbonButton)module.FindRibbonControl("adxdashboardRibbonButton");
+                var panes = (AddinExpress.WD.ADXWordTaskPanesManager)typeof(IxriViaModule).GetField("wordTaskPanesManager", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(module);
+                var pane = panes.Items[0].TaskPaneInstance;
+                Assert.True(pane.Visible);
+
+                Click(module, "adxdashboardRibbonButton");
+                Assert.False(pane.Visible);
+                Assert.False(state.IsDashboardShown);
+                Click(module, "adxdashboardRibbonButton");
+                Assert.True(pane.Visible);
+                Assert.True(toggle.Pressed);
+
+                pane.Close();
+                Assert.False(pane.Visible);
+                Assert.False(state.IsDashboardShown);
+                Assert.False(toggle.Pressed);
+                document.Close();
+            });
+        }
+
         private static void Click(ADXAddinModule module, string id)
         {
             ((ADXRibbonButton)module.FindRibbonControl(id)).PerformClick();

@@ -217,6 +217,7 @@ namespace IxriVia
             SolvaTra.Common.Core.DocumentState.OnOnlineDocumentAdded += new Action<SolvaTra.Common.Core.DocumentState>(HandleSameDocumentState);
             SolvaTra.Common.Core.DocumentState.OnDocumentDetached += new Action<SolvaTra.Common.Core.DocumentState, bool>(ResetDocumentState);
             SolvaTra.Common.Core.DocumentState.OnDocumentUpdated += new Action<SolvaTra.Common.Core.DocumentState, bool>(UpdateDocumentState);
+            SolvaTra.Common.Core.DocumentState.OnChangeDashboardVisibility += OnChangeDashboardVisibility;
 
             SolvaTra.Common.Core.DocumentState.OnFocusGained += new Action(RefreshOnUIThread);
             IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane.OnConflictsSet += new Action<PowerPoint.Presentation, IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane.Conflict[]>(OnPresentationChanged);

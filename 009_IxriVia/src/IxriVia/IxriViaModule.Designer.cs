@@ -1149,10 +1149,46 @@ namespace IxriVia
             syncStatusButton.State = ADXMsoButtonState.adxMsoButtonUp;
         }
 
-        /// <summary>Shows the dashboard controls pressed while the document's dashboard is shown.</summary>
+        /// <summary>
+        /// The dashboard is the document's provider task pane: while the document's dashboard is
+        /// shown the dashboard controls (and the ribbon toggles the pressed state leaves out) show
+        /// pressed; when a document becomes active (fromState) its pane is shown or hidden to match.
+        /// </summary>
         private void UpdateDashboardState(SolvaTra.Common.Core.DocumentState state, bool shown, bool fromState)
         {
             DashboardControlsPressed = shown;
+            dashboardRibbonButton.Pressed = DashboardItem.Pressed = shown;
+            if (fromState) SetDashboardPaneVisible(shown);
+        }
+
+        private System.Windows.Forms.Form dashboardPane;
+
+        /// <summary>Shows or hides the host's provider task pane (none in PowerPoint, or before the host created it).</summary>
+        private void SetDashboardPaneVisible(bool visible)
+        {
+            System.Windows.Forms.Form pane = HostApplication is Word._Application ? (System.Windows.Forms.Form)wordTaskPanesManager.Items[0].TaskPaneInstance
+                : HostApplication is Excel._Application ? excelTaskPanesManager.Items.Find(item => item.TaskPaneClassType == typeof(IxriVia.TaskPanes.ExcelProviderInfoTaskPane)).TaskPaneInstance : null;
+            if (pane == null) return;
+            if (dashboardPane != pane)
+            {
+                dashboardPane = pane;
+                pane.FormClosing += OnDashboardPaneClosing;
+            }
+            pane.Visible = visible;
+        }
+
+        /// <summary>The user closed the provider pane: the document's dashboard is hidden and the toggle follows.</summary>
+        private void OnDashboardPaneClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
+        {
+            if (e.CloseReason != System.Windows.Forms.CloseReason.UserClosing) return;
+            e.Cancel = true;
+            SetDashboardVisible(false);
+        }
+
+        /// <summary>A document's dashboard is shown or hidden: the provider pane follows while that document is active.</summary>
+        private void OnChangeDashboardVisibility(object sender, SolvaTra.Common.Events.ChangeDashboardVisibilityEventArgs e)
+        {
+            if (ReferenceEquals(e.State.DocumentHandler.Document, GetActiveDocument())) SetDashboardPaneVisible(e.Show);
         }
 
         private static void SetCaption(string value, params object[] controls)
