@@ -13,7 +13,9 @@ namespace Example
     /// Excel or PowerPoint by the document's extension), loads the add-in module into it, opens
     /// the document, runs the ribbon commands named on the command line as the user's clicks, and
     /// closes the document and the host.
-    /// Usage: Example.exe DOCUMENT [RIBBON-CONTROL-ID...]
+    /// An argument COMBO-ID=WORDS types the words into that ribbon combo box; "save" saves the
+    /// document as the user's Ctrl+S does.
+    /// Usage: Example.exe DOCUMENT [RIBBON-CONTROL-ID | COMBO-ID=WORDS | save ...]
     /// </summary>
     internal static class Program
     {
@@ -30,7 +32,7 @@ namespace Example
             string extension = Path.GetExtension(path).ToLowerInvariant();
             var module = new IxriVia.IxriViaModule();
             object document;
-            Action close;
+            Action close, save;
             if (extension.StartsWith(".xls"))
             {
                 var excel = new Excel.Application();
@@ -38,6 +40,7 @@ namespace Example
                 var workbook = excel.Workbooks.Open(path);
                 document = workbook;
                 close = () => workbook.Close();
+                save = () => workbook.Save();
             }
             else if (extension.StartsWith(".ppt"))
             {
@@ -46,6 +49,7 @@ namespace Example
                 var presentation = powerPoint.Open(path);
                 document = presentation;
                 close = () => presentation.Close();
+                save = () => presentation.Save();
             }
             else
             {
@@ -54,11 +58,27 @@ namespace Example
                 var wordDocument = word.Open(path);
                 document = wordDocument;
                 close = () => wordDocument.Close();
+                save = () => wordDocument.Save();
             }
             Report(module, document);
 
             for (int i = 1; i < args.Length; i++)
             {
+                string[] typed = args[i].Split(new[] { '=' }, 2);
+                var combo = module.FindRibbonControl(typed[0]) as ADXRibbonComboBox;
+                if (combo != null && typed.Length == 2)
+                {
+                    Console.WriteLine("Type \"{0}\" into {1}", typed[1], typed[0]);
+                    combo.Text = typed[1];
+                    continue;
+                }
+                if (args[i] == "save")
+                {
+                    Console.WriteLine("Save");
+                    save();
+                    Report(module, document);
+                    continue;
+                }
                 var button = module.FindRibbonControl(args[i]) as ADXRibbonButton;
                 if (button == null)
                 {

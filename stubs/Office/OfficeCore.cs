@@ -2,6 +2,10 @@
 // tri-state enum, plus the document events a host program raises (the example host drives them).
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Windows.Forms;
 
 namespace Microsoft.Office.Core
 {
@@ -46,12 +50,40 @@ namespace Microsoft.Office.Core
             CommandBars = new CommandBars();
             CommandBars.ActiveMenuBar.Add(3, () => { object doc = ActiveDocumentObject; if (doc != null) SaveDocument(doc, false); });
             CommandBars.ActiveMenuBar.Add(19, () => { });
-            CommandBars.ActiveMenuBar.Add(22, () => { });
+            CommandBars.ActiveMenuBar.Add(22, () => { object doc = ActiveDocumentObject; if (doc != null) Paste(doc); });
         }
         public CommandBars CommandBars { get; private set; }
         public string Version { get; set; } = "16.0";
         protected abstract object ActiveDocumentObject { get; }
         protected abstract void WriteDocument(object document);
+        /// <summary>Adds pasted content at the end of the document; a host without a text body ignores it.</summary>
+        protected virtual void InsertContent(object document, string content) { }
+
+        /// <summary>
+        /// Paste: the clipboard's picture (its PNG format, else its bitmap, as a PNG data address on a
+        /// line of its own) or text goes into the document.
+        /// </summary>
+        private void Paste(object document)
+        {
+            var png = new MemoryStream();
+            var stream = Clipboard.GetData("PNG") as Stream;
+            Image picture = stream == null ? Clipboard.GetImage() : null;
+            if (stream != null)
+            {
+                if (stream.CanSeek) stream.Position = 0;
+                stream.CopyTo(png);
+            }
+            else if (picture != null)
+                picture.Save(png, ImageFormat.Png);
+            if (png.Length > 0)
+            {
+                InsertContent(document, Environment.NewLine + "data:image/png;base64," + Convert.ToBase64String(png.ToArray()) + Environment.NewLine);
+            }
+            else if (Clipboard.ContainsText())
+            {
+                InsertContent(document, Clipboard.GetText());
+            }
+        }
 
         public event Action<object> DocumentOpened;
         public event Action<object> DocumentActivated;

@@ -31,6 +31,7 @@ namespace Microsoft.Office.Interop.Word
         public Window ActiveWindow { get; private set; }
         protected override object ActiveDocumentObject { get { return ActiveDocument; } }
         protected override void WriteDocument(object document) { var d = (Document)document; File.WriteAllText(d.FullName, d.Content); }
+        protected override void InsertContent(object document, string content) { var d = (Document)document; d.Content += content; d.Saved = false; }
 
         /// <summary>Opens a document file (its text is the content).</summary>
         public Document Open(string path)
@@ -75,6 +76,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Presentation ActivePresentation { get; internal set; }
         protected override object ActiveDocumentObject { get { return ActivePresentation; } }
         protected override void WriteDocument(object document) { var p = (Presentation)document; File.WriteAllText(p.FullName, p.Content); }
+        protected override void InsertContent(object document, string content) { var p = (Presentation)document; p.Content += content; p.Saved = MsoTriState.msoFalse; }
 
         public Presentation Open(string path)
         {

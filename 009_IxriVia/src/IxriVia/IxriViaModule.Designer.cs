@@ -915,6 +915,7 @@ namespace IxriVia
             this.contextMenuPopup.Controls.Add(this.imageSearchContextButton);
             this.imageSearchMainButton.Click += new ADXClick_EventHandler(this.OnOfflineEnabled);
             this.mainMenuPopup.Controls.Add(this.imageSearchMainButton);
+            this.imageSearchRibbonButton.OnClick += new ADXRibbonOnAction_EventHandler(this.OnConflictsClick);
             this.imageSearchRibbonButton.Id = "adximageSearchRibbonButton";
             this.imageSearchSideButton.Click += new ADXClick_EventHandler(this.OnOfflineEnabled);
             this.sideMenuPopup.Controls.Add(this.imageSearchSideButton);
@@ -1099,6 +1100,7 @@ namespace IxriVia
             this.contextMenuPopup.Controls.Add(this.webSearchContextButton);
             this.webSearchMainButton.Click += new ADXClick_EventHandler(this.OnOfflineDisabled);
             this.mainMenuPopup.Controls.Add(this.webSearchMainButton);
+            this.webSearchRibbonButton.OnClick += new ADXRibbonOnAction_EventHandler(this.OnFiltersClick);
             this.webSearchRibbonButton.Id = "adxwebSearchRibbonButton";
             this.webSearchSideButton.Click += new ADXClick_EventHandler(this.OnOfflineDisabled);
             this.sideMenuPopup.Controls.Add(this.webSearchSideButton);            this.mainMenu.Controls.Add(this.mainMenuPopup);

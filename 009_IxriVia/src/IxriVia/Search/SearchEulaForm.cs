@@ -25,7 +25,7 @@ namespace IxriVia.Search
                     + " " + resources.GetStringResource("SearchEulaForm_SearchEulaForm_ContentCopiedToClipboard2");
             }
             var messageLabel = new Label { Location = new Point(12, 12), Size = new Size(396, 95), Text = message };
-            var ok = new Button { Location = new Point(333, 115), Text = "OK", DialogResult = DialogResult.OK };
+            var ok = new Button { Location = new Point(333, 115), Text = resources.GetStringResource("Common_OK"), DialogResult = DialogResult.OK };
             Controls.AddRange(new Control[] { messageLabel, ok });
             AcceptButton = ok;
         }
