@@ -1,0 +1,96 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using AddinExpress.MSO;
+using IxriVia;
+using IxriVia.Search;
+using SolvaTra.Common.Config;
+using Xunit;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace SolvaTra.Tests
+{
+    /// <summary>
+    /// The web search button of the add-in in the Word stand-in: the search form asks the search
+    /// service stand-in (stubs/SearchServer) for the combo's words, and Insert pastes the picture
+    /// picked into the document.
+    /// </summary>
+    [Collection("Environment")]
+    public class SearchTests
+    {
+        [Fact]
+        public void WebSearchListsThePicturesNamedAndInsertsThePickedOne()
+        {
+            string pictures = Path.Combine(Path.GetTempPath(), "pictures-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(pictures);
+            new Bitmap(40, 30).Save(Path.Combine(pictures, "cat.png"));
+            new Bitmap(30, 20).Save(Path.Combine(pictures, "dog.png"));
+            new Bitmap(10, 10).Save(Path.Combine(pictures, "house.png"));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string exe = Path.Combine(RepoPaths.Root, "stubs", "SearchServer", "bin", "Debug", "net48", "SearchServer.exe");
+            var server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", exe, port, pictures)) { UseShellExecute = false, RedirectStandardOutput = true });
+            var module = new IxriViaModule();
+            try
+            {
+                server.StandardOutput.ReadLine();
+                server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+                var settings = (ApplicationSettingsBase)typeof(IxriViaModule).Assembly.GetType("IxriVia.Properties.Settings").GetProperty("Default").GetValue(null);
+                settings["SearchServiceUrl"] = "http://127.0.0.1:" + port;
+                ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
+                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
+                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriViaModule).Assembly.GetName().Version.ToString());
+                var word = new Word.Application();
+                module.OnConnection(word);
+                module.OnStartupComplete();
+                string path = Path.Combine(pictures, "letter.doc");
+                File.WriteAllText(path, "Dear Ann,");
+                Word.Document document = word.Open(path);
+                ((ADXRibbonComboBox)module.FindRibbonControl("adxcomboBox")).Text = "dog cat";
+
+                string[] listed = null;
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    Form eula = Application.OpenForms.OfType<SearchEulaForm>().FirstOrDefault();
+                    if (eula != null)
+                    {
+                        eula.Controls.OfType<Button>().Single().PerformClick();
+                        return;
+                    }
+                    SearchForm form = Application.OpenForms.OfType<SearchForm>().FirstOrDefault();
+                    var list = form == null ? null : form.Controls.OfType<ListBox>().Single();
+                    if (list == null || list.Items.Count == 0 || listed != null) return;
+                    listed = list.Items.Cast<string>().ToArray();
+                    list.SelectedIndex = 1;
+                    form.Controls.OfType<Button>().Single(b => b.Text == "Insert").PerformClick();
+                };
+                timer.Start();
+                ((ADXRibbonButton)module.FindRibbonControl("adxwebSearchRibbonButton")).PerformClick();
+                timer.Dispose();
+                document.Save();
+
+                Assert.Equal(new[] { "cat.png (40 x 30)", "dog.png (30 x 20)" }, listed);
+                string[] lines = File.ReadAllLines(path);
+                Assert.Equal("Dear Ann,", lines[0]);
+                using (var picture = Image.FromStream(new MemoryStream(Convert.FromBase64String(lines.Single(l => l.StartsWith("data:image/png;base64,")).Substring(22)))))
+                    Assert.Equal(new Size(30, 20), picture.Size);
+            }
+            finally
+            {
+                module.OnBeginShutdown();
+                server.Kill();
+                server.WaitForExit();
+                Directory.Delete(pictures, true);
+            }
+        }
+    }
+}
