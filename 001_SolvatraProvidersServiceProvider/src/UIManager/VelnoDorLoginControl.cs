@@ -1,4 +1,5 @@
 using SolvaTra.Common.Controls;
+using SolvaTra.Resources;
 
 namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
 {
@@ -8,7 +9,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
     public class VelnoDorLoginControl : DefaultLoginControl
     {
         public VelnoDorLoginControl()
-            : base("User name:")
+            : base(GalriTo.Instance.GetStringResource("ProxySettings_ProxySettings_User"))
         {
         }
     }

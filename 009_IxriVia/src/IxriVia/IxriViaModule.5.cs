@@ -13,7 +13,7 @@ using SolvaTra.Common.Log;
 using SolvaTra.Common.Offline;
 using SolvaTra.Common.Telemetry;
 using SolvaTra.Common.Utilities;
-using SolvaTra.CredentialManagement;
+using SolvaTra.CredentialManagement.Forms;
 using SolvaTra.Resources;
 using IxriVia.COM;
 
@@ -725,9 +725,15 @@ namespace IxriVia
 			{
 				return;
 			}
-			// The accounts form adds and removes accounts through the accounts settings, which
-			// ServiceCore follows.
-			AccountsController.ShowAccounts();
+			// The account form's callbacks are attached before ShowDialog. The using block
+			// disposes the form after the modal dialog closes.
+			using (UsersForm usersForm = new UsersForm())
+			{
+				usersForm.AccountEngineRemoveAction += RemoveAccountSettings;
+				usersForm.AccountEngineAddAction += AddAccountSettings;
+				usersForm.AccountEngineModifyAction += RemoveProviderAndAddAccount;
+				usersForm.ShowDialog();
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -296,13 +296,14 @@ namespace IxriVia
         public void AddAccount(AccountSettings settings, NetworkCredential credential)
         {
             ISolvaTraServiceProvider provider = SolvaTra.ServiceProviders.AbstractServiceProvider.AddAccount(settings, credential);
-            // The password goes to the credential store with the account, for the next start.
-            settings.Credentials = settings.Credentials ?? new BasicCredentialsInfo { UserName = credential.UserName, Password = credential.Password };
-            AccountsConfigManager.AddAccount(settings);
+            // The password goes to the credential store with the account, for the next start; an
+            // account already kept (an edit) gets the new one.
+            settings.Credentials = new BasicCredentialsInfo { UserName = credential.UserName, Password = credential.Password };
+            AccountsConfigManager.SetAccount(settings);
             TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.AccountAdded, provider.ProviderName, provider.AccountName));
         }
 
-        /// <summary>The account's providers go, with their files in the offline cache.</summary>
+        /// <summary>The account's providers go, with their files in the offline cache, and the account with its password.</summary>
         public void RemoveAccount(AccountSettings settings)
         {
             ISolvaTraServiceProvider provider = ServiceProviderFactory.GetProviderInstance(settings);
@@ -311,6 +312,7 @@ namespace IxriVia
                 SolvaTraCachingManager.Instance.RemoveProviderFromCache(provider);
                 ServiceProviderFactory.RemoveProviderInstance(provider);
             }
+            AccountsConfigManager.RemoveAccount(settings);
         }
 
         private void OnAccountAdded(object sender, AccountSettingAddedEventArgs e)

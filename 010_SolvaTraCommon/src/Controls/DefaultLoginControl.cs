@@ -1,6 +1,7 @@
 using System.Net;
 using System.Windows.Forms;
 using SolvaTra.Common.Interfaces;
+using SolvaTra.Resources;
 
 namespace SolvaTra.Common.Controls
 {
@@ -13,11 +14,11 @@ namespace SolvaTra.Common.Controls
         private readonly TextBox userName = new TextBox { Left = 90, Top = 8, Width = 200 };
         private readonly TextBox password = new TextBox { Left = 90, Top = 36, Width = 200, UseSystemPasswordChar = true };
 
-        public DefaultLoginControl(string userNameLabel = "E-mail:")
+        public DefaultLoginControl(string userNameLabel = null)
         {
             Size = new System.Drawing.Size(300, 64);
-            Controls.Add(new Label { Text = userNameLabel, Left = 4, Top = 11, AutoSize = true });
-            Controls.Add(new Label { Text = "Password:", Left = 4, Top = 39, AutoSize = true });
+            Controls.Add(new Label { Text = userNameLabel ?? GalriTo.Instance.GetStringResource("DefaultCredentialsControl_DefaultCredentialsControl_UserEmail"), Left = 4, Top = 11, AutoSize = true });
+            Controls.Add(new Label { Text = GalriTo.Instance.GetStringResource("Common_Password_Prompt"), Left = 4, Top = 39, AutoSize = true });
             Controls.Add(userName);
             Controls.Add(password);
         }
@@ -25,6 +26,11 @@ namespace SolvaTra.Common.Controls
         public NetworkCredential Credentials
         {
             get { return new NetworkCredential(userName.Text, password.Text); }
+            set
+            {
+                userName.Text = value.UserName;
+                password.Text = value.Password;
+            }
         }
     }
 }

@@ -7,6 +7,10 @@ namespace SolvaTra.Common.Interfaces
     /// </summary>
     public interface ILoginControl
     {
+        /// <summary>
+        /// The user name and password in the fields; set, it fills them in.
+        /// </summary>
+        NetworkCredential Credentials { get; set; }
     }
 
     /// <summary>
