@@ -408,9 +408,23 @@ namespace SolvaTra.Common.Core
 
             // The document keeps the token of the version it was taken from, whatever the server
             // now holds, so the monitor can tell a newer version.
-            SolvaTraFileMetadata metadata = provider.OfflineObjectsFactory != null
-                ? provider.OfflineObjectsFactory.CreateFileMetadata(provider) : new SolvaTraFileMetadata(provider);
-            metadata.UniqueId = fileId;
+            // The provider's own record of the file carries what its calls need beside the id
+            // (e.g. VelnoDor's workspace); without the server the side file's values stand alone.
+            SolvaTraFileMetadata metadata = null;
+            try
+            {
+                metadata = provider.GetFileMetadata(fileId);
+            }
+            catch (Exception ex)
+            {
+                LoggerManager.Logger.Warn("The server's record of {0} could not be read: {1}", documentPath, ex.Message);
+            }
+            if (metadata == null)
+            {
+                metadata = provider.OfflineObjectsFactory != null
+                    ? provider.OfflineObjectsFactory.CreateFileMetadata(provider) : new SolvaTraFileMetadata(provider);
+                metadata.UniqueId = fileId;
+            }
             metadata.UpdateToken = token;
             metadata.Name = System.IO.Path.GetFileName(documentPath);
             metadata.OfflineUri = documentPath;

@@ -18,10 +18,12 @@ namespace IxriVia.Merge
                 {
                     return new Excel.ExcelMergeHandler(documentObj as Microsoft.Office.Interop.Excel.Workbook);
                 }
+                if (documentObj is Microsoft.Office.Interop.PowerPoint.Presentation)
+                    return new PowerPointMergeHandler((Microsoft.Office.Interop.PowerPoint.Presentation)documentObj);
             }
 
             // Callers must handle null: returned for a missing document or any type other than
-            // Word or Excel.
+            // Word, Excel or PowerPoint.
             return null;
         }
     }

@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using IxriVia.TaskPanes.PPT;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.PowerPoint;
+using SolvaTra.AddinCommon;
 using SolvaTra.Common.Interfaces;
 
 namespace IxriVia.Merge
@@ -18,9 +23,54 @@ namespace IxriVia.Merge
             throw new NotSupportedException("PowerPoint presentations are not merged by hand: " + presentation.FullName);
         }
 
+        /// <summary>
+        /// The presentation's slides give way to the new version's; the conflicts pane lists the
+        /// slides whose text differed. The file is written as it now stands, so it matches the
+        /// version its side metadata will name.
+        /// </summary>
         public void ReplaceContent(string newVersionPath)
         {
-            throw new NotSupportedException("The PowerPoint object model stand-in has no slides to replace: " + presentation.FullName);
+            Slides slides = presentation.Slides;
+            int mine = slides.Count;
+            int theirs = slides.InsertFromFile(newVersionPath, mine);
+            var conflicts = new List<PowerPointConflictsTaskPane.Conflict>();
+            for (int i = 1; i <= Math.Max(mine, theirs); i++)
+            {
+                string before = i <= mine ? SlideText(slides[i]) : string.Empty;
+                string after = i <= theirs ? SlideText(slides[mine + i]) : string.Empty;
+                if (before != after)
+                {
+                    conflicts.Add(new PowerPointConflictsTaskPane.Conflict(i, before + " -> " + after));
+                }
+            }
+            for (int i = 0; i < mine; i++)
+            {
+                slides[1].Delete();
+            }
+
+            OfficeDocumentHelper.IgnoreSave = true;
+            try
+            {
+                presentation.Save();
+            }
+            finally
+            {
+                OfficeDocumentHelper.IgnoreSave = false;
+            }
+            PowerPointConflictsTaskPane.SetConflicts(presentation, conflicts.ToArray());
+        }
+
+        private static string SlideText(Slide slide)
+        {
+            var texts = new List<string>();
+            for (int i = 1; i <= slide.Shapes.Count; i++)
+            {
+                if (slide.Shapes[i].HasTextFrame == MsoTriState.msoTrue)
+                {
+                    texts.Add(slide.Shapes[i].TextFrame.TextRange.Text);
+                }
+            }
+            return string.Join(" ", texts);
         }
 
         public bool BeforeSave() { return false; }
