@@ -433,7 +433,32 @@ namespace IxriVia.Merge.Excel
                     File.Copy(newVersionPath, tempDocumentPath);
 
                     log.Info(ResourceStrings.GetString(66542));
-                    WorkbookExtensions.ImportWorkbookContent(this._wrapper.GetWorkbook(), tempDocumentPath);
+                    var sheetsBefore = new List<Excel.Worksheet>();
+                    foreach (Excel.Worksheet worksheet in this._wrapper.GetWorkbook().Worksheets)
+                    {
+                        sheetsBefore.Add(worksheet);
+                    }
+                    try
+                    {
+                        WorkbookExtensions.ImportWorkbookContent(this._wrapper.GetWorkbook(), tempDocumentPath);
+                    }
+                    catch
+                    {
+                        // An import stopped part-way (where a hidden string names the placeholder
+                        // sheet) takes back the sheets it added, so the workbook stays as it was.
+                        foreach (Excel.Worksheet worksheet in this._wrapper.GetWorkbook().Worksheets)
+                        {
+                            if (!sheetsBefore.Contains(worksheet))
+                            {
+                                worksheet.Delete();
+                            }
+                        }
+                        if (activeWorksheet != null)
+                        {
+                            activeWorksheet.Activate();
+                        }
+                        throw;
+                    }
 
                     log.Info(ResourceStrings.GetString(66624));
                     // After a wholesale replace, the replaced content becomes the new baseline.
