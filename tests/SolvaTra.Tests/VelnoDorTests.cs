@@ -192,6 +192,51 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
+        public void Overwrite_ReplacesThePresentationWithTheNewerVersionAndListsWhatDiffered()
+        {
+            var ann = SignIn("ann", "pw1");
+            string path = Path.Combine(dataDir, "deck.ppt");
+            File.WriteAllText(path, "Plan\nGoals\n");
+            var folder = ann.CreateFolder("Decks", ann.GetWorkspaceList().Single(w => w.Name == "Shared"));
+            DocumentPropertiesFileHandler.SetPropertiesByFile(path, ann.UploadFile(path, "deck.ppt", folder, false));
+            var bob = SignIn("bob", "pw2");
+            string newer = Path.Combine(dataDir, "newer.ppt");
+            File.WriteAllText(newer, "Plan\nGoals and hires\nRisks\n");
+            bob.UpdateFile(bob.GetFilesList(folder).Single(), newer, true);
+            var module = new IxriVia.IxriViaModule();
+            try
+            {
+                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.AgreeToEula, "true");
+                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplay, "1");
+                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
+                var powerPoint = new Microsoft.Office.Interop.PowerPoint.Application();
+                module.OnConnection(powerPoint);
+                module.OnStartupComplete();
+                var presentation = powerPoint.Open(path);
+                var overwrite = (AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxreplaceContentRibbonButton");
+
+                ((AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxcheckFileUpdatesRibbonButton")).PerformClick();
+                Assert.True(overwrite.Enabled);
+                overwrite.PerformClick();
+                module.ProcessMessages();
+
+                Assert.Equal("Plan\nGoals and hires\nRisks\n", File.ReadAllText(path));
+                var pane = System.Windows.Forms.Application.OpenForms.OfType<IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane>().Single();
+                Assert.Equal(new[] { "2: Goals -> Goals and hires", "3:  -> Risks" },
+                    ((System.Windows.Forms.ListBox)pane.Controls[0]).Items.Cast<object>().Select(i => i.ToString()));
+                Assert.False(overwrite.Enabled);
+                pane.Close();
+                presentation.Close();
+            }
+            finally
+            {
+                module.OnBeginShutdown();
+                ServiceProviderFactory.RemoveProviderInstance(ann);
+                ServiceProviderFactory.RemoveProviderInstance(bob);
+            }
+        }
+
+        [Fact]
         public void Branding_AddinNamesRibbonImageAndResourceOverrides()
         {
             var calls = new Dictionary<string, object[]>();

@@ -408,22 +408,22 @@ namespace SolvaTra.Common.Core
 
             // The document keeps the token of the version it was taken from, whatever the server
             // now holds, so the monitor can tell a newer version.
-            // The provider's own record of the file carries what its calls need beside the id
-            // (e.g. VelnoDor's workspace); without the server the side file's values stand alone.
-            SolvaTraFileMetadata metadata = null;
+            SolvaTraFileMetadata metadata = provider.OfflineObjectsFactory != null
+                ? provider.OfflineObjectsFactory.CreateFileMetadata(provider) : new SolvaTraFileMetadata(provider);
+            metadata.UniqueId = fileId;
+            // The provider's own record of the file lends the attributes its calls need beside the
+            // id (e.g. VelnoDor's workspace); without the server the side file's values stand alone.
             try
             {
-                metadata = provider.GetFileMetadata(fileId);
+                SolvaTraFileMetadata record = provider.GetFileMetadata(fileId);
+                if (record != null && record.Attributes != null)
+                {
+                    metadata.Attributes = (System.Collections.Hashtable)record.Attributes.Clone();
+                }
             }
             catch (Exception ex)
             {
                 LoggerManager.Logger.Warn("The server's record of {0} could not be read: {1}", documentPath, ex.Message);
-            }
-            if (metadata == null)
-            {
-                metadata = provider.OfflineObjectsFactory != null
-                    ? provider.OfflineObjectsFactory.CreateFileMetadata(provider) : new SolvaTraFileMetadata(provider);
-                metadata.UniqueId = fileId;
             }
             metadata.UpdateToken = token;
             metadata.Name = System.IO.Path.GetFileName(documentPath);
