@@ -113,7 +113,7 @@ namespace SolvaTra.ServiceProviders
         private void ConfigureProxyAndService()
         {
             logger.Trace("Start");
-            string useProxySetting = (string)m_mconfig.GetConfigUserOptions(ConfigManager.SettingName.Use_Proxy);
+            string useProxySetting = (string)m_mconfig.GetConfigUserOptions(ConfigManager.SettingName.UseProxy);
             logger.Trace("Use proxy option: " + useProxySetting);
             bool useProxy;
             try
@@ -133,8 +133,8 @@ namespace SolvaTra.ServiceProviders
             {
                 try
                 {
-                	prxamt = (string)m_mconfig.GetConfigUserOptions(ConfigManager.SettingName.Proxy_Address);
-                    prxport = (string)m_mconfig.GetConfigUserOptions(ConfigManager.SettingName.Proxy_Port);
+                	prxamt = (string)m_mconfig.GetConfigUserOptions(ConfigManager.SettingName.ProxyServer);
+                    prxport = (string)m_mconfig.GetConfigUserOptions(ConfigManager.SettingName.ProxyPort);
                     // The proxy is set on the service's request factory, so ServiceHolder.Service
                     // must already exist before this call.
                     GDataRequestFactory registrar = (GDataRequestFactory)ServiceHolder.Service.RequestFactory;

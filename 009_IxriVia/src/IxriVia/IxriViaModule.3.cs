@@ -250,6 +250,7 @@ namespace IxriVia
 
             // Listen for offline/online changes
             SolvaTra.Common.Offline.SolvaTraCachingManager.Instance.AfterStatusChanged += new EventHandler<SolvaTra.Common.Interfaces.StatusEventArgs>(OnServerStatusChanged);
+            SolvaTra.Common.Offline.SolvaTraCachingManager.Instance.StartMonitor();
             SolvaTra.Common.Log.LoggerManager.Logger.Debug("Finish On Demand Loading");
         }
         #endregion

@@ -111,6 +111,10 @@ namespace IxriVia
                 {
                     SolvaTraCachingManager.Instance.StoreFile(metadata, path, false);
                     SolvaTraCachingManager.Instance.FlagFile(metadata, true);
+                    if (!silent)
+                    {
+                        MessageBoxHandler.ShowInfo(GalriTo.Instance.GetStringResource("ServiceCore_ServiceProviderUpdateFileCompleted_Offline"));
+                    }
                     return;
                 }
                 state.StartFileUpdate();
@@ -253,10 +257,13 @@ namespace IxriVia
             MessageBoxHandler.ShowInfo("{0} {1}", ConfigManager.GlobalConfiguration.ProductDisplayName, GetType().Assembly.GetName().Version);
         }
 
-        /// <summary>The accounts are the add-in's options.</summary>
+        /// <summary>The add-in's settings: proxy server and local cache.</summary>
         public void ShowOptions()
         {
-            SolvaTra.CredentialManagement.AccountsController.ShowAccounts();
+            using (var form = new SolvaTra.CredentialManagement.Forms.SettingsForm())
+            {
+                form.ShowDialog();
+            }
         }
 
         /// <summary>Reads the update feed the settings name; a newer version is downloaded and installed.</summary>

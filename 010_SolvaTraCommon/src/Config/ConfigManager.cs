@@ -111,7 +111,8 @@ namespace SolvaTra.Common.Config
         }
 
         /// <summary>
-        /// The proxy set by the UseProxy, ProxyServer and ProxyPort settings, or null for none.
+        /// The proxy set by the UseProxy, ProxyServer and ProxyPort settings (with the user and
+        /// encrypted password of ProxyRequireAuthentication), or null for none.
         /// </summary>
         public static WebProxy GetProxy()
         {
@@ -123,7 +124,12 @@ namespace SolvaTra.Common.Config
                 return null;
             }
 
-            return new ProxyConfiguration(true, server, port).GetWebProxyObject();
+            return new ProxyConfiguration(true, server, port)
+            {
+                RequireAuthentication = IsSettingTrue(SettingName.ProxyRequireAuthentication),
+                User = GetSetting(SettingName.ProxyUser),
+                EncryptedPassword = GetSetting(SettingName.ProxyPassword)
+            }.GetWebProxyObject();
         }
 
         /// <summary>

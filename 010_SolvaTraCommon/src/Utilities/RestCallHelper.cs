@@ -32,7 +32,16 @@ namespace SolvaTra.Common.Utilities
             string url = args == null || args.Length == 0 ? urlFormat : string.Format(urlFormat, args);
             var request = WebRequest.Create(url);
             request.Method = "GET";
+            UseProxy(request);
             return request;
+        }
+
+        /// <summary>The proxy of the user's settings (Options), where one is set.</summary>
+        private static void UseProxy(WebRequest request)
+        {
+            var proxy = Config.ConfigManager.GetProxy();
+            if (proxy != null)
+                request.Proxy = proxy;
         }
 
         public static void AddOAuth(ref WebRequest request, string consumerKey, string consumerSecret, OAuthBase.SignatureTypes signatureType)
@@ -228,6 +237,7 @@ namespace SolvaTra.Common.Utilities
             {
                 WebRequest request = WebRequest.Create(requestUri);
                 request.Method = method;
+                UseProxy(request);
                 if (RequestTimeout > 0)
                     request.Timeout = RequestTimeout;
                 if (OAuth != null)
