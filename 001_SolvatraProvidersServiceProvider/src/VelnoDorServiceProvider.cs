@@ -130,6 +130,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
                 Description = x.GetElementVal(F.Description),
                 UpdateToken = x.GetElementVal(F.Version),
                 Url = x.GetElementVal(VelnoDorHelper.LinkFields.Url),
+                Uri = x.GetElementVal(VelnoDorHelper.LinkFields.Url),
                 FileType = SolvaTraObjectHelper.GetTypeFromExtension(x.GetElementVal("Name")),
                 UpdatedTime = DateTime.Parse(x.GetElementVal("UpdateDate")),
                 LastModified = DateTime.Parse(x.GetElementVal("UpdateDate")),
@@ -285,7 +286,10 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
         public SolvaTraFileMetadata UploadFile(string fileName, string documentName, SolvaTraFolder folder, bool convert)
         {
             var reply = requestHandler.UploadFile(folder.GetSpaceId(), FolderId(folder), documentName, "New", documentName, File.ReadAllBytes(fileName), MimeType(documentName));
-            return ToFile(reply);
+            // The folder goes with the new file, so the offline cache can keep it under its folder.
+            var file = ToFile(reply);
+            file.Parent = folder;
+            return file;
         }
 
         public SolvaTraFileMetadata UpdateFile(SolvaTraFileMetadata fileMetadata, string localFilePath, bool overwrite)
