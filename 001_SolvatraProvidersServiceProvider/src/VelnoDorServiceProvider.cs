@@ -294,6 +294,14 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
 
         public SolvaTraFileMetadata UpdateFile(SolvaTraFileMetadata fileMetadata, string localFilePath, bool overwrite)
         {
+            // Metadata kept by the offline cache or the document's side file lacks the file's
+            // folder or space: the server tells them.
+            if (string.IsNullOrEmpty(fileMetadata.ParentId) || !fileMetadata.Attributes.ContainsKey(SpaceIdKey))
+            {
+                SolvaTraFileMetadata current = GetFileMetadata(fileMetadata.UniqueId);
+                fileMetadata.ParentId = current.ParentId;
+                fileMetadata.Attributes[SpaceIdKey] = current.GetSpaceId();
+            }
             string folderId = fileMetadata.ParentId.Substring(fileMetadata.ParentId.IndexOf(';') + 1);
             var reply = requestHandler.UpdateFile(fileMetadata.UniqueId, fileMetadata.GetSpaceId(), folderId, fileMetadata.Name, "Existing",
                 fileMetadata.Description ?? fileMetadata.Name, File.ReadAllBytes(localFilePath), MimeType(fileMetadata.Name));

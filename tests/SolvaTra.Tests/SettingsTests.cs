@@ -17,6 +17,46 @@ namespace SolvaTra.Tests
     public class SettingsTests
     {
         [Fact]
+        public void ProxySettings_WrongPortIsRefusedWithItsMessage_ASavedProxyIsUsedByTheRequests()
+        {
+            var messages = new System.Collections.Generic.List<string>();
+            using (var form = new SolvaTra.CredentialManagement.Forms.SettingsForm())
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            try
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        messages.Add((string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box));
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                form.Show();
+                Func<string, System.Windows.Forms.Control> find = name => form.Controls.Find(name, true).Single();
+                ((System.Windows.Forms.CheckBox)find("useProxy")).Checked = true;
+                find("address").Text = "127.0.0.1";
+                find("port").Text = "88a";
+                var ok = (System.Windows.Forms.Button)find("okButton");
+                ok.PerformClick();
+                Assert.Equal(new[] { "Port must contain digits only." }, messages);
+                Assert.Null(ConfigManager.GetProxy());
+
+                find("port").Text = "8899";
+                ok.PerformClick();
+                Assert.Single(messages);
+                Assert.Equal(new Uri("http://127.0.0.1:8899/"), ConfigManager.GetProxy().Address);
+                var request = RestCallHelper.CreateRequest("http://velnodor.test/rest/date");
+                Assert.Equal(new Uri("http://127.0.0.1:8899/"), request.Proxy.GetProxy(request.RequestUri));
+            }
+            finally
+            {
+                ConfigManager.SetSetting(Setting.UseProxy, null);
+            }
+        }
+
+        [Fact]
         public void Setting_IsKeptInTheUserSettingsFile()
         {
             string old = ConfigManager.GetSetting(Setting.WhatsNewDisplayedVersion);

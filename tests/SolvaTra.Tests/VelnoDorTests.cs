@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using SolvaTra.Common.Config;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Core;
@@ -156,6 +157,69 @@ namespace SolvaTra.Tests
             var settings = (ApplicationSettingsBase)typeof(VelnoDorServiceProvider).Assembly
                 .GetType("Solvatra.Providers.ServiceProviders.VelnoDor.Properties.Settings").GetProperty("Default").GetValue(null);
             settings[name] = value;
+        }
+
+        [Fact]
+        public void AddinStarted_SaveWhileServerIsOffline_StaysFlaggedInTheCache_AndReachesTheServerWhenBackOnline()
+        {
+            var cache = SolvaTra.Common.Offline.SolvaTraCachingManager.Instance;
+            string offlineFlag = Path.Combine(SolvaTra.Common.Utilities.CommonUtilities.AppDataPath, "OfflineModeForcedOn.flag");
+            var ann = SignIn("ann", "pw1");
+            string local = Path.Combine(dataDir, "offline.doc");
+            File.WriteAllText(local, "first");
+            // The document as the add-in keeps it after its upload: its side file, and (below) its cached copy.
+            var uploaded = ann.UploadFile(local, "offline.doc", ann.CreateFolder("Away", ann.GetWorkspaceList().Single(w => w.Name == "Shared")), false);
+            DocumentPropertiesFileHandler.SetPropertiesByFile(local, uploaded);
+            var module = new IxriVia.IxriViaModule();
+            var messages = new List<string>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+            try
+            {
+                ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
+                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
+                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
+                var word = new Microsoft.Office.Interop.Word.Application();
+                module.OnConnection(word);
+                module.OnStartupComplete();
+                cache.StoreFile(uploaded, local, true);
+                File.WriteAllText(offlineFlag, "");
+                cache.CheckServerStatusNow();
+                Assert.Equal(SolvaTra.Common.Offline.ServerStatuses.Offline, cache.CurrentStatus);
+
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        messages.Add((string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box));
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                var document = word.Open(local);
+                document.Content = "edited offline";
+                ((AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxsaveRibbonButton")).PerformClick();
+                module.ProcessMessages();
+                timer.Stop();
+                SolvaTra.Common.Objects.SolvaTraFileMetadata metadata = DocumentState.GetByDocumentObject(document).FileMetadata;
+                Assert.Contains("Document can't be saved/updated online because you are offline.", messages);
+                Assert.True(cache.IsFileFlagged(metadata));
+                Assert.Equal("first", File.ReadAllText(ann.GetFile(uploaded).LocalFilePath));
+
+                document.Close();
+                File.Delete(offlineFlag);
+                cache.CheckServerStatusNow();
+                var until = DateTime.Now.AddSeconds(10);
+                while (cache.IsFileFlagged(metadata) && DateTime.Now < until)
+                    System.Threading.Thread.Sleep(100);
+                Assert.Equal("edited offline", File.ReadAllText(ann.GetFile(uploaded).LocalFilePath));
+                Assert.False(cache.IsFileFlagged(metadata));
+            }
+            finally
+            {
+                File.Delete(offlineFlag);
+                module.OnBeginShutdown();
+                cache.RemoveFile(uploaded);
+            }
         }
 
         private sealed class OpenDocument : SolvaTra.AddinCommon.DocumentHandler.IDocumentHandler

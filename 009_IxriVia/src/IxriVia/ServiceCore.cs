@@ -109,8 +109,16 @@ namespace IxriVia
                 SolvaTraFileMetadata metadata = state.FileMetadata;
                 if (IsOffline())
                 {
-                    SolvaTraCachingManager.Instance.StoreFile(metadata, path, false);
-                    SolvaTraCachingManager.Instance.FlagFile(metadata, true);
+                    // The cache's own entry (its copy, URI and folder) takes the edit; the document's
+                    // path is never the cached copy that the cache replaces (deletes).
+                    SolvaTraFileMetadata cached = SolvaTraCachingManager.Instance.GetOfflineFileMetadata(metadata.UniqueIdWithProviderId);
+                    if (cached == null)
+                    {
+                        metadata.OfflineUri = null;
+                        cached = metadata;
+                    }
+                    SolvaTraCachingManager.Instance.StoreFile(cached, path, false);
+                    SolvaTraCachingManager.Instance.FlagFile(cached, true);
                     if (!silent)
                     {
                         MessageBoxHandler.ShowInfo(GalriTo.Instance.GetStringResource("ServiceCore_ServiceProviderUpdateFileCompleted_Offline"));

@@ -866,6 +866,9 @@ namespace SolvaTra.Common.Offline
                                             try
                                             {
                                                 updatedMetadata = serviceProvider.UpdateFile(fileMetadata, file.LocalFilePath, true);
+                                                // The uploaded edit is the cache's new baseline and no longer waits.
+                                                this.StoreFile(updatedMetadata, file.LocalFilePath, true);
+                                                this.FlagFile(updatedMetadata, false);
                                             }
                                             finally
                                             {
