@@ -130,6 +130,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
                 Description = x.GetElementVal(F.Description),
                 UpdateToken = x.GetElementVal(F.Version),
                 Url = x.GetElementVal(VelnoDorHelper.LinkFields.Url),
+                Uri = x.GetElementVal(VelnoDorHelper.LinkFields.Url),
                 FileType = SolvaTraObjectHelper.GetTypeFromExtension(x.GetElementVal("Name")),
                 UpdatedTime = DateTime.Parse(x.GetElementVal("UpdateDate")),
                 LastModified = DateTime.Parse(x.GetElementVal("UpdateDate")),
@@ -285,11 +286,22 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
         public SolvaTraFileMetadata UploadFile(string fileName, string documentName, SolvaTraFolder folder, bool convert)
         {
             var reply = requestHandler.UploadFile(folder.GetSpaceId(), FolderId(folder), documentName, "New", documentName, File.ReadAllBytes(fileName), MimeType(documentName));
-            return ToFile(reply);
+            // The folder goes with the new file, so the offline cache can keep it under its folder.
+            var file = ToFile(reply);
+            file.Parent = folder;
+            return file;
         }
 
         public SolvaTraFileMetadata UpdateFile(SolvaTraFileMetadata fileMetadata, string localFilePath, bool overwrite)
         {
+            // Metadata kept by the offline cache or the document's side file lacks the file's
+            // folder or space: the server tells them.
+            if (string.IsNullOrEmpty(fileMetadata.ParentId) || !fileMetadata.Attributes.ContainsKey(SpaceIdKey))
+            {
+                SolvaTraFileMetadata current = GetFileMetadata(fileMetadata.UniqueId);
+                fileMetadata.ParentId = current.ParentId;
+                fileMetadata.Attributes[SpaceIdKey] = current.GetSpaceId();
+            }
             string folderId = fileMetadata.ParentId.Substring(fileMetadata.ParentId.IndexOf(';') + 1);
             var reply = requestHandler.UpdateFile(fileMetadata.UniqueId, fileMetadata.GetSpaceId(), folderId, fileMetadata.Name, "Existing",
                 fileMetadata.Description ?? fileMetadata.Name, File.ReadAllBytes(localFilePath), MimeType(fileMetadata.Name));

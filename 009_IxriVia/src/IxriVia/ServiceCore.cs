@@ -109,8 +109,20 @@ namespace IxriVia
                 SolvaTraFileMetadata metadata = state.FileMetadata;
                 if (IsOffline())
                 {
-                    SolvaTraCachingManager.Instance.StoreFile(metadata, path, false);
-                    SolvaTraCachingManager.Instance.FlagFile(metadata, true);
+                    // The cache's own entry (its copy, URI and folder) takes the edit; the document's
+                    // path is never the cached copy that the cache replaces (deletes).
+                    SolvaTraFileMetadata cached = SolvaTraCachingManager.Instance.GetOfflineFileMetadata(metadata.UniqueIdWithProviderId);
+                    if (cached == null)
+                    {
+                        metadata.OfflineUri = null;
+                        cached = metadata;
+                    }
+                    SolvaTraCachingManager.Instance.StoreFile(cached, path, false);
+                    SolvaTraCachingManager.Instance.FlagFile(cached, true);
+                    if (!silent)
+                    {
+                        MessageBoxHandler.ShowInfo(GalriTo.Instance.GetStringResource("ServiceCore_ServiceProviderUpdateFileCompleted_Offline"));
+                    }
                     return;
                 }
                 state.StartFileUpdate();
@@ -258,10 +270,13 @@ namespace IxriVia
             }
         }
 
-        /// <summary>The accounts are the add-in's options.</summary>
+        /// <summary>The add-in's settings: proxy server and local cache.</summary>
         public void ShowOptions()
         {
-            SolvaTra.CredentialManagement.AccountsController.ShowAccounts();
+            using (var form = new SolvaTra.CredentialManagement.Forms.SettingsForm())
+            {
+                form.ShowDialog();
+            }
         }
 
         /// <summary>
