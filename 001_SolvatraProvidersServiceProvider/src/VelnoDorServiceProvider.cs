@@ -361,6 +361,18 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
                 requestHandler.RemoveSubscribers(file.GetSpaceId(), file.UniqueId, removeIds);
         }
 
+        /// <summary>
+        /// The collaborators added since they were read are subscribed to the file, those removed
+        /// unsubscribed; the server tells them, so no mail goes from here.
+        /// </summary>
+        public SolvaTraFileMetadata UpdateFileMetadata(SolvaTraFileMetadata fileMetadata, SolvaTraMailSettings notificationOptions)
+        {
+            List<SolvaTraCollaborator> changes = fileMetadata.GetCollaboratorsChangeList();
+            SetSubscribers(fileMetadata, changes.Where(c => c.Status == DataStatusChange.Added).Select(c => c.Contact.Id).ToArray(),
+                changes.Where(c => c.Status == DataStatusChange.Deleted).Select(c => c.Contact.Id).ToArray());
+            return fileMetadata;
+        }
+
         public SolvaTraContact[] GetSpaceMembers(string spaceId)
         {
             return requestHandler.GetSpaceMembers(spaceId).Elements("user").Select(ToContact).ToArray();

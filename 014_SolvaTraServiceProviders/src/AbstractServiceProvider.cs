@@ -27,6 +27,7 @@ namespace SolvaTra.ServiceProviders
         protected readonly Logger logger = LogManager.GetLogger("SolvaTra.ServiceProviders");
         private readonly ProviderLogger providerLogger = new ProviderLogger();
         private AccountSettings account;
+        private ISolvaTraContactProvider contactProvider;
 
         protected AbstractServiceProvider()
         {
@@ -62,6 +63,8 @@ namespace SolvaTra.ServiceProviders
             else
                 throw new NotSupportedException("Unknown service provider: " + settings.ServiceProvider);
             provider.account = settings;
+            // The account's Google contacts, for the contact picker of the collaborators list.
+            provider.contactProvider = new SolvaTra.Contacts.ContactProviders.GoogleContactProvider(credential);
             ServiceProviderFactory.AddProviderInstance(provider);
             return provider;
         }
@@ -116,7 +119,7 @@ namespace SolvaTra.ServiceProviders
         public virtual List<SolvaTraFileMetadata> Search(string query, SolvaTraWorkspace workspace) { throw NotOffered("Search"); }
         public virtual SolvaTraComment[] GetComments(SolvaTraFileMetadata fileMetadata) { return new SolvaTraComment[0]; }
         public virtual List<SolvaTraCollaborator> GetFileCollaborators(SolvaTraFileMetadata fileMetadata) { throw NotOffered("GetFileCollaborators"); }
-        public virtual ISolvaTraContactProvider GetContactProvider() { return null; }
+        public virtual ISolvaTraContactProvider GetContactProvider() { return contactProvider; }
         public virtual ISolvaTraDiscussionProvider GetDiscussionProvider() { return null; }
         public virtual SolvaTraSection[] GetDataSections() { return new SolvaTraSection[0]; }
 

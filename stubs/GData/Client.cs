@@ -74,7 +74,18 @@ namespace Google.GData.Client
 
         internal AtomEntry ReadEntry(XElement x)
         {
+            return ReadEntry(x, CreateEntry());
+        }
+
+        /// <summary>The reply to a typed call as the type sent, where the service's own entry type is another (an access rule to the Docs list).</summary>
+        private TEntry ReadAs<TEntry>(XElement x, TEntry sent) where TEntry : AtomEntry
+        {
             AtomEntry e = CreateEntry();
+            return (TEntry)ReadEntry(x, e is TEntry ? e : (AtomEntry)Activator.CreateInstance(sent.GetType()));
+        }
+
+        private AtomEntry ReadEntry(XElement x, AtomEntry e)
+        {
             e.Read(x);
             e.Service = this;
             return e;
@@ -99,7 +110,7 @@ namespace Google.GData.Client
 
         public TEntry Insert<TEntry>(Uri feedUri, TEntry entry) where TEntry : AtomEntry
         {
-            return (TEntry)ReadEntry(Store.Post(feedUri.OriginalString, entry.Write()));
+            return ReadAs(Store.Post(feedUri.OriginalString, entry.Write()), entry);
         }
 
         public AtomEntry Insert(Uri uriTarget, Stream input, string contentType, string slugHeader)
@@ -114,7 +125,7 @@ namespace Google.GData.Client
 
         public TEntry Update<TEntry>(TEntry entry) where TEntry : AtomEntry
         {
-            return (TEntry)ReadEntry(SendMedia(entry, Store.Put(entry.EditUri.Content, entry.Write(), entry.Etag ?? Header("If-Match"))));
+            return ReadAs(SendMedia(entry, Store.Put(entry.EditUri.Content, entry.Write(), entry.Etag ?? Header("If-Match"))), entry);
         }
 
         private XElement SendMedia(AtomEntry entry, XElement stored)

@@ -122,6 +122,15 @@ namespace Google.GData.Client
             return "https://" + (string)e.Attribute("base") + "/" + (string)e.Attribute("kind") + "%3A" + (string)e.Attribute("key");
         }
 
+        /// <summary>The entry's page for a browser: a Docs list entry's page on the Docs site, else the entry's address with /view.</summary>
+        private string PageOf(XElement e)
+        {
+            string b = (string)e.Attribute("base");
+            return b.StartsWith("docs.google.com/feeds/", StringComparison.OrdinalIgnoreCase)
+                ? "https://docs.google.com/" + (string)e.Attribute("kind") + "/d/" + (string)e.Attribute("key")
+                : IdOf(e) + "/view";
+        }
+
         private string Role(XElement e)
         {
             var acl = e.Elements("acl").FirstOrDefault(a => (string)a.Attribute("scope") == user);
@@ -139,7 +148,7 @@ namespace Google.GData.Client
                 e.Attribute("lastViewed") == null ? null : new XElement("lastViewed", (string)e.Attribute("lastViewed")),
                 e.Elements().Where(c => c.Name != "acl" && c.Name != "parent"));
             x.Add(new XElement("link", new XAttribute("rel", "self"), new XAttribute("href", id)));
-            x.Add(new XElement("link", new XAttribute("rel", "alternate"), new XAttribute("href", id + "/view")));
+            x.Add(new XElement("link", new XAttribute("rel", "alternate"), new XAttribute("href", PageOf(e))));
             string role = Role(e);
             if (role == "owner" || role == "writer")
                 x.Add(new XElement("link", new XAttribute("rel", "edit"), new XAttribute("href", id)));
@@ -195,7 +204,7 @@ namespace Google.GData.Client
             }
             IEnumerable<XElement> items;
             if (r.Key == "root")
-                items = Filter(All().Where(c => !c.Elements("parent").Any()), r, true);
+                items = Filter(All().Where(c => !c.Elements("parent").Any() && ((string)c.Attribute("base")).Equals(r.Base, StringComparison.OrdinalIgnoreCase)), r, true);
             else
             {
                 items = All().Where(c => ((string)c.Attribute("base")).Equals(r.Base, StringComparison.OrdinalIgnoreCase));

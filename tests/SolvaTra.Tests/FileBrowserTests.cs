@@ -72,6 +72,7 @@ namespace SolvaTra.Tests
             public IPopupNotifier GetPopupNotifier() => null;
             public ISolvaTraNodesProvider GetNodesProvider() => this;
             public SolvaTraFileBrowserColumn[] GetFileListExtraColumns(SolvaTraFolder folder) => new[] { new SolvaTraFileBrowserColumn("Folder", 60, f => folder.Name) };
+            public SolvaTra.Common.Controls.CollaboratorsControl GetCollaboratorsControl(SolvaTraFileMetadata file) => null;
         }
 
         private sealed class FolderNode : SolvaTraNode

@@ -11,6 +11,7 @@ using SolvaTra.Common.Config;
 using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Config.Notifications;
 using SolvaTra.Common.Context;
+using SolvaTra.Common.Controls;
 using SolvaTra.Common.Core;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Interfaces;
@@ -167,26 +168,39 @@ namespace IxriVia
             LoggerManager.Logger.Info("Service core stopped for {0}", application);
         }
 
-        /// <summary>Lets the user change who shares the online file, then updates it.</summary>
+        /// <summary>
+        /// Lets the user change who shares the online file, in the collaborators control of the
+        /// file's provider; the provider's current metadata of the file (authors, collaborators)
+        /// is what the dialog changes.
+        /// </summary>
         public void CollaborateDocument(object document)
         {
-            DocumentState state = DocumentState.GetByDocumentObject(document);
-            SolvaTraFileMetadata metadata = state.FileMetadata;
-            metadata.Collaborators = metadata.Provider.GetFileCollaborators(metadata);
-            using (var form = new Form { Text = metadata.Name, Size = new System.Drawing.Size(420, 360), StartPosition = FormStartPosition.CenterScreen })
+            SolvaTraFileMetadata current = DocumentState.GetByDocumentObject(document).FileMetadata;
+            ISolvaTraServiceProvider provider = current.Provider;
+            CollaboratorsControl control = provider.UIManager.GetCollaboratorsControl(current);
+            if (control == null)
             {
-                var list = new CollaboratorsList { Dock = DockStyle.Fill };
-                list.Initialize(ServiceProviderFactory.GetAllProviderInstances(), metadata.Provider, metadata);
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                form.Controls.Add(list);
-                form.Controls.Add(ok);
-                if (form.ShowDialog() != DialogResult.OK)
-                {
-                    return;
-                }
-                metadata.Collaborators = list.GetCollaborators();
+                MessageBoxHandler.ShowInfo(GalriTo.Instance.GetStringResource("ServiceCore_CollaborateDocument_CollaborationSettingsCannotBeModified"));
+                return;
             }
-            state.DocumentMetadataUpdated(metadata.Provider.UpdateFile(metadata, state.DocumentHandler.DocumentPath, true));
+            SolvaTraFileMetadata metadata;
+            try
+            {
+                metadata = provider.GetFileMetadata(current.UniqueId);
+                metadata.Collaborators = provider.GetFileCollaborators(metadata);
+            }
+            catch (Exception ex)
+            {
+                LoggerManager.Logger.Error("Reading the collaborators failed: " + current, ex);
+                MessageBoxHandler.ShowError(GalriTo.Instance.GetStringResource("ServiceCore_CollaborateDocument_NoPermissionsViewCollaborators"));
+                control.Dispose();
+                return;
+            }
+            metadata.UpdateMetadata(provider);
+            using (var form = new IxriVia.Forms.CollaborateForm(control, ServiceProviderFactory.GetAllProviderInstances(), metadata))
+            {
+                form.ShowDialog();
+            }
         }
 
         /// <summary>Opens a new mail carrying the document's link.</summary>
@@ -399,9 +413,15 @@ namespace IxriVia
             return DocumentState.GetByDocumentObject(document).FileMetadata;
         }
 
+        /// <summary>
+        /// The document's page in the service, as the provider names it: its alternate (page)
+        /// address where it keeps one apart from its API address, else its address. A document
+        /// reopened from its side file knows only its id; the provider's metadata gives the rest.
+        /// </summary>
         private static string GetUrl(SolvaTraFileMetadata metadata)
         {
-            return metadata.Url ?? metadata.AlternateUrl ?? metadata.Uri;
+            SolvaTraFileMetadata online = metadata.AlternateUrl == null && metadata.Url == null ? metadata.Provider.GetFileMetadata(metadata.UniqueId) : metadata;
+            return online.AlternateUrl ?? online.Url ?? online.Uri;
         }
     }
 }

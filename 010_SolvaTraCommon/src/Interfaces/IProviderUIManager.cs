@@ -12,5 +12,8 @@ namespace SolvaTra.Common.Interfaces
         /// Extra file-list columns for the folder (null: the account root); never null.
         /// </summary>
         SolvaTraFileBrowserColumn[] GetFileListExtraColumns(SolvaTra.Common.Objects.SolvaTraFolder folder);
+
+        /// <summary>The panel of the collaborate dialog for the file; null where the provider has none.</summary>
+        SolvaTra.Common.Controls.CollaboratorsControl GetCollaboratorsControl(SolvaTra.Common.Objects.SolvaTraFileMetadata fileMetadata);
     }
 }

@@ -37,6 +37,12 @@ namespace SolvaTra.Common.Interfaces
         SolvaTraFileMetadata GetFileUpdate(SolvaTraFileMetadata fileMetadata, string updateToken);
         SolvaTraFileMetadata UpdateFile(SolvaTraFileMetadata fileMetadata, string localFilePath, bool overwrite);
         SolvaTraFileMetadata UploadFile(string fileName, string documentName, SolvaTraFolder folder, bool convert);
+
+        /// <summary>
+        /// Applies the file's collaborators changed since they were read (GetCollaboratorsChangeList)
+        /// and returns the file's metadata.
+        /// </summary>
+        SolvaTraFileMetadata UpdateFileMetadata(SolvaTraFileMetadata fileMetadata, SolvaTraMailSettings notificationOptions);
         void DeleteFile(SolvaTraFileMetadata fileMetadata, bool overwrite);
         bool RenameFile(SolvaTraFileMetadata fileMetadata, string newName);
         void MoveFile(SolvaTraFileMetadata fileMetadata, SolvaTraFolder sourceFolder, SolvaTraFolder targetFolder);

@@ -113,6 +113,12 @@ namespace SolvaTra.Contacts.Forms
         {
             LoggerManager.Logger.Debug("Entered ContactsListForm::LoadContactGroups(GetContactGroupsCompletedEventArgs o)");
 
+            // Each group of the provider is a node; its members load when it is expanded.
+            foreach (SolvaTraContactsGroup group in o.Groups)
+            {
+                treeView1.Nodes.Add(new SolvaTraGroupsTreeNode { Text = group.Title, Group = group, ContactProvider = (ISolvaTraContactProvider)o.UserToken });
+            }
+
             // Contacts and groups share one pending counter: each provider adds two (one per
             // request), so with three providers the tree is only finalized after six completions.
             loadingContactsCounter--;
