@@ -65,13 +65,13 @@ namespace SolvaTra.Tests
             });
         }
 
-        private static void Click(ADXAddinModule module, string id)
+        internal static void Click(ADXAddinModule module, string id)
         {
             ((ADXRibbonButton)module.FindRibbonControl(id)).PerformClick();
             module.ProcessMessages();
         }
 
-        private static void Run(Action<Word.Application, IxriViaModule, ISolvaTraServiceProvider, string, string> test)
+        internal static void Run(Action<Word.Application, IxriViaModule, ISolvaTraServiceProvider, string, string> test)
         {
             using (var store = new GDataStore())
             {
