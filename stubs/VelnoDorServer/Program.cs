@@ -264,6 +264,14 @@ namespace VelnoDorServer
                 token.Remove();
                 return TokenReply(NewToken("access", (string)token.Attribute("user")));
             }
+            // A file's page in the service (the Url the API gives for a file), as a browser asks for it.
+            if (path.StartsWith("/file/") && request.HttpMethod == "GET")
+            {
+                var file = store.Element("files").Elements().FirstOrDefault(f => "/file/" + (string)f.Attribute("id") == path);
+                if (file == null) throw new ApiException(404, "Not found: " + path);
+                return new XElement("html", new XElement("body", new XElement("h1", (string)file.Attribute("name")),
+                    new XElement("p", "Version " + (string)file.Attribute("version") + ", updated " + (string)file.Attribute("updated"))));
+            }
             const string api = "/rest/v3.0/";
             if (!path.StartsWith(api)) throw new ApiException(404, "Not found: " + path);
             string me = (string)CheckSignature(request, "access").Attribute("user");
