@@ -282,8 +282,11 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
             return current.GetVersion() == updateToken ? null : current;
         }
 
+        /// <summary>Uploads a new file; a document name without the file's extension gets it.</summary>
         public SolvaTraFileMetadata UploadFile(string fileName, string documentName, SolvaTraFolder folder, bool convert)
         {
+            if (!documentName.EndsWith(Path.GetExtension(fileName), StringComparison.OrdinalIgnoreCase))
+                documentName += Path.GetExtension(fileName);
             var reply = requestHandler.UploadFile(folder.GetSpaceId(), FolderId(folder), documentName, "New", documentName, File.ReadAllBytes(fileName), MimeType(documentName));
             return ToFile(reply);
         }

@@ -100,7 +100,8 @@ namespace VelnoDorServer
             var space = new XElement("space", new XAttribute("id", NewId("s")), new XAttribute("name", name));
             if (member != null) space.Add(new XElement("member", new XAttribute("user", member)));
             store.Element("spaces").Add(space);
-            store.Element("folders").Add(new XElement("folder", new XAttribute("id", NewId("f")), new XAttribute("space", (string)space.Attribute("id")),
+            // A workspace's own (root) folder has the workspace's id.
+            store.Element("folders").Add(new XElement("folder", new XAttribute("id", (string)space.Attribute("id")), new XAttribute("space", (string)space.Attribute("id")),
                 new XAttribute("parent", ""), new XAttribute("name", name)));
             return space;
         }

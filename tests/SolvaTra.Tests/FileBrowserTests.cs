@@ -72,6 +72,8 @@ namespace SolvaTra.Tests
             public IPopupNotifier GetPopupNotifier() => null;
             public ISolvaTraNodesProvider GetNodesProvider() => this;
             public SolvaTraFileBrowserColumn[] GetFileListExtraColumns(SolvaTraFolder folder) => new[] { new SolvaTraFileBrowserColumn("Folder", 60, f => folder.Name) };
+            public bool ValidateOpenFile(SolvaTraFileMetadata file, SolvatraAccount account) => true;
+            public SolvaTra.Common.Controls.SaveAdvancedControls.SaveAdvancedControls GetSaveAdvancedControls() => null;
         }
 
         private sealed class FolderNode : SolvaTraNode

@@ -93,13 +93,36 @@ namespace IxriVia
             {
                 if (state.IsLocal)
                 {
-                    ISolvaTraServiceProvider provider = ServiceProviderFactory.GetAllProviderInstances().FirstOrDefault();
-                    if (provider == null)
+                    if (ServiceProviderFactory.GetAllProviderInstances().Length == 0)
                     {
                         throw new InvalidOperationException(GalriTo.Instance.GetStringResource("IxriViaModule_IsDocumentOnline_SaveDocumentOnlineBeforeUsingFeature"));
                     }
-                    SolvaTraFolder folder = provider.GetFoldersList().FirstOrDefault();
-                    SolvaTraFileMetadata uploaded = provider.UploadFile(path, Path.GetFileNameWithoutExtension(path), folder, false);
+                    // The user picks account, folder and name in the save dialog, with the account's save extras.
+                    SolvaTraFileMetadata uploaded;
+                    using (var form = new SolvaTra.FileBrowser.OpenSaveForms.SaveForms.PannelsSaveForm())
+                    {
+                        form.OnSavePressed += (name, folder, data) =>
+                        {
+                            var google = data as global::GoogleDocsServiceProvider.GoogleDocsAdvancedSaveData;
+                            try
+                            {
+                                return folder.ServiceProvider.UploadFile(path, name, folder, google != null && google.ConvertDocument);
+                            }
+                            catch (Exception ex)
+                            {
+                                LoggerManager.Logger.Error("Saving online failed: " + path, ex);
+                                MessageBoxHandler.ShowError(GalriTo.Instance.GetStringResource("ServiceCore_SaveDocumentOnline_ErrorOccurredDuringSave") + Environment.NewLine + ex.Message);
+                                return null;
+                            }
+                        };
+                        form.Initialize(ServiceProviderFactory.GetAllProviderInstances(), new[] { SolvaTraObjectHelper.GetTypeFromExtension(path) }, Path.GetFileNameWithoutExtension(path));
+                        if (form.ShowDialog() != DialogResult.OK)
+                        {
+                            return;
+                        }
+                        uploaded = form.SavedFile;
+                    }
+                    ISolvaTraServiceProvider provider = uploaded.Provider;
                     state.AttachMetadata(uploaded);
                     SolvaTraCachingManager.Instance.StoreFile(uploaded, path, true);
                     TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.FileAction, provider.ProviderName, provider.AccountName));
@@ -211,26 +234,30 @@ namespace IxriVia
             TelemetryManager.CountAction(new TelemetryServiceProviderAction(TelemetryActionEnum.CopyDocumentUrl, metadata.Provider.ProviderName, metadata.Provider.AccountName));
         }
 
-        /// <summary>Lets the user pick an online file of the accounts, then opens it as an online document.</summary>
+        /// <summary>
+        /// Lets the user pick an online file of the accounts in the open dialog; a file its account
+        /// may open is opened as an online document, a refused one shows the refusal.
+        /// </summary>
         public void OpenOnlineDocument()
         {
-            var files = ServiceProviderFactory.GetAllProviderInstances()
-                .SelectMany(p => p.GetFoldersList().SelectMany(folder => p.GetFilesList(folder))).ToArray();
-            SolvaTraFileMetadata chosen;
-            using (var form = new Form { Text = GalriTo.Instance.GetStringResource("IxriViaModule_SetLocalizedCaptions_BrowseOnlineDocumentsDesc"), Size = new System.Drawing.Size(420, 360), StartPosition = FormStartPosition.CenterScreen })
+            using (var form = new SolvaTra.FileBrowser.OpenSaveForms.OpenForms.PannelsOpenForm())
             {
-                var list = new ListBox { Dock = DockStyle.Fill };
-                list.Items.AddRange(files);
-                var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
-                form.Controls.Add(list);
-                form.Controls.Add(ok);
-                if (form.ShowDialog() != DialogResult.OK || list.SelectedItem == null)
+                form.OnOpenPressed += file =>
                 {
-                    return;
-                }
-                chosen = (SolvaTraFileMetadata)list.SelectedItem;
+                    var account = new SolvatraAccount(file.Provider, null);
+                    if (!file.Provider.UIManager.ValidateOpenFile(file, account))
+                    {
+                        new OGURA.LicensingMessageBox(account.AccountName, OGURA.LicensingMessageBox.ShowMode.AddLicenseOnly, form.Text).ShowDialog(form);
+                        return null;
+                    }
+                    OpenOnline(file);
+                    return new SolvaTraFile(file);
+                };
+                OfficeApplicationType host = application == SolvaTraApplicationEnum.Excel ? OfficeApplicationType.Excel
+                    : application == SolvaTraApplicationEnum.PowerPoint ? OfficeApplicationType.PowerPoint : OfficeApplicationType.Word;
+                form.Initialize(ServiceProviderFactory.GetAllProviderInstances(), SolvaTraObjectHelper.GetFileTypesForApplication(host).ToArray());
+                form.ShowDialog();
             }
-            OpenOnline(chosen);
         }
 
         /// <summary>Downloads the online file next to the cache, marks it online and opens it in the host.</summary>

@@ -53,7 +53,7 @@ namespace SolvaTra.Common.Core
             // Copies provider, id and update token from the metadata; a null fileMetadata throws
             // here.
             SetPropertiesByFile(documentPath, fileMetadata.Provider, fileMetadata.UniqueId, fileMetadata.UpdateToken,
-                                mergeType);
+                                mergeType, fileMetadata);
         }
 
         /// <summary>
@@ -64,9 +64,10 @@ namespace SolvaTra.Common.Core
         /// <param name="fileId">The file id.</param>
         /// <param name="updateToken">The update token.</param>
         /// <param name="mergeType">Type of the merge.</param>
+        /// <param name="fileMetadata">The file metadata whose date, folder and string attributes a reopened document needs.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetPropertiesByFile(string documentPath, ISolvaTraServiceProvider serviceProvider, string fileId,
-            string updateToken, MergeOptionType mergeType = MergeOptionType.None)
+            string updateToken, MergeOptionType mergeType = MergeOptionType.None, SolvaTraFileMetadata fileMetadata = null)
         {
             // The metadata file sits beside the document with the same full name plus the
             // extension, e.g. report.docx gives report.docx.solvatra_metadata.
@@ -80,6 +81,16 @@ namespace SolvaTra.Common.Core
             properties.Add(SolvaTraProperties.DocumentUpdateToken.ToString(), updateToken);
             properties.Add(SolvaTraProperties.DocumentProviderData.ToString(), serviceProvider.GetInitializationData());
             properties.Add(SolvaTraProperties.MergeOptions.ToString(), mergeType.ToString());
+            if (fileMetadata != null)
+            {
+                properties.Add(SolvaTraProperties.DocumentLastModified.ToString(), fileMetadata.LastModified.ToString("o"));
+                properties.Add(SolvaTraProperties.DocumentParentId.ToString(), fileMetadata.ParentId);
+                foreach (System.Collections.DictionaryEntry attribute in fileMetadata.Attributes)
+                {
+                    if (attribute.Value is string)
+                        properties[SolvaTraProperties.DocumentAttribute + attribute.Key.ToString()] = (string)attribute.Value;
+                }
+            }
             WritePropertiesToXML(metadataPath, properties);
         }
 

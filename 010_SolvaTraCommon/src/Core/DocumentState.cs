@@ -415,6 +415,20 @@ namespace SolvaTra.Common.Core
             metadata.Name = System.IO.Path.GetFileName(documentPath);
             metadata.OfflineUri = documentPath;
             metadata.FileType = SolvaTra.Common.Utilities.SolvaTraObjectHelper.GetTypeFromExtension(documentPath);
+            // The date the provider compares for conflicts, the file's folder and the provider's
+            // own attributes (such as a VelnoDor file's space id) come back as they were written.
+            string modified, parentId;
+            if (properties.TryGetValue(SolvaTraProperties.DocumentLastModified.ToString(), out modified))
+            {
+                metadata.LastModified = DateTime.Parse(modified, null, System.Globalization.DateTimeStyles.RoundtripKind);
+            }
+            properties.TryGetValue(SolvaTraProperties.DocumentParentId.ToString(), out parentId);
+            metadata.ParentId = parentId;
+            string prefix = SolvaTraProperties.DocumentAttribute.ToString();
+            foreach (KeyValuePair<string, string> property in properties.Where(p => p.Key.StartsWith(prefix, StringComparison.Ordinal) && p.Key.Length > prefix.Length))
+            {
+                metadata.Attributes[property.Key.Substring(prefix.Length)] = property.Value;
+            }
             return metadata;
         }
 

@@ -10,7 +10,11 @@ namespace SolvaTra.Common.Enums
         DocumentId,
         DocumentUpdateToken,
         DocumentProviderData,
-        MergeOptions
+        MergeOptions,
+        DocumentLastModified,
+        DocumentParentId,
+        /// <summary>Prefix of the properties that keep the file's attributes, one each.</summary>
+        DocumentAttribute
     }
 
     /// <summary>

@@ -12,5 +12,11 @@ namespace SolvaTra.Common.Interfaces
         /// Extra file-list columns for the folder (null: the account root); never null.
         /// </summary>
         SolvaTraFileBrowserColumn[] GetFileListExtraColumns(SolvaTra.Common.Objects.SolvaTraFolder folder);
+
+        /// <summary>False when the account may not open the file (the open dialog opens nothing).</summary>
+        bool ValidateOpenFile(SolvaTra.Common.Objects.SolvaTraFileMetadata fileMetadata, SolvaTra.Common.Objects.SolvatraAccount account);
+
+        /// <summary>The account's extras in the save dialog (null: none).</summary>
+        SolvaTra.Common.Controls.SaveAdvancedControls.SaveAdvancedControls GetSaveAdvancedControls();
     }
 }
