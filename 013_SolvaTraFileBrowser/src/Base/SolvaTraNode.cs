@@ -168,7 +168,12 @@ namespace SolvaTra.FileBrowser.Base
       /// <value>The account.</value>
       public SolvatraAccount Account
       {
-         get { return this.account; }
+         // A node made for a tree (VelnoDor's) has the account of the node it hangs under.
+         get
+         {
+            var serviceNode = this.Parent as SolvaTra.FileBrowser.Instances.Nodes.ServiceNode;
+            return this.account ?? (serviceNode != null ? serviceNode.Account : this.Parent is SolvaTraNode ? ((SolvaTraNode)this.Parent).Account : null);
+         }
          set { this.account = value; }
       }
 

@@ -48,7 +48,8 @@ namespace SolvaTra.FileBrowser.OpenSaveForms.OpenForms
         /// <summary>The browser shows the accounts of the registered providers, their files of these types.</summary>
         public void Initialize(ISolvaTraServiceProvider[] serviceProviders, OfficeFileType[] supportedFileTypes)
         {
-            browser.Init(new Accounts(), supportedFileTypes.ToList(), false);
+            // Loaded once shown: the browser drops what arrives while it is not visible.
+            Shown += (sender, e) => browser.Init(new Accounts(), supportedFileTypes.ToList(), false);
         }
 
         private void SetTitleByServerStatus()

@@ -68,7 +68,8 @@ namespace SolvaTra.FileBrowser.OpenSaveForms.SaveForms
         public void Initialize(ISolvaTraServiceProvider[] serviceProviders, OfficeFileType[] supportedFileTypes, string defaultDocName)
         {
             nameBox.Text = defaultDocName;
-            browser.Init(new Accounts(), supportedFileTypes.ToList(), false);
+            // Loaded once shown: the browser drops what arrives while it is not visible.
+            Shown += (sender, e) => browser.Init(new Accounts(), supportedFileTypes.ToList(), false);
         }
 
         /// <summary>A folder of another account brings that account's save extras.</summary>
