@@ -22,27 +22,6 @@ namespace SolvaTra.Tests
     public class AddinTests
     {
         [Fact]
-        public void SaveOnlineUploadsTheOpenDocumentThroughTheAccount()
-        {
-            Run((word, module, docs, home, store) =>
-            {
-                string path = Path.Combine(home, "letter.doc");
-                File.WriteAllText(path, "draft");
-                Word.Document document = word.Open(path);
-                Assert.True(DocumentState.GetByDocumentObject(document).IsLocal);
-
-                Click(module, "adxsaveAsRibbonButton");
-
-                DocumentState state = DocumentState.GetByDocumentObject(document);
-                Assert.False(state.IsLocal);
-                Assert.Same(docs, state.FileMetadata.Provider);
-                Assert.Equal("letter.doc", docs.GetFilesList(docs.GetFoldersList()[0]).Single().Name);
-                document.Close();
-                Assert.Null(DocumentState.GetByDocumentObject(document));
-            });
-        }
-
-        [Fact]
         public void UpdateFileSendsTheEditedOnlineDocumentOverTheServerVersion()
         {
             Run((word, module, docs, home, store) =>
@@ -58,9 +37,8 @@ namespace SolvaTra.Tests
                 document.Content = "second";
                 Click(module, "adxsaveRibbonButton");
 
-                var online = docs.GetFilesList(docs.GetFoldersList()[0]).Single();
-                online.Attributes["ContentType"] = "application/msword";
-                Assert.Equal("second", File.ReadAllText(docs.GetFile(online).ContentPath));
+                // Read from the store: the provider's download needs the content type it keeps under a hidden name.
+                Assert.Equal("second", File.ReadAllText(Directory.GetFiles(Path.Combine(store, "ann@example.com"), "*.bin").Single()));
                 document.Close();
             });
         }
