@@ -43,6 +43,8 @@ namespace SolvaTra.Tests
 
         public void Dispose()
         {
+            foreach (var provider in ServiceProviderFactory.GetAllProviderInstances().OfType<VelnoDorServiceProvider>())
+                ServiceProviderFactory.RemoveProviderInstance(provider);
             server.Kill();
             server.WaitForExit();
             Directory.Delete(dataDir, true);
@@ -149,6 +151,126 @@ namespace SolvaTra.Tests
 
             state.Close();
             Assert.Equal(new[] { bob.CurrentUserId }, bob.GetEditorIds(file));
+        }
+
+        /// <summary>Save online of a new Word document: the save dialog refuses an illegal name, then puts it in a workspace root.</summary>
+        [Fact]
+        public void SaveOnline_NewDocumentGoesWhereTheSaveDialogSays()
+        {
+            var ann = SignIn("ann", "pw1");
+            string path = Path.Combine(dataDir, "memo.doc");
+            File.WriteAllText(path, "memo");
+            int refusals = 0;
+            InWord((word, module) =>
+            {
+                var document = word.Open(path);
+                DriveDialog<SolvaTra.FileBrowser.OpenSaveForms.SaveForms.PannelsSaveForm>("Shared", (form, node) =>
+                {
+                    Field<System.Windows.Forms.TextBox>(form, "nameBox").Text = "memo?";
+                    Field<System.Windows.Forms.Button>(form, "saveButton").PerformClick();
+                    Field<System.Windows.Forms.TextBox>(form, "nameBox").Text = "memo";
+                    Field<System.Windows.Forms.Button>(form, "saveButton").PerformClick();
+                }, () => refusals++);
+                ((AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxsaveAsRibbonButton")).PerformClick();
+                Assert.False(DocumentState.GetByDocumentObject(document).IsLocal);
+                document.Close();
+            });
+            Assert.Equal(1, refusals);
+            var shared = ann.GetWorkspaceList().Single(w => w.Name == "Shared");
+            Assert.Equal(new[] { "memo.doc" }, ann.GetFilesList(new SolvaTra.Common.Objects.SolvaTraFolder(shared.UniqueId + ";" + shared.UniqueId, ann)).Select(f => f.Name));
+        }
+
+        /// <summary>Open online: the file picked in the open dialog opens in Word as an online document.</summary>
+        [Fact]
+        public void OpenOnline_FilePickedInTheOpenDialogOpensOnline()
+        {
+            var ann = SignIn("ann", "pw1");
+            string local = Path.Combine(dataDir, "plan.docx");
+            File.WriteAllText(local, "plan");
+            var shared = ann.GetWorkspaceList().Single(w => w.Name == "Shared");
+            ann.UploadFile(local, "plan", new SolvaTra.Common.Objects.SolvaTraFolder(shared.UniqueId + ";" + shared.UniqueId, ann), false);
+            InWord((word, module) =>
+            {
+                DriveDialog<SolvaTra.FileBrowser.OpenSaveForms.OpenForms.PannelsOpenForm>("Shared", (form, node) =>
+                {
+                    var list = (System.Windows.Forms.ListView)form.Controls.Find("listView", true).Single();
+                    Until(() => list.Items.Count == 1);
+                    list.Items[0].Selected = true;
+                    Field<System.Windows.Forms.Button>(form, "openButton").PerformClick();
+                }, null);
+                ((AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxmainRibbonButton")).PerformClick();
+                var opened = DocumentState.GetAll().Single(s => !s.IsLocal);
+                Assert.Equal("plan.docx", opened.FileMetadata.Name);
+                Assert.Equal("plan", File.ReadAllText(opened.DocumentHandler.DocumentPath));
+                opened.Close();
+            });
+        }
+
+        /// <summary>Once the dialog shows the named folder node, selects it and runs the step; closes message boxes it raises.</summary>
+        private static void DriveDialog<T>(string folder, Action<T, System.Windows.Forms.TreeNode> step, Action onMessage) where T : System.Windows.Forms.Form
+        {
+            var boxes = new System.Windows.Forms.Timer { Interval = 100 };
+            boxes.Tick += (sender, e) =>
+            {
+                foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    if (onMessage != null) onMessage();
+                    box.Close();
+                }
+            };
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                var form = System.Windows.Forms.Application.OpenForms.OfType<T>().FirstOrDefault();
+                var tree = form == null ? null : (System.Windows.Forms.TreeView)form.Controls.Find("NavigationTreeView", true).Single();
+                var node = tree == null ? null : Flatten(tree.Nodes).FirstOrDefault(n => n.Text == folder && n is SolvaTra.FileBrowser.Base.SolvaTraNode);
+                if (node == null)
+                    return;
+                timer.Dispose();
+                tree.SelectedNode = node;
+                step(form, node);
+                boxes.Dispose();
+            };
+            boxes.Start();
+            timer.Start();
+        }
+
+        private static IEnumerable<System.Windows.Forms.TreeNode> Flatten(System.Windows.Forms.TreeNodeCollection nodes)
+        {
+            return nodes.Cast<System.Windows.Forms.TreeNode>().SelectMany(n => new[] { n }.Concat(Flatten(n.Nodes)));
+        }
+
+        private static TField Field<TField>(object owner, string name)
+        {
+            return (TField)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+        }
+
+        private static void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+        }
+
+        private static void InWord(Action<Microsoft.Office.Interop.Word.Application, IxriVia.IxriViaModule> test)
+        {
+            var own = ServiceProviderFactory.GetAllProviderInstances().OfType<VelnoDorServiceProvider>().ToArray();
+            var module = new IxriVia.IxriViaModule();
+            try
+            {
+                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.AgreeToEula, "true");
+                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplay, "1");
+                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
+                var word = new Microsoft.Office.Interop.Word.Application();
+                module.OnConnection(word);
+                module.OnStartupComplete();
+                // The dialogs show only this test's account, not what earlier tests left registered.
+                foreach (var other in ServiceProviderFactory.GetAllProviderInstances().Where(p => !own.Any(o => ReferenceEquals(o, p))))
+                    ServiceProviderFactory.RemoveProviderInstance(other);
+                test(word, module);
+            }
+            finally
+            {
+                module.OnBeginShutdown();
+            }
         }
 
         private static void Setting(string name, object value)
