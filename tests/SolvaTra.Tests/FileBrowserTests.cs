@@ -73,6 +73,8 @@ namespace SolvaTra.Tests
             public ISolvaTraNodesProvider GetNodesProvider() => this;
             public SolvaTraFileBrowserColumn[] GetFileListExtraColumns(SolvaTraFolder folder) => new[] { new SolvaTraFileBrowserColumn("Folder", 60, f => folder.Name) };
             public SolvaTra.Common.Controls.CollaboratorsControl GetCollaboratorsControl(SolvaTraFileMetadata file) => null;
+            public bool ValidateOpenFile(SolvaTraFileMetadata file, SolvatraAccount account) => true;
+            public SolvaTra.Common.Controls.SaveAdvancedControls.SaveAdvancedControls GetSaveAdvancedControls() => null;
         }
 
         private sealed class FolderNode : SolvaTraNode

@@ -15,5 +15,11 @@ namespace SolvaTra.Common.Interfaces
 
         /// <summary>The panel of the collaborate dialog for the file; null where the provider has none.</summary>
         SolvaTra.Common.Controls.CollaboratorsControl GetCollaboratorsControl(SolvaTra.Common.Objects.SolvaTraFileMetadata fileMetadata);
+
+        /// <summary>False when the account may not open the file (the open dialog opens nothing).</summary>
+        bool ValidateOpenFile(SolvaTra.Common.Objects.SolvaTraFileMetadata fileMetadata, SolvaTra.Common.Objects.SolvatraAccount account);
+
+        /// <summary>The account's extras in the save dialog (null: none).</summary>
+        SolvaTra.Common.Controls.SaveAdvancedControls.SaveAdvancedControls GetSaveAdvancedControls();
     }
 }
