@@ -29,6 +29,9 @@ namespace SolvaTra.Tests
 
         public VelnoDorTests()
         {
+            // Each test starts with none of the providers earlier tests left registered.
+            foreach (var provider in ServiceProviderFactory.GetAllProviderInstances())
+                ServiceProviderFactory.RemoveProviderInstance(provider);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
