@@ -256,6 +256,12 @@ namespace SolvaTra.Tests
 
         private static void InWord(Action<Microsoft.Office.Interop.Word.Application, IxriVia.IxriViaModule> test)
         {
+            InHost(new Microsoft.Office.Interop.Word.Application(), test);
+        }
+
+        /// <summary>The module loaded into the host as Office does, past the first-run dialogs.</summary>
+        private static void InHost<THost>(THost host, Action<THost, IxriVia.IxriViaModule> test)
+        {
             var own = ServiceProviderFactory.GetAllProviderInstances().OfType<VelnoDorServiceProvider>().ToArray();
             var module = new IxriVia.IxriViaModule();
             try
@@ -263,13 +269,12 @@ namespace SolvaTra.Tests
                 SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.AgreeToEula, "true");
                 SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplay, "1");
                 SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
-                var word = new Microsoft.Office.Interop.Word.Application();
-                module.OnConnection(word);
+                module.OnConnection(host);
                 module.OnStartupComplete();
                 // The dialogs show only this test's account, not what earlier tests left registered.
                 foreach (var other in ServiceProviderFactory.GetAllProviderInstances().Where(p => !own.Any(o => ReferenceEquals(o, p))))
                     ServiceProviderFactory.RemoveProviderInstance(other);
-                test(word, module);
+                test(host, module);
             }
             finally
             {
@@ -392,15 +397,8 @@ namespace SolvaTra.Tests
             string newer = Path.Combine(dataDir, "newer.ppt");
             File.WriteAllText(newer, "Plan\nGoals and hires\nRisks\n");
             bob.UpdateFile(bob.GetFilesList(folder).Single(), newer, true);
-            var module = new IxriVia.IxriViaModule();
-            try
+            InHost(new Microsoft.Office.Interop.PowerPoint.Application(), (powerPoint, module) =>
             {
-                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.AgreeToEula, "true");
-                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplay, "1");
-                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
-                var powerPoint = new Microsoft.Office.Interop.PowerPoint.Application();
-                module.OnConnection(powerPoint);
-                module.OnStartupComplete();
                 var presentation = powerPoint.Open(path);
                 var overwrite = (AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxreplaceContentRibbonButton");
 
@@ -416,13 +414,7 @@ namespace SolvaTra.Tests
                 Assert.False(overwrite.Enabled);
                 pane.Close();
                 presentation.Close();
-            }
-            finally
-            {
-                module.OnBeginShutdown();
-                ServiceProviderFactory.RemoveProviderInstance(ann);
-                ServiceProviderFactory.RemoveProviderInstance(bob);
-            }
+            });
         }
 
         [Fact]
