@@ -19,7 +19,7 @@ namespace IxriVia.Forms
             ClientSize = new Size(420, 160);
             var message = new Label { Location = new Point(12, 12), Size = new Size(396, 70), Text = productName + " " + typeof(WhatsNew).Assembly.GetName().Version + " is installed." };
             dontShowAgain = new CheckBox { Location = new Point(12, 95), AutoSize = true, Text = SolvaTra.Resources.GalriTo.Instance.GetStringResource("PopUpHideHelpForm_LocalizeForm_DontShowAgain") };
-            var ok = new Button { Location = new Point(333, 125), Text = "OK", DialogResult = DialogResult.OK };
+            var ok = new Button { Location = new Point(333, 125), Text = SolvaTra.Resources.GalriTo.Instance.GetStringResource("Common_OK"), DialogResult = DialogResult.OK };
             Controls.AddRange(new Control[] { message, dontShowAgain, ok });
             AcceptButton = ok;
         }
