@@ -598,12 +598,12 @@ namespace IxriVia
         public void SetCheckFileUpdatesImage(ImageList imageList32, ImageList imageList16, string imageKey)
         {
             this.SetButtonImage(imageList16, imageKey, this.checkFileUpdatesMainButton);
-            this.SetButtonImage(imageList16, imageKey, this.checkForUpdatesToolbarButton);
+            this.SetButtonImage(imageList16, imageKey, this.checkFileUpdatesToolbarButton);
             this.SetButtonImage(imageList16, imageKey, this.checkFileUpdatesContextButton);
             this.SetButtonImage(imageList16, imageKey, this.checkFileUpdatesSideButton);
             this.SetRibbonImage(imageList32, imageKey, this.checkFileUpdatesRibbonButton);
             this.SetRibbonImage(imageList32, imageKey, this.SyncItem);
-            this.SetButtonImage(imageList16, imageKey, this.checkForUpdatesPanelButton);
+            this.SetButtonImage(imageList16, imageKey, this.checkFileUpdatesPanelButton);
             this.SetButtonImage(imageList16, imageKey, this.checkFileUpdatesBarButton);
         }
 
