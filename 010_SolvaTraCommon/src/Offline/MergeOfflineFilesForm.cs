@@ -62,6 +62,9 @@ namespace SolvaTra.Common.Offline
             // resizing is never seen. The position is restored at the end.
             base.Left = -1000;
             base.Top = -1000;
+            // The size is set here, row by row; Mono does not dock the panels of an auto-sized
+            // form, which left the rows hidden in a 1-pixel panel.
+            base.AutoSize = false;
             base.Height = base.Width = 1;
             foreach (MergeOfflineFileUserControl merge in this.mergeControls)
             {
