@@ -244,9 +244,10 @@ namespace SolvaTra.Contacts.Controls
             {
                 LoggerManager.Logger.Debug(d.nWiFWyZDv(1438));
 
-                // Add the contacts
-                this.contacts.Add(
-                    new KeyValuePair<int, List<SolvaTraContact>>(Convert.ToInt32(e.UserToken), e.Contacts));
+                // Add the contacts (replies of several providers may arrive at once)
+                lock (this.contacts)
+                    this.contacts.Add(
+                        new KeyValuePair<int, List<SolvaTraContact>>(Convert.ToInt32(e.UserToken), e.Contacts));
             }
             else if (e.Errors != null)
             {
@@ -255,11 +256,8 @@ namespace SolvaTra.Contacts.Controls
                 LoggerManager.Logger.Debug(d.nWiFWyZDv(1550) + e.Errors.Message);
             }
 
-            // Increment the count
-            this.contactRepliesCount++;
-
-            // Check if all the contacts were returned
-            if (this.contactRepliesCount == this.contactProviders.Count)
+            // Increment the count; check if all the contacts were returned
+            if (System.Threading.Interlocked.Increment(ref this.contactRepliesCount) == this.contactProviders.Count)
             {
                 // Check if the thread needs to be inveked
                 if (this.InvokeRequired)
