@@ -126,13 +126,16 @@ namespace SolvaTra.Tests
             Assert.Equal("hello", error);
 
             WebRequest slow = WebRequest.Create(_url + "slow");
-            slow.Timeout = 300;
+            // Long enough that the request has started when the timer aborts it (Mono may lose the
+            // completion of a request aborted while it starts).
+            slow.Timeout = 800;
             var watch = Stopwatch.StartNew();
             Assert.IsType<WebException>(Call<object>(cb => AsyncHttpRequest.GetResponseString(slow, null, null, null, cb, (e, text) => cb(e))));
 
             var op = new OperationHandle();
             string dest = Path.Combine(_temp, "c.png");
-            Assert.IsType<WebException>(Call<Exception>(cb => { AsyncHttpRequest.DownloadFileAsync(new Uri(_url + "slow.png"), dest, op, cb); op.Cancel(); }));
+            using (new Timer(_ => op.Cancel(), null, 500, Timeout.Infinite))
+                Assert.IsType<WebException>(Call<Exception>(cb => AsyncHttpRequest.DownloadFileAsync(new Uri(_url + "slow.png"), dest, op, cb)));
             Assert.True(watch.ElapsedMilliseconds < 2500);
             Assert.False(File.Exists(dest));
         }
