@@ -411,20 +411,6 @@ namespace SolvaTra.Common.Core
             SolvaTraFileMetadata metadata = provider.OfflineObjectsFactory != null
                 ? provider.OfflineObjectsFactory.CreateFileMetadata(provider) : new SolvaTraFileMetadata(provider);
             metadata.UniqueId = fileId;
-            // The provider's own record of the file lends the attributes its calls need beside the
-            // id (e.g. VelnoDor's workspace); without the server the side file's values stand alone.
-            try
-            {
-                SolvaTraFileMetadata record = provider.GetFileMetadata(fileId);
-                if (record != null && record.Attributes != null)
-                {
-                    metadata.Attributes = (System.Collections.Hashtable)record.Attributes.Clone();
-                }
-            }
-            catch (Exception ex)
-            {
-                LoggerManager.Logger.Warn("The server's record of {0} could not be read: {1}", documentPath, ex.Message);
-            }
             metadata.UpdateToken = token;
             metadata.Name = System.IO.Path.GetFileName(documentPath);
             metadata.OfflineUri = documentPath;
