@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Solvatra.Setup.AutoUpdate;
+using SolvaTra.Common.Utilities;
 using SolvaTra.Resources;
 
 namespace IxriVia.Forms
@@ -61,7 +62,8 @@ namespace IxriVia.Forms
 
         private void OnProgress(long done, long total)
         {
-            Post(() =>
+            // The updater reports from its download thread; the form is changed on its own.
+            CommonUtilities.InvokeAction(this, () =>
             {
                 status.Text = string.Format(GalriTo.Instance.GetStringResource("AutoUpdateForm_AutoUpdateForm_DownloadProgress"), version, (total / 1048576.0).ToString("0.0"));
                 progress.Value = total > 0 ? (int)(done * 100 / total) : 0;
@@ -70,7 +72,7 @@ namespace IxriVia.Forms
 
         private void OnCompleted()
         {
-            Post(() =>
+            CommonUtilities.InvokeAction(this, () =>
             {
                 status.Text = string.Format(GalriTo.Instance.GetStringResource("AutoUpdateForm_InitializeComponent_VersionDownloaded"), version);
                 progress.Value = 100;
@@ -81,29 +83,11 @@ namespace IxriVia.Forms
 
         private void OnFailed(Exception error)
         {
-            Post(() =>
+            CommonUtilities.InvokeAction(this, () =>
             {
                 Error = error;
                 DialogResult = DialogResult.Abort;
             });
-        }
-
-        /// <summary>The updater reports from its download thread; the form is changed on its own.</summary>
-        private void Post(Action action)
-        {
-            if (!InvokeRequired)
-            {
-                action();
-                return;
-            }
-            try
-            {
-                BeginInvoke(action);
-            }
-            catch (InvalidOperationException)
-            {
-                // The form was closed meanwhile.
-            }
         }
     }
 }
