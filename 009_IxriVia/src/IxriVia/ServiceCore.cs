@@ -475,7 +475,7 @@ namespace IxriVia
         }
 
         /// <summary>Writes the host document to its file without the add-in taking the save over.</summary>
-        private static void SaveLocally(object document)
+        internal static void SaveLocally(object document)
         {
             OfficeDocumentHelper.IgnoreSave = true;
             try

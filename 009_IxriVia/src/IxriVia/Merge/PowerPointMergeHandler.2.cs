@@ -4,7 +4,6 @@ using System.IO;
 using IxriVia.TaskPanes.PPT;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
-using SolvaTra.AddinCommon;
 using SolvaTra.Common.Interfaces;
 
 namespace IxriVia.Merge
@@ -48,15 +47,7 @@ namespace IxriVia.Merge
                 slides[1].Delete();
             }
 
-            OfficeDocumentHelper.IgnoreSave = true;
-            try
-            {
-                presentation.Save();
-            }
-            finally
-            {
-                OfficeDocumentHelper.IgnoreSave = false;
-            }
+            ServiceCore.SaveLocally(presentation);
             PowerPointConflictsTaskPane.SetConflicts(presentation, conflicts.ToArray());
         }
 
