@@ -31,14 +31,10 @@ namespace SolvaTra.Tests
                 var module = new IxriViaModule();
                 try
                 {
-                    ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
-                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
-                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriViaModule).Assembly.GetName().Version.ToString());
                     Assert.True(AccountsConfigManager.AddAccount(settings));
                     Assert.Null(ServiceProviderFactory.GetProviderInstance(settings));
 
-                    module.OnConnection(new Word.Application());
-                    module.OnStartupComplete();
+                    AddinHost.Load(module, new Word.Application());
 
                     ISolvaTraServiceProvider docs = ServiceProviderFactory.GetProviderInstance(settings);
                     Assert.Equal("Google Docs Storage", docs.ProviderName);

@@ -88,14 +88,10 @@ namespace SolvaTra.Tests
                 var module = new IxriViaModule();
                 try
                 {
-                    ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
-                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
-                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriViaModule).Assembly.GetName().Version.ToString());
                     var settings = new AccountSettings(AccountType.Jive) { UniqueId = "addin-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
                     docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
                     var word = new Word.Application();
-                    module.OnConnection(word);
-                    module.OnStartupComplete();
+                    AddinHost.Load(module, word);
                     test(word, module, docs, store.Home, store.Path);
                 }
                 finally

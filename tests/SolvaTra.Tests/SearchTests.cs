@@ -45,12 +45,8 @@ namespace SolvaTra.Tests
                 server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
                 var settings = (ApplicationSettingsBase)typeof(IxriViaModule).Assembly.GetType("IxriVia.Properties.Settings").GetProperty("Default").GetValue(null);
                 settings["SearchServiceUrl"] = "http://127.0.0.1:" + port;
-                ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
-                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
-                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriViaModule).Assembly.GetName().Version.ToString());
                 var word = new Word.Application();
-                module.OnConnection(word);
-                module.OnStartupComplete();
+                AddinHost.Load(module, word);
                 string path = Path.Combine(pictures, "letter.doc");
                 File.WriteAllText(path, "Dear Ann,");
                 Word.Document document = word.Open(path);

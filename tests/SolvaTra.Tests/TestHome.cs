@@ -67,3 +67,21 @@ namespace SolvaTra.Tests
         }
     }
 }
+
+namespace SolvaTra.Tests
+{
+    using SolvaTra.Common.Config;
+
+    /// <summary>Loads the add-in module into a host as Office does, the first-run dialogs already answered.</summary>
+    internal static class AddinHost
+    {
+        public static void Load(IxriVia.IxriViaModule module, object host)
+        {
+            ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
+            ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
+            ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
+            module.OnConnection(host);
+            module.OnStartupComplete();
+        }
+    }
+}

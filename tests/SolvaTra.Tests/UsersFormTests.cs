@@ -45,11 +45,7 @@ namespace SolvaTra.Tests
                 AccountSettings added = null;
                 try
                 {
-                    ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
-                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
-                    ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriViaModule).Assembly.GetName().Version.ToString());
-                    module.OnConnection(new Word.Application());
-                    module.OnStartupComplete();
+                    AddinHost.Load(module, new Word.Application());
                     string[] listed = null;
                     bool signedIn = false;
                     var timer = new Timer { Interval = 50 };

@@ -266,11 +266,7 @@ namespace SolvaTra.Tests
             var module = new IxriVia.IxriViaModule();
             try
             {
-                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.AgreeToEula, "true");
-                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplay, "1");
-                SolvaTra.Common.Config.ConfigManager.SetSetting(SolvaTra.Common.Config.ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
-                module.OnConnection(host);
-                module.OnStartupComplete();
+                AddinHost.Load(module, host);
                 // The dialogs show only this test's account, not what earlier tests left registered.
                 foreach (var other in ServiceProviderFactory.GetAllProviderInstances().Where(p => !own.Any(o => ReferenceEquals(o, p))))
                     ServiceProviderFactory.RemoveProviderInstance(other);
@@ -305,12 +301,8 @@ namespace SolvaTra.Tests
             using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
             try
             {
-                ConfigManager.SetSetting(ConfigManager.SettingName.AgreeToEula, "true");
-                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplay, "1");
-                ConfigManager.SetSetting(ConfigManager.SettingName.WhatsNewDisplayedVersion, typeof(IxriVia.IxriViaModule).Assembly.GetName().Version.ToString());
                 var word = new Microsoft.Office.Interop.Word.Application();
-                module.OnConnection(word);
-                module.OnStartupComplete();
+                AddinHost.Load(module, word);
                 cache.StoreFile(uploaded, local, true);
                 File.WriteAllText(offlineFlag, "");
                 cache.CheckServerStatusNow();
