@@ -47,7 +47,7 @@ namespace SolvaTra.Tests
                 var timer = new Timer { Interval = 100 };
                 timer.Tick += (s, e) =>
                 {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                    Form box = MessageBoxes.Open().FirstOrDefault();
                     if (box != null)
                     {
                         timer.Stop();

@@ -140,7 +140,7 @@ namespace SolvaTra.Tests
                     SolvaTraFileMetadata deleted = null;
                     browser.OnFileDeleted += f => deleted = f;
                     var timer = new System.Windows.Forms.Timer { Interval = 50 };
-                    timer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) f.DialogResult = DialogResult.Yes; };
+                    timer.Tick += (s, e) => { foreach (Form f in MessageBoxes.Open()) f.DialogResult = DialogResult.Yes; };
                     timer.Start();
                     var menu = (ContextMenu)typeof(SolvaTraDocumentListItem).GetField("_contextMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(item);
                     menu.MenuItems[0].PerformClick();

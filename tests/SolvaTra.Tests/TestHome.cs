@@ -85,3 +85,24 @@ namespace SolvaTra.Tests
         }
     }
 }
+
+namespace SolvaTra.Tests
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows.Forms;
+
+    /// <summary>The message boxes Mono's WinForms has open, and their texts.</summary>
+    internal static class MessageBoxes
+    {
+        public static List<Form> Open()
+        {
+            return Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList();
+        }
+
+        public static string TextOf(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box);
+        }
+    }
+}

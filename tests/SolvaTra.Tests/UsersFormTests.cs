@@ -51,7 +51,7 @@ namespace SolvaTra.Tests
                     var timer = new Timer { Interval = 50 };
                     timer.Tick += (s, e) =>
                     {
-                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()) box.DialogResult = DialogResult.OK;
+                        foreach (Form box in MessageBoxes.Open()) box.DialogResult = DialogResult.OK;
                         var login = Open<SolvaTraLogin>();
                         var users = Open<UsersForm>();
                         if (login != null && login.Visible)
@@ -100,10 +100,10 @@ namespace SolvaTra.Tests
                 var timer = new Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                    Form box = MessageBoxes.Open().FirstOrDefault();
                     if (box != null)
                     {
-                        message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                        message = MessageBoxes.TextOf(box);
                         box.DialogResult = DialogResult.OK;
                     }
                     else if (message != null)

@@ -216,7 +216,7 @@ namespace SolvaTra.Tests
             var boxes = new System.Windows.Forms.Timer { Interval = 100 };
             boxes.Tick += (sender, e) =>
             {
-                foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                foreach (var box in MessageBoxes.Open())
                 {
                     if (onMessage != null) onMessage();
                     box.Close();
@@ -310,9 +310,9 @@ namespace SolvaTra.Tests
 
                 timer.Tick += (s, e) =>
                 {
-                    foreach (var box in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    foreach (var box in MessageBoxes.Open())
                     {
-                        messages.Add((string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box));
+                        messages.Add(MessageBoxes.TextOf(box));
                         box.Close();
                     }
                 };
