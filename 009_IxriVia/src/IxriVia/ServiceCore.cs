@@ -80,8 +80,8 @@ namespace IxriVia
         }
 
         /// <summary>
-        /// Saves the document and puts it online: a local document is uploaded to the first
-        /// account; an online one updates its file, as a new version or over the server's one.
+        /// Saves the document and puts it online: a local document is uploaded where the user picks
+        /// in the save dialog; an online one updates its file, as a new version or over the server's one.
         /// While the server is unreachable the file waits in the offline cache, flagged.
         /// </summary>
         public void SaveDocumentOnline(object document, bool checkIn, bool newVersion, bool silent, bool showErrors)
