@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Windows.Forms;
 using SolvaTra.Common.Core;
@@ -8,19 +7,17 @@ using SolvaTra.Resources.LanguageResources;
 namespace MeldeDex
 {
     /// <summary>
-    /// Task pane bar of an online document: a title and the comments its service provider holds
-    /// on the file, one row each.
+    /// Task pane bar of an online document: a title and the comments pane its service provider
+    /// gives for the file (IProviderUIManager.GetCommentsControl).
     /// </summary>
     public class ServiceInfoBar : UserControl
     {
         private readonly Label titleLabel;
-        private readonly FlowLayoutPanel itemsPanel;
+        private Control commentsControl;
 
         public ServiceInfoBar()
         {
             titleLabel = new Label { Dock = DockStyle.Top, Height = 24, TextAlign = ContentAlignment.MiddleLeft, Text = GlobalResources.ServiceInfoBar_ServiceInfoBar_Comments };
-            itemsPanel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
-            Controls.Add(itemsPanel);
             Controls.Add(titleLabel);
         }
 
@@ -29,22 +26,28 @@ namespace MeldeDex
         public Color TitleFontColor { get { return titleLabel.ForeColor; } set { titleLabel.ForeColor = value; } }
 
         /// <summary>
-        /// Shows the comments of the document's online file; a local document shows none.
+        /// Hosts the comments pane of the document's online file; a local document, or a provider
+        /// that gives none, shows no comments. The pane shown before is disposed (its monitor stops).
         /// </summary>
         public void AttachDocument(object document)
         {
-            itemsPanel.Controls.Clear();
+            if (commentsControl != null)
+            {
+                Controls.Remove(commentsControl);
+                commentsControl.Dispose();
+                commentsControl = null;
+            }
             DocumentState state = DocumentState.GetByDocumentObject(document);
             if (state == null || state.IsLocal)
                 return;
 
             SolvaTraFileMetadata metadata = state.FileMetadata;
-            SolvaTraComment[] comments = metadata.Provider.GetComments(metadata) ?? new SolvaTraComment[0];
-            foreach (SolvaTraComment comment in comments)
-            {
-                string author = comment.User == null ? string.Empty : comment.User + ": ";
-                itemsPanel.Controls.Add(new Label { AutoSize = true, MaximumSize = new Size(Math.Max(Width - 8, 50), 0), Text = author + comment.Text });
-            }
+            commentsControl = metadata.Provider.UIManager.GetCommentsControl(metadata);
+            if (commentsControl == null)
+                return;
+            commentsControl.Dock = DockStyle.Fill;
+            Controls.Add(commentsControl);
+            commentsControl.BringToFront();
         }
     }
 }

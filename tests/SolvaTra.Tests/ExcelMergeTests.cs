@@ -113,4 +113,34 @@ namespace SolvaTra.Tests
             Directory.Delete(dir, true);
         }
     }
+
+    public class PowerPointMergeTests
+    {
+        /// <summary>Overwrite: the slides give way to the newer version's, and the slides whose text differed are listed.</summary>
+        [Fact]
+        public void ReplaceContentTakesTheNewerSlidesAndListsTheDifferingOnes()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pptmerge-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, "deck.ppt"), newer = Path.Combine(dir, "newer.ppt");
+            File.WriteAllText(path, "Plan\nGoals\n");
+            File.WriteAllText(newer, "Plan\nGoals and hires\nRisks\n");
+            IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane.Conflict[] listed = null;
+            Action<Microsoft.Office.Interop.PowerPoint.Presentation, IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane.Conflict[]> onConflicts = (p, c) => listed = c;
+            IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane.OnConflictsSet += onConflicts;
+            try
+            {
+                var presentation = new Microsoft.Office.Interop.PowerPoint.Application().Open(path);
+                new IxriVia.Merge.PowerPointMergeHandler(presentation).ReplaceContent(newer);
+                presentation.Close();
+                Assert.Equal("Plan\nGoals and hires\nRisks\n", File.ReadAllText(path));
+                Assert.Equal(new[] { "2: Goals -> Goals and hires", "3:  -> Risks" }, listed.Select(c => c.ToString()));
+            }
+            finally
+            {
+                IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane.OnConflictsSet -= onConflicts;
+                Directory.Delete(dir, true);
+            }
+        }
+    }
 }

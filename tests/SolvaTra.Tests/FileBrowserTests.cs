@@ -74,6 +74,8 @@ namespace SolvaTra.Tests
             public SolvaTraFileBrowserColumn[] GetFileListExtraColumns(SolvaTraFolder folder) => new[] { new SolvaTraFileBrowserColumn("Folder", 60, f => folder.Name) };
             public SolvaTra.Common.Controls.CollaboratorsControl GetCollaboratorsControl(SolvaTraFileMetadata file) => null;
             public bool ValidateOpenFile(SolvaTraFileMetadata file, SolvatraAccount account) => true;
+            public bool ValidateCoAuthoring(SolvaTraFileMetadata file) => true;
+            public SolvaTra.UI.Comments.AbstractCommentsControl GetCommentsControl(SolvaTraFileMetadata file) => null;
             public SolvaTra.Common.Controls.SaveAdvancedControls.SaveAdvancedControls GetSaveAdvancedControls() => null;
         }
 

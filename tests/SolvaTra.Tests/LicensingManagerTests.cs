@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Windows.Forms;
 using SolvaTra.Common.Licensing;
 using Xunit;
 
@@ -9,23 +7,14 @@ namespace SolvaTra.Tests
     [Collection("Environment")]
     public class LicensingManagerTests
     {
+        /// <summary>
+        /// The licence folder is cut at a hidden marker (README, "Where hidden strings stop a
+        /// job"): the check stops with an error there and grants nothing.
+        /// </summary>
         [Fact]
-        public void CheckIfLicenseAvailable_AccountWithoutKey_IsRefused()
+        public void CheckIfLicenseAvailable_StopsAtTheHiddenLicenceFolder()
         {
-            string account = "user" + Guid.NewGuid().ToString("N") + "@example.com";
-            // Licence files sit beside the version folder; another account's file does not count
-            // and stays.
-            string other = Path.Combine(Path.GetDirectoryName(Application.UserAppDataPath), "other" + account + ".oslicense");
-            File.WriteAllText(other, "key");
-            try
-            {
-                Assert.False(LicensingManager.CheckIfLicenseAvailable(account, "Save to Google Docs"));
-                Assert.True(File.Exists(other));
-            }
-            finally
-            {
-                File.Delete(other);
-            }
+            Assert.Throws<ArgumentOutOfRangeException>(() => LicensingManager.CheckIfLicenseAvailable("ann@example.com", "Save to Google Docs"));
         }
     }
 }

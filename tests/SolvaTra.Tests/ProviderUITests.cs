@@ -23,7 +23,7 @@ namespace SolvaTra.Tests
 {
     /// <summary>
     /// The providers' UI managers (001, 003-005): popup notifier, folder tree nodes, save extras
-    /// and the comment box, against the VelnoDor server and GData store stand-ins.
+    /// against the VelnoDor server and GData store stand-ins.
     /// </summary>
     [Collection("Environment")]
     public class ProviderUITests
@@ -103,28 +103,6 @@ namespace SolvaTra.Tests
                 var reports = shared.Nodes.OfType<VelnoDorFolderNode>().Single();
                 Assert.Equal("Reports", reports.Text);
                 Assert.Equal(new[] { "plan.docx" }, reports.LoadFiles().Select(f => f.Name));
-            });
-        }
-
-        [Fact]
-        public void VelnoDor_AddCommentPanelSendsTheEncodedCommentAndHandsBackTheComments()
-        {
-            WithVelnoDor((ann, folder, file) =>
-            {
-                using (var form = new Form())
-                {
-                    var panel = new VelnoDorAddCommentPanel { CurrentFile = file };
-                    SolvaTraComment[] added = null;
-                    panel.OnCommentAdded += comments => added = comments;
-                    form.Controls.Add(panel);
-                    form.Show();
-                    var box = panel.Controls.Find("txtComment", true).Single();
-                    box.Text = "Fine & done";
-                    ((Button)panel.Controls.Find("btnSubmit", true).Single()).PerformClick();
-                    Pump(() => added != null);
-                    Assert.Equal("Fine &amp; done", added.Single().Text);
-                    Pump(() => box.Enabled);
-                }
             });
         }
 

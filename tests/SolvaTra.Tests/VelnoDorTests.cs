@@ -352,33 +352,35 @@ namespace SolvaTra.Tests
             public bool IsReadOnly { get { return false; } }
         }
 
+        /// <summary>
+        /// A free account (the licence stand-in refuses everyone): the document's pane hosts the
+        /// provider's free comments control, though the server holds a comment, and Collaborate
+        /// gets the premium-only panel.
+        /// </summary>
         [Fact]
-        public void SubscribersControl_ListsSpaceMembersWithFileSubscribersChecked()
+        public void FreeAccount_CommentsPaneAndCollaboratorsPanelArePremiumOnly()
         {
             var ann = SignIn("ann", "pw1");
-            SignIn("bob", "pw2");
-            string local = Path.Combine(dataDir, "notes.pptx");
-            File.WriteAllText(local, "x");
-            var file = ann.UploadFile(local, "notes.pptx", ann.CreateFolder("Talks", ann.GetWorkspaceList().Single(w => w.Name == "Shared")), false);
-            using (var form = new System.Windows.Forms.Form())
+            string path = Path.Combine(dataDir, "notes.doc");
+            File.WriteAllText(path, "x");
+            var file = ann.UploadFile(path, "notes.doc", ann.CreateFolder("Talks", ann.GetWorkspaceList().Single(w => w.Name == "Shared")), false);
+            ann.AddComment(file, "Looks good", true);
+            DocumentPropertiesFileHandler.SetPropertiesByFile(path, file);
+            InWord((word, module) =>
             {
-                var control = new Solvatra.Providers.ServiceProviders.VelnoDor.UIManager.VelnoDorSubscribersControl();
-                form.Controls.Add(control);
-                form.Show();
-                control.Initialize(null, ann, file);
-                var list = (System.Windows.Forms.ListView)form.Controls.Find("subscribersListView", true).Single();
-                var selectAll = form.Controls.Find("selectAll", true).Single();
-                var until = DateTime.Now.AddSeconds(10);
-                // Loading ends with the links enabled again; the form stays until then.
-                while ((list.Items.Count < 2 || !selectAll.Enabled) && DateTime.Now < until)
-                    System.Windows.Forms.Application.DoEvents();
-                Assert.Equal(new[] { "Ann Lee", "Bob Ray" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text).OrderBy(n => n));
-                Assert.Equal(new[] { "Ann Lee" }, control.SelectedCollaborators.Select(c => c.Contact.Name));
-            }
+                var document = word.Open(path);
+                var panes = (AddinExpress.WD.ADXWordTaskPanesManager)typeof(IxriVia.IxriViaModule).GetField("wordTaskPanesManager", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(module);
+                var bar = ((IxriVia.TaskPanes.WordProviderInfoTaskPane)panes.Items[0].TaskPaneInstance).GetInfoBar();
+                Assert.Single(bar.Controls.OfType<Solvatra.Providers.ServiceProviders.VelnoDor.UIManager.VelnoDorFreeCommentsControl>());
+                Assert.Empty(bar.Controls.OfType<SolvaTra.UI.Comments.CommentsControl>());
+                Assert.IsType<Solvatra.Providers.ServiceProviders.VelnoDor.UIManager.VelnoDorEmptySubscibersControl>(ann.UIManager.GetCollaboratorsControl(DocumentState.GetByDocumentObject(document).FileMetadata));
+                document.Close();
+            });
         }
 
+        /// <summary>Check for file updates finds the newer version; Overwrite on a free account shows the premium notice and leaves the deck.</summary>
         [Fact]
-        public void Overwrite_ReplacesThePresentationWithTheNewerVersionAndListsWhatDiffered()
+        public void Overwrite_OnAFreeAccount_ShowsThePremiumNoticeAndLeavesThePresentation()
         {
             var ann = SignIn("ann", "pw1");
             string path = Path.Combine(dataDir, "deck.ppt");
@@ -393,18 +395,26 @@ namespace SolvaTra.Tests
             {
                 var presentation = powerPoint.Open(path);
                 var overwrite = (AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxreplaceContentRibbonButton");
-
                 ((AddinExpress.MSO.ADXRibbonButton)module.FindRibbonControl("adxcheckFileUpdatesRibbonButton")).PerformClick();
                 Assert.True(overwrite.Enabled);
-                overwrite.PerformClick();
-                module.ProcessMessages();
 
-                Assert.Equal("Plan\nGoals and hires\nRisks\n", File.ReadAllText(path));
-                var pane = System.Windows.Forms.Application.OpenForms.OfType<IxriVia.TaskPanes.PPT.PowerPointConflictsTaskPane>().Single();
-                Assert.Equal(new[] { "2: Goals -> Goals and hires", "3:  -> Risks" },
-                    ((System.Windows.Forms.ListBox)pane.Controls[0]).Items.Cast<object>().Select(i => i.ToString()));
-                Assert.False(overwrite.Enabled);
-                pane.Close();
+                string notice = null;
+                using (var timer = new System.Windows.Forms.Timer { Interval = 100 })
+                {
+                    timer.Tick += (s, e) =>
+                    {
+                        var form = System.Windows.Forms.Application.OpenForms.OfType<Solvatra.Providers.ServiceProviders.VelnoDor.UIManager.VelnoDorOnlyPremiumNotificationForm>().FirstOrDefault();
+                        if (form == null) return;
+                        notice = string.Join(" ", form.Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text));
+                        form.Close();
+                    };
+                    timer.Start();
+                    overwrite.PerformClick();
+                    module.ProcessMessages();
+                }
+
+                Assert.Contains("Co-authoring is available only for premium accounts.", notice);
+                Assert.Equal("Plan\nGoals\n", File.ReadAllText(path));
                 presentation.Close();
             });
         }

@@ -11,7 +11,7 @@ namespace IxriVia
     /// <summary>
     /// Brings a newer server version of an open document into it: tells the module what the
     /// document's merge handler can do with it, and runs the preview, merges or the overwrite the
-    /// user picks.
+    /// user picks where the file's provider allows co-authoring.
     /// </summary>
     internal sealed class CoAuthoringHandler
     {
@@ -34,6 +34,10 @@ namespace IxriVia
 
         public void RunPreview(DocumentState state, SolvaTraFileMetadata newMetadata)
         {
+            if (!ValidateCoAuthoring(state))
+            {
+                return;
+            }
             string previewPath = GetHandler(state).Preview(Download(newMetadata));
             if (!string.IsNullOrEmpty(previewPath))
             {
@@ -43,12 +47,20 @@ namespace IxriVia
 
         public void RunAutoMerge(DocumentState state, SolvaTraFileMetadata newMetadata)
         {
+            if (!ValidateCoAuthoring(state))
+            {
+                return;
+            }
             GetHandler(state).AutoMerge(Download(newMetadata));
             Completed(state, newMetadata);
         }
 
         public void RunManualMerge(DocumentState state, SolvaTraFileMetadata newMetadata)
         {
+            if (!ValidateCoAuthoring(state))
+            {
+                return;
+            }
             GetHandler(state).ManualMerge(Download(newMetadata));
             Completed(state, newMetadata);
         }
@@ -56,6 +68,10 @@ namespace IxriVia
         /// <summary>The document takes the online version's content, its own changes dropped.</summary>
         public void RunOverwrite(DocumentState state, SolvaTraFileMetadata newMetadata)
         {
+            if (!ValidateCoAuthoring(state))
+            {
+                return;
+            }
             GetHandler(state).ReplaceContent(Download(newMetadata));
             Completed(state, newMetadata);
         }
@@ -66,6 +82,12 @@ namespace IxriVia
             {
                 NewVersionFound(state, state.NewMetadata);
             }
+        }
+
+        /// <summary>The file's provider may refuse co-authoring (it tells the user why).</summary>
+        private static bool ValidateCoAuthoring(DocumentState state)
+        {
+            return state.FileMetadata.Provider.UIManager.ValidateCoAuthoring(state.FileMetadata);
         }
 
         private static IMergeHandler GetHandler(DocumentState state)

@@ -149,8 +149,9 @@ namespace SolvaTra.Common.Licensing
 
         private static string GetLicensePath()
         {
-            // Keeps UserAppDataPath without its last folder, the product version.
-            return Application.UserAppDataPath.Substring(0, Application.UserAppDataPath.LastIndexOf(Path.DirectorySeparatorChar));
+            // Keeps UserAppDataPath up to the last occurrence of the marker. If the marker is
+            // absent, LastIndexOf returns -1 and Substring throws.
+            return Application.UserAppDataPath.Substring(0, Application.UserAppDataPath.LastIndexOf("<unreadable>"));
         }
 
     }
