@@ -14,8 +14,9 @@ namespace Example
     /// the document, runs the ribbon commands named on the command line as the user's clicks, and
     /// closes the document and the host.
     /// An argument COMBO-ID=WORDS types the words into that ribbon combo box; "save" saves the
-    /// document as the user's Ctrl+S does.
-    /// Usage: Example.exe DOCUMENT [RIBBON-CONTROL-ID | COMBO-ID=WORDS | save ...]
+    /// document as the user's Ctrl+S does; "FileSave" clicks the host's Save button, which the
+    /// add-in hears first (the FileSave command).
+    /// Usage: Example.exe DOCUMENT [RIBBON-CONTROL-ID | COMBO-ID=WORDS | save | FileSave ...]
     /// </summary>
     internal static class Program
     {
@@ -72,10 +73,12 @@ namespace Example
                     combo.Text = typed[1];
                     continue;
                 }
-                if (args[i] == "save")
+                if (args[i] == "save" || args[i] == "FileSave")
                 {
-                    Console.WriteLine("Save");
-                    save();
+                    Console.WriteLine(args[i] == "save" ? "Save" : "Save button");
+                    if (args[i] == "save") save();
+                    else ((Microsoft.Office.Core.HostApplicationBase)module.HostApplication).ClickSave();
+                    module.ProcessMessages();
                     Report(module, document);
                     continue;
                 }

@@ -305,6 +305,9 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
                 fileMetadata.ParentId = current.ParentId;
                 fileMetadata.Attributes[SpaceIdKey] = current.GetSpaceId();
             }
+            // Unless told to overwrite, a newer version on the server refuses the update.
+            if (!overwrite && GetFileUpdate(fileMetadata, fileMetadata.UpdateToken) != null)
+                throw new SolvaTra.Common.Exceptions.SolvaTraFileUpdateException("A newer version of the file was found on the server");
             string folderId = fileMetadata.ParentId.Substring(fileMetadata.ParentId.IndexOf(';') + 1);
             var reply = requestHandler.UpdateFile(fileMetadata.UniqueId, fileMetadata.GetSpaceId(), folderId, fileMetadata.Name, "Existing",
                 fileMetadata.Description ?? fileMetadata.Name, File.ReadAllBytes(localFilePath), MimeType(fileMetadata.Name));

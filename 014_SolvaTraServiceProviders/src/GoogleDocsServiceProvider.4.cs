@@ -213,7 +213,7 @@ namespace SolvaTra.ServiceProviders
             {
                 // The root name wraps the user name in '#' characters, and its id is the root
                 // query sentinel, so GetFolderMetadata can recognise it.
-                data = new SolvaTraFolder("#" + GetUserName(credentials) + "#", this);
+                data = new SolvaTraFolder(this) { Name = "#" + GetUserName(credentials) + "#" };
             } while (false);
             data.ServerUniqueId = GoogleDocsQueryAttributes.RootFolderQuery;
             // The root is marked as already built because it has no server entry of its own to

@@ -53,6 +53,9 @@ namespace SolvaTra.ServiceProviders
                 WriteDebug(GetLogger(), "== Got back a new DocumentEntry");
 
                 ret = ReadDocumentEntry(newDocument);
+                // The folder goes with the new file, so the offline cache can keep it under its folder.
+                ret.Parent = folder;
+                ret.ParentId = folder.UniqueId;
 
                 WriteDebug(GetLogger(), "== Got the ISolvaTraDocument for it");
 

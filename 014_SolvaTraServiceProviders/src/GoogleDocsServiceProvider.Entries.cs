@@ -90,6 +90,7 @@ namespace SolvaTra.ServiceProviders
 
 			SetMetadataName(result, GetTextConstructText(GetEntryTitle(entry)));
 			SetMetadataModified(result, GetEntryUpdated(entry));
+			result.UpdateToken = entry.Etag;
 
 			// The edit address is preferred because it is present for editable entries; otherwise
 			// the self address is used.

@@ -119,6 +119,7 @@ namespace AddinExpress.MSO
             {
                 bool powerPoint = application is Microsoft.Office.Interop.PowerPoint._Application;
                 host.DocumentOpened += doc => Raise(DocumentOpen, doc);
+                host.BuiltInCommand += RaiseBuiltInCommand;
                 host.DocumentActivated += doc => Guard(() => { var h = WindowActivate; if (h != null) h(this, doc, null); });
                 host.DocumentBeforeSave += (doc, saveAsUI) =>
                 {
@@ -161,6 +162,25 @@ namespace AddinExpress.MSO
                 lock (messages) { if (messages.Count == 0) return; message = messages.Dequeue(); }
                 Guard(() => { var h = OnSendMessage; if (h != null) h(this, new ADXSendMessageEventArgs(message)); });
             }
+        }
+
+        /// <summary>
+        /// Office is about to run a built-in command: a ribbon host (Office 2007 and later) raises
+        /// the module's ribbon command of that idMso, a command-bar host its built-in control of that
+        /// id. True when the add-in cancelled the command.
+        /// </summary>
+        private bool RaiseBuiltInCommand(string idMso, int id)
+        {
+            bool ribbon = double.Parse(((HostApplicationBase)HostApplication).Version, System.Globalization.CultureInfo.InvariantCulture) >= 12;
+            bool cancel = false;
+            foreach (var field in GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
+            {
+                var command = field.GetValue(this) as ADXRibbonCommand;
+                var control = field.GetValue(this) as ADXCommandBarBuiltInControl;
+                if (ribbon && command != null && command.IdMso == idMso) cancel |= command.RaiseAction();
+                else if (!ribbon && control != null && control.Id == id) cancel |= control.RaiseAction();
+            }
+            return cancel;
         }
 
         private void Raise(ADXHostActiveObject_EventHandler handler, object doc) { Guard(() => { if (handler != null) handler(this, doc); }); }

@@ -85,6 +85,24 @@ namespace Microsoft.Office.Core
             }
         }
 
+        /// <summary>
+        /// A built-in command is about to run, by its ribbon idMso and its command-bar id; a loaded
+        /// add-in that repurposes it answers true to cancel it.
+        /// </summary>
+        public event Func<string, int, bool> BuiltInCommand;
+
+        /// <summary>
+        /// The user's Save button: the add-ins hear the FileSave command (built-in control 3) first;
+        /// unless one cancels it, the active document is saved.
+        /// </summary>
+        public bool ClickSave()
+        {
+            var h = BuiltInCommand;
+            if (h != null) foreach (Func<string, int, bool> f in h.GetInvocationList()) if (f("FileSave", 3)) return false;
+            object doc = ActiveDocumentObject;
+            return doc != null && SaveDocument(doc, false);
+        }
+
         public event Action<object> DocumentOpened;
         public event Action<object> DocumentActivated;
         /// <summary>document, save-as dialog wanted, cancel (set by a handler).</summary>

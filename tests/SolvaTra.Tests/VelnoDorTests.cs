@@ -97,6 +97,10 @@ namespace SolvaTra.Tests
             Assert.Equal("2", updated.UpdateToken);
             Assert.NotNull(ann.GetFileUpdate(file, file.UpdateToken));
             Assert.Equal("second", File.ReadAllText(ann.GetFile(file).LocalFilePath));
+            // Ann's copy is stale: unless told to overwrite, her update is refused and Bob's stays.
+            File.WriteAllText(local, "stale");
+            Assert.Throws<SolvaTra.Common.Exceptions.SolvaTraFileUpdateException>(() => ann.UpdateFile(file, local, false));
+            Assert.Equal("second", File.ReadAllText(ann.GetFile(file).LocalFilePath));
 
             ann.DeleteFile(file, false);
             Assert.Empty(ann.GetFilesList(sub));
@@ -182,6 +186,28 @@ namespace SolvaTra.Tests
             Assert.Equal(1, refusals);
             var shared = ann.GetWorkspaceList().Single(w => w.Name == "Shared");
             Assert.Equal(new[] { "memo.doc" }, ann.GetFilesList(new SolvaTra.Common.Objects.SolvaTraFolder(shared.UniqueId + ";" + shared.UniqueId, ann)).Select(f => f.Name));
+        }
+
+        /// <summary>Ctrl+S only writes the file; the host's Save button (FileSave) checks the edit in as a new version.</summary>
+        [Fact]
+        public void SaveButton_ChecksTheOnlineDocumentIn_CtrlSOnlyWritesTheFile()
+        {
+            var ann = SignIn("ann", "pw1");
+            string path = Path.Combine(dataDir, "memo.doc");
+            File.WriteAllText(path, "first");
+            var file = ann.UploadFile(path, "memo.doc", ann.CreateFolder("Memos", ann.GetWorkspaceList().Single(w => w.Name == "Shared")), false);
+            DocumentPropertiesFileHandler.SetPropertiesByFile(path, file);
+            InWord((word, module) =>
+            {
+                var document = word.Open(path);
+                document.Content = "second";
+                document.Save();
+                Assert.Equal("first", File.ReadAllText(ann.GetFile(file).LocalFilePath));
+                word.ClickSave();
+                Assert.Equal("second", File.ReadAllText(ann.GetFile(file).LocalFilePath));
+                Assert.Equal("2", ann.GetFileMetadata(file.UniqueId).UpdateToken);
+                document.Close();
+            });
         }
 
         /// <summary>Open online: the file picked in the open dialog opens in Word as an online document.</summary>

@@ -33,7 +33,8 @@ namespace SolvaTra.Common.Objects
         public string Description { get; set; }
         public string UpdateToken { get; set; }
         public string Uri { get; set; }
-        public string Url { get; set; }
+        // The Google Docs provider (014) names the address Url; the cache and the other providers Uri.
+        public string Url { get { return this.Uri; } set { this.Uri = value; } }
         public string AlternateUrl { get; set; }
 
         /// <summary>
