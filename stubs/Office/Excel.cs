@@ -1,5 +1,5 @@
 // Stand-in for the Excel object model (Microsoft.Office.Interop.Excel): an in-memory host with
-// workbooks, worksheets, cells and ranges as data, opened from and saved to XML files.
+// workbooks, worksheets, cells, ranges and pictures as data, opened from and saved to XML files.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,20 @@ namespace Microsoft.Office.Interop.Excel
         public string OperatingSystem { get { return Environment.OSVersion.ToString(); } }
         protected override object ActiveDocumentObject { get { return ActiveWorkbook; } }
         protected override void WriteDocument(object document) { ((Workbook)document).Write(((Workbook)document).FullName); }
+        /// <summary>A pasted picture: a picture shape on the active sheet at the active cell (the selection's first cell there, else A1).</summary>
+        protected override void InsertPicture(object document, byte[] png)
+        {
+            var book = (Workbook)document;
+            var sheet = book.ActiveSheet as Worksheet;
+            if (sheet == null) return;
+            var cell = Selection as Range;
+            if (cell == null || cell.Worksheet != sheet) cell = new Range(sheet, 1, 1, 1, 1);
+            // Excel's default cell is 48 points wide and 15 high; a picture's pixel is 0.75 point.
+            using (var image = System.Drawing.Image.FromStream(new MemoryStream(png)))
+                sheet.Shapes.Add(new Shape { Type = MsoShapeType.msoPicture, Picture = png, Left = (cell.Column - 1) * 48f, Top = (cell.Row - 1) * 15f,
+                    Width = image.Width * 0.75f, Height = image.Height * 0.75f });
+            book.Saved = false;
+        }
         internal void Opened(Workbook workbook) { ActiveWorkbook = workbook; RaiseOpened(workbook); RaiseActivated(workbook); }
         internal bool Closing(Workbook workbook) { return EnableEvents && CancelClose(workbook); }
     }
@@ -147,7 +161,10 @@ namespace Microsoft.Office.Interop.Excel
             {
                 root.Add(new XElement("sheet", new XAttribute("name", sheet.Name), new XAttribute("visible", (int)sheet.Visible),
                     sheet.CellData.OrderBy(c => c.Key.Item1).ThenBy(c => c.Key.Item2).Where(c => !c.Value.IsEmpty)
-                        .Select(c => c.Value.ToXml(c.Key.Item1, c.Key.Item2))));
+                        .Select(c => c.Value.ToXml(c.Key.Item1, c.Key.Item2)),
+                    sheet.Shapes.Cast<Shape>().Where(p => p.Picture != null).Select(p => new XElement("picture", new XAttribute("name", p.Name),
+                        new XAttribute("left", p.Left), new XAttribute("top", p.Top), new XAttribute("width", p.Width), new XAttribute("height", p.Height),
+                        Convert.ToBase64String(p.Picture)))));
             }
             new XDocument(root).Save(path);
             Saved = true;
@@ -163,6 +180,11 @@ namespace Microsoft.Office.Interop.Excel
                 foreach (XElement c in s.Elements("c"))
                 {
                     sheet.CellData[Tuple.Create((int)c.Attribute("r"), (int)c.Attribute("col"))] = CellValue.FromXml(c);
+                }
+                foreach (XElement p in s.Elements("picture"))
+                {
+                    sheet.Shapes.Add(new Shape { Type = MsoShapeType.msoPicture, Name = (string)p.Attribute("name"), Left = (float)p.Attribute("left"),
+                        Top = (float)p.Attribute("top"), Width = (float)p.Attribute("width"), Height = (float)p.Attribute("height"), Picture = Convert.FromBase64String(p.Value) });
                 }
             }
             if (Worksheets.Count > 0) ActiveSheet = Worksheets[1];

@@ -168,6 +168,8 @@ namespace Microsoft.Office.Interop.Excel
         public CalloutFormat Callout { get; set; } = new CalloutFormat();
         public PictureFormat PictureFormat { get; set; } = new PictureFormat();
         public Chart Chart { get; set; }
+        /// <summary>A picture shape's image (PNG).</summary>
+        internal byte[] Picture;
 
         /// <summary>Selecting a chart shape selects its chart area.</summary>
         public void Select(object replace = null) { if (Owner.Sheet != null) Owner.Sheet.Application.Selection = Chart != null ? (object)Chart.ChartArea : this; }

@@ -58,10 +58,15 @@ namespace Microsoft.Office.Core
         protected abstract void WriteDocument(object document);
         /// <summary>Adds pasted content at the end of the document; a host without a text body ignores it.</summary>
         protected virtual void InsertContent(object document, string content) { }
+        /// <summary>Adds a pasted picture (PNG); a host with a text body gets it as a PNG data address on a line of its own.</summary>
+        protected virtual void InsertPicture(object document, byte[] png)
+        {
+            InsertContent(document, Environment.NewLine + "data:image/png;base64," + Convert.ToBase64String(png) + Environment.NewLine);
+        }
 
         /// <summary>
-        /// Paste: the clipboard's picture (its PNG format, else its bitmap, as a PNG data address on a
-        /// line of its own) or text goes into the document.
+        /// Paste: the clipboard's picture (its PNG format, else its bitmap) or text goes into the
+        /// document.
         /// </summary>
         private void Paste(object document)
         {
@@ -77,7 +82,7 @@ namespace Microsoft.Office.Core
                 picture.Save(png, ImageFormat.Png);
             if (png.Length > 0)
             {
-                InsertContent(document, Environment.NewLine + "data:image/png;base64," + Convert.ToBase64String(png.ToArray()) + Environment.NewLine);
+                InsertPicture(document, png.ToArray());
             }
             else if (Clipboard.ContainsText())
             {

@@ -10,22 +10,26 @@ using System.Windows.Forms;
 using AddinExpress.MSO;
 using IxriVia;
 using IxriVia.Search;
+using Microsoft.Office.Core;
 using SolvaTra.Common.Config;
 using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace SolvaTra.Tests
 {
     /// <summary>
-    /// The web search button of the add-in in the Word stand-in: the search form asks the search
-    /// service stand-in (stubs/SearchServer) for the combo's words, and Insert pastes the picture
-    /// picked into the document.
+    /// The web and image search buttons of the add-in in the Word and Excel stand-ins: the search
+    /// form asks the search service stand-in (stubs/SearchServer) for the combo's words, and Insert
+    /// pastes the picture picked into the document (in Excel, on the active sheet at the active cell).
     /// </summary>
     [Collection("Environment")]
     public class SearchTests
     {
-        [Fact]
-        public void WebSearchListsThePicturesNamedAndInsertsThePickedOne()
+        [Theory]
+        [InlineData("letter.doc", "adxwebSearchRibbonButton")]
+        [InlineData("book.xls", "adximageSearchRibbonButton")]
+        public void SearchListsThePicturesNamedAndInsertsThePickedOne(string name, string button)
         {
             string pictures = Path.Combine(Path.GetTempPath(), "pictures-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pictures);
@@ -45,11 +49,24 @@ namespace SolvaTra.Tests
                 server.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
                 var settings = (ApplicationSettingsBase)typeof(IxriViaModule).Assembly.GetType("IxriVia.Properties.Settings").GetProperty("Default").GetValue(null);
                 settings["SearchServiceUrl"] = "http://127.0.0.1:" + port;
-                var word = new Word.Application();
-                AddinHost.Load(module, word);
-                string path = Path.Combine(pictures, "letter.doc");
-                File.WriteAllText(path, "Dear Ann,");
-                Word.Document document = word.Open(path);
+                string path = Path.Combine(pictures, name);
+                Action save;
+                if (name.EndsWith(".xls"))
+                {
+                    var excel = new Excel.Application();
+                    AddinHost.Load(module, excel);
+                    File.WriteAllText(path, "<workbook><sheet name=\"Sheet1\" visible=\"-1\" /><sheet name=\"Sheet2\" visible=\"-1\" /></workbook>");
+                    Excel.Workbook book = excel.Workbooks.Open(path);
+                    ((Excel.Worksheet)book.Worksheets[2]).get_Range("C2").Select();
+                    save = book.Save;
+                }
+                else
+                {
+                    var word = new Word.Application();
+                    AddinHost.Load(module, word);
+                    File.WriteAllText(path, "Dear Ann,");
+                    save = word.Open(path).Save;
+                }
                 ((ADXRibbonComboBox)module.FindRibbonControl("adxcomboBox")).Text = "dog cat";
 
                 string[] listed = null;
@@ -70,11 +87,19 @@ namespace SolvaTra.Tests
                     form.Controls.OfType<Button>().Single(b => b.Text == "Insert").PerformClick();
                 };
                 timer.Start();
-                ((ADXRibbonButton)module.FindRibbonControl("adxwebSearchRibbonButton")).PerformClick();
+                ((ADXRibbonButton)module.FindRibbonControl(button)).PerformClick();
                 timer.Dispose();
-                document.Save();
+                save();
 
                 Assert.Equal(new[] { "cat.png (40 x 30)", "dog.png (30 x 20)" }, listed);
+                if (name.EndsWith(".xls"))
+                {
+                    Excel.Workbook reopened = new Excel.Application().Workbooks.Open(path);
+                    Assert.Empty(((Excel.Worksheet)reopened.Worksheets[1]).Shapes);
+                    Excel.Shape shape = ((Excel.Worksheet)reopened.Worksheets[2]).Shapes.Cast<Excel.Shape>().Single();
+                    Assert.Equal(Tuple.Create(MsoShapeType.msoPicture, 96f, 15f, 22.5f, 15f), Tuple.Create(shape.Type, shape.Left, shape.Top, shape.Width, shape.Height));
+                    return;
+                }
                 string[] lines = File.ReadAllLines(path);
                 Assert.Equal("Dear Ann,", lines[0]);
                 using (var picture = Image.FromStream(new MemoryStream(Convert.FromBase64String(lines.Single(l => l.StartsWith("data:image/png;base64,")).Substring(22)))))
