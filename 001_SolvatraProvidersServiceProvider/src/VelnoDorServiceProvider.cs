@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -403,7 +402,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
         /// </summary>
         public void OpenSubscriberNotificationSettings(string userId, bool refresh)
         {
-            Process.Start(requestHandler.GetUserDetails(userId).GetElementVal("ProfilePageUrl"));
+            ProcessHelper.OpenUrl(requestHandler.GetUserDetails(userId).GetElementVal("ProfilePageUrl"));
         }
 
         public void AddToFavorites(SolvaTraFileMetadata file)
