@@ -98,7 +98,7 @@ namespace SolvaTra.Contacts.Controls
 			// One invalid row makes the whole list invalid and shows a single error message.
 			if (!valid)
 			{
-				MessageBoxHandler.ShowError(SolvaTraResourceNames.SyncIdentityParametersMailValidation);
+				MessageBoxHandler.ShowError(GalriTo.Instance.GetStringResource(SolvaTraResourceNames.SyncIdentityParametersMailValidation));
 			}
 			return valid;
 		}
