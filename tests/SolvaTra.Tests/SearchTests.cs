@@ -108,6 +108,8 @@ namespace SolvaTra.Tests
             finally
             {
                 module.OnBeginShutdown();
+                // Office runs each host in a process of its own; here later tests' hosts share this one.
+                SolvaTra.AddinCommon.OfficeDocumentHelper.SetExcelApp(null);
                 server.Kill();
                 server.WaitForExit();
                 Directory.Delete(pictures, true);
