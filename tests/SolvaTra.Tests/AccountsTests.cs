@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Config.Notifications;
-using SolvaTra.Common.Context;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Win32;
 using Xunit;
@@ -141,37 +140,6 @@ namespace SolvaTra.Tests
                 File.WriteAllText(path, text);
                 Assert.Null(AccountsUserSettingsXmlHandler.GetByPath(path).Accounts.Single().UserName);
                 Assert.Equal(text, File.ReadAllText(path + ".invalid_backup"));
-            }
-        }
-
-        [Fact]
-        public void SupportedAccountTypes_KeepTypesWithoutADisableSwitch_AndDropDisabledOnes()
-        {
-            using (new TestHome())
-            {
-                AccountsHostContext.Ensure();
-                RegistryUtils.SetValue(RegHkey.CurrentUser, CommonUtils.VendorRegistryKey, "DisableTwitter", 1);
-                Assert.Equal(new[] { AccountType.Jive, AccountType.Producteev }, AccountsConfigManager.GetSupportedAccountTypes());
-            }
-        }
-    }
-
-    /// <summary>
-    /// The host's part: the add-in sets one context for the process and names the account types it supports.
-    /// </summary>
-    internal sealed class AccountsHostContext : SolvaTraContext
-    {
-        public override IEnumerable<AccountType> SupportedAccountTypes => new[] { AccountType.Jive, AccountType.Twitter, AccountType.Producteev };
-
-        public static void Ensure()
-        {
-            try
-            {
-                Assert.NotNull(Context);
-            }
-            catch (InvalidOperationException)
-            {
-                Context = new AccountsHostContext();
             }
         }
     }

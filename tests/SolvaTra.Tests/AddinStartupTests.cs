@@ -12,7 +12,8 @@ namespace SolvaTra.Tests
 {
     /// <summary>
     /// A Google Docs account saved in the accounts file (its password in the credential store)
-    /// signs in when the add-in starts, and goes with its removal from the file.
+    /// signs in when the add-in starts, unless its type is one the add-in does not support, and
+    /// goes with its removal from the file.
     /// </summary>
     [Collection("Environment")]
     public class AddinStartupTests
@@ -23,19 +24,22 @@ namespace SolvaTra.Tests
             using (var store = new GDataStore())
             {
                 store.AddAccount("ann@example.com");
-                var settings = new AccountSettings(AccountType.Jive)
+                Func<AccountType, AccountSettings> saved = type => new AccountSettings(type)
                 {
                     UniqueId = "saved-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs",
                     Credentials = new BasicCredentialsInfo { UserName = "ann@example.com", Password = "pw" }
                 };
+                // The add-in's context supports Jive accounts only: the Twitter one stays signed out.
+                AccountSettings settings = saved(AccountType.Jive), twitter = saved(AccountType.Twitter);
                 var module = new IxriViaModule();
                 try
                 {
-                    Assert.True(AccountsConfigManager.AddAccount(settings));
+                    Assert.True(AccountsConfigManager.AddAccount(settings) && AccountsConfigManager.AddAccount(twitter));
                     Assert.Null(ServiceProviderFactory.GetProviderInstance(settings));
 
                     AddinHost.Load(module, new Word.Application());
 
+                    Assert.Null(ServiceProviderFactory.GetProviderInstance(twitter));
                     ISolvaTraServiceProvider docs = ServiceProviderFactory.GetProviderInstance(settings);
                     Assert.Equal("Google Docs Storage", docs.ProviderName);
                     Assert.Equal("ann@example.com", docs.AccountName);
@@ -46,6 +50,7 @@ namespace SolvaTra.Tests
                 {
                     module.OnBeginShutdown();
                     AccountsConfigManager.RemoveAccount(settings);
+                    AccountsConfigManager.RemoveAccount(twitter);
                 }
             }
         }

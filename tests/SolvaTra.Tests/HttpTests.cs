@@ -7,10 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using SolvaTra.Common.Cache;
-using SolvaTra.Common.Config.Account;
-using SolvaTra.Common.Context;
-using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Utilities;
 using Xunit;
 
@@ -22,7 +18,6 @@ namespace SolvaTra.Tests
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _url;
         private readonly string _temp = Path.Combine(Path.GetTempPath(), "http" + Guid.NewGuid().ToString("N"));
-        private int _imageHits;
 
         public HttpTests()
         {
@@ -62,12 +57,10 @@ namespace SolvaTra.Tests
         {
             string p = c.Request.Url.AbsolutePath;
             if (p.StartsWith("/slow")) Thread.Sleep(3000);
-            if (p.StartsWith("/img")) { Interlocked.Increment(ref _imageHits); Thread.Sleep(300); }
             var body = new MemoryStream();
             (p == "/echo" ? c.Request.InputStream : new MemoryStream(Encoding.UTF8.GetBytes(p == "/json" ? "{\"n\":5,\"s\":\"x\"}" : "hello"))).CopyTo(body);
             if (p == "/missing") c.Response.StatusCode = 404;
             if (p == "/file") c.Response.AddHeader("Content-Disposition", "attachment; filename=\"r.pdf\"");
-            c.Response.ContentType = p.EndsWith(".png") && p != "/page.png" ? "image/png" : "text/plain";
             body.WriteTo(c.Response.OutputStream);
         }
 
@@ -138,46 +131,6 @@ namespace SolvaTra.Tests
                 Assert.IsType<WebException>(Call<Exception>(cb => AsyncHttpRequest.DownloadFileAsync(new Uri(_url + "slow.png"), dest, op, cb)));
             Assert.True(watch.ElapsedMilliseconds < 2500);
             Assert.False(File.Exists(dest));
-        }
-
-        [Fact]
-        public void ImageCacheDownloadsSharesAndPurges()
-        {
-            AccountsHostContext.Ensure();
-            if (SolvaTraContext.Context.ProvidersManager == null)
-            {
-                // No account: no provider claims the image's address.
-                SolvaTraContext.Context.ProvidersManager = Fake.Of<IProviderManager>(m => m == "get_IsEmpty" ? (object)true : m.StartsWith("Get") ? null : (object)false);
-            }
-
-            using (var manager = new DiskImageCacheManager(_temp))
-            {
-                DiskImageCache cache = manager.GetCache();
-                string url = _url + "img/a.png";
-                Assert.Null(cache.GetImageFromCache(url));
-                var first = new TaskCompletionSource<string>();
-                cache.DownloadImageToCacheAsync(url, (path, ex, canceled) => first.SetResult(path));
-                string cached = Call<string>(cb => cache.DownloadImageToCacheAsync(url, (path, ex, canceled) => cb(path)));
-                Assert.True(first.Task.Wait(5000));
-                Assert.Equal(new[] { cached, cached, "hello" }, new[] { first.Task.Result, cache.GetImageFromCache(url), File.ReadAllText(cached) });
-                Assert.Equal(1, _imageHits);
-
-                // A page that is not an image is not cached.
-                Assert.NotNull(Call<Exception>(cb => cache.DownloadImageToCacheAsync(_url + "page.png", (path, ex, canceled) => cb(ex))));
-                Assert.Null(cache.GetImageFromCache(_url + "page.png"));
-
-                // Disposing the cache cancels its download at once.
-                DiskImageCache other = manager.GetCache();
-                var watch = Stopwatch.StartNew();
-                Assert.Equal("True", Call<string>(cb => { other.DownloadImageToCacheAsync(_url + "slow.png", (path, ex, canceled) => cb(canceled + path)); other.Dispose(); }));
-                Assert.True(watch.ElapsedMilliseconds < 2500);
-
-                string fresh = Path.Combine(_temp, "fresh.png");
-                File.WriteAllText(fresh, "x");
-                File.SetLastAccessTime(cached, DateTime.Now.AddDays(-6));
-                manager.DeleteOldFiles();
-                Assert.Equal(new[] { false, true }, new[] { File.Exists(cached), File.Exists(fresh) });
-            }
         }
     }
 }

@@ -81,7 +81,10 @@ namespace SolvaTra.Tests
                 RegistryUtils.SetValue(RegHkey.LocalMachine, "SOFTWARE\\ExampleVendor\\fr", "No", 0);
                 RegistryUtils.SetValue(RegHkey.LocalMachine, "Software\\ExampleVendor\\ExampleVendor For Office", "InstalledVersion", "2.5.1.7");
                 RegistryUtils.SetValue(RegHkey.CurrentUser, "Software\\ExampleVendor\\ExampleVendor For Office", "InstalledVersion", "");
-                AccountsHostContext.Ensure();
+                // The version is read under the context the add-in sets as it loads.
+                var module = new IxriVia.IxriViaModule();
+                AddinHost.Load(module, new Microsoft.Office.Interop.Word.Application());
+                module.OnBeginShutdown();
 
                 var resources = new StringOverrideResourceManager("SolvaTra.Resources.LanguageResources.GlobalResources", typeof(StringOverrideResourceManager).Assembly, new CultureInfo("fr-FR"));
 
