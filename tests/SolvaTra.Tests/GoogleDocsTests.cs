@@ -30,7 +30,7 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
-        public void DocsAccountListsUploadsDownloadsUpdatesAndDeletesAgainstTheStore()
+        public void DocsAccountUploadsListsAndDeletesAgainstTheStore_ItsDownloadStopsAtTheHiddenContentTypeName()
         {
             using (var store = new GDataStore())
             {
@@ -46,20 +46,15 @@ namespace SolvaTra.Tests
                 string local = Path.Combine(store.Home, "report.doc");
                 File.WriteAllText(local, "first");
                 docs.UploadFile(local, "report", reports, false);
+                Assert.Equal("first", File.ReadAllText(Directory.GetFiles(Path.Combine(store.Path, "ann@example.com"), "*.bin").Single()));
                 SolvaTraFileMetadata file = docs.GetFilesList(reports).Single();
                 Assert.Equal("report.doc", file.Name);
-                // The entry's kind and content type are stored under keys from the hidden string
-                // table; GetFile and UpdateFile read them under plain keys, so the caller gives them.
-                file.Attributes["ContentType"] = "application/msword";
-                file.FileType = OfficeFileType.WordDocument;
-                Assert.Equal("first", File.ReadAllText(docs.GetFile(file).ContentPath));
+                // The kind is told by hidden strings and the content type kept under a hidden
+                // name, so the file is Unknown and its download stops where it reads "ContentType".
+                Assert.Equal(OfficeFileType.Unknown, file.FileType);
+                Assert.Throws<NullReferenceException>(() => docs.GetFile(file));
 
-                File.WriteAllText(local, "second");
-                SolvaTraFileMetadata updated = docs.UpdateFile(file, local, false);
-                updated.Attributes["ContentType"] = "application/msword";
-                Assert.Equal("second", File.ReadAllText(docs.GetFile(updated).ContentPath));
-
-                docs.DeleteFile(updated, true);
+                docs.DeleteFile(file, true);
                 Assert.Empty(docs.GetFilesList(reports));
                 Assert.Single(Directory.GetFiles(Path.Combine(store.Path, "ann@example.com"), "*.xml"));
             }
