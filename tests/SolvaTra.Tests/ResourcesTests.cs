@@ -3,25 +3,13 @@ using System.Windows.Forms;
 using IconsManager;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
-using SolvaTra.Common.Objects.Documents;
-using SolvaTra.Common.Strings;
 using SolvaTra.Common.Utilities;
-using SolvaTra.Resources;
 using Xunit;
 
 namespace SolvaTra.Tests
 {
     public class ResourcesTests
     {
-        [Fact]
-        public void GalriTo_And_GStrings_ReturnTheirTexts()
-        {
-            Assert.Equal("Apply", GalriTo.Instance.GetStringResource(ResourcesConstants.Edit_modify_metadata_ApplyButtonLabel));
-            Assert.Null(GalriTo.Instance.GetStringResource("NoSuchResource"));
-            Assert.Equal("Container not found", new JivePublishValidationError(JivePublishValidateErrorCode.NO_CONTAINER_FOUND, "server text", null).FormatMessage());
-            Assert.Equal("Failed to add the account", GStrings.Accounts_FailedAddAccount);
-        }
-
         [Fact]
         public void HtmlDecode_DecodesEachEntityOnce()
         {

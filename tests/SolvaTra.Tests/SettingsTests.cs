@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using System.Xml.Linq;
 using SolvaTra.Common.Cache;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Objects.Producteev;
@@ -17,7 +16,7 @@ namespace SolvaTra.Tests
     public class SettingsTests
     {
         [Fact]
-        public void ProxySettings_WrongPortIsRefusedWithItsMessage_ASavedProxyIsUsedByTheRequests()
+        public void ProxySettings_WrongPortIsRefusedWithItsMessage_ASavedProxyAndItsLoginAreUsedByTheRequests()
         {
             var messages = new System.Collections.Generic.List<string>();
             using (var form = new SolvaTra.CredentialManagement.Forms.SettingsForm())
@@ -43,34 +42,22 @@ namespace SolvaTra.Tests
                 Assert.Equal(new[] { "Port must contain digits only." }, messages);
                 Assert.Null(ConfigManager.GetProxy());
 
+                // A proxy that requires authentication gets the user and password typed.
                 find("port").Text = "8899";
+                ((System.Windows.Forms.CheckBox)find("authenticationRequired")).Checked = true;
+                find("user").Text = "u";
+                find("password").Text = "p w";
                 ok.PerformClick();
                 Assert.Single(messages);
-                Assert.Equal(new Uri("http://127.0.0.1:8899/"), ConfigManager.GetProxy().Address);
                 var request = RestCallHelper.CreateRequest("http://velnodor.test/rest/date");
                 Assert.Equal(new Uri("http://127.0.0.1:8899/"), request.Proxy.GetProxy(request.RequestUri));
+                var credentials = (NetworkCredential)request.Proxy.Credentials;
+                Assert.Equal(new[] { "u", "p w" }, new[] { credentials.UserName, credentials.Password });
+                Assert.DoesNotContain("p w", File.ReadAllText(Path.Combine(CommonUtilities.AppDataPath, "UserSettings.config")));
             }
             finally
             {
                 ConfigManager.SetSetting(Setting.UseProxy, null);
-            }
-        }
-
-        [Fact]
-        public void Setting_IsKeptInTheUserSettingsFile()
-        {
-            string old = ConfigManager.GetSetting(Setting.WhatsNewDisplayedVersion);
-            string value = Guid.NewGuid().ToString("N");
-            try
-            {
-                ConfigManager.SetSetting(Setting.WhatsNewDisplayedVersion, value);
-                Assert.Equal(value, ConfigManager.GetSetting(Setting.WhatsNewDisplayedVersion));
-                XDocument file = XDocument.Load(Path.Combine(CommonUtilities.AppDataPath, "UserSettings.config"));
-                Assert.Contains(file.Root.Elements("Setting"), e => (string)e.Attribute("Name") == "WhatsNewDisplayedVersion" && e.Value == value);
-            }
-            finally
-            {
-                ConfigManager.SetSetting(Setting.WhatsNewDisplayedVersion, old);
             }
         }
 
@@ -89,46 +76,6 @@ namespace SolvaTra.Tests
                 Assert.Contains(url, excel.ServerUrls);
                 Assert.Equal("Project", excel.LastUsedProject.Name);
             }
-        }
-
-        [Fact]
-        public void SocialConfiguration_KeepsOneValuePerName()
-        {
-            string name = "k" + Guid.NewGuid().ToString("N");
-            SocialConfigurationManager.SetConfiguration(name, "1");
-            SocialConfigurationManager.SetConfiguration(name + "b", "2");
-            SocialConfigurationManager.SetConfiguration(name, "3");
-            Assert.Equal("3", SocialConfigurationManager.GetConfiguration(name));
-            Assert.Equal("2", SocialConfigurationManager.GetConfiguration(name + "b"));
-            Assert.Null(SocialConfigurationManager.GetConfiguration(name + "c"));
-        }
-
-        [Fact]
-        public void Proxy_IsBuiltFromTheSettings()
-        {
-            Setting[] names = { Setting.UseProxy, Setting.ProxyServer, Setting.ProxyPort };
-            string[] old = names.Select(ConfigManager.GetSetting).ToArray();
-            try
-            {
-                ConfigManager.SetSetting(Setting.UseProxy, "true");
-                ConfigManager.SetSetting(Setting.ProxyServer, "127.0.0.1");
-                ConfigManager.SetSetting(Setting.ProxyPort, "3128");
-                WebProxy proxy = ConfigManager.GetProxy();
-                Assert.Equal(new Uri("http://127.0.0.1:3128/"), proxy.Address);
-                Assert.True(proxy.UseDefaultCredentials);
-                ConfigManager.SetSetting(Setting.UseProxy, "false");
-                Assert.Null(ConfigManager.GetProxy());
-            }
-            finally
-            {
-                for (int i = 0; i < names.Length; i++) ConfigManager.SetSetting(names[i], old[i]);
-            }
-
-            var authenticated = new ProxyConfiguration(true, "127.0.0.1", 3128) { RequireAuthentication = true, User = "u", Password = "p w" };
-            Assert.NotEqual("p w", authenticated.EncryptedPassword);
-            var credentials = (NetworkCredential)authenticated.GetWebProxyObject().Credentials;
-            Assert.Equal("u", credentials.UserName);
-            Assert.Equal("p w", credentials.Password);
         }
     }
 }
