@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,47 +8,60 @@ using System.Windows.Forms;
 using GoogleDocsServiceProvider;
 using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Controls;
+using SolvaTra.Common.Core;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.FileBrowser.Base;
+using SolvaTra.FileBrowser.Controls;
 using SolvaTra.ServiceProviders;
 using Solvatra.Providers.ServiceProviders.Google.GoogleDocs.Account;
 using Solvatra.Providers.ServiceProviders.Google.GoogleDocs.UIManager;
 using Solvatra.Providers.ServiceProviders.VelnoDor;
-using Solvatra.Providers.ServiceProviders.VelnoDor.UIManager;
 using Xunit;
 
 namespace SolvaTra.Tests
 {
     /// <summary>
-    /// The providers' UI managers (001, 003-005): popup notifier, folder tree nodes, save extras
-    /// against the VelnoDor server and GData store stand-ins.
+    /// The providers' UI managers (001, 003-005): popup notifier, folder tree nodes in the file
+    /// browser, save extras against the VelnoDor server and GData store stand-ins.
     /// </summary>
     [Collection("Environment")]
     public class ProviderUITests
     {
-        private sealed class Browser : ISolvaTraFileBrowser
+        /// <summary>
+        /// The file browser over the registered accounts, showing files of the given types, in a
+        /// shown form as the open and save dialogs hold it.
+        /// </summary>
+        internal static SolvaTraFileBrowser Browse(Form form, params OfficeFileType[] types)
         {
-            public readonly TreeView Tree = new TreeView { ImageList = new ImageList() };
-            public Browser() { Tree.CreateControl(); var h = Tree.Handle; }
-            public bool LockNavigation { get; set; }
-            public TreeView NavigationTree { get { return Tree; } }
-            public void InvokeAction(Action uiAction) { Tree.Invoke(uiAction); }
-            public void AddImageToNavigationTree(string imageKey, Image image) { if (!Tree.ImageList.Images.ContainsKey(imageKey)) Tree.ImageList.Images.Add(imageKey, image); }
-            public void DeleteSelectedFolder() { Tree.SelectedNode.Remove(); }
-            public void ClearFilesList() { }
-            public void NodeSelected(TreeNode node) { Tree.SelectedNode = node; }
+            var browser = new SolvaTraFileBrowser { Dock = DockStyle.Fill };
+            form.Controls.Add(browser);
+            form.Show();
+            browser.Init(new Accounts(), types.ToList(), false);
+            return browser;
         }
 
-        private static void Pump(Func<bool> done)
+        /// <summary>No account stays registered (a stale one's folder load would show an error box).</summary>
+        private static void RemoveProviders()
+        {
+            foreach (var provider in ServiceProviderFactory.GetAllProviderInstances())
+                ServiceProviderFactory.RemoveProviderInstance(provider);
+        }
+
+        internal static void Pump(Func<bool> done)
         {
             var watch = Stopwatch.StartNew();
             while (!done() && watch.ElapsedMilliseconds < 15000) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
             Assert.True(done());
         }
 
-        private static void WithVelnoDor(Action<VelnoDorServiceProvider, SolvaTraFolder, SolvaTraFileMetadata> test)
+        /// <summary>
+        /// Ann signed in (her account alone registered) on a fresh VelnoDor server stand-in, with
+        /// plan.docx in the folder Reports of the workspace Shared.
+        /// </summary>
+        internal static void WithVelnoDor(Action<VelnoDorServiceProvider, SolvaTraFolder, SolvaTraFileMetadata> test)
         {
+            RemoveProviders();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -75,6 +87,7 @@ namespace SolvaTra.Tests
             }
             finally
             {
+                RemoveProviders();
                 server.Kill();
                 server.WaitForExit();
                 Directory.Delete(dataDir, true);
@@ -82,27 +95,15 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
-        public void VelnoDor_PopupNotifierShowsAndCloses_NodesProviderBuildsWorkspaceAndFolderNodes()
+        public void VelnoDor_PopupNotifierShowsAndCloses()
         {
+            // Its nodes provider is seen at work in the file browser (FileBrowserTests).
             WithVelnoDor((ann, folder, file) =>
             {
                 var notifier = (AlertControlPopupNotifier)ann.UIManager.GetPopupNotifier();
                 notifier.Show("Connection to the server is working", 300);
                 Assert.True(notifier.Popup.Visible);
                 Pump(() => notifier.Popup.IsDisposed);
-
-                var browser = new Browser();
-                TreeNode root = null;
-                ann.UIManager.GetNodesProvider().GetFolderNodesAsync(new SolvatraAccount(ann, null), browser, node => root = node);
-                Pump(() => root != null);
-                Assert.Equal(new[] { "Favorites", "Recent Documents" }, root.Nodes.Cast<TreeNode>().Take(2).Select(n => n.Text));
-                var shared = (VelnoDorWorkspaceNode)root.Nodes.Cast<TreeNode>().Single(n => n.Text == "Shared");
-                browser.Tree.Nodes.Add(shared);
-                shared.ExpandNode();
-                Pump(() => shared.Nodes.OfType<VelnoDorFolderNode>().Any());
-                var reports = shared.Nodes.OfType<VelnoDorFolderNode>().Single();
-                Assert.Equal("Reports", reports.Text);
-                Assert.Equal(new[] { "plan.docx" }, reports.LoadFiles().Select(f => f.Name));
             });
         }
 
@@ -112,24 +113,30 @@ namespace SolvaTra.Tests
             using (var store = new GDataStore())
             {
                 store.AddAccount("ann@example.com");
+                RemoveProviders();
                 var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docsui-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
                 var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
-                docs.CreateFolder("Reports", (SolvaTraFolder)null);
+                try
+                {
+                    docs.CreateFolder("Reports", (SolvaTraFolder)null);
+                    using (var form = new Form())
+                    {
+                        TreeNode service = Browse(form).NavigationTree.Nodes[0].Nodes[0];
+                        Pump(() => service.Nodes[0].Text == "[doclist]");
+                        Assert.Equal(new[] { "Reports" }, service.Nodes.Cast<TreeNode>().Single().Nodes.Cast<SolvaTraNode>().Select(n => n.Folder.Name));
+                    }
 
-                var browser = new Browser();
-                TreeNode root = null;
-                docs.UIManager.GetNodesProvider().GetFolderNodesAsync(new SolvatraAccount(docs, settings), browser, node => root = node);
-                Pump(() => root != null);
-                var docList = root.Nodes.Cast<TreeNode>().Single();
-                Assert.Equal("[doclist]", docList.Text);
-                Assert.Equal(new[] { "Reports" }, docList.Nodes.Cast<SolvaTraNode>().Select(n => n.Folder.Name));
-
-                var save = ((GoogleDocsUIManager)docs.UIManager).GetSaveAdvancedControls();
-                save.ExtraControl.Initialize(null, new SolvatraAccount(docs, settings), null, null);
-                Assert.True(save.ValidateControls());
-                var data = (GoogleDocsAdvancedSaveData)save.GetAdvancedSaveData();
-                Assert.True(data.ConvertDocument);
-                Assert.Empty(data.Collaborators);
+                    var save = ((GoogleDocsUIManager)docs.UIManager).GetSaveAdvancedControls();
+                    save.ExtraControl.Initialize(null, new SolvatraAccount(docs, settings), null, null);
+                    Assert.True(save.ValidateControls());
+                    var data = (GoogleDocsAdvancedSaveData)save.GetAdvancedSaveData();
+                    Assert.True(data.ConvertDocument);
+                    Assert.Empty(data.Collaborators);
+                }
+                finally
+                {
+                    RemoveProviders();
+                }
             }
         }
     }
