@@ -16,7 +16,7 @@ namespace SolvaTra.Tests
     public class FileBrowserTests
     {
         [Fact]
-        public void Browser_ListsTheAccountsFolders_ShowsTheSelectedFoldersFilesOfTheFilteredTypes_SortsThem_AndRefusesARenameTheProviderCannotDo()
+        public void Browser_ListsTheAccountsFolders_ShowsTheSelectedFoldersFilesOfTheFilteredTypes_SortsThem_RefusesARenameTheProviderCannotDo_AndDeletesThroughIt()
         {
             ProviderUITests.WithVelnoDor((ann, folder, plan) =>
             {
@@ -51,6 +51,19 @@ namespace SolvaTra.Tests
                     var edit = new LabelEditEventArgs(0);
                     typeof(ListView).GetMethod("OnBeforeLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { edit });
                     Assert.True(edit.CancelEdit);
+
+                    // "Delete" on the selected row: confirmed, deleted through the provider, the row goes.
+                    var item = (SolvaTra.FileBrowser.Base.SolvaTraDocumentListItem)list.Items[0];
+                    item.Selected = true;
+                    var messages = new System.Collections.Generic.List<string>();
+                    var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                    timer.Tick += (s, e) => { foreach (Form f in MessageBoxes.Open()) { messages.Add(MessageBoxes.TextOf(f)); f.DialogResult = DialogResult.Yes; } };
+                    timer.Start();
+                    ((ContextMenu)typeof(SolvaTra.FileBrowser.Base.SolvaTraDocumentListItem).GetField("_contextMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(item)).MenuItems[0].PerformClick();
+                    timer.Dispose();
+                    Assert.Equal(new[] { "Are you sure you want to delete the local copy of 'memo.docx'?" }, messages);
+                    Assert.Equal(new[] { "plan.docx" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                    Assert.Equal(new[] { "plan.docx", "sheet.xlsx" }, ann.GetFilesList(folder).Select(f => f.Name));
                 }
             });
         }

@@ -72,7 +72,7 @@ namespace SolvaTra.FileBrowser.Base
 
         private void DeleteFromDiskClicked()
         {
-            if (SolvatraAccount.GetDocumentMetaDataFromUri(FileMetadata.Uri) == null)
+            if (SolvatraAccount.GetDocumentMetaDataFromUri(FileMetadata.Uri) != null)
             {
                 MessageBox.Show(Resources.ListViewCaptions.ALREADYDELETED, Resources.ListViewCaptions.FAILED, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
