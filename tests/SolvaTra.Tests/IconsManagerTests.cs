@@ -3,19 +3,12 @@ using System.Windows.Forms;
 using IconsManager;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
-using SolvaTra.Common.Utilities;
 using Xunit;
 
 namespace SolvaTra.Tests
 {
-    public class ResourcesTests
+    public class IconsManagerTests
     {
-        [Fact]
-        public void HtmlDecode_DecodesEachEntityOnce()
-        {
-            Assert.Equal("\"Tom\" & <Jerry> &lt; café", "&quot;Tom&quot; &amp; &lt;Jerry&gt; &amp;lt; caf&eacute;".HtmlDecode());
-        }
-
         [Fact]
         public void GoogleIconsManager_GivesImagesForFilesFoldersWorkspacesAndProviders()
         {
