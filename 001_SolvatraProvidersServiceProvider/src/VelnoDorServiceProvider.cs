@@ -20,7 +20,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
     /// through VelnoDorRequestHandler. Folder ids are "spaceId;folderId"; a file keeps its space
     /// id and version in its attributes (read by VelnoDorHelper.GetSpaceId/GetVersion).
     /// </summary>
-    public class VelnoDorServiceProvider : ISolvaTraServiceProvider, IOfflineObjectsFactory
+    public class VelnoDorServiceProvider : ISolvaTraServiceProvider
     {
         private static readonly string SpaceIdKey = Ft76A5aJ8DchmvkQJF.dqxdKvLvAFouq0udKC.X7FWJywZl(116);
         private static readonly string VersionKey = Ft76A5aJ8DchmvkQJF.dqxdKvLvAFouq0udKC.X7FWJywZl(348);
@@ -91,7 +91,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
         public SolvaTraProviderCapabilities Capabilities { get; private set; }
         public OfficeApplicationType CurrentApplication { get; set; }
         public ISolvaTraIconsManager IconsManager { get; private set; }
-        public IOfflineObjectsFactory OfflineObjectsFactory { get { return this; } }
+        public IOfflineObjectsFactory OfflineObjectsFactory { get { return PlainOfflineObjectsFactory.Instance; } }
         public IProviderUIManager UIManager { get; set; }
 
         public void Initialize(string initializationData) { }
@@ -100,10 +100,6 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
         /// Names the account in a document's side metadata, so a reopened document finds it again.
         /// </summary>
         public string GetInitializationData() { return account.UniqueId; }
-
-        public SolvaTraFolder CreateFolder(ISolvaTraServiceProvider provider) { return new SolvaTraFolder(provider); }
-        public SolvaTraFileMetadata CreateFileMetadata(ISolvaTraServiceProvider provider) { return new SolvaTraFileMetadata(provider); }
-        public SolvaTraWorkspace CreateWorkspace(ISolvaTraServiceProvider provider) { return new SolvaTraWorkspace(provider); }
 
         public bool IsOnline()
         {

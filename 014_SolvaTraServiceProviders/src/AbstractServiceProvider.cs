@@ -22,7 +22,7 @@ namespace SolvaTra.ServiceProviders
     /// checks, error handling and file helpers the providers share. Operations a provider does not
     /// offer throw NotSupportedException.
     /// </summary>
-    public abstract class AbstractServiceProvider : ISolvaTraServiceProvider, IOfflineObjectsFactory
+    public abstract class AbstractServiceProvider : ISolvaTraServiceProvider
     {
         protected readonly Logger logger = LogManager.GetLogger("SolvaTra.ServiceProviders");
         private readonly ProviderLogger providerLogger = new ProviderLogger();
@@ -77,13 +77,8 @@ namespace SolvaTra.ServiceProviders
         public SolvaTraProviderCapabilities Capabilities { get; protected set; }
         public OfficeApplicationType CurrentApplication { get; set; }
         public ISolvaTraIconsManager IconsManager { get; protected set; }
-        public IOfflineObjectsFactory OfflineObjectsFactory { get { return this; } }
+        public IOfflineObjectsFactory OfflineObjectsFactory { get { return PlainOfflineObjectsFactory.Instance; } }
         public IProviderUIManager UIManager { get; protected set; }
-
-        // The offline cache rebuilds the provider's folders and files as plain objects.
-        public SolvaTraFolder CreateFolder(ISolvaTraServiceProvider provider) { return new SolvaTraFolder(provider); }
-        public SolvaTraFileMetadata CreateFileMetadata(ISolvaTraServiceProvider provider) { return new SolvaTraFileMetadata(provider); }
-        public SolvaTraWorkspace CreateWorkspace(ISolvaTraServiceProvider provider) { return new SolvaTraWorkspace(provider); }
 
         public virtual void Initialize(string initializationData) { }
         public virtual string GetInitializationData() { return null; }
