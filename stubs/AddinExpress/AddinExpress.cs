@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 
@@ -173,14 +174,19 @@ namespace AddinExpress.MSO
         {
             bool ribbon = double.Parse(((HostApplicationBase)HostApplication).Version, System.Globalization.CultureInfo.InvariantCulture) >= 12;
             bool cancel = false;
+            if (ribbon) foreach (var command in Components<ADXRibbonCommand>()) { if (command.IdMso == idMso) cancel |= command.RaiseAction(); }
+            else foreach (var control in Components<ADXCommandBarBuiltInControl>()) { if (control.Id == id) cancel |= control.RaiseAction(); }
+            return cancel;
+        }
+
+        /// <summary>The components of this type that the module's designer declares.</summary>
+        private IEnumerable<T> Components<T>() where T : class
+        {
             foreach (var field in GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
             {
-                var command = field.GetValue(this) as ADXRibbonCommand;
-                var control = field.GetValue(this) as ADXCommandBarBuiltInControl;
-                if (ribbon && command != null && command.IdMso == idMso) cancel |= command.RaiseAction();
-                else if (!ribbon && control != null && control.Id == id) cancel |= control.RaiseAction();
+                var component = field.GetValue(this) as T;
+                if (component != null) yield return component;
             }
-            return cancel;
         }
 
         private void Raise(ADXHostActiveObject_EventHandler handler, object doc) { Guard(() => { if (handler != null) handler(this, doc); }); }
@@ -213,12 +219,7 @@ namespace AddinExpress.MSO
         /// </summary>
         public ADXRibbonCustomControl FindRibbonControl(string id)
         {
-            foreach (var field in GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public))
-            {
-                var control = field.GetValue(this) as ADXRibbonCustomControl;
-                if (control != null && control.Id == id) return control;
-            }
-            return null;
+            return Components<ADXRibbonCustomControl>().FirstOrDefault(control => control.Id == id);
         }
     }
 
