@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using IconsManager;
 using NLog;
@@ -63,8 +64,12 @@ namespace SolvaTra.ServiceProviders
             else
                 throw new NotSupportedException("Unknown service provider: " + settings.ServiceProvider);
             provider.account = settings;
-            // The account's Google contacts, for the contact picker of the collaborators list.
-            provider.contactProvider = new SolvaTra.Contacts.ContactProviders.GoogleContactProvider(credential);
+            // The account's Google contacts, for the contact picker of the collaborators list; the
+            // providers of one Google login share one contact provider.
+            provider.contactProvider = ServiceProviderFactory.GetAllProviderInstances().OfType<AbstractServiceProvider>()
+                .Where(other => string.Equals(other.AccountName, provider.AccountName, StringComparison.OrdinalIgnoreCase))
+                .Select(other => other.contactProvider).FirstOrDefault(contacts => contacts != null)
+                ?? new SolvaTra.Contacts.ContactProviders.GoogleContactProvider(credential);
             ServiceProviderFactory.AddProviderInstance(provider);
             return provider;
         }

@@ -1,15 +1,18 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using Google.GData.Client;
 using Google.GData.Contacts;
 using Google.GData.Extensions;
 using IxriVia.Forms;
+using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Core;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
+using SolvaTra.ServiceProviders;
 using Xunit;
 using Word = Microsoft.Office.Interop.Word;
 
@@ -40,6 +43,7 @@ namespace SolvaTra.Tests
                 var bob = new ContactEntry { Title = new AtomTextConstruct(AtomTextConstructElementType.Title, "Bob") };
                 bob.Emails.Add(new EMail { Address = "bob@example.com", Rel = "http://schemas.google.com/g/2005#work" });
                 contacts.Insert(new Uri(ContactsQuery.CreateContactsUri("default")), bob);
+                var sites = AbstractServiceProvider.AddAccount(new AccountSettings(AccountType.Jive) { UniqueId = "sites-ann", UserName = "ann@example.com", ServiceProvider = "GoogleSites" }, new NetworkCredential("ann@example.com", "pw"));
                 SolvaTraFileMetadata file;
                 Word.Document document = OpenOnline(word, docs, home, out file);
 
@@ -68,7 +72,9 @@ namespace SolvaTra.Tests
                 timer.Start();
                 AddinTests.Click(module, "adxpermissionsRibbonButton");
                 document.Close();
+                ServiceProviderFactory.RemoveProviderInstance(sites);
 
+                Assert.Same(docs.GetContactProvider(), sites.GetContactProvider());
                 Assert.Equal(new[] { "ann@example.com" }, listed);
                 // The contact picker's suggestions come from the account's Google contacts.
                 Assert.Equal("bob@example.com", docs.GetContactProvider().GetContacts().Single().Emails[0].Address);

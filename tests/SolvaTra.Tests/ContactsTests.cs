@@ -43,6 +43,8 @@ namespace SolvaTra.Tests
         {
             var book = new AddressBook();
             var provider = Fake.Of<ISolvaTraServiceProvider>(m => m == "GetContactProvider" ? book : (object)"me@x.test");
+            // A second account of the same login shares the address book, which is then taken once.
+            var sameLogin = Fake.Of<ISolvaTraServiceProvider>(m => m == "GetContactProvider" ? book : (object)"me@x.test");
             var meta = new SolvaTraFileMetadata(provider);
             meta.Collaborators.Add(new SolvaTraCollaborator(new SolvaTraContact { Emails = { new SolvaTraEmail("ann@x.test", SolvaTraEmailTypes.Work) } }, SolvaTraPremissions.Readwrite));
             using (var form = new Form())
@@ -50,7 +52,7 @@ namespace SolvaTra.Tests
                 var list = new CollaboratorsList { Dock = DockStyle.Fill };
                 form.Controls.Add(list);
                 form.Show();
-                list.Initialize(new[] { provider }, provider, meta);
+                list.Initialize(new[] { provider, sameLogin }, provider, meta);
                 var row = Find<TextBox>(list, "hidden2008");
                 Until(() => row.AutoCompleteCustomSource.Count == 6);
 

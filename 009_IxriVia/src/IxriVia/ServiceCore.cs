@@ -276,7 +276,16 @@ namespace IxriVia
                         new OGURA.LicensingMessageBox(account.AccountName, OGURA.LicensingMessageBox.ShowMode.AddLicenseOnly, form.Text).ShowDialog(form);
                         return null;
                     }
-                    OpenOnline(file);
+                    try
+                    {
+                        OpenOnline(file);
+                    }
+                    catch (Exception ex)
+                    {
+                        LoggerManager.Logger.Error("Error opening the online document", ex);
+                        MessageBoxHandler.ShowError(GalriTo.Instance.GetStringResource("ServiceCore_OpenOnlineDocument_ErrorWhileDownloading") + Environment.NewLine + ex.Message);
+                        return null;
+                    }
                     return new SolvaTraFile(file);
                 };
                 OfficeApplicationType host = application == SolvaTraApplicationEnum.Excel ? OfficeApplicationType.Excel

@@ -278,10 +278,10 @@ namespace SolvaTra.Contacts.Controls
 			List<ISolvaTraContactProvider> res = new List<ISolvaTraContactProvider>();
 			foreach (ISolvaTraServiceProvider provider in providers)
 			{
-				// Providers with no contact source are skipped, so the array can be shorter than
-				// the provider list or empty.
+				// Providers with no contact source are skipped, and a source shared by several
+				// providers is taken once, so the array can be shorter than the provider list or empty.
 				ISolvaTraContactProvider contactProvider = provider.GetContactProvider();
-				if (contactProvider != null)
+				if (contactProvider != null && !res.Contains(contactProvider))
 				{
 					res.Add(contactProvider);
 				}	

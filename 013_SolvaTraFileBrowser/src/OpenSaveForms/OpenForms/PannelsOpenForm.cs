@@ -35,6 +35,7 @@ namespace SolvaTra.FileBrowser.OpenSaveForms.OpenForms
             browser.OnNodeSelected += node => SelectFile(null);
             browser.OnFileSelected += (file, account) => SelectFile(file);
             browser.OnFileDoubleClick += (file, account) => { SelectFile(file); PerformOpen(); };
+            browser.OnFileDeleted += file => { if (file == selectedFile) SelectFile(null); };
             openButton.Click += (sender, e) => PerformOpen();
             SetTitleByServerStatus();
         }
