@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
-using Microsoft.Win32;
 using SolvaTra.Common.Win32;
 
 namespace SolvaTra.Common.Utilities
@@ -77,35 +75,13 @@ namespace SolvaTra.Common.Utilities
         /// </summary>
         private static bool NamesAny(string keyPath, string valueName, string[] names)
         {
-            UIntPtr key;
-            if (Advapi32.RegOpenKeyEx(new UIntPtr((uint)RegHkey.CurrentUser), keyPath, 0, RegSam.QueryValue | RegSam.Wow6464Key, out key) != Win32Error.SUCCESS)
+            byte[] data = RegistryUtils.TryGetValue<byte[]>(RegHkey.CurrentUser, keyPath, valueName);
+            if (data == null)
             {
                 return false;
             }
-            IntPtr buffer = IntPtr.Zero;
-            try
-            {
-                RegistryValueKind kind;
-                uint size = 0;
-                Advapi32.RegQueryValueEx(key, valueName, 0, out kind, IntPtr.Zero, ref size);
-                buffer = Marshal.AllocHGlobal((int)size + 2);
-                if (Advapi32.RegQueryValueEx(key, valueName, 0, out kind, buffer, ref size) != Win32Error.SUCCESS)
-                {
-                    return false;
-                }
-                var data = new byte[size];
-                Marshal.Copy(buffer, data, 0, data.Length);
-                string text = Encoding.Unicode.GetString(data);
-                return names.Any(name => text.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
-            }
-            finally
-            {
-                if (buffer != IntPtr.Zero)
-                {
-                    Marshal.FreeHGlobal(buffer);
-                }
-                Advapi32.RegCloseKey(key);
-            }
+            string text = Encoding.Unicode.GetString(data);
+            return names.Any(name => text.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
         }
     }
 }

@@ -81,7 +81,8 @@ namespace SolvaTra.Common.Utilities
                     RegistryValueKind propertyType;
                     // The helper allocates pValue even when the query fails, so the finally block
                     // frees it in every case.
-                    hr = RegQueryValueEx(pResult, propName, out propertyType, out pValue);
+                    uint byteCount;
+                    hr = RegQueryValueEx(pResult, propName, out propertyType, out pValue, out byteCount);
                     if (hr == Win32Error.SUCCESS)
                     {
                         // Strings are read as ANSI, the same encoding SetValue writes with. %VAR%
@@ -92,7 +93,9 @@ namespace SolvaTra.Common.Utilities
                         }
                         else if (propertyType == RegistryValueKind.Binary)
                         {
-                            throw new NotImplementedException("Getting byte[] registry value is not implemented");
+                            var data = new byte[byteCount];
+                            Marshal.Copy(pValue, data, 0, data.Length);
+                            return data;
                         }
                         else if (propertyType == RegistryValueKind.DWord)
                         {
@@ -284,7 +287,7 @@ namespace SolvaTra.Common.Utilities
                             IntPtr pResult2;
                             // hr is reused, so a failed query of one value also ends the
                             // enumeration.
-                            hr = RegQueryValueEx(pResult, propertyName, out propertyType, out pResult2);
+                            hr = RegQueryValueEx(pResult, propertyName, out propertyType, out pResult2, out _);
                             // Only REG_SZ values are kept; ExpandString, DWORD and other kinds are
                             // skipped.
                             if (hr == Win32Error.SUCCESS && propertyType == RegistryValueKind.String)
@@ -439,7 +442,7 @@ namespace SolvaTra.Common.Utilities
         /// @pResult [out, optional] A pointer to a buffer that receives the value's data.
         /// @lpcbResult	[out] A pointer to a variable that specifies the size of the buffer, in bytes.
         /// </summary>
-        private static int RegQueryValueEx(UIntPtr hkey, string propName, out RegistryValueKind lpType, out IntPtr pResult)
+        private static int RegQueryValueEx(UIntPtr hkey, string propName, out RegistryValueKind lpType, out IntPtr pResult, out uint byteCount)
         {
             uint pResultByteCount = 256;
             // The caller owns pResult and must FreeHGlobal it whatever hr is returned, because it
@@ -458,6 +461,7 @@ namespace SolvaTra.Common.Utilities
                 hr = Advapi32.RegQueryValueEx(hkey, propName, 0, out lpType, pResult, ref pResultByteCount);
             }
 
+            byteCount = pResultByteCount;
             return hr;
         }
         #endregion PRIVATE FUNCTIONS
