@@ -30,7 +30,8 @@ namespace SolvaTra.Tests
             public void GetContactGroupsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactGroupsCompleted(this, new GetContactGroupsCompletedEventArgs(GetContactGroups()) { UserToken = token }));
         }
 
-        private static void Until(Func<bool> condition)
+        /// <summary>Lets the form's thread run until the condition holds (4 s at most), then asserts it.</summary>
+        internal static void Until(Func<bool> condition)
         {
             for (int i = 0; i < 200 && !condition(); i++) { Application.DoEvents(); Thread.Sleep(20); }
             Assert.True(condition());

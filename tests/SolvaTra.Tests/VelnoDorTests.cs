@@ -224,7 +224,7 @@ namespace SolvaTra.Tests
                 DriveDialog<SolvaTra.FileBrowser.OpenSaveForms.OpenForms.PannelsOpenForm>("Shared", (form, node) =>
                 {
                     var list = (System.Windows.Forms.ListView)form.Controls.Find("listView", true).Single();
-                    Until(() => list.Items.Count == 1);
+                    ContactsTests.Until(() => list.Items.Count == 1);
                     list.Items[0].Selected = true;
                     Field<System.Windows.Forms.Button>(form, "openButton").PerformClick();
                 }, null);
@@ -273,11 +273,6 @@ namespace SolvaTra.Tests
         private static TField Field<TField>(object owner, string name)
         {
             return (TField)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
-        }
-
-        private static void Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(20); }
         }
 
         private static void InWord(Action<Microsoft.Office.Interop.Word.Application, IxriVia.IxriViaModule> test)
