@@ -65,11 +65,12 @@ namespace SolvaTra.ServiceProviders
                 throw new NotSupportedException("Unknown service provider: " + settings.ServiceProvider);
             provider.account = settings;
             // The account's Google contacts, for the contact picker of the collaborators list; the
-            // providers of one Google login share one contact provider.
-            provider.contactProvider = ServiceProviderFactory.GetAllProviderInstances().OfType<AbstractServiceProvider>()
-                .Where(other => string.Equals(other.AccountName, provider.AccountName, StringComparison.OrdinalIgnoreCase))
-                .Select(other => other.contactProvider).FirstOrDefault(contacts => contacts != null)
-                ?? new SolvaTra.Contacts.ContactProviders.GoogleContactProvider(credential);
+            // providers of one Google login share one contact provider, signed in with the credential
+            // the login was last added with.
+            provider.contactProvider = new SolvaTra.Contacts.ContactProviders.GoogleContactProvider(credential);
+            foreach (var other in ServiceProviderFactory.GetAllProviderInstances().OfType<AbstractServiceProvider>()
+                .Where(other => string.Equals(other.AccountName, provider.AccountName, StringComparison.OrdinalIgnoreCase)))
+                other.contactProvider = provider.contactProvider;
             ServiceProviderFactory.AddProviderInstance(provider);
             return provider;
         }
@@ -86,7 +87,7 @@ namespace SolvaTra.ServiceProviders
         public IProviderUIManager UIManager { get; protected set; }
 
         public virtual void Initialize(string initializationData) { }
-        public virtual string GetInitializationData() { return null; }
+        public virtual string GetInitializationData() { return account == null ? null : account.UniqueId; }
         public virtual bool IsOnline() { return true; }
 
         public virtual bool IsDefinedBySettings(AccountSettings settings)

@@ -314,18 +314,17 @@ namespace SolvaTra.FileBrowser.Controls
         /// <param name="e"></param>
         private void OnBeforeLabelEdit(object sender, LabelEditEventArgs e)
         {
-            var item = this.listView.Items[e.Item] as SolvaTraDocumentListItem;
-            if (item == null)
+            if (!CanRename(this.listView.Items[e.Item] as SolvaTraDocumentListItem))
             {
                 e.CancelEdit = true;
-                return;
             }
+        }
+
+        private static bool CanRename(SolvaTraDocumentListItem item)
+        {
             // Renaming needs both the provider's capability and the item's own permission. Either
             // one can veto it.
-            if (!item.FileMetadata.Provider.Capabilities.CanRenameFiles || !item.CanRenameFile)
-            {
-                e.CancelEdit = true;
-            }
+            return item != null && item.FileMetadata.Provider.Capabilities.CanRenameFiles && item.CanRenameFile;
         }
 
         /// <summary>
@@ -435,6 +434,9 @@ namespace SolvaTra.FileBrowser.Controls
             // deselection raises no OnFileSelected call here.
             if (e.IsSelected)
             {
+                // A second click on the row starts no label edit for a file that can't be renamed:
+                // under Mono, cancelling it in BeforeLabelEdit leaves the click with no item.
+                this.listView.LabelEdit = CanRename(e.Item as SolvaTraDocumentListItem);
                 SolvaTraFileMetadata metadata = ((SolvaTraDocumentListItem) e.Item).FileMetadata;
                 SolvatraAccount account = ((SolvaTraDocumentListItem) e.Item).SolvatraAccount;
                 if (this.OnFileSelected != null)
