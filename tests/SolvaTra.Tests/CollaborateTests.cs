@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Windows.Forms;
 using Google.GData.Client;
 using Google.GData.Contacts;
@@ -47,7 +46,8 @@ namespace SolvaTra.Tests
                 SolvaTraFileMetadata file;
                 Word.Document document = OpenOnline(word, docs, home, out file);
 
-                string[] listed = null, message = null;
+                string[] listed = null;
+                string message = null;
                 var timer = new Timer { Interval = 100 };
                 timer.Tick += (s, e) =>
                 {
@@ -55,7 +55,7 @@ namespace SolvaTra.Tests
                     if (box != null)
                     {
                         timer.Stop();
-                        message = box.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box)).ToArray();
+                        message = MessageBoxes.TextOf(box);
                         box.DialogResult = DialogResult.OK;
                         return;
                     }
@@ -78,7 +78,7 @@ namespace SolvaTra.Tests
                 Assert.Equal(new[] { "ann@example.com" }, listed);
                 // The contact picker's suggestions come from the account's Google contacts.
                 Assert.Equal("bob@example.com", docs.GetContactProvider().GetContacts().Single().Emails[0].Address);
-                Assert.Contains("Collaborators Updated.", message);
+                Assert.Equal("Collaborators Updated.", message);
                 Assert.Contains(docs.GetFileCollaborators(file), c => c.Contact.Emails[0].Address == "bob@example.com" && c.Permissions == SolvaTraPremissions.Write);
             });
         }
