@@ -19,6 +19,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
         private string _currentGuid;
         private Action<int> notifyItemCountChanged;
         private string _currentSpaceId;
+        private bool _spaceMembersPending;
 
         /// <summary>
         /// Handlers are added and removed with a compare-exchange loop, so concurrent subscribers
@@ -108,9 +109,10 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
 
             // The space id is remembered so that a file in the same space reuses the loaded member
             // list instead of fetching it again.
-            if (_currentSpaceId != spaceId)
+            if (_currentSpaceId != spaceId || _spaceMembersPending)
             {
                 _currentSpaceId = spaceId;
+                _spaceMembersPending = true;
                 spaceChanged = true;
             }
 
@@ -181,6 +183,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
             if (_currentSpaceId != spaceId)
             {
                 _currentSpaceId = spaceId;
+                _spaceMembersPending = true;
 
                 SetSubscribersFromSpace(velnoDorSp, new[] { velnoDorSp.CurrentUserId });
             }
@@ -234,7 +237,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
 
         private void SetSubscribersFromSpace(VelnoDorServiceProvider serviceProvider, string[] subscribersIds)
         {
-            this.subscribersListView.Clear();
+            CommonUtilities.InvokeAction(this, () => this.subscribersListView.Clear());
 
             SetLoading(true);
 
@@ -284,6 +287,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
         private void UpdateList(SolvaTraContact[] contacts, string[] subscribersIds)
         {
             this.subscribersListView.Clear();
+            this._spaceMembersPending = false;
             
             foreach (var subscriber in contacts)
             {
@@ -419,6 +423,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
             this.subscribersListView.TabIndex = 0;
             this.subscribersListView.UseCompatibleStateImageBehavior = false;
             this.subscribersListView.View = System.Windows.Forms.View.List;
+            this.subscribersListView.ItemChecked += new System.Windows.Forms.ItemCheckedEventHandler(this.subscribersListView_ItemChecked);
             // 
             // clearAll
             // 
