@@ -23,7 +23,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
         #region Private Members
         private readonly SolvaTraWorkspace _workspace;
         private ContextMenu _contextMenu;
-        private bool _isLoaded, _canCreateFolder;
+        private bool _isLoaded, _canCreateFolder, _isLoading;
         private MenuItem _createFolderMenuItem;
 
         #endregion
@@ -167,10 +167,11 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
         {
             // Loading runs only once, and only while the single placeholder LoadingNode is the
             // sole child; a failed load resets _isLoaded so the next expand retries.
-            if (!_isLoaded && Nodes.Count == 1 && Nodes[0] is LoadingNode)
+            if (!_isLoaded && !_isLoading && Nodes.Count == 1 && Nodes[0] is LoadingNode)
             {
                 if (IsSpace)
                 {
+                    _isLoading = true;
                     Func<List<SolvaTraFolder>> asyncAction = () =>
                                                                  {
                                                                      return ServiceProvider.GetFoldersList(_workspace);
@@ -204,6 +205,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
                                                                                                    CreateFolderNode(solvaTraFolder, this);
                                                                                            }
                                                                                            _isLoaded = true;
+                                                                                           _isLoading = false;
                                                                                        }
                                                                                        else
                                                                                            LoggerManager.Logger.Warn("TreeView is disposed. Can't update it.");
@@ -220,6 +222,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
                                                                                        {
                                                                                            Collapse();
                                                                                            _isLoaded = false;
+                                                                                           _isLoading = false;
                                                                                        });
 
                                 LoggerManager.Logger.Info(GalriToString.Velnodor_provider_is_not_available_offline_, ex);
@@ -235,6 +238,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
                                                                                        {
                                                                                            Collapse();
                                                                                            _isLoaded = false;
+                                                                                           _isLoading = false;
                                                                                        });
 
                                 // Other errors are shown to the user, unlike the offline case
