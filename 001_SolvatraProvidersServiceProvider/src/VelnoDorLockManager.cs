@@ -116,7 +116,7 @@ Retries: {0}
             DocumentState = docState;
             _editors = editors;
             CheckEditorsInterval = Settings.CheckEditorsInterval;
-            LockFileInterval = Settings.LockDuration;
+            LockFileInterval = TimeSpan.FromTicks(Settings.LockDuration.Ticks / 2);
 
             DocumentState.OnDocumentDetached += OnDocumentDetachedHandler;
 
@@ -137,7 +137,7 @@ Retries: {0}
             LoggerManager.Logger.Debug(@"Default lock file interval: {0} seconds", LockFileInterval);
 
             // The lock monitor is registered with true and the editors monitor with false; the
-            // lock is renewed at the same interval as its duration.
+            // lock is renewed at half its duration, so it is refreshed before it expires.
             DocumentState.DocumentMonitor.RegisterMonitor(LockFileIdentifier, LockFileInterval, OnLockFileMonitor, true);
             DocumentState.DocumentMonitor.RegisterMonitor(CheckEditorsIdentifier, CheckEditorsInterval, OnCheckEditorsChangeMonitor, false);
         }

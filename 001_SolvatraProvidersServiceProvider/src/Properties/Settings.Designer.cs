@@ -65,7 +65,7 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.Properties {
 namespace Solvatra.Providers.ServiceProviders.VelnoDor {
     /// <summary>
     /// The co-editing intervals of VelnoDorLockManager: how long a shared lock lasts (it is
-    /// renewed at the same pace) and how often the editors are polled.
+    /// renewed at half that interval, before it runs out) and how often the editors are polled.
     /// </summary>
     internal static class Settings {
         public static System.TimeSpan LockDuration { get { return Properties.Settings.Default.LockDuration; } }
