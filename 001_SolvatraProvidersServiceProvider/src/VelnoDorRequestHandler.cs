@@ -275,8 +275,8 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor
 
         public XElement Search(string searchTerm)
         {
-            // The search term goes into the query string without encoding.
-            return GetXResponse("{0}/search/?q={1}", this.apiBaseUrl, searchTerm);
+            // The search term is RFC 3986 encoded before it goes into the query string.
+            return GetXResponse("{0}/search/?q={1}", this.apiBaseUrl, RestCallHelper.Rfc3986.Encode(searchTerm));
         }
 
         public XElement GetSpace(string spaceId)

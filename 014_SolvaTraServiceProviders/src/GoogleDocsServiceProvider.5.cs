@@ -232,10 +232,11 @@ namespace SolvaTra.ServiceProviders
                     // A query starting with '?' after trimming is sent without ordering; any other
                     // query is ordered by last modification. A query of only whitespace passes the
                     // null-or-empty check above but throws IndexOutOfRangeException here, which is
-                    // then treated as a non-retryable error.
+                    // then treated as a non-retryable error. The search term of an ordered query
+                    // is escaped for the query string.
                     if (query.Trim()[0] != '?')
                     {
-                        q = "https://docs.google.com/feeds/default/private/full?q=" + query + "&orderby=lastLastModified";
+                        q = "https://docs.google.com/feeds/default/private/full?q=" + Uri.EscapeDataString(query) + "&orderby=lastLastModified";
                     }
 
                     FeedQuery queryTag = new FeedQuery(q);

@@ -44,11 +44,11 @@ namespace SolvaTra.ServiceProviders
                     // A query that already starts with '?' is taken as a full query string and
                     // used as is. Otherwise it becomes a full-text search that also returns
                     // folders, e.g. "budget" becomes "?q=budget&showfolders=true&v=3". The query
-                    // is neither trimmed nor escaped here, only checked for its first non-blank
-                    // character.
+                    // is not trimmed, only checked for its first non-blank character; a search
+                    // term is escaped for the query string.
                     if (query.Trim()[0] != '?')
                     {
-                        queryAdjusted = "?q=" + query +"&showfolders=true&v=3";
+                        queryAdjusted = "?q=" + Uri.EscapeDataString(query) +"&showfolders=true&v=3";
                     }
                     FeedQuery feedQuery = new FeedQuery(this.BuildFeedUrl(SitesFeedType.Content) + queryAdjusted);
                     LoggerManager.Logger.Debug("Querying Sites, URI : " + feedQuery.Uri.AbsoluteUri);
