@@ -17,13 +17,17 @@ namespace ObriVan
             }
             catch (Exception ex)
             {
-                // A failed reset is only written to the console, and execution continues to the
-                // message.
+                // A failed reset is written to the console and shown to the user.
                 Console.WriteLine("Error running Reset Addin. {0}", ex);
+                MessageBox.Show(
+                    "Error running Reset Addin. " + ex.Message,
+                    "VelnoDor",
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
+                return;
             }
 
-            // This box appears whether or not the reset threw, since the catch above does not
-            // rethrow.
+            // This box appears only when the reset did not throw.
             MessageBox.Show(
                 "Resetting VelnoDor Add-In completed successfully.",
                 "VelnoDor",
