@@ -171,9 +171,8 @@ namespace Solvatra.Providers.ServiceProviders.VelnoDor.UIManager
                 {
                     LoggerManager.Logger.Error("Failed to delete a folder", exc);
                     MessageBoxHandler.ShowError(Resources.ErrSavingChanges, exc.Message);
+                    return;
                 }
-                // The node is removed from the tree even when the delete call returned an
-                // exception.
                 Remove();
             }
         }

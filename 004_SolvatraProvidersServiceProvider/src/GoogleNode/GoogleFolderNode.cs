@@ -181,6 +181,7 @@ namespace Solvatra.Providers.ServiceProviders.Google.Common.GoogleNode
                 {
                     LoggerManager.Logger.ErrorException("Error deleting folder", ex);
                     MessageBoxHandler.ShowError(SolvaTra.Common.Language.Resources.ERROR_DELETING_FOLDER, new object[] { ex.Message });
+                    return;
                 }
 
                 //remove the selected tree from where it is
