@@ -55,8 +55,8 @@ namespace GoogleSitesProviders
                     {
                         List<SolvaTraWorkspace> siteFeeds = func.EndInvoke(result);
 
-                        // A null or empty list adds no nodes and calls onFoldersRetrieved with
-                        // nothing, so only the message is shown.
+                        // A null or empty list adds no nodes: the message is shown and
+                        // onFoldersRetrieved gets an empty root node, so the browser ends the load.
                         if (siteFeeds == null || !siteFeeds.Any())
                         {
                             // The message text depends on whether the provider can create
@@ -79,6 +79,8 @@ namespace GoogleSitesProviders
 
                                 MessageBoxHandler.ShowInfo(sb.ToString());
                             }
+                            Action emptyResult = () => onFoldersRetrieved(new TreeNode());
+                            fileBrowserInstance.InvokeAction(emptyResult);
                         }
                         else
                         {
