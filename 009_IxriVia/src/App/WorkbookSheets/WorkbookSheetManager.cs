@@ -123,9 +123,9 @@ namespace App.WorkbookSheets
 			foreach (Excel.Worksheet sheet in workbook.Worksheets)
 			{
 				// A ledger sheet needs both the name prefix and the marker in A1. Value2 of an
-				// empty A1 is null, so ToString would throw there.
+				// empty A1 is null, which Convert.ToString turns into an empty string.
 				if (sheet.Name.StartsWith(ResourceStrings.GetString(61014))
-					&& ((Excel.Range)sheet.Cells[1, 1]).Value2.ToString().StartsWith(ResourceStrings.GetString(61032)))
+					&& Convert.ToString(((Excel.Range)sheet.Cells[1, 1]).Value2).StartsWith(ResourceStrings.GetString(61032)))
 				{
 					return sheet;
 				}
