@@ -173,8 +173,11 @@ namespace CellReferences
 
 			// A quoted name drops its closing quote, which sits just before '!'.
 			String worksheetName = formula.Substring(srcSheetPos, destinationPos - srcSheetPos - (isInQuotes ? 1 : 0));
+			// '!' was found with each escaped quote shortened to one character; the callers index
+			// the formula as written.
+			destinationPos += worksheetName.Count(c => c == ParserUtils.OP_ESCAPE_SINGLE_QUOTE_REPLACEMENT[0]);
 
-			return worksheetName.Replace(ParserUtils.OP_ESCAPE_SINGLE_QUOTE_REPLACEMENT, ParserUtils.OP_ESCAPE_SINGLE_QUOTE);
+			return worksheetName.Replace(ParserUtils.OP_ESCAPE_SINGLE_QUOTE_REPLACEMENT, ParserUtils.OP_SINGLE_QUOTE);
 		}
 	}
 }
