@@ -137,7 +137,7 @@ namespace IxriVia.Forms
                 string txt = contactPicker.EmailAddress.Trim();
                 return CommonUtilities.IsEmail(txt);
             }
-            set { this.ValidEmail = value; }
+            set { }
         }
         
         public CollaboratorItem(int index)
