@@ -400,7 +400,7 @@ namespace IxriVia
             handler.conflicts = session;
             handler.ownerModule = this;
             var activeWorkbook = GetActiveDocument() as Excel.Workbook;
-            if (activeWorkbook != null)
+            if (activeWorkbook != null && activeWorkbook.FullName == workbook.FullName)
             {
                 UIThreadHelper.RunInUIThread(new Action(handler.ApplyConflicts));
             }
