@@ -24,9 +24,9 @@ namespace IxriVia.Merge.PPT
                 // AppendValue invokes it and not at this point.
                 AppendValue(builder, () => text + ".AutoShapeType = " + shape.AutoShapeType.ToString());
                 // If HasChart cannot be read, TryEvaluateFlag returns false, so an unreadable flag
-                // takes the same branch as a shape without a chart. Only the single line below is
-                // then written, and all the detailed properties are skipped.
-                if (!TryEvaluateFlag(() => shape.HasChart == Office.MsoTriState.msoTrue))
+                // takes the same branch as a shape without a chart. The single line below is
+                // written only for a chart shape, whose detailed properties are skipped.
+                if (TryEvaluateFlag(() => shape.HasChart == Office.MsoTriState.msoTrue))
                 {
                     builder.AppendLine(".Chart = Not Supported");
                 }
