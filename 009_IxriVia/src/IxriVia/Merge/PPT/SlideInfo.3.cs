@@ -35,14 +35,16 @@ namespace IxriVia.Merge.PPT
 				builder.AppendLine(StringResources.ResourceStrings.GetString(94584) + caption);
 				AppendValue(builder, () => borders.Parent.ToString());
 				// Each border is written as a full line-format section, with the resource string
-				// as its caption. The lambda defers the Item call so a failure on one border type
-				// skips only that border.
+				// (for Right and Top, the border type's name) as its caption. The lambda defers the
+				// Item call so a failure on one border type skips only that border.
 				AppendLineFormat(builder, StringResources.ResourceStrings.GetString(94600), () => borders.Item(PowerPoint.PpBorderType.ppBorderBottom));
 				AppendLineFormat(builder, StringResources.ResourceStrings.GetString(94650), () => borders.Item(PowerPoint.PpBorderType.ppBorderDiagonalDown));
 				AppendLineFormat(builder, StringResources.ResourceStrings.GetString(94712), () => borders.Item(PowerPoint.PpBorderType.ppBorderDiagonalUp));
 				AppendLineFormat(builder, StringResources.ResourceStrings.GetString(94770), () => borders.Item(PowerPoint.PpBorderType.ppBorderInsideHorizontal));
 				AppendLineFormat(builder, StringResources.ResourceStrings.GetString(94816), () => borders.Item(PowerPoint.PpBorderType.ppBorderInsideVertical));
 				AppendLineFormat(builder, StringResources.ResourceStrings.GetString(94864), () => borders.Item(PowerPoint.PpBorderType.ppBorderLeft));
+				AppendLineFormat(builder, PowerPoint.PpBorderType.ppBorderRight.ToString(), () => borders.Item(PowerPoint.PpBorderType.ppBorderRight));
+				AppendLineFormat(builder, PowerPoint.PpBorderType.ppBorderTop.ToString(), () => borders.Item(PowerPoint.PpBorderType.ppBorderTop));
 				builder.AppendLine(StringResources.ResourceStrings.GetString(94908) + caption);
 			}
 		}
