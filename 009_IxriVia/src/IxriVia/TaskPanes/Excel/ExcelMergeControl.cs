@@ -95,7 +95,13 @@ namespace IxriVia.TaskPanes.Excel
 
             // Conflict boxes are rebuilt from scratch on every refresh, so the controls never
             // carry state between refreshes; the selection is read back from each group.
+            List<Control> oldBoxes = new List<Control>();
+            foreach (Control oldControl in conflictsPanel.Controls)
+                oldBoxes.Add(oldControl);
             conflictsPanel.Controls.Clear();
+            foreach (Control oldControl in oldBoxes)
+                if (oldControl is GroupControl)
+                    oldControl.Dispose();
             if (session.ViewMode == 3)
             {
                 Font smallTextFont = new Font(ResourceStrings.Get(146612), 9);
@@ -149,7 +155,7 @@ namespace IxriVia.TaskPanes.Excel
 
                     // This indexes into the option buttons, so every conflict group needs at least
                     // one option or the refresh throws.
-                    groupBox.Height = panel.Controls[panel.Controls.Count - 1].Bottom + 5;
+                    groupBox.Height = panel.Controls[0].Bottom + 5;
                     top = groupBox.Bottom;
                 }
             }
