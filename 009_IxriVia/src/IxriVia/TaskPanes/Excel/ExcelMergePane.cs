@@ -54,7 +54,7 @@ namespace IxriVia.TaskPanes.Excel
             //如果当前工作簿存在变更
             Microsoft.Office.Interop.Excel.Workbook currentWorkbook = ((Microsoft.Office.Interop.Excel.Application)(ExcelAppObj)).ActiveWorkbook;
             // A workbook with no recorded session hides the pane instead of showing an empty one.
-            if (!ChangedExcelMap.ContainsKey(currentWorkbook))
+            if (currentWorkbook == null || !ChangedExcelMap.ContainsKey(currentWorkbook))
             {
                 SetTaskPaneVisibility?.Invoke(false);
                 return;
