@@ -119,12 +119,12 @@ namespace MailAttachments {
             } else {
                 foreach ( var attachment in asdf ) {
                     SolvaTra.Common.Utilities.ArgChecker.AssertArgNotNull( attachment.DocumentMetadata, nameof( attachment.DocumentMetadata ) );
-                    builder.AppendFormat( "<p><a href=\"{0}\">{1}</a></p>", attachment.DocumentMetadata.Uri, attachment.FileName );
+                    builder.AppendFormat( "{1}: {0}" + Environment.NewLine, attachment.DocumentMetadata.Uri, attachment.FileName );
                 }
 
                 // The plain-text path appends the header and links to Body without removing any
                 // list added earlier.
-                e.Body += IxriVia.Properties.Resources.ResourceManager.GetString( "PlainEmailSendFormatHeader" ) + "<br/>" + builder;
+                e.Body += IxriVia.Properties.Resources.ResourceManager.GetString( "PlainEmailSendFormatHeader" ) + Environment.NewLine + builder;
             }
         }
 
