@@ -59,9 +59,9 @@ namespace CellRangeGrouping
 				int num2 = groups[i][0].GetLinkedCell().GetRow() + 1;
 				for (int j = i + 1; j < groups.Count; j++)
 				{
-					// The run must match in width and starting column on both the key and linked
-					// side, so merged groups stay rectangular.
-					if (groups[j].Count == count && groups[j][0].GetKeyCell().GetRow() == num && groups[j][0].GetKeyCell().GetColumn() == groups[i][0].GetKeyCell().GetColumn() && groups[j][0].GetLinkedCell().GetRow() == num2 && groups[j][0].GetLinkedCell().GetColumn() == groups[i][0].GetLinkedCell().GetColumn())
+					// The run must match in sheet, width and starting column on both the key and
+					// linked side, so merged groups stay rectangular.
+					if (groups[j].Count == count && groups[j][0].GetKeyCell().GetSheet() == groups[i][0].GetKeyCell().GetSheet() && groups[j][0].GetLinkedCell().GetSheet() == groups[i][0].GetLinkedCell().GetSheet() && groups[j][0].GetKeyCell().GetRow() == num && groups[j][0].GetKeyCell().GetColumn() == groups[i][0].GetKeyCell().GetColumn() && groups[j][0].GetLinkedCell().GetRow() == num2 && groups[j][0].GetLinkedCell().GetColumn() == groups[i][0].GetLinkedCell().GetColumn())
 					{
 						groups[i].AddRange(groups[j]);
 						num++;

@@ -63,8 +63,8 @@ namespace RangeGrouping
         }
 
         /// <summary>
-        /// A later run joins the current group if it has the same width and start column and begins
-        /// on the row below the last one joined. For example, B2:D2 then B3:D3 becomes one group of
+        /// A later run joins the current group if it has the same sheet, width and start column and
+        /// begins on the row below the last one joined. For example, B2:D2 then B3:D3 becomes one group of
         /// six cells.
         /// </summary>
         private static void MergeStackedRuns(IList<List<CellChange>> groups)
@@ -78,6 +78,7 @@ namespace RangeGrouping
                 for (int candidate = current + 1; candidate < groups.Count; candidate++)
                 {
                     if (groups[candidate].Count == width
+                        && groups[candidate][0].GetAddress().GetSheetName() == groups[current][0].GetAddress().GetSheetName()
                         && groups[candidate][0].GetAddress().GetRow() == nextRow
                         && groups[candidate][0].GetAddress().GetColumn() == groups[current][0].GetAddress().GetColumn())
                     {
