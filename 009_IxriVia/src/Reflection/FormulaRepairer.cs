@@ -170,7 +170,7 @@ namespace Reflection
 					{
 						if (i > 0 && source[i - 1] == '\\')
 						{
-							for (int num2 = source.LastIndexOf('\'', i); num2 > 0; num2 = source.LastIndexOf('\'', i))
+							for (int num2 = source.LastIndexOf('\'', i); num2 > 0; num2 = source.LastIndexOf('\'', num2 - 1))
 							{
 								if (num2 <= 0 || source[num2 - 1] != '\\')
 								{
@@ -225,7 +225,8 @@ namespace Reflection
 		/// <summary>
 		/// Group 1 holds the sheet name; startRowGroupIndex holds the column letters and the next
 		/// group the row number. Edits run row, then column, then sheet, right to left in the text,
-		/// so offsets taken from the match stay correct.
+		/// so offsets taken from the match stay correct. The sheet is rewritten only by the part
+		/// for group 2, which runs last.
 		/// </summary>
 		[NotNull]
 		private static string FixReferencePart(string text, Match match, int startRowGroupIndex, [NotNull] WorkbookSessions.WorkbookHandle myDevWorkbook, [NotNull] WorkbookSessions.WorkbookHandle otherDevWorkbook)
@@ -252,7 +253,7 @@ namespace Reflection
 					{
 						text = text.Remove(group2.Index - match.Index, group2.Length).Insert(group2.Index - match.Index, ColumnIndexToLetters(targetCell.GetColumn()));
 					}
-					if (targetCell.GetSheetName() != sourceCell.GetSheetName())
+					if (startRowGroupIndex == 2 && targetCell.GetSheetName() != sourceCell.GetSheetName())
 					{
 						text = text.Remove(group.Index - match.Index, group.Length).Insert(group.Index - match.Index, targetCell.GetSheetName().Replace(StringResources.ResourceStrings.GetString(70856), StringResources.ResourceStrings.GetString(70862)));
 					}
