@@ -146,12 +146,10 @@ namespace SheetLedgerAddIn
 
             int excelStringFirstPos = formulaCellString.IndexOf(DELIMITER);
 
-            // Skips the first character of the counter cell, then reads up to '!'.
-            String columnLetter = formulaCellString.Substring(1, excelStringFirstPos - 1);
-            // Drops the last character after the count; for a counter cell holding "=X!7", with 7
-            // as the last character, the result would be 0 digits, so the stored text is expected
-            // to carry one trailing character.
-            int rowsCount = Int32.Parse(formulaCellString.Substring(excelStringFirstPos + 1, formulaCellString.Length - excelStringFirstPos - 2));
+            // Reads the base from the start of the counter cell up to '!'.
+            String columnLetter = formulaCellString.Substring(0, excelStringFirstPos);
+            // Reads the count after '!' up to the end of the counter cell.
+            int rowsCount = Int32.Parse(formulaCellString.Substring(excelStringFirstPos + 1));
 
             return new LedgerEntry(appKey, lastAccess, columnLetter, rowsCount, headerCell, formulaCell);
         }
