@@ -223,7 +223,7 @@ namespace SheetSync.Reconciliation
             foreach (CellAddress remote in changes.GetMoved())
             {
                     CellAddress local = Source.GetIndex().FindById<CellAddress>(remote.GetId());
-                    if (!local.PositionEquals(remote) && !local.IsDeleted)
+                    if (local != null && !local.PositionEquals(remote) && !local.IsDeleted)
                     {
                         // This finds the local cell that already sits where the remote side moved
                         // this cell. Only movable cells count as occupants.
