@@ -149,9 +149,11 @@ namespace PivotSync
 			foreach (string name in plan.Removed)
 			{
 				SyncItem sourceItem = Source.Items.Find<SyncItem>(name);
-				// The pivot is cleared, not deleted; a name missing from Source gives a null item
-				// here.
-				PivotTableExtensionMethods.ClearPivotTable(sourceItem.PivotTable);
+				// The pivot is cleared, not deleted; a name missing from Source is skipped.
+				if (sourceItem != null)
+				{
+					PivotTableExtensionMethods.ClearPivotTable(sourceItem.PivotTable);
+				}
 			}
 		}
 	}

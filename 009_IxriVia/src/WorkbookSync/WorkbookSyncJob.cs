@@ -167,7 +167,10 @@ namespace WorkbookSync
             {
                 // Ids come from the destination plan but are looked up in the source catalog.
                 ShapeItem item = Source.GetCatalog().Find<ShapeItem>(id);
-                item.GetShape().Delete();
+                if (item != null)
+                {
+                    item.GetShape().Delete();
+                }
             }
         }
     }
