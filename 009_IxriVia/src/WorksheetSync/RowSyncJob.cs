@@ -393,7 +393,7 @@ namespace WorksheetSync
             {
                 var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(movedRowColumn.NgLv68MS9());
 
-                if (!mine.IsDeleted)
+                if (mine != null && !mine.IsDeleted)
                 {
                     var toRow = FindNextExisting(movedRowColumn);
                     if (toRow != null && !toRow.IsDeleted)
