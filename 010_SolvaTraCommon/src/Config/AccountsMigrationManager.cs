@@ -30,8 +30,9 @@ namespace SolvaTra.Common.Config
             {
                 _log.Info("Running accounts migration.");
                 var accountsFile = new AccountsUserSettingsXmlHandler();
-                var jiveAccounts = MigrateJiveAccounts();
-                var socialAccounts = MigrateSocialAccounts();
+                bool jiveReadFailed, socialReadFailed;
+                var jiveAccounts = MigrateJiveAccounts(out jiveReadFailed);
+                var socialAccounts = MigrateSocialAccounts(out socialReadFailed);
                 if (jiveAccounts.Count > 0 || socialAccounts.Count > 0)
                 {
                     // Social accounts come first in the saved order. If both lists are empty, the
@@ -45,9 +46,16 @@ namespace SolvaTra.Common.Config
                     throw new IOException("The migrated accounts file could not be saved.");
                 }
                 // File.Delete does not throw when the file is absent, so a missing old file does
-                // not abort the migration.
-                File.Delete(GetUserSettingConfigPath());
-                File.Delete(GetSocialSettingConfigPath());
+                // not abort the migration. An old file that could not be read in full is kept, so
+                // the accounts it still holds are not lost.
+                if (!jiveReadFailed)
+                {
+                    File.Delete(GetUserSettingConfigPath());
+                }
+                if (!socialReadFailed)
+                {
+                    File.Delete(GetSocialSettingConfigPath());
+                }
                 return accountsFile;
             }
             catch (Exception e)
@@ -61,8 +69,9 @@ namespace SolvaTra.Common.Config
 
         #region Jive accounts
 
-        private static List<JiveAccountSettings> MigrateJiveAccounts()
+        private static List<JiveAccountSettings> MigrateJiveAccounts(out bool readFailed)
         {
+            readFailed = false;
             var returnList = new List<JiveAccountSettings>();
             string oldUserSettingsPath = GetUserSettingConfigPath();
             if (File.Exists(oldUserSettingsPath))
@@ -132,8 +141,9 @@ namespace SolvaTra.Common.Config
                 catch (Exception e)
                 {
                     // A parse error keeps the accounts collected before the failure, and they
-                    // still go through the priority fix.
+                    // still go through the priority fix; the old file is kept.
                     _log.ErrorFormatEx("Error reading old (outlook 1.3) user settings file from path: {0}", e, oldUserSettingsPath);
+                    readFailed = true;
                 }
             }
             // Runs even when the file was missing or unreadable. An empty list leaves nothing to
@@ -255,8 +265,9 @@ namespace SolvaTra.Common.Config
 
         #region Social accounts
 
-        private static List<AccountSettings> MigrateSocialAccounts()
+        private static List<AccountSettings> MigrateSocialAccounts(out bool readFailed)
         {
+            readFailed = false;
             var returnList = new List<AccountSettings>();
             string oldSocialSettingsPath = GetSocialSettingConfigPath();
             if (File.Exists(oldSocialSettingsPath))
@@ -283,10 +294,10 @@ namespace SolvaTra.Common.Config
                 }
                 catch (Exception e)
                 {
-                    // A read error drops every social account, including any already collected,
-                    // because the method returns an empty list from before the failure point only
-                    // if nothing was added.
+                    // A read error keeps the social accounts collected before the failure; the old
+                    // file is kept.
                     _log.ErrorFormatEx("Error reading old (outlook 1.3) social settings file from path: {0}", e, oldSocialSettingsPath);
+                    readFailed = true;
                 }
             }
             return returnList;
