@@ -54,7 +54,19 @@ namespace IxriVia
             AccountsConfigManager.DetectedAccountAdded += OnAccountAdded;
             AccountsConfigManager.DetectedAccountModified += OnAccountModified;
             AccountsConfigManager.DetectedAccountDeleted += OnAccountDeleted;
-            foreach (AccountSettings account in AccountsConfigManager.GetSupportedAccounts())
+            AccountSettings[] savedAccounts;
+            try
+            {
+                savedAccounts = AccountsConfigManager.GetSupportedAccounts();
+            }
+            catch (IOException ex)
+            {
+                // A locked accounts file doesn't stop the start; nothing of it is kept, so a later
+                // read tries again.
+                LoggerManager.Logger.Error("Reading the accounts file failed", ex);
+                savedAccounts = new AccountSettings[0];
+            }
+            foreach (AccountSettings account in savedAccounts)
             {
                 OpenAccount(account);
             }

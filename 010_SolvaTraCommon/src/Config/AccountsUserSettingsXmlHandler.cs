@@ -163,6 +163,7 @@ namespace SolvaTra.Common.Config
                 catch (IOException ex)
                 {
                     _log.Error("IO-Error occurred while trying to read the config file", ex);
+                    throw;
                 }
                 catch (Exception ex)
                 {
@@ -179,8 +180,8 @@ namespace SolvaTra.Common.Config
                 return AccountsMigrationManager.MigrateAccounts(path);
             }
 
-            // Reached after an IO error or a null document: the caller gets an empty set of
-            // accounts.
+            // Reached after a parse error (the file was backed up and deleted): the caller gets an
+            // empty set of accounts.
             return new AccountsUserSettingsXmlHandler();
         }
 
