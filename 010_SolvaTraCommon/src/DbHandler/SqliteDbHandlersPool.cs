@@ -214,18 +214,15 @@ namespace SolvaTra.Common.DbHandler
 
         private TD GetOrCreateSubBucket<TD>(Dictionary<string, TD> bucket, string key) where TD : class, new()
         {
-            // The first lookup takes no lock. Only on a miss is the dictionary locked and checked
-            // again, so each key gets exactly one container.
-            var result = bucket.GetValue(key);
-            if (result == null)
+            // The lookup and any insertion run under the pool lock, so each key gets exactly one
+            // container.
+            TD result;
+            lock (_handlersPool)
             {
-                lock (bucket)
+                result = bucket.GetValue(key);
+                if (result == null)
                 {
-                    result = bucket.GetValue(key);
-                    if (result == null)
-                    {
-                        bucket[key] = result = new TD();
-                    }
+                    bucket[key] = result = new TD();
                 }
             }
             return result;
