@@ -111,7 +111,7 @@ namespace SolvaTra.Common.Interfaces.FileBrowser
 
                 // This block runs on every access, not only on first build, so the enabled and
                 // checked states follow the current connection status and cache marks. Items
-                // disabled here are never enabled again, even once back online.
+                // disabled here are enabled again once back online.
                 _alwaysKeepInCacheItem.Visible = SolvaTraCachingManager.Instance.IsSupportOfflineMode;
 
                 if (SolvaTraCachingManager.Instance.CurrentStatus == ServerStatuses.Offline)
@@ -127,15 +127,14 @@ namespace SolvaTra.Common.Interfaces.FileBrowser
                 }
                 else
                 {
-                    if (!CanDeleteFile)
+                    _deleteItem.Enabled = CanDeleteFile;
+
+                    if (_renameItem != null)
                     {
-                        _deleteItem.Enabled = false;
+                        _renameItem.Enabled = CanRenameFile;
                     }
 
-                    if (!CanRenameFile && _renameItem != null)
-                    {
-                        _renameItem.Enabled = false;
-                    }
+                    _alwaysKeepInCacheItem.Enabled = true;
 
                     _alwaysKeepInCacheItem.Checked =
                         SolvaTraCachingManager.Instance.IsFileMarkedPermanent(FileMetadata);
@@ -200,9 +199,9 @@ namespace SolvaTra.Common.Interfaces.FileBrowser
                 MessageBoxHandler.ShowError(GalriTo.Instance.GetStringResource("SolvaTraFileListViewItem_RenameProcess_Error_Message"), exception.Message);
             }
 
-            // OnFileRenamed is raised even when the rename failed or threw inside the wait form;
-            // only the return value says whether it worked.
-            if (OnFileRenamed != null)
+            // OnFileRenamed is raised only when the rename succeeded; the return value says the
+            // same.
+            if (success && OnFileRenamed != null)
             {
                 OnFileRenamed(FileMetadata, name);
             }
