@@ -92,20 +92,25 @@ namespace SolvaTra.Common.Objects
 
         public override bool Equals(object obj)
         {
+            if (ReferenceEquals(this, obj))
+            {
+                return true;
+            }
+
             if(obj == null || GetType() != obj.GetType())
             {
                 return false;
             }
 
-            // Attachments count as equal only when both have a non-null, matching ContentId. With
-            // a null ContentId, an attachment does not even equal itself.
+            // Distinct attachments count as equal only when both have a non-null, matching ContentId. With
+            // a null ContentId, an attachment equals only itself.
             return ContentId != null && ((SolvaTraAttachment)obj).ContentId != null && ContentId.Equals(((SolvaTraAttachment)obj).ContentId);
         }
 
         public override int GetHashCode()
         {
             // Without a ContentId this falls back to reference hashing, which is consistent with
-            // Equals returning false in that case.
+            // Equals matching only the same instance in that case.
             return ContentId != null ? ContentId.GetHashCode() : base.GetHashCode();
         }
     }
