@@ -43,9 +43,14 @@ namespace SolvaTra.Common.Utilities.Collections
                 {
                     return true; 
                 }
-                // Non-empty arrays are equal when their newline-joined text has the same hash;
+                // Non-empty arrays are equal when they hold the same strings in the same order;
                 // null and empty arrays both hash to 0 yet never equal each other.
-                return GetHashCode(x) == GetHashCode(y);
+                if (x.Length != y.Length) return false;
+                for (int i = 0; i < x.Length; i++)
+                {
+                    if (!string.Equals(x[i], y[i])) return false;
+                }
+                return true;
             }          
             return false;
         }
