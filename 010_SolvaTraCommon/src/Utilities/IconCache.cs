@@ -32,9 +32,13 @@ namespace SolvaTra.Common.Utilities
         public Image Get(string cacheId)
         {
             Image label;
-            // This first lookup runs outside the lock; the lookup is repeated under the lock
+            // This first lookup runs under its own lock; the lookup is repeated under the lock
             // before anything is read from disk or added.
-            var haveValue = labels.TryGetValue(cacheId, out label);
+            bool haveValue;
+            lock (labels)
+            {
+                haveValue = labels.TryGetValue(cacheId, out label);
+            }
 
             if (haveValue)
             {
@@ -82,8 +86,9 @@ namespace SolvaTra.Common.Utilities
                 // The stream is closed right after decoding, so the file is not held open while
                 // the image stays in memory.
                 using (var fileStream = new FileStream(matching, FileMode.Open))
+                using (var loaded = Image.FromStream(fileStream))
                 {
-                    value = Image.FromStream(fileStream);
+                    value = new Bitmap(loaded);
                 }
 
                 // Add throws if the key already exists. That cannot happen here because the check
