@@ -29,6 +29,8 @@ namespace SolvaTra.Common.Utilities
                 request.KeepAlive = false;
                 request.Method = "GET";
 
+                lock (_settingsLock)
+                {
                 // to save changes to system wide network configuration we need to store changed settings and restore it at 'finally'
                 var priorCertValidationCallback = ServicePointManager.ServerCertificateValidationCallback;
                 var priorCertificateRevocationList = ServicePointManager.CheckCertificateRevocationList;
@@ -68,6 +70,7 @@ namespace SolvaTra.Common.Utilities
                     ServicePointManager.ServerCertificateValidationCallback = priorCertValidationCallback;
                     ServicePointManager.CheckCertificateRevocationList = priorCertificateRevocationList;
                 }
+                }
             }
             _log.Info($"{uri} has {(certGood?"valid":"invalid")} cerificate"); 
             return certGood;
@@ -105,5 +108,7 @@ namespace SolvaTra.Common.Utilities
         }
         
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private static readonly object _settingsLock = new object();
     }
 }
