@@ -169,14 +169,24 @@ namespace SolvaTra.Common.Utilities
         public void Start()
         {
             LoggerManager.Logger.Debug("Starting thread {0}", name);
-            // A Thread can be started only once, so a second Start after Stop only sets the flag
-            // and wakes the handles; threads that already exited stay exited.
+            // A Thread can be started only once, so a Start after Stop replaces each worker that
+            // was already started with a new thread; a Start while running only wakes the handles.
             if (!IsRunning)
             {
                 IsRunning = true;
                 for (int i = 0; i < threads.Count; i++)
                 {
                     Thread t = threads[i];
+                    if ((t.ThreadState & ThreadState.Unstarted) == 0)
+                    {
+                        t = new Thread(DoWork);
+                        t.IsBackground = true;
+                        if (threads[i].Name != null)
+                        {
+                            t.Name = threads[i].Name;
+                        }
+                        threads[i] = t;
+                    }
                     t.Start(i);
                 }
             }

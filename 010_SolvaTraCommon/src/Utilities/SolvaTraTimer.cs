@@ -11,7 +11,7 @@ namespace SolvaTra.Common.Utilities
         #region Private Members
 
         readonly string name;
-        readonly Thread thread;
+        Thread thread;
         readonly AutoResetEvent waitHandle;
 
         /// <summary>
@@ -81,11 +81,15 @@ namespace SolvaTra.Common.Utilities
         public void Start()
         {
             SolvaTra.Common.Log.LoggerManager.Logger.Debug("starting timer {0}", name);
-            // Restarting after Stop only sets the flag and signals; the thread that already exited
-            // cannot be started again.
+            // A Thread can be started only once, so a Start after Stop runs a new thread; a Start
+            // while running only signals.
             if (!Enabled)
             {
                 Enabled = true;
+                if ((thread.ThreadState & ThreadState.Unstarted) == 0)
+                {
+                    thread = new Thread(DoWork) { Name = name };
+                }
                 thread.Start();
             }
             else
