@@ -26,10 +26,11 @@ namespace SolvaTra.Common.Win32
         public Rect rcClient;               // The coordinates of the client area.
         public Int32 dwStyle;               // The window styles (http://msdn.microsoft.com/en-us/library/windows/desktop/ms632600.aspx)
         public Int32 dwExStyle;             // The extended window styles   (http://msdn.microsoft.com/en-us/library/windows/desktop/ff700543.aspx)
+        public Int32 dwWindowStatus;        // The window status.
         public Int32 cxWindowBorders;       // The width, in pixels, of the window borders.
         public Int32 cyWindowBorders;
-        public Int32 atomWindowtype;        // The window class atom (see RegisterClass).
-        public Int32 wCreatorVersion;       // The Microsoft Windows version for which the window was created.
+        public UInt16 atomWindowtype;       // The window class atom (see RegisterClass).
+        public UInt16 wCreatorVersion;      // The Microsoft Windows version for which the window was created.
     }
 
     /// <summary>
