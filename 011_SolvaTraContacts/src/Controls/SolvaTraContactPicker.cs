@@ -265,6 +265,10 @@ namespace SolvaTra.Contacts.Controls
                     // Create the new delegate for the window call
                     this.Invoke(new UpdateAutoCompleteHandler(this.UpdateAutoComplete));
                 }
+                else
+                {
+                    this.UpdateAutoComplete();
+                }
             }
             LoggerManager.Logger.Debug(d.nWiFWyZDv(1658));
         }
