@@ -94,16 +94,15 @@ namespace SolvaTra.Contacts.Forms
             }
 
             ((ISolvaTraContactProvider)e.UserToken).GetContactGroupsCompleted -= new GetContactGroupsCompletedEventHandler(cp_GetContactGroupsCompleted);
-            if (e.Groups != null )
+            // Every completion, with or without groups and on any thread, reaches LoadContactGroups
+            // on the UI thread, so the counter is decremented and the last one runs EndUpdate.
+            if (this.InvokeRequired)
             {
-                // Group results are handed to the UI thread only when the event fires off it; if
-                // it fires on the UI thread, or Groups is null, the counter is never decremented,
-                // EndUpdate never runs and the loading indicator stays visible.
-                if (this.InvokeRequired)
-                {
-                    this.Invoke(new ContactGroupsCompletedCallback(LoadContactGroups), new object[] { e });
-                }
-
+                this.Invoke(new ContactGroupsCompletedCallback(LoadContactGroups), new object[] { e });
+            }
+            else
+            {
+                LoadContactGroups(e);
             }
 
             LoggerManager.Logger.Debug("Exited ContactsListForm::cp_GetContactGroupsCompleted()");
@@ -113,10 +112,14 @@ namespace SolvaTra.Contacts.Forms
         {
             LoggerManager.Logger.Debug("Entered ContactsListForm::LoadContactGroups(GetContactGroupsCompletedEventArgs o)");
 
-            // Each group of the provider is a node; its members load when it is expanded.
-            foreach (SolvaTraContactsGroup group in o.Groups)
+            // Each group of the provider is a node; its members load when it is expanded. A failed
+            // request has no groups.
+            if (o.Groups != null)
             {
-                treeView1.Nodes.Add(new SolvaTraGroupsTreeNode { Text = group.Title, Group = group, ContactProvider = (ISolvaTraContactProvider)o.UserToken });
+                foreach (SolvaTraContactsGroup group in o.Groups)
+                {
+                    treeView1.Nodes.Add(new SolvaTraGroupsTreeNode { Text = group.Title, Group = group, ContactProvider = (ISolvaTraContactProvider)o.UserToken });
+                }
             }
 
             // Contacts and groups share one pending counter: each provider adds two (one per
