@@ -118,9 +118,8 @@ namespace SolvaTra.FileBrowser.Base
 
         private void RemoveSelectedItem()
         {
-            // This removes the first selected entry of the list, which needs at least one
-            // selection.
-            ListView.SelectedItems[0].Remove();
+            // This removes this item from the list, whatever is selected.
+            Remove();
         }
     }
 }

@@ -289,9 +289,8 @@ namespace SolvaTra.Common.Interfaces.FileBrowser
                 return;
             }
 
-            // This removes the first selected item, not necessarily this one; it assumes the
-            // context menu was opened on the selected row, and fails if nothing is selected.
-            CommonUtilities.InvokeAction(ListView, () => ListView.SelectedItems[0].Remove());
+            // This removes this item from the list, whatever is selected.
+            CommonUtilities.InvokeAction(ListView, () => Remove());
 
             if (OnFileDeleted != null)
             {
