@@ -328,6 +328,7 @@ namespace SolvaTra.FileBrowser.Controls
 
             bool valid = false;
             string name = string.Empty;
+            int nameStart = 0;
 
             if (url.IndexOf("/a/") != -1)
             {
@@ -337,6 +338,7 @@ namespace SolvaTra.FileBrowser.Controls
                 if (name.IndexOf("/") != -1)
                 {
                     name = name.Substring(name.IndexOf("/") + 1);
+                    nameStart = url.Length - name.Length;
 
                     // Extract name
                     if (name.IndexOf("/") != -1)
@@ -349,6 +351,7 @@ namespace SolvaTra.FileBrowser.Controls
             else if (url.IndexOf("/site/") != -1)
             {
                 name = url.Substring(url.IndexOf("/site/") + "/site/".Length);
+                nameStart = url.Length - name.Length;
 
                 // Extract name
                 if (name.IndexOf("/") != -1)
@@ -368,7 +371,7 @@ namespace SolvaTra.FileBrowser.Controls
                 btnAdd.Enabled = true;
 
                 // Set URL
-                SiteUrl = url.Substring(0, url.IndexOf(name) + name.Length) + "/";
+                SiteUrl = url.Substring(0, nameStart + name.Length) + "/";
                 // Setting this text raises TxtSiteNameTextChanged, which copies the trimmed name
                 // into SiteFriendlyName. The user may then edit the name without touching the URL.
                 txtSiteName.Text = name;
