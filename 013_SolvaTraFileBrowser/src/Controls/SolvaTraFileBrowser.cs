@@ -37,6 +37,8 @@ namespace SolvaTra.FileBrowser.Controls
 
         private readonly List<KeyValuePair<SolvatraAccount, List<SolvaTraFileMetadata>>> Queue;
 
+        private readonly List<SolvatraAccount> _pendingLoads = new List<SolvatraAccount>();
+
         private System.Windows.Forms.TreeNode previouslySelected;
         private Accounts _accounts;
         private List<OfficeFileType> _fileTypesFilter;
@@ -1042,6 +1044,7 @@ namespace SolvaTra.FileBrowser.Controls
             // Registered before the async call starts. The completion is marshalled to the UI
             // thread. A null loadingNode sends the result to the tree root.
             LoadingAccounts.Add(account);
+            _pendingLoads.Add(account);
             nodesProvider.GetFolderNodesAsync(account, this, loadedRootNode => 
                 InvokeAction(() => OnLoadFinish(loadedRootNode, loadingNode, account))
             );
@@ -1058,6 +1061,7 @@ namespace SolvaTra.FileBrowser.Controls
 
             if (LoadingAccounts.Contains(account))
                 LoadingAccounts.Remove(account);
+            _pendingLoads.Remove(account);
 
 
             //Stop any disabling operations ocurring while loading if all providers have finished loading.
@@ -1364,6 +1368,12 @@ namespace SolvaTra.FileBrowser.Controls
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                foreach (SolvatraAccount account in _pendingLoads)
+                    LoadingAccounts.Remove(account);
+                _pendingLoads.Clear();
             }
             base.Dispose(disposing);
         }
