@@ -89,9 +89,10 @@ namespace SolvaTra.ServiceProviders
 				{
 					LoggerManager.Logger.Debug("Exception " + ex);
 
-					// Exceptions whose text contains one of these messages are rethrown at once.
-					// Any other exception sets loop, which causes a logout and another attempt.
-					if (loopCount == 0 || ((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
+					// Exceptions whose text contains none of these messages, and any exception on
+					// the last attempt, are rethrown. One of these messages sets loop, which causes
+					// a logout and another attempt.
+					if (loopCount == 1 || !((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
 						(ex.ToString().Contains("Stream encountered EOF while receiving data")) ||
 						(ex.ToString().Contains("The request was aborted: The connection was closed unexpectedly.")) ||
 						(ex.ToString().Contains("The underlying connection was closed:")) ||
@@ -175,9 +176,9 @@ namespace SolvaTra.ServiceProviders
 					LoggerManager.Logger.Debug("Exception " + ex);
 
 					// This uses the same retry rule as GetSharedDocuments. Listed connection
-					// messages are rethrown, and other exceptions cause a logout and another
-					// attempt.
-					if (loopCount == 0 || ((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
+					// messages cause a logout and another attempt; other exceptions, and any
+					// exception on the last attempt, are rethrown.
+					if (loopCount == 1 || !((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
 						(ex.ToString().Contains("Stream encountered EOF while receiving data")) ||
 						(ex.ToString().Contains("The request was aborted: The connection was closed unexpectedly.")) ||
 						(ex.ToString().Contains("The underlying connection was closed:")) ||
@@ -292,10 +293,10 @@ namespace SolvaTra.ServiceProviders
                 catch (Exception ex)
                 {
                     LoggerManager.Logger.Debug("Exception " + ex);
-					// Unlike the list methods, this one retries only when one of the listed
-					// connection messages appears. Every other exception goes to
-					// HandleSyncException.
-					if (loopCount == 0 || !((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
+					// Like the list methods, this one retries only when one of the listed
+					// connection messages appears. Every other exception, and any exception on
+					// the last attempt, goes to HandleSyncException.
+					if (loopCount == 1 || !((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
 						(ex.ToString().Contains("Stream encountered EOF while receiving data")) ||
 						(ex.ToString().Contains("The request was aborted: The connection was closed unexpectedly.")) ||
 						(ex.ToString().Contains("The underlying connection was closed:")) ||
@@ -396,8 +397,9 @@ namespace SolvaTra.ServiceProviders
                 {
                     LoggerManager.Logger.Debug("Exception " + ex);
 					// Only the three listed EOF and connection-abort messages trigger a retry. The
-					// other two messages checked elsewhere go to HandleSyncException here.
-					if (loopCount == 0 || !((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
+					// other two messages checked elsewhere, and any exception on the last attempt,
+					// go to HandleSyncException here.
+					if (loopCount == 1 || !((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
 						(ex.ToString().Contains("Stream encountered EOF while receiving data")) ||
 						(ex.ToString().Contains("The request was aborted: The connection was closed unexpectedly."))))
 						HandleSyncException(ex);
@@ -483,9 +485,9 @@ namespace SolvaTra.ServiceProviders
                 catch (Exception ex)
                 {
                     LoggerManager.Logger.Debug("Exception ", ex);
-                    // Same rule as the list methods. Listed connection messages are rethrown, and
-                    // other exceptions lead to logout and retry.
-                    if (loopCount == 0 || ((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
+                    // Listed connection messages lead to logout and retry; other exceptions, and
+                    // any exception on the last attempt, are rethrown.
+                    if (loopCount == 1 || !((ex.ToString().Contains("Stream encountered EOF while sending data")) ||
                         (ex.ToString().Contains("Stream encountered EOF while receiving data")) ||
                         (ex.ToString().Contains("The request was aborted: The connection was closed unexpectedly.")) ||
                         (ex.ToString().Contains("The underlying connection was closed:")) ||
