@@ -143,15 +143,20 @@ namespace SolvaTra.ServiceProviders
                         return null;
                     }
                     // The custom header is added only for this one feed query and removed
-                    // afterwards. If the query throws, the removal is skipped and the header stays
-                    // on the shared factory.
+                    // afterwards, also when the query throws, since the factory is shared.
                     requestFactory.CustomHeaders.Add(GoogleDocsQueryAttributes.AddExceptQueryParam);
 
-                    LoggerManager.Logger.Debug("GetFoldersList: query for feeds");
-                    var myAtomFeedDocsList = GoogleProvidersCommon.GetByQuery<DocumentsService>(fpQuery, documentsRequest);
-                    LoggerManager.Logger.Debug("GetFoldersList: number of feeds: {0}", myAtomFeedDocsList.Length);
-
-                    requestFactory.CustomHeaders.Remove(GoogleDocsQueryAttributes.AddExceptQueryParam);
+                    AtomEntry[] myAtomFeedDocsList;
+                    try
+                    {
+                        LoggerManager.Logger.Debug("GetFoldersList: query for feeds");
+                        myAtomFeedDocsList = GoogleProvidersCommon.GetByQuery<DocumentsService>(fpQuery, documentsRequest);
+                        LoggerManager.Logger.Debug("GetFoldersList: number of feeds: {0}", myAtomFeedDocsList.Length);
+                    }
+                    finally
+                    {
+                        requestFactory.CustomHeaders.Remove(GoogleDocsQueryAttributes.AddExceptQueryParam);
+                    }
 
                     var folder = CreateUserFolder();
 

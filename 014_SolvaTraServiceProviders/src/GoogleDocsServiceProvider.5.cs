@@ -88,6 +88,7 @@ namespace SolvaTra.ServiceProviders
 
                     LoggerManager.Logger.Debug("Moving file: " + shared_file_title);
                     LoggerManager.Logger.Debug("Moving file: " + shared_file_category);
+                    String shared_file_kind = shared_file_category.Substring(shared_file_category.LastIndexOf('#') + 1);
 
                     //make sure that root is not source.
                     if (sourceFolder != null && !String.IsNullOrEmpty(sourceFolder.UniqueId) && sourceFolder.UniqueId != "0Af9qAOGMA-k8dEZSRWU5RGE1M2FmZGVhY2Y0NmZkNzFmNjI0OGQ5NmY0MWNj")
@@ -98,7 +99,7 @@ namespace SolvaTra.ServiceProviders
                         SplitUrl(sourceFolder.UniqueId, out sourceFolderExtension, out sourceFolderFilename);
 
                         String sourceFolderDocumentUri = String.Format("https://docs.google.com/feeds/default/private/full/folder%3A{0}/contents", sourceFolderFilename.Trim()) + "/" +
-                                                   shared_file_category + "%3A" + extension.Trim();
+                                                   shared_file_kind + "%3A" + extension.Trim();
 
                         Uri sourceFolderUploadUri = new Uri(sourceFolderDocumentUri);
 
@@ -116,12 +117,16 @@ namespace SolvaTra.ServiceProviders
                         // current version; the header is removed afterwards because the factory is
                         // shared by later requests on the same service.
                         factory.CustomHeaders.Add("If-Match: *");
-
-                        LoggerManager.Logger.Debug("Attempting to Delete:");
-                        documentsRequest.Service.Delete(sourceFolderUploadUri);
-                        LoggerManager.Logger.Debug("Done Deleting.");
-
-                        factory.CustomHeaders.Remove("If-Match: *");
+                        try
+                        {
+                            LoggerManager.Logger.Debug("Attempting to Delete:");
+                            documentsRequest.Service.Delete(sourceFolderUploadUri);
+                            LoggerManager.Logger.Debug("Done Deleting.");
+                        }
+                        finally
+                        {
+                            factory.CustomHeaders.Remove("If-Match: *");
+                        }
                     }
 
                     // Skips the insert when the target is this fixed folder id, the same id the
@@ -141,10 +146,10 @@ namespace SolvaTra.ServiceProviders
 
                         Uri targetFolderUri = new Uri(documentUri);
 
-                        AtomCategory fooCategory = new AtomCategory(shared_file_title, new AtomUri("http://schemas.google.com/g/2005#kind"));
+                        AtomCategory fooCategory = new AtomCategory(shared_file_category, new AtomUri("http://schemas.google.com/g/2005#kind"));
 
                         AtomEntry entry = new AtomEntry();
-                        entry.Id = new AtomId("https://docs.google.com/feeds/default/private/full/folder%3A" + shared_file_category + "%3A" + filename);
+                        entry.Id = new AtomId("https://docs.google.com/feeds/default/private/full/" + shared_file_kind + "%3A" + filename);
 
                         entry.Categories.Add(fooCategory);
 

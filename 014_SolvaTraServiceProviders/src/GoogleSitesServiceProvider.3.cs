@@ -187,12 +187,19 @@ namespace SolvaTra.ServiceProviders
                     }
                     
                     gdataRequest.CustomHeaders.Add("X-Prettyprint: 1");
-                    LoggerManager.Logger.Debug("Retrieving entries from folder feed.");
-                    AtomEntry[] retrivedFolders = GoogleProvidersCommon.GetByQuery<SitesService>(query, ServiceHolder);
-                    LoggerManager.Logger.Debug("[" + retrivedFolders.Length + "] folders retrived.");
-                    // The header is removed only when retrieval succeeds. If GetByQuery throws,
-                    // the header stays in CustomHeaders and the next pass adds it again.
-                    gdataRequest.CustomHeaders.Remove("X-Prettyprint: 1");
+                    AtomEntry[] retrivedFolders;
+                    try
+                    {
+                        LoggerManager.Logger.Debug("Retrieving entries from folder feed.");
+                        retrivedFolders = GoogleProvidersCommon.GetByQuery<SitesService>(query, ServiceHolder);
+                        LoggerManager.Logger.Debug("[" + retrivedFolders.Length + "] folders retrived.");
+                    }
+                    finally
+                    {
+                        // The header is removed also when GetByQuery throws, so it doesn't stay in
+                        // CustomHeaders for the next pass.
+                        gdataRequest.CustomHeaders.Remove("X-Prettyprint: 1");
+                    }
                     // A synthetic root stands for the site itself. It has no UniqueId, and it is
                     // always element 0 of the list.
                     SolvaTraFolder rootFolder = new SolvaTraFolder(GetSiteUrl(), this)
