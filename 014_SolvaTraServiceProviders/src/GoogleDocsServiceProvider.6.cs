@@ -157,6 +157,8 @@ namespace SolvaTra.ServiceProviders
                         // is removed again after the update.
                         factory.CustomHeaders.Add(slug);
 
+                        try
+                        {
                         using (var fs = File.OpenRead(localFilePath))
                         {
                             WriteDebug(GetLogger(), "After factory.CustomHeaders - localFilePath");
@@ -172,11 +174,15 @@ namespace SolvaTra.ServiceProviders
                             {
                                 WriteDebug(GetLogger(), "retEntry is null");
                             }
-                            factory.CustomHeaders.Remove(slug);
 
                             DocumentEntry retEntry = (DocumentEntry)entry;
                             updatedMetadata = ReadDocumentEntry(retEntry);
                             WriteDebug(GetLogger(), "File updated");
+                        }
+                        }
+                        finally
+                        {
+                            factory.CustomHeaders.Remove(slug);
                         }
                 }
                 catch (Exception ex)
