@@ -118,7 +118,7 @@ namespace SolvaTra.ServiceProviders
 
                     if (string.Compare(sUsername, credentials.UserName) == 0)
                     {
-                        sDate = gauth_tokens[i].Substring(gauth_tokens[i].IndexOf("@@") + 1, gauth_tokens[i].Length - gauth_tokens[i].IndexOf("@@") - 1);
+                        sDate = gauth_tokens[i].Substring(gauth_tokens[i].IndexOf("@@") + 2, gauth_tokens[i].Length - gauth_tokens[i].IndexOf("@@") - 2);
                         bFound = true;
                         break;
                     }
@@ -190,10 +190,10 @@ namespace SolvaTra.ServiceProviders
                 // The query runs at most six times, with no pause between attempts.
                 int count = 6;
 
-                // Spaces become '+' for the query string, and only the part after the last '/' is
-                // used as the title.
-                remote = remote.Replace(' ', '+');
+                // Only the part after the last '/' is used as the title. It is escaped for the
+                // query string, with spaces as '+'.
                 remote = remote.Substring(remote.LastIndexOf("/") + 1);
+                remote = Uri.EscapeDataString(remote).Replace("%20", "+");
 
                 FeedQuery dlq = new FeedQuery(GoogleHelper.ResourceDocumentQuery + "/allcollections?title=" + remote + "&title-exact=true&showfolders=true&showdeleted=true");
 
