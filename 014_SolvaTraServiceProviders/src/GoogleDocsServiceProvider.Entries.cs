@@ -204,6 +204,7 @@ namespace SolvaTra.ServiceProviders
 			// the whole document is held in memory.
 			buffer = new byte[32768];
 
+			using (stream)
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
 				while (true)
