@@ -202,17 +202,36 @@ namespace SolvaTra.ServiceProviders
                     try
                     {
                         Login(this.Credentials);
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Trace(String.Format("{0} {1} ", "Error during apps account checking", Misc.printException(e)));
+                        return false;
+                    }
+                    try
+                    {
                         FeedQuery query = new FeedQuery(strPullUrl);
 
                         ServiceHolder.Service.Query(query);
                         // Any successful query of the domain's site feed marks the account as a
-                        // hosted-domain account. Any exception, including a login or network
-                        // failure, marks it as not one, and that result is saved as well.
+                        // hosted-domain account. A request refused by the server marks it as not
+                        // one and is saved; login, network or server failures are not saved.
                         googleAccount.IsAppsAccount = true;
                     }
-                    catch (Exception)
+                    catch (GDataRequestException e)
                     {
+                        HttpWebResponse response = e.Response as HttpWebResponse;
+                        if (response == null || (int)response.StatusCode >= 500)
+                        {
+                            logger.Trace(String.Format("{0} {1} ", "Error during apps account checking", Misc.printException(e)));
+                            return false;
+                        }
                         googleAccount.IsAppsAccount = false;
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Trace(String.Format("{0} {1} ", "Error during apps account checking", Misc.printException(e)));
+                        return false;
                     }
                     SettingsManager.saveAccount(googleAccount);
                 }
