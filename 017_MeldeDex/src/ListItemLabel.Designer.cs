@@ -63,6 +63,7 @@ namespace MeldeDex
             if (this.obj is SolvaTra.Common.Objects.SolvaTraFileMetadata)
             {
                 lblObjectMessage.Text = ((SolvaTra.Common.Objects.SolvaTraFileMetadata)this.obj).Name;
+                UpdateUiLayout();
             }
             if (this.obj is SolvaTra.Common.Interfaces.ISolvaTraServiceProvider)
             {
