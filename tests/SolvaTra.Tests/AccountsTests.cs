@@ -128,6 +128,33 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
+        public void OldSettingsFileWithAnUnreadableAccount_IsKept_AndTheAccountsReadBeforeItMigrated()
+        {
+            using (var home = new TestHome())
+            {
+                string oldUserSettings = Path.Combine(CommonUtilities.AppDataPath, "Solvatra-UserSettings.config");
+                string oldSocialSettings = Path.Combine(CommonUtilities.AppDataPath, "SocialSettings.xml");
+                new XElement("UserSettings", new[] { "https://old.jive.test/__services", "not an address" }.Select(domain =>
+                    new XElement("Account", new XElement("AccountName", "bob"), new XElement("CustomProperties",
+                        new XElement("CredentialsDomain", domain), new XElement("LoginType", "Basic"), new XElement("AccountEnabled", "true"))))).Save(oldUserSettings);
+                SocialConfigurationManager.SetConfiguration("SocialProviderTwitterData", "token^secret");
+                try
+                {
+                    AccountsConfigManager.AccountsConfigFilePathForTesting = Path.Combine(home.Path, "new.config");
+                    Assert.Equal(new[] { AccountType.Twitter, AccountType.Jive }, AccountsConfigManager.GetAccounts().Select(a => a.AccountType).ToArray());
+                    Assert.True(File.Exists(oldUserSettings));
+                    Assert.False(File.Exists(oldSocialSettings));
+                }
+                finally
+                {
+                    AccountsConfigManager.AccountsConfigFilePathForTesting = null;
+                    File.Delete(oldUserSettings);
+                    File.Delete(oldSocialSettings);
+                }
+            }
+        }
+
+        [Fact]
         public void AccountsFileWithABadAccount_IsBackedUp_AndTheFirstOfEachIdKept()
         {
             using (var home = new TestHome())

@@ -27,7 +27,11 @@ namespace SolvaTra.Tests
             public void GetContactsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactsCompleted(this, new GetContactsCompletedEventArgs(_contacts) { UserToken = token }));
             public void GetContactsAsync(SolvaTraContactsGroup group, object token) => GetContactsAsync(token);
             public List<SolvaTraContactsGroup> GetContactGroups() => new List<SolvaTraContactsGroup>();
-            public void GetContactGroupsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactGroupsCompleted(this, new GetContactGroupsCompletedEventArgs(GetContactGroups()) { UserToken = token }));
+            public void GetContactGroupsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactGroupsCompleted(this, FailGroups
+                ? new GetContactGroupsCompletedEventArgs(null) { UserToken = token, Errors = new Exception("offline") }
+                : new GetContactGroupsCompletedEventArgs(GetContactGroups()) { UserToken = token }));
+            /// <summary>The groups request fails, as a provider's does offline.</summary>
+            public bool FailGroups;
         }
 
         /// <summary>Lets the form's thread run until the condition holds (4 s at most), then asserts it.</summary>
@@ -98,6 +102,37 @@ namespace SolvaTra.Tests
                 picker.EmailAddress = "carl@x.test";
                 Assert.Equal("carl@x.test", picker.EmailAddress);
             }
+        }
+
+        [Fact]
+        public void ContactPicker_FilledBeforeItsFormIsShown_SuggestsTheAddresses()
+        {
+            // The Collaborate form fills its pickers in its constructor, before it is shown.
+            var picker = new SolvaTraContactPicker();
+            picker.AddContactProvider(new AddressBook());
+            picker.Populate();
+            Until(() => picker.Controls.OfType<TextBox>().Single().AutoCompleteCustomSource.Count == 6);
+        }
+
+        [Fact]
+        public void ContactsDialog_EndsLoading_WhenAProviderCannotListItsGroups()
+        {
+            var dialog = new ContactsListForm();
+            bool? loadingShown = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            int ticks = 0;
+            timer.Tick += (s, e) =>
+            {
+                Control label = Find<Control>(dialog, "lblLoadContactsText");
+                if ((Find<TreeView>(dialog, "treeView1").Nodes.Count < 3 || label.Visible) && ++ticks < 100) return;
+                timer.Stop();
+                loadingShown = label.Visible;
+                dialog.Close();
+            };
+            timer.Start();
+            var emails = new List<SolvaTraEmail>();
+            dialog.ShowDialog(new ISolvaTraContactProvider[] { new AddressBook { FailGroups = true } }, ref emails);
+            Assert.False(loadingShown);
         }
     }
 }

@@ -112,6 +112,51 @@ namespace SolvaTra.Tests
             Assert.Equal(3, Call(baseB, "GetRow"));
             Directory.Delete(dir, true);
         }
+
+        // A server copy saved without the add-in's tracking holds none of the user's ids: the row
+        // and cell passes still run over the rows the user deleted.
+        [Fact]
+        public void RowAndCellPassesRunAgainstAnUntrackedServerBook()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "untracked-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var app = new Excel.Application();
+            Excel.Workbook book = app.Workbooks.Add(), plain = app.Workbooks.Add();
+            for (int row = 1; row <= 4; row++)
+            {
+                Cell(book, row, 1).Formula = "r" + row;
+                Cell(plain, row, 1).Formula = "r" + row;
+            }
+            Call(New("WorkbookSessions.WorkbookHandle", "tracked", book), "RefreshPane", true);
+            book.SaveAs(Path.Combine(dir, "base.xml"));
+            File.Copy(Path.Combine(dir, "base.xml"), Path.Combine(dir, "user.xml"));
+            plain.SaveAs(Path.Combine(dir, "server.xml"));
+            Excel.Workbook server = app.Workbooks.Open(Path.Combine(dir, "server.xml")), user = app.Workbooks.Open(Path.Combine(dir, "user.xml"));
+            Cell(user, 1, 1).EntireRow.Delete();
+            Cell(user, 1, 1).EntireRow.Delete();
+
+            object serverHandle, userHandle, baseHandle;
+            Pair(app, dir, server, user, out serverHandle, out userHandle, out baseHandle);
+            Call(New("SheetSync.Reconciliation.SheetSyncJob", serverHandle, userHandle, baseHandle), "Execute");
+            Pair(app, dir, server, user, out serverHandle, out userHandle, out baseHandle);
+            Call(New("WorksheetSync.RowSyncJob", serverHandle, userHandle, baseHandle), "Execute");
+            Directory.Delete(dir, true);
+        }
+
+        // A sheet named with a quote is written quoted, the quote doubled, in the tracking; it is
+        // read back to the same sheet and cell.
+        [Fact]
+        public void TrackingOfASheetNamedWithAQuoteIsReadBack()
+        {
+            Excel.Workbook book = new Excel.Application().Workbooks.Add();
+            var sheet = (Excel.Worksheet)book.Worksheets["Sheet1"];
+            ((Excel.Range)sheet.Cells[2, 2]).Formula = "x";
+            sheet.Name = "Ann's";
+            Call(New("WorkbookSessions.WorkbookHandle", "tracked", book), "RefreshPane", true);
+            object cell = ((IEnumerable)Call(Call(New("WorkbookSessions.WorkbookHandle", "again", book), "GetCatalog"), "GetItems")).Cast<object>().Single();
+            Assert.NotNull(Call(cell, "GetSheet"));
+            Assert.Equal(new object[] { 2, 2 }, new[] { Call(cell, "GetRow"), Call(cell, "GetColumn") });
+        }
     }
 
     public class PowerPointMergeTests

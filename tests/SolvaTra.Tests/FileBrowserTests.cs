@@ -67,5 +67,22 @@ namespace SolvaTra.Tests
                 }
             });
         }
+
+        [Fact]
+        public void Browser_ClosedWhileLoading_LeavesTheNextBrowsersSearchOpen()
+        {
+            ProviderUITests.WithVelnoDor((ann, folder, plan) =>
+            {
+                using (var first = new Form())
+                {
+                    ProviderUITests.Browse(first, OfficeFileType.WordDocumentX);
+                }
+                using (var form = new Form())
+                {
+                    var browser = ProviderUITests.Browse(form, OfficeFileType.WordDocumentX);
+                    ProviderUITests.Pump(() => browser.SearchEnabled);
+                }
+            });
+        }
     }
 }

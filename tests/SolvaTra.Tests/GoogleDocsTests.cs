@@ -59,5 +59,27 @@ namespace SolvaTra.Tests
                 Assert.Single(Directory.GetFiles(Path.Combine(store.Path, "ann@example.com"), "*.xml"));
             }
         }
+
+        [Fact]
+        public void DocsAccountMovesAFileToAnotherFolder()
+        {
+            using (var store = new GDataStore())
+            {
+                store.AddAccount("ann@example.com");
+                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                docs.CreateFolder("Drafts", (SolvaTraFolder)null);
+                docs.CreateFolder("Final", (SolvaTraFolder)null);
+                var folders = docs.GetFoldersList()[0].Folders;
+                SolvaTraFolder drafts = folders.Single(f => f.Name == "Drafts"), final = folders.Single(f => f.Name == "Final");
+                string local = Path.Combine(store.Home, "report.doc");
+                File.WriteAllText(local, "first");
+                docs.UploadFile(local, "report", drafts, false);
+
+                docs.MoveFile(docs.GetFilesList(drafts).Single(), drafts, final);
+                Assert.Empty(docs.GetFilesList(drafts));
+                Assert.Equal(new[] { "report.doc" }, docs.GetFilesList(final).Select(f => f.Name));
+            }
+        }
     }
 }

@@ -139,5 +139,35 @@ namespace SolvaTra.Tests
                 }
             }
         }
+
+        [Fact]
+        public void GoogleSites_BrowserEndsTheLoadOfAnAccountWithoutSites()
+        {
+            using (var store = new GDataStore())
+            {
+                store.AddAccount("bob@example.com", "secret");
+                RemoveProviders();
+                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "sitesui-" + Guid.NewGuid().ToString("N"), UserName = "bob@example.com", ServiceProvider = "GoogleSites" };
+                AbstractServiceProvider.AddAccount(settings, new NetworkCredential("bob@example.com", "secret"));
+                // The browser tells that the account has no sites.
+                var timer = new Timer { Interval = 50 };
+                timer.Tick += (s, e) => { foreach (Form box in MessageBoxes.Open()) box.DialogResult = DialogResult.OK; };
+                timer.Start();
+                try
+                {
+                    using (var form = new Form())
+                    {
+                        var browser = Browse(form);
+                        Pump(() => browser.SearchEnabled);
+                        Assert.Empty(browser.NavigationTree.Nodes[0].Nodes[0].Nodes);
+                    }
+                }
+                finally
+                {
+                    timer.Dispose();
+                    RemoveProviders();
+                }
+            }
+        }
     }
 }

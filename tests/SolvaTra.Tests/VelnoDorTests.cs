@@ -109,6 +109,18 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
+        public void Search_FindsTheFilesNamedWithTheWholeTerm()
+        {
+            var ann = SignIn("ann", "pw1");
+            var folder = ann.CreateFolder("Notes", ann.GetWorkspaceList().Single(w => w.Name == "Shared"));
+            string local = Path.Combine(dataDir, "note.docx");
+            File.WriteAllText(local, "x");
+            ann.UploadFile(local, "a&b.docx", folder, false);
+            ann.UploadFile(local, "a.docx", folder, false);
+            Assert.Equal(new[] { "a&b.docx" }, ann.Search("a&b").Select(f => f.Name));
+        }
+
+        [Fact]
         public void Locks_Comments_Subscribers_Favorites()
         {
             var ann = SignIn("ann", "pw1");
