@@ -37,12 +37,11 @@ namespace IxriVia.TaskPanes.Excel
         {
             InitializeComponent();
 
-            // The tags match the view mode numbers that RefreshView switches on and that
-            // QuickActionClicked passes to SwitchView, so 1, 2 and 3 must stay in step with the
-            // session's modes.
-            firstOptionButton.Tag = 1;
-            secondOptionButton.Tag = 2;
-            manualButton.Tag = 3;
+            // The tags are the session's view modes, which RefreshView switches on and
+            // QuickActionClicked passes to SwitchView.
+            firstOptionButton.Tag = MergeSession.ShowLocal;
+            secondOptionButton.Tag = MergeSession.ShowRemote;
+            manualButton.Tag = MergeSession.ShowOriginal;
         }
 
         /// <summary>
@@ -79,16 +78,16 @@ namespace IxriVia.TaskPanes.Excel
             // disable updates
             SuspendLayout();
 
-            // A mode other than 1, 2 or 3 leaves the quick buttons as they are.
+            // Any other mode leaves the quick buttons as they are.
             switch (session.ViewMode)
             {
-                case 1:
+                case MergeSession.ShowLocal:
                     firstOptionButton.Checked = true;
                     break;
-                case 2:
+                case MergeSession.ShowRemote:
                     secondOptionButton.Checked = true;
                     break;
-                case 3:
+                case MergeSession.ShowOriginal:
                     manualButton.Checked = true;
                     break;
             }
@@ -102,7 +101,7 @@ namespace IxriVia.TaskPanes.Excel
             foreach (Control oldControl in oldBoxes)
                 if (oldControl is GroupControl)
                     oldControl.Dispose();
-            if (session.ViewMode == 3)
+            if (session.ViewMode == MergeSession.ShowOriginal)
             {
                 Font smallTextFont = new Font(ResourceStrings.Get(146612), 9);
                 Font headingFont = new Font(ResourceStrings.Get(146628), 10, FontStyle.Bold);
