@@ -35,36 +35,36 @@ namespace IxriVia.Merge.Excel.DevData
             return IsColumnRange ? cell.EntireColumn : cell.EntireRow;
         }
 
-        public SheetRef ThvDHDOQG() { return sheet; }
-        public string NgLv68MS9() { return uid; }
-        public int LNNRVFYSx() { return index; }
-        public bool Ig5I6FPuI() { return IsColumnRange; }
+        public SheetRef GetSheet() { return sheet; }
+        public string GetId() { return uid; }
+        public int GetIndex() { return index; }
+        public bool IsColumn() { return IsColumnRange; }
         /// <summary>The sheet's key (its name), the same in every version of the workbook.</summary>
-        public string FCKLnHbVE() { return sheet == null ? null : sheet.GetName(); }
-        public global::Microsoft.Office.Interop.Excel.Range vqsLiYyP4() { return GetRange(); }
+        public string GetSheetKey() { return sheet == null ? null : sheet.GetName(); }
+        public global::Microsoft.Office.Interop.Excel.Range GetEntireRange() { return GetRange(); }
         /// <summary>This and the next rows (or columns), count of them in all.</summary>
-        public global::Microsoft.Office.Interop.Excel.Range __n590344cc521f0806c2f8614f(int count)
+        public global::Microsoft.Office.Interop.Excel.Range GetBlockRange(int count)
         {
             return IsColumnRange ? GetRange().get_Resize(null, count) : GetRange().get_Resize(count, null);
         }
-        public void pTrebG6ke(int value) { index = value; }
-        public void ld(SheetRef value) { sheet = value; }
-        public void EteclHbwi(SheetRef value) { sheet = value; }
-        public void esxAqgu7Z(bool value) { formatDirty = value; }
-        public void rnGOMDkNV(bool value) { moved = value; }
+        public void SetIndex(int value) { index = value; }
+        public void MoveToSheet(SheetRef value) { sheet = value; }
+        public void SetSheet(SheetRef value) { sheet = value; }
+        public void SetFormatDirty(bool value) { formatDirty = value; }
+        public void SetMoved(bool value) { moved = value; }
         internal bool IsFormatDirty { get { return formatDirty; } }
         internal bool IsMoved { get { return moved; } }
         /// <summary>Same place: same sheet and index.</summary>
-        public bool HIgPpV5aa(RowReference other) { return FCKLnHbVE() == other.FCKLnHbVE() && index == other.index; }
+        public bool PositionEquals(RowReference other) { return GetSheetKey() == other.GetSheetKey() && index == other.index; }
         /// <summary>Same format: height of a row, width of a column.</summary>
-        public bool bHHD1Pi7R(RowReference other)
+        public bool FormatEquals(RowReference other)
         {
             global::Microsoft.Office.Interop.Excel.Range mine = GetRange(), theirs = other.GetRange();
             return IsColumnRange ? mine.ColumnWidth == theirs.ColumnWidth : mine.RowHeight == theirs.RowHeight;
         }
 
         /// <summary>The tracked cells that sit in this row or column (read once, then kept as its own).</summary>
-        public IList<CellAddress> BsuxhsLMk()
+        public IList<CellAddress> GetTags()
         {
             if (tags == null) BindTags();
             return tags;
@@ -78,7 +78,7 @@ namespace IxriVia.Merge.Excel.DevData
         }
 
         /// <summary>A new tracked row or column (with no cells yet).</summary>
-        public static RowReference eBJo595wG(string uid, SheetRef sheet, int index, bool isColumn)
+        public static RowReference Create(string uid, SheetRef sheet, int index, bool isColumn)
         {
             RowReference created = isColumn ? (RowReference)new ColumnRange(uid, sheet, index) : new RowRange(uid, sheet, index);
             created.tags = new List<CellAddress>();

@@ -218,7 +218,7 @@ namespace WorkbookSessions
         {
             if (S4hAQiG7e(sheet.GetName(), index, column) == null)
             {
-                Add(RowReference.eBJo595wG(IdSource != null ? IdSource.GetNewId(!column) : Guid.NewGuid().ToString("N"), sheet, index, column));
+                Add(RowReference.Create(IdSource != null ? IdSource.GetNewId(!column) : Guid.NewGuid().ToString("N"), sheet, index, column));
                 ((RowReference)references[references.Count - 1]).BindTags();
             }
         }
@@ -229,7 +229,7 @@ namespace WorkbookSessions
         /// <summary>Clears the moved and format marks of the rows (or columns) before they are compared again.</summary>
         public void DlObwIqpQ(bool columns)
         {
-            foreach (RowReference row in mv6QK0FAM(columns)) { row.rnGOMDkNV(false); row.esxAqgu7Z(false); }
+            foreach (RowReference row in mv6QK0FAM(columns)) { row.SetMoved(false); row.SetFormatDirty(false); }
         }
         /// <summary>The tracked columns (true) or rows (false).</summary>
         public IList<RowReference> mv6QK0FAM(bool columns) { return GetRowReferences().Where(r => r.IsColumnRange == columns).ToList(); }
@@ -240,7 +240,7 @@ namespace WorkbookSessions
         /// <summary>The live row (or column) at an index of a sheet.</summary>
         public RowReference S4hAQiG7e(string sheetKey, int index, bool column)
         {
-            return references.OfType<RowReference>().FirstOrDefault(r => !r.IsDeleted && r.IsColumnRange == column && r.Index == index && r.FCKLnHbVE() == sheetKey);
+            return references.OfType<RowReference>().FirstOrDefault(r => !r.IsDeleted && r.IsColumnRange == column && r.Index == index && r.GetSheetKey() == sheetKey);
         }
         /// <summary>Writes the tracking to the dev-data sheet.</summary>
         public void vj4N41San() { owner.RefreshPane(false); }

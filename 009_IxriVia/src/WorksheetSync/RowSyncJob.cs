@@ -82,18 +82,18 @@ namespace WorksheetSync
 
             foreach (var modifiedRow in ((SyncItemSet<RowReference, RowReference>)ourThems).x8ePBoJ7j())
             {
-                VisitedNodes.Add(modifiedRow.ThvDHDOQG());
+                VisitedNodes.Add(modifiedRow.GetSheet());
             }
 
             foreach (var modifiedRow in ourThems.mh())
             {
-                VisitedNodes.Add(modifiedRow.ThvDHDOQG());
+                VisitedNodes.Add(modifiedRow.GetSheet());
             }
 
             // Process all deleted
             foreach (var modifiedRow in ourThems.lt())
             {
-                VisitedNodes.Add(modifiedRow.ThvDHDOQG());
+                VisitedNodes.Add(modifiedRow.GetSheet());
             }
 
             // Only structural changes on either side enter this block. Formatting-only differences
@@ -167,9 +167,9 @@ namespace WorksheetSync
             {
                 // Rows without a sheet, or rejected by the two checks on their sheet, are not
                 // compared at all.
-                if (rowMine.ThvDHDOQG() != null && !rowMine.ThvDHDOQG().ln() && rowMine.ThvDHDOQG().lo(rowMine))
+                if (rowMine.GetSheet() != null && !rowMine.GetSheet().ln() && rowMine.GetSheet().lo(rowMine))
                 {
-                    var rowOriginal = sheetMineTemp.uTFexeKlV().oU8m8LUUi<RowReference>(rowMine.NgLv68MS9());
+                    var rowOriginal = sheetMineTemp.uTFexeKlV().oU8m8LUUi<RowReference>(rowMine.GetId());
 
                     if (rowOriginal == null)
                     {
@@ -177,30 +177,30 @@ namespace WorksheetSync
                         ((SyncItemSet<RowReference, RowReference>)ourThem).x8ePBoJ7j().Add(rowMine);
                         ourThem.lu().Add(rowMine);
 
-                        rowMine.esxAqgu7Z(true);
+                        rowMine.SetFormatDirty(true);
                     }
                     else if (rowMine.IsDeleted)
                     {
                         // rowMine is deleted
                         ourThem.lt().Add(rowMine);
 
-                        rowMine.esxAqgu7Z(true);
+                        rowMine.SetFormatDirty(true);
                     }
                     else
                     {
-                        if (rowMine.HIgPpV5aa(rowOriginal) == false)
+                        if (rowMine.PositionEquals(rowOriginal) == false)
                         {
                             // rowOriginal != rowMine so dirty it
                             ourThem.mh().Add(rowMine);
-                            rowMine.rnGOMDkNV(true);
+                            rowMine.SetMoved(true);
                         }
 
-                        if (rowMine.bHHD1Pi7R(rowOriginal) == false)
+                        if (rowMine.FormatEquals(rowOriginal) == false)
                         {
                             // rowOriginal != rowMine so dirty it
                             ourThem.lu().Add(rowMine);
 
-                            rowMine.esxAqgu7Z(true);
+                            rowMine.SetFormatDirty(true);
                         }
                     }
                 }
@@ -240,37 +240,37 @@ namespace WorksheetSync
                 var myRowDown = FindNextExisting(toInsert);
                 if (myRowDown != null)
                 {
-                    if (myRowDown.ThvDHDOQG().lo(myRowDown) || myRowDown.ThvDHDOQG().lo(myRowDown) ||
-                        toInsert.BsuxhsLMk().Count > 0)
+                    if (myRowDown.GetSheet().lo(myRowDown) || myRowDown.GetSheet().lo(myRowDown) ||
+                        toInsert.GetTags().Count > 0)
                     {
                         // Cut appropriate row if exists next to it and insert it!
                         log.DebugFormat(ResourceStrings.ucqPVPIPs(74912), toInsert);
 
                         // The sheet row is inserted first, so the new reference created next takes
                         // the freed position. Indexes at or below it are then shifted one down.
-                        myRowDown.vqsLiYyP4().Insert(Missing.Value);
+                        myRowDown.GetEntireRange().Insert(Missing.Value);
 
-                        var newRow = RowReference.eBJo595wG(toInsert.NgLv68MS9(), myRowDown.ThvDHDOQG(),
-                            myRowDown.LNNRVFYSx(), myRowDown.Ig5I6FPuI());
+                        var newRow = RowReference.Create(toInsert.GetId(), myRowDown.GetSheet(),
+                            myRowDown.GetIndex(), myRowDown.IsColumn());
 
-                        newRow.vqsLiYyP4().Clear();
+                        newRow.GetEntireRange().Clear();
 
-                        ShiftIndexesDown(myRowDown.ThvDHDOQG(), myRowDown);
+                        ShiftIndexesDown(myRowDown.GetSheet(), myRowDown);
 
                         Source.uTFexeKlV().MckUAZaDn(newRow);
                     }
                 }
                 else
                 {
-                    if (toInsert.BsuxhsLMk().Count > 0)
+                    if (toInsert.GetTags().Count > 0)
                     {
                         log.DebugFormat(ResourceStrings.ucqPVPIPs(74982), toInsert);
 
                         // With no existing row below, the position is offset by the count of the
                         // other side's inserts. For example, 2 inserts and an index of 5 give 7.
-                        var index = ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j().Count + toInsert.LNNRVFYSx();
+                        var index = ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j().Count + toInsert.GetIndex();
 
-                        var newRow = RowReference.eBJo595wG(toInsert.NgLv68MS9(), toInsert.ThvDHDOQG().b8E3nWWAc(), index, toInsert.Ig5I6FPuI());
+                        var newRow = RowReference.Create(toInsert.GetId(), toInsert.GetSheet().b8E3nWWAc(), index, toInsert.IsColumn());
                         Source.uTFexeKlV().MckUAZaDn(newRow);
                     }
                 }
@@ -282,16 +282,16 @@ namespace WorksheetSync
         {
             foreach (var toDelete in directions.lt())
             {
-                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(toDelete.NgLv68MS9());
+                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(toDelete.GetId());
                 if (mine != null && !mine.IsDeleted)
                 {
                     log.DebugFormat(ResourceStrings.ucqPVPIPs(75096), toDelete);
 
-                    mine.vqsLiYyP4().Delete(Missing.Value);
+                    mine.GetEntireRange().Delete(Missing.Value);
                     // Set System Index to 0
-                    mine.pTrebG6ke(0);
+                    mine.SetIndex(0);
 
-                    foreach (var tagRow in mine.BsuxhsLMk())
+                    foreach (var tagRow in mine.GetTags())
                     {
                         tagRow.v6AnCAMeM(true);
                     }
@@ -308,25 +308,25 @@ namespace WorksheetSync
         {
             foreach (var rowChange in directions.lu())
             {
-                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(rowChange.NgLv68MS9());
+                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(rowChange.GetId());
                 if (mine != null && !mine.IsDeleted)
                 {
                     // Only row height, column width and font properties are copied. Rows missing
                     // or deleted in the source are skipped.
-                    mine.vqsLiYyP4().RowHeight = rowChange.vqsLiYyP4().RowHeight;
-                    mine.vqsLiYyP4().ColumnWidth = rowChange.vqsLiYyP4().ColumnWidth;
-                    mine.vqsLiYyP4().Font.Background = rowChange.vqsLiYyP4().Font.Background;
-                    mine.vqsLiYyP4().Font.Bold = rowChange.vqsLiYyP4().Font.Bold;
-                    mine.vqsLiYyP4().Font.Color = rowChange.vqsLiYyP4().Font.Color;
-                    mine.vqsLiYyP4().Font.FontStyle = rowChange.vqsLiYyP4().Font.FontStyle;
-                    mine.vqsLiYyP4().Font.Italic = rowChange.vqsLiYyP4().Font.Italic;
-                    mine.vqsLiYyP4().Font.Name = rowChange.vqsLiYyP4().Font.Name;
-                    mine.vqsLiYyP4().Font.OutlineFont = rowChange.vqsLiYyP4().Font.OutlineFont;
-                    mine.vqsLiYyP4().Font.Shadow = rowChange.vqsLiYyP4().Font.Shadow;
-                    mine.vqsLiYyP4().Font.Size = rowChange.vqsLiYyP4().Font.Size;
-                    mine.vqsLiYyP4().Font.Strikethrough = rowChange.vqsLiYyP4().Font.Strikethrough;
-                    mine.vqsLiYyP4().Font.Subscript = rowChange.vqsLiYyP4().Font.Subscript;
-                    mine.vqsLiYyP4().Font.Underline = rowChange.vqsLiYyP4().Font.Underline;
+                    mine.GetEntireRange().RowHeight = rowChange.GetEntireRange().RowHeight;
+                    mine.GetEntireRange().ColumnWidth = rowChange.GetEntireRange().ColumnWidth;
+                    mine.GetEntireRange().Font.Background = rowChange.GetEntireRange().Font.Background;
+                    mine.GetEntireRange().Font.Bold = rowChange.GetEntireRange().Font.Bold;
+                    mine.GetEntireRange().Font.Color = rowChange.GetEntireRange().Font.Color;
+                    mine.GetEntireRange().Font.FontStyle = rowChange.GetEntireRange().Font.FontStyle;
+                    mine.GetEntireRange().Font.Italic = rowChange.GetEntireRange().Font.Italic;
+                    mine.GetEntireRange().Font.Name = rowChange.GetEntireRange().Font.Name;
+                    mine.GetEntireRange().Font.OutlineFont = rowChange.GetEntireRange().Font.OutlineFont;
+                    mine.GetEntireRange().Font.Shadow = rowChange.GetEntireRange().Font.Shadow;
+                    mine.GetEntireRange().Font.Size = rowChange.GetEntireRange().Font.Size;
+                    mine.GetEntireRange().Font.Strikethrough = rowChange.GetEntireRange().Font.Strikethrough;
+                    mine.GetEntireRange().Font.Subscript = rowChange.GetEntireRange().Font.Subscript;
+                    mine.GetEntireRange().Font.Underline = rowChange.GetEntireRange().Font.Underline;
                 }
             }
         }
@@ -355,19 +355,19 @@ namespace WorksheetSync
 
                     // Cuts as many rows as the block holds, starting at its first row, so the
                     // block must be contiguous, which FindLargestMove ensures.
-                    movedRowsColumns[0].__n590344cc521f0806c2f8614f(movedRowsColumns.Count).Cut(Missing.Value);
+                    movedRowsColumns[0].GetBlockRange(movedRowsColumns.Count).Cut(Missing.Value);
 
-                    toRow.vqsLiYyP4().Insert(Missing.Value);
+                    toRow.GetEntireRange().Insert(Missing.Value);
 
                     foreach (var rowColumn in movedRowsColumns)
                     {
                         // Only rows whose sheet differs from the target's are removed at the old
                         // position and reassigned. Rows already on the target sheet are moved by
                         // the cut and insert alone.
-                        if (rowColumn.ThvDHDOQG() != toRow.ThvDHDOQG())
+                        if (rowColumn.GetSheet() != toRow.GetSheet())
                         {
-                            ((Excel.Range)((Excel._Worksheet)rowColumn.ThvDHDOQG().mu4Xc5U3Z()).Rows[movedRowsColumns[0].LNNRVFYSx(), Missing.Value]).Delete(Missing.Value);
-                            rowColumn.ld(toRow.ThvDHDOQG());
+                            ((Excel.Range)((Excel._Worksheet)rowColumn.GetSheet().mu4Xc5U3Z()).Rows[movedRowsColumns[0].GetIndex(), Missing.Value]).Delete(Missing.Value);
+                            rowColumn.MoveToSheet(toRow.GetSheet());
                         }
                     }
 
@@ -391,7 +391,7 @@ namespace WorksheetSync
             Dictionary<RowReference, RowReference> movedPairs = new Dictionary<RowReference, RowReference>();
             foreach (var movedRowColumn in directions.mh())
             {
-                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(movedRowColumn.NgLv68MS9());
+                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(movedRowColumn.GetId());
 
                 if (mine != null && !mine.IsDeleted)
                 {
@@ -418,7 +418,7 @@ namespace WorksheetSync
             var greatest = 1;
             foreach (var movedPair in movedPairs)
             {
-                var pagesBetween = Math.Abs(movedPair.Key.LNNRVFYSx() - movedPair.Value.LNNRVFYSx());
+                var pagesBetween = Math.Abs(movedPair.Key.GetIndex() - movedPair.Value.GetIndex());
                 if (greatest < pagesBetween)
                 {
                     greatest = pagesBetween;
@@ -442,7 +442,7 @@ namespace WorksheetSync
                     // so adjacent rows are cut in one block.
                     foreach (var movedPair in movedPairs)
                     {
-                        if (movedPair.Value == myMovedRowsColumns[0] && movedPair.Key.LNNRVFYSx() == myMovedRowsColumns[0].LNNRVFYSx() - 1)
+                        if (movedPair.Value == myMovedRowsColumns[0] && movedPair.Key.GetIndex() == myMovedRowsColumns[0].GetIndex() - 1)
                         {
                             bFound = true;
                             myMovedRowsColumns.Insert(0, movedPair.Key);
@@ -459,15 +459,15 @@ namespace WorksheetSync
             // The search starts one past the given row and walks down. It returns null once the
             // lookup yields nothing at the next index. Matches that are deleted are skipped and
             // the walk continues.
-            int searchIndex = movedRowColumn.LNNRVFYSx() + 1;
+            int searchIndex = movedRowColumn.GetIndex() + 1;
             while (found == null)
             {
-                var destinationRowColumn = Destination.uTFexeKlV().S4hAQiG7e(movedRowColumn.FCKLnHbVE(), searchIndex, movedRowColumn.Ig5I6FPuI());
+                var destinationRowColumn = Destination.uTFexeKlV().S4hAQiG7e(movedRowColumn.GetSheetKey(), searchIndex, movedRowColumn.IsColumn());
                 if (destinationRowColumn == null)
                 {
                     break;
                 }
-                found = Source.uTFexeKlV().oU8m8LUUi<RowReference>(destinationRowColumn.NgLv68MS9());
+                found = Source.uTFexeKlV().oU8m8LUUi<RowReference>(destinationRowColumn.GetId());
 
                 found = found != null && found.IsDeleted == true ? null : found;
                 searchIndex++;
@@ -489,7 +489,7 @@ namespace WorksheetSync
                     {
                         // The index is taken from the Excel range's Column or Row. A failure is
                         // logged and that row is skipped, so one bad range does not stop the rest.
-                        row.pTrebG6ke(columns ? row.vqsLiYyP4().Column : row.vqsLiYyP4().Row);
+                        row.SetIndex(columns ? row.GetEntireRange().Column : row.GetEntireRange().Row);
                     }
                     catch (Exception ex)
                     {
@@ -504,12 +504,12 @@ namespace WorksheetSync
         {
             // Every reference on the same sheet at the insert index or below moves down one. For
             // example, an insert at 4 turns 4 and 7 into 5 and 8.
-            int index = insertedAt.LNNRVFYSx();
-            foreach (var row in Source.uTFexeKlV().mv6QK0FAM(insertedAt.Ig5I6FPuI()))
+            int index = insertedAt.GetIndex();
+            foreach (var row in Source.uTFexeKlV().mv6QK0FAM(insertedAt.IsColumn()))
             {
-                if (row.ThvDHDOQG() == sheet && row.LNNRVFYSx() >= index)
+                if (row.GetSheet() == sheet && row.GetIndex() >= index)
                 {
-                    row.pTrebG6ke(row.LNNRVFYSx() + 1);
+                    row.SetIndex(row.GetIndex() + 1);
                 }
             }
         }
@@ -519,15 +519,15 @@ namespace WorksheetSync
         {
             foreach (var inserted in ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j())
             {
-                if (inserted.ThvDHDOQG().vj4N41San().lo(inserted))
+                if (inserted.GetSheet().vj4N41San().lo(inserted))
                 {
-                    foreach (var row in sheetTemp.uTFexeKlV().mv6QK0FAM(inserted.Ig5I6FPuI()))
+                    foreach (var row in sheetTemp.uTFexeKlV().mv6QK0FAM(inserted.IsColumn()))
                     {
                         // Only indexes strictly greater than the inserted one are decremented. For
                         // example, removing 4 turns 5 and 9 into 4 and 8, while 4 itself is kept.
-                        if (row.ThvDHDOQG() == inserted.ThvDHDOQG() && row.LNNRVFYSx() > inserted.LNNRVFYSx())
+                        if (row.GetSheet() == inserted.GetSheet() && row.GetIndex() > inserted.GetIndex())
                         {
-                            row.pTrebG6ke(row.LNNRVFYSx() - 1);
+                            row.SetIndex(row.GetIndex() - 1);
                         }
                     }
                 }
@@ -541,25 +541,25 @@ namespace WorksheetSync
             {
                 // Only the first tag's index is compared. If it already matches, the remaining
                 // tags are left as they are.
-                if (row.BsuxhsLMk().Count > 0 &&
-                    row.BsuxhsLMk()[0].CeEMhg1xZ() != row.LNNRVFYSx())
+                if (row.GetTags().Count > 0 &&
+                    row.GetTags()[0].CeEMhg1xZ() != row.GetIndex())
                 {
-                    foreach (var tag in row.BsuxhsLMk())
+                    foreach (var tag in row.GetTags())
                     {
-                        tag.ygJUdrxLP(row.LNNRVFYSx());
-                        tag.EteclHbwi(row.ThvDHDOQG());
+                        tag.ygJUdrxLP(row.GetIndex());
+                        tag.EteclHbwi(row.GetSheet());
                     }
                 }
             }
 
             foreach (var column in Source.uTFexeKlV().KF3Jy0hc6())
             {
-                if (column.BsuxhsLMk().Count > 0 && column.BsuxhsLMk()[0].SS4ONaXy5() != column.LNNRVFYSx())
+                if (column.GetTags().Count > 0 && column.GetTags()[0].SS4ONaXy5() != column.GetIndex())
                 {
-                    foreach (var tag in column.BsuxhsLMk())
+                    foreach (var tag in column.GetTags())
                     {
-                        tag.Ig5I6FPuI(column.LNNRVFYSx());
-                        tag.EteclHbwi(column.ThvDHDOQG());
+                        tag.Ig5I6FPuI(column.GetIndex());
+                        tag.EteclHbwi(column.GetSheet());
                     }
                 }
             }
@@ -572,31 +572,31 @@ namespace WorksheetSync
         {
             foreach (var row in Source.uTFexeKlV().RsK6CVo3A())
             {
-                var myRow = temp.uTFexeKlV().oU8m8LUUi<RowReference>(row.NgLv68MS9());
+                var myRow = temp.uTFexeKlV().oU8m8LUUi<RowReference>(row.GetId());
                 if (myRow != null)
                 {
                     var dirty = false;
                     // The source's index and sheet are authoritative. The copy's tags are
                     // rewritten only when one of them differed.
-                    if (row.LNNRVFYSx() != myRow.LNNRVFYSx())
+                    if (row.GetIndex() != myRow.GetIndex())
                     {
-                        myRow.pTrebG6ke(row.LNNRVFYSx());
+                        myRow.SetIndex(row.GetIndex());
                         dirty = true;
                     }
 
-                    if (myRow.FCKLnHbVE() != row.FCKLnHbVE())
+                    if (myRow.GetSheetKey() != row.GetSheetKey())
                     {
-                        myRow.EteclHbwi(temp.MckUAZaDn(row.FCKLnHbVE()));
+                        myRow.SetSheet(temp.MckUAZaDn(row.GetSheetKey()));
                         dirty = true;
                     }
 
                     if (dirty)
                     {
-                        foreach (var tag in myRow.BsuxhsLMk())
+                        foreach (var tag in myRow.GetTags())
                         {
                             tag.HIgPpV5aa();
-                            tag.ygJUdrxLP(row.LNNRVFYSx());
-                            tag.EteclHbwi(myRow.ThvDHDOQG());
+                            tag.ygJUdrxLP(row.GetIndex());
+                            tag.EteclHbwi(myRow.GetSheet());
                         }
                     }
                 }
@@ -604,29 +604,29 @@ namespace WorksheetSync
 
             foreach (var column in Source.uTFexeKlV().KF3Jy0hc6())
             {
-                var myColumn = temp.uTFexeKlV().oU8m8LUUi<RowReference>(column.NgLv68MS9());
+                var myColumn = temp.uTFexeKlV().oU8m8LUUi<RowReference>(column.GetId());
                 if (myColumn != null)
                 {
                     var dirty = false;
-                    if (column.LNNRVFYSx() != myColumn.LNNRVFYSx())
+                    if (column.GetIndex() != myColumn.GetIndex())
                     {
-                        myColumn.pTrebG6ke(column.LNNRVFYSx());
+                        myColumn.SetIndex(column.GetIndex());
                         dirty = true;
                     }
 
-                    if (myColumn.FCKLnHbVE() != column.FCKLnHbVE())
+                    if (myColumn.GetSheetKey() != column.GetSheetKey())
                     {
-                        myColumn.EteclHbwi(temp.MckUAZaDn(column.FCKLnHbVE()));
+                        myColumn.SetSheet(temp.MckUAZaDn(column.GetSheetKey()));
                         dirty = true;
                     }
 
                     if (dirty)
                     {
-                        foreach (var tag in myColumn.BsuxhsLMk())
+                        foreach (var tag in myColumn.GetTags())
                         {
                             tag.HIgPpV5aa();
-                            tag.Ig5I6FPuI(column.LNNRVFYSx());
-                            tag.EteclHbwi(myColumn.ThvDHDOQG());
+                            tag.Ig5I6FPuI(column.GetIndex());
+                            tag.EteclHbwi(myColumn.GetSheet());
                         }
                     }
                 }
