@@ -50,14 +50,14 @@ namespace CellAddresses
 
         // As a tag of a tracked row or column: its position follows the row's or column's.
         /// <summary>true: the cell went with its deleted row or column.</summary>
-        public void v6AnCAMeM(bool deleted) { if (deleted) row = column = 0; }
-        public int CeEMhg1xZ() { return row; }
-        public int SS4ONaXy5() { return column; }
-        public void ygJUdrxLP(int value) { row = value; }
-        public void Ig5I6FPuI(int value) { column = value; }
-        public void EteclHbwi(SheetRef value) { sheet = value; }
+        public void SetDeletedWithRow(bool deleted) { if (deleted) row = column = 0; }
+        public int GetTagRow() { return row; }
+        public int GetTagColumn() { return column; }
+        public void SetTagRow(int value) { row = value; }
+        public void SetTagColumn(int value) { column = value; }
+        public void SetTagSheet(SheetRef value) { sheet = value; }
         /// <summary>Marks the cell as moved along with its row or column.</summary>
-        public void HIgPpV5aa() { moved = true; }
+        public void MarkMovedWithRow() { moved = true; }
 
         public Excel.Range GetRange() { return IsDeleted ? null : sheet.GetCell(row, column); }
 

@@ -293,7 +293,7 @@ namespace WorksheetSync
 
                     foreach (var tagRow in mine.GetTags())
                     {
-                        tagRow.v6AnCAMeM(true);
+                        tagRow.SetDeletedWithRow(true);
                     }
                 }
             }
@@ -542,24 +542,24 @@ namespace WorksheetSync
                 // Only the first tag's index is compared. If it already matches, the remaining
                 // tags are left as they are.
                 if (row.GetTags().Count > 0 &&
-                    row.GetTags()[0].CeEMhg1xZ() != row.GetIndex())
+                    row.GetTags()[0].GetTagRow() != row.GetIndex())
                 {
                     foreach (var tag in row.GetTags())
                     {
-                        tag.ygJUdrxLP(row.GetIndex());
-                        tag.EteclHbwi(row.GetSheet());
+                        tag.SetTagRow(row.GetIndex());
+                        tag.SetTagSheet(row.GetSheet());
                     }
                 }
             }
 
             foreach (var column in Source.uTFexeKlV().KF3Jy0hc6())
             {
-                if (column.GetTags().Count > 0 && column.GetTags()[0].SS4ONaXy5() != column.GetIndex())
+                if (column.GetTags().Count > 0 && column.GetTags()[0].GetTagColumn() != column.GetIndex())
                 {
                     foreach (var tag in column.GetTags())
                     {
-                        tag.Ig5I6FPuI(column.GetIndex());
-                        tag.EteclHbwi(column.GetSheet());
+                        tag.SetTagColumn(column.GetIndex());
+                        tag.SetTagSheet(column.GetSheet());
                     }
                 }
             }
@@ -594,9 +594,9 @@ namespace WorksheetSync
                     {
                         foreach (var tag in myRow.GetTags())
                         {
-                            tag.HIgPpV5aa();
-                            tag.ygJUdrxLP(row.GetIndex());
-                            tag.EteclHbwi(myRow.GetSheet());
+                            tag.MarkMovedWithRow();
+                            tag.SetTagRow(row.GetIndex());
+                            tag.SetTagSheet(myRow.GetSheet());
                         }
                     }
                 }
@@ -624,9 +624,9 @@ namespace WorksheetSync
                     {
                         foreach (var tag in myColumn.GetTags())
                         {
-                            tag.HIgPpV5aa();
-                            tag.Ig5I6FPuI(column.GetIndex());
-                            tag.EteclHbwi(myColumn.GetSheet());
+                            tag.MarkMovedWithRow();
+                            tag.SetTagColumn(column.GetIndex());
+                            tag.SetTagSheet(myColumn.GetSheet());
                         }
                     }
                 }
