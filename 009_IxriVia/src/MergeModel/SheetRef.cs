@@ -49,16 +49,16 @@ namespace WorksheetModel
         public WorkbookHandle GetWorkbook() { return owner; }
         public Excel.Range GetCell(int row, int column) { return (Excel.Range)worksheet.Cells[row, column]; }
 
-        public bool ln() { return IsIgnored(); }
+        public bool IsExcludedFromMerge() { return IsIgnored(); }
         /// <summary>The row or column lies within the sheet's used area (a deleted one, at 0, too).</summary>
-        public bool lo(IxriVia.Merge.Excel.DevData.RowReference reference)
+        public bool IsInUsedRange(IxriVia.Merge.Excel.DevData.RowReference reference)
         {
             Excel.Range used = worksheet.UsedRange;
             return reference.Index <= (reference.IsColumnRange ? used.Column + used.Columns.Count - 1 : used.Row + used.Rows.Count - 1);
         }
-        public Excel.Worksheet mu4Xc5U3Z() { return worksheet; }
-        public SheetRef b8E3nWWAc() { return counterpart; }
-        public SheetRef vj4N41San() { return baseline; }
+        public Excel.Worksheet GetExcelSheet() { return worksheet; }
+        public SheetRef GetCounterpartSheet() { return counterpart; }
+        public SheetRef GetBaselineSheet() { return baseline; }
 
         public override string ToString() { return owner + "/" + GetName(); }
     }

@@ -167,7 +167,7 @@ namespace WorksheetSync
             {
                 // Rows without a sheet, or rejected by the two checks on their sheet, are not
                 // compared at all.
-                if (rowMine.GetSheet() != null && !rowMine.GetSheet().ln() && rowMine.GetSheet().lo(rowMine))
+                if (rowMine.GetSheet() != null && !rowMine.GetSheet().IsExcludedFromMerge() && rowMine.GetSheet().IsInUsedRange(rowMine))
                 {
                     var rowOriginal = sheetMineTemp.uTFexeKlV().oU8m8LUUi<RowReference>(rowMine.GetId());
 
@@ -240,7 +240,7 @@ namespace WorksheetSync
                 var myRowDown = FindNextExisting(toInsert);
                 if (myRowDown != null)
                 {
-                    if (myRowDown.GetSheet().lo(myRowDown) || myRowDown.GetSheet().lo(myRowDown) ||
+                    if (myRowDown.GetSheet().IsInUsedRange(myRowDown) || myRowDown.GetSheet().IsInUsedRange(myRowDown) ||
                         toInsert.GetTags().Count > 0)
                     {
                         // Cut appropriate row if exists next to it and insert it!
@@ -270,7 +270,7 @@ namespace WorksheetSync
                         // other side's inserts. For example, 2 inserts and an index of 5 give 7.
                         var index = ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j().Count + toInsert.GetIndex();
 
-                        var newRow = RowReference.Create(toInsert.GetId(), toInsert.GetSheet().b8E3nWWAc(), index, toInsert.IsColumn());
+                        var newRow = RowReference.Create(toInsert.GetId(), toInsert.GetSheet().GetCounterpartSheet(), index, toInsert.IsColumn());
                         Source.uTFexeKlV().MckUAZaDn(newRow);
                     }
                 }
@@ -366,7 +366,7 @@ namespace WorksheetSync
                         // the cut and insert alone.
                         if (rowColumn.GetSheet() != toRow.GetSheet())
                         {
-                            ((Excel.Range)((Excel._Worksheet)rowColumn.GetSheet().mu4Xc5U3Z()).Rows[movedRowsColumns[0].GetIndex(), Missing.Value]).Delete(Missing.Value);
+                            ((Excel.Range)((Excel._Worksheet)rowColumn.GetSheet().GetExcelSheet()).Rows[movedRowsColumns[0].GetIndex(), Missing.Value]).Delete(Missing.Value);
                             rowColumn.MoveToSheet(toRow.GetSheet());
                         }
                     }
@@ -519,7 +519,7 @@ namespace WorksheetSync
         {
             foreach (var inserted in ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j())
             {
-                if (inserted.GetSheet().vj4N41San().lo(inserted))
+                if (inserted.GetSheet().GetBaselineSheet().IsInUsedRange(inserted))
                 {
                     foreach (var row in sheetTemp.uTFexeKlV().mv6QK0FAM(inserted.IsColumn()))
                     {
