@@ -103,8 +103,8 @@ namespace SolvaTra.Tests
             Call(New("WorksheetSync.RowSyncJob", serverHandle, userHandle, baseHandle), "Execute");
 
             Assert.Equal(new[] { "a", "", "b", "c2" }, Enumerable.Range(1, 4).Select(r => (string)Cell(server, r, 1).Formula));
-            object userRow = Call(Call(userHandle, "GetCatalog"), "S4hAQiG7e", "Sheet1", 2, false);
-            object serverRow = Call(Call(serverHandle, "GetCatalog"), "S4hAQiG7e", "Sheet1", 2, false);
+            object userRow = Call(Call(userHandle, "GetCatalog"), "FindRowAt", "Sheet1", 2, false);
+            object serverRow = Call(Call(serverHandle, "GetCatalog"), "FindRowAt", "Sheet1", 2, false);
             Assert.Equal(Call(userRow, "GetId"), Call(serverRow, "GetId"));
             // The tracked cell "b" now sits in row 3 of the server book and of the baseline's tracking.
             object serverB = ((IEnumerable)Call(Call(serverHandle, "GetCatalog"), "GetItems")).Cast<object>().Single(c => (int)Call(c, "GetRow") == 3);

@@ -70,9 +70,9 @@ namespace WorkbookSessions
         public CellCatalog GetIndex() { return catalog; }
         public CellCatalog GetModel() { return catalog; }
         /// <summary>The index of tracked rows and columns (the catalog).</summary>
-        public CellCatalog uTFexeKlV() { return catalog; }
+        public CellCatalog GetRowIndex() { return catalog; }
         /// <summary>The sheet by its key (its name).</summary>
-        public SheetRef MckUAZaDn(string sheetKey) { return GetSheet(sheetKey); }
+        public SheetRef GetSheetByKey(string sheetKey) { return GetSheet(sheetKey); }
 
         public Excel.Range GetRange(string sheetName, int row, int column)
         {
@@ -216,7 +216,7 @@ namespace WorkbookSessions
 
         private void AddRowReference(SheetRef sheet, int index, bool column)
         {
-            if (S4hAQiG7e(sheet.GetName(), index, column) == null)
+            if (FindRowAt(sheet.GetName(), index, column) == null)
             {
                 Add(RowReference.Create(IdSource != null ? IdSource.GetNewId(!column) : Guid.NewGuid().ToString("N"), sheet, index, column));
                 ((RowReference)references[references.Count - 1]).BindTags();
@@ -225,25 +225,25 @@ namespace WorkbookSessions
 
         // The row and column index, as the row sync job uses it.
         /// <summary>Every tracked row and column takes the cells now in it as its own (before rows move).</summary>
-        public void uTFexeKlV() { foreach (RowReference row in GetRowReferences()) row.BindTags(); }
+        public void BindAllRowTags() { foreach (RowReference row in GetRowReferences()) row.BindTags(); }
         /// <summary>Clears the moved and format marks of the rows (or columns) before they are compared again.</summary>
-        public void DlObwIqpQ(bool columns)
+        public void ClearRowMarks(bool columns)
         {
-            foreach (RowReference row in mv6QK0FAM(columns)) { row.SetMoved(false); row.SetFormatDirty(false); }
+            foreach (RowReference row in GetRowsOrColumns(columns)) { row.SetMoved(false); row.SetFormatDirty(false); }
         }
         /// <summary>The tracked columns (true) or rows (false).</summary>
-        public IList<RowReference> mv6QK0FAM(bool columns) { return GetRowReferences().Where(r => r.IsColumnRange == columns).ToList(); }
-        public IList<RowReference> RsK6CVo3A() { return mv6QK0FAM(false); }
-        public IList<RowReference> KF3Jy0hc6() { return mv6QK0FAM(true); }
-        public T oU8m8LUUi<T>(string id) where T : class { return FindById<T>(id); }
-        public void MckUAZaDn(RowReference reference) { AddReference(reference); }
+        public IList<RowReference> GetRowsOrColumns(bool columns) { return GetRowReferences().Where(r => r.IsColumnRange == columns).ToList(); }
+        public IList<RowReference> GetRows() { return GetRowsOrColumns(false); }
+        public IList<RowReference> GetColumns() { return GetRowsOrColumns(true); }
+        public T GetById<T>(string id) where T : class { return FindById<T>(id); }
+        public void AddRow(RowReference reference) { AddReference(reference); }
         /// <summary>The live row (or column) at an index of a sheet.</summary>
-        public RowReference S4hAQiG7e(string sheetKey, int index, bool column)
+        public RowReference FindRowAt(string sheetKey, int index, bool column)
         {
             return references.OfType<RowReference>().FirstOrDefault(r => !r.IsDeleted && r.IsColumnRange == column && r.Index == index && r.GetSheetKey() == sheetKey);
         }
         /// <summary>Writes the tracking to the dev-data sheet.</summary>
-        public void vj4N41San() { owner.RefreshPane(false); }
+        public void WriteTracking() { owner.RefreshPane(false); }
 
         private void EnsureBuilt()
         {

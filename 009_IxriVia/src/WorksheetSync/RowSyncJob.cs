@@ -104,10 +104,10 @@ namespace WorksheetSync
                 if (!bInitialPerformed)
                 {
                     log.Debug(ResourceStrings.ucqPVPIPs(74264));
-                    Source.uTFexeKlV().uTFexeKlV();
+                    Source.GetRowIndex().BindAllRowTags();
 
-                    Destination.uTFexeKlV().uTFexeKlV();
-                    Settings.uTFexeKlV().uTFexeKlV();
+                    Destination.GetRowIndex().BindAllRowTags();
+                    Settings.GetRowIndex().BindAllRowTags();
                 }
 
                 if (((SyncItemSet<RowReference, RowReference>)ourThemMines).x8ePBoJ7j().Count > 0)
@@ -122,7 +122,7 @@ namespace WorksheetSync
                     // deletes and moves below work on the state after the inserts.
                     CompactIndexes(Destination, ourThemMines);
 
-                    Destination.uTFexeKlV().DlObwIqpQ(processModified);
+                    Destination.GetRowIndex().ClearRowMarks(processModified);
 
                     ourThemMines = CompareSheets(Destination, Settings,
                         processModified);
@@ -163,13 +163,13 @@ namespace WorksheetSync
             // One row can land in several lists. An inserted row is also added to the list at 162,
             // and a matched row can be both moved and reformatted.
             var ourThem = new JiFSkxPceZJQCFyLj2l(processModified);
-            foreach (var rowMine in sheetTheirTemp.uTFexeKlV().mv6QK0FAM(processModified))
+            foreach (var rowMine in sheetTheirTemp.GetRowIndex().GetRowsOrColumns(processModified))
             {
                 // Rows without a sheet, or rejected by the two checks on their sheet, are not
                 // compared at all.
                 if (rowMine.GetSheet() != null && !rowMine.GetSheet().IsExcludedFromMerge() && rowMine.GetSheet().IsInUsedRange(rowMine))
                 {
-                    var rowOriginal = sheetMineTemp.uTFexeKlV().oU8m8LUUi<RowReference>(rowMine.GetId());
+                    var rowOriginal = sheetMineTemp.GetRowIndex().GetById<RowReference>(rowMine.GetId());
 
                     if (rowOriginal == null)
                     {
@@ -257,7 +257,7 @@ namespace WorksheetSync
 
                         ShiftIndexesDown(myRowDown.GetSheet(), myRowDown);
 
-                        Source.uTFexeKlV().MckUAZaDn(newRow);
+                        Source.GetRowIndex().AddRow(newRow);
                     }
                 }
                 else
@@ -271,7 +271,7 @@ namespace WorksheetSync
                         var index = ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j().Count + toInsert.GetIndex();
 
                         var newRow = RowReference.Create(toInsert.GetId(), toInsert.GetSheet().GetCounterpartSheet(), index, toInsert.IsColumn());
-                        Source.uTFexeKlV().MckUAZaDn(newRow);
+                        Source.GetRowIndex().AddRow(newRow);
                     }
                 }
             }
@@ -282,7 +282,7 @@ namespace WorksheetSync
         {
             foreach (var toDelete in directions.lt())
             {
-                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(toDelete.GetId());
+                var mine = Source.GetRowIndex().GetById<RowReference>(toDelete.GetId());
                 if (mine != null && !mine.IsDeleted)
                 {
                     log.DebugFormat(ResourceStrings.ucqPVPIPs(75096), toDelete);
@@ -308,7 +308,7 @@ namespace WorksheetSync
         {
             foreach (var rowChange in directions.lu())
             {
-                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(rowChange.GetId());
+                var mine = Source.GetRowIndex().GetById<RowReference>(rowChange.GetId());
                 if (mine != null && !mine.IsDeleted)
                 {
                     // Only row height, column width and font properties are copied. Rows missing
@@ -391,7 +391,7 @@ namespace WorksheetSync
             Dictionary<RowReference, RowReference> movedPairs = new Dictionary<RowReference, RowReference>();
             foreach (var movedRowColumn in directions.mh())
             {
-                var mine = Source.uTFexeKlV().oU8m8LUUi<RowReference>(movedRowColumn.GetId());
+                var mine = Source.GetRowIndex().GetById<RowReference>(movedRowColumn.GetId());
 
                 if (mine != null && !mine.IsDeleted)
                 {
@@ -462,12 +462,12 @@ namespace WorksheetSync
             int searchIndex = movedRowColumn.GetIndex() + 1;
             while (found == null)
             {
-                var destinationRowColumn = Destination.uTFexeKlV().S4hAQiG7e(movedRowColumn.GetSheetKey(), searchIndex, movedRowColumn.IsColumn());
+                var destinationRowColumn = Destination.GetRowIndex().FindRowAt(movedRowColumn.GetSheetKey(), searchIndex, movedRowColumn.IsColumn());
                 if (destinationRowColumn == null)
                 {
                     break;
                 }
-                found = Source.uTFexeKlV().oU8m8LUUi<RowReference>(destinationRowColumn.GetId());
+                found = Source.GetRowIndex().GetById<RowReference>(destinationRowColumn.GetId());
 
                 found = found != null && found.IsDeleted == true ? null : found;
                 searchIndex++;
@@ -481,7 +481,7 @@ namespace WorksheetSync
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FixIndexes(bool columns)
         {
-            foreach (var row in Source.uTFexeKlV().mv6QK0FAM(columns))
+            foreach (var row in Source.GetRowIndex().GetRowsOrColumns(columns))
             {
                 if (!row.IsDeleted)
                 {
@@ -505,7 +505,7 @@ namespace WorksheetSync
             // Every reference on the same sheet at the insert index or below moves down one. For
             // example, an insert at 4 turns 4 and 7 into 5 and 8.
             int index = insertedAt.GetIndex();
-            foreach (var row in Source.uTFexeKlV().mv6QK0FAM(insertedAt.IsColumn()))
+            foreach (var row in Source.GetRowIndex().GetRowsOrColumns(insertedAt.IsColumn()))
             {
                 if (row.GetSheet() == sheet && row.GetIndex() >= index)
                 {
@@ -521,7 +521,7 @@ namespace WorksheetSync
             {
                 if (inserted.GetSheet().GetBaselineSheet().IsInUsedRange(inserted))
                 {
-                    foreach (var row in sheetTemp.uTFexeKlV().mv6QK0FAM(inserted.IsColumn()))
+                    foreach (var row in sheetTemp.GetRowIndex().GetRowsOrColumns(inserted.IsColumn()))
                     {
                         // Only indexes strictly greater than the inserted one are decremented. For
                         // example, removing 4 turns 5 and 9 into 4 and 8, while 4 itself is kept.
@@ -537,7 +537,7 @@ namespace WorksheetSync
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateTags()
         {
-            foreach (var row in Source.uTFexeKlV().RsK6CVo3A())
+            foreach (var row in Source.GetRowIndex().GetRows())
             {
                 // Only the first tag's index is compared. If it already matches, the remaining
                 // tags are left as they are.
@@ -552,7 +552,7 @@ namespace WorksheetSync
                 }
             }
 
-            foreach (var column in Source.uTFexeKlV().KF3Jy0hc6())
+            foreach (var column in Source.GetRowIndex().GetColumns())
             {
                 if (column.GetTags().Count > 0 && column.GetTags()[0].GetTagColumn() != column.GetIndex())
                 {
@@ -564,15 +564,15 @@ namespace WorksheetSync
                 }
             }
 
-            Source.uTFexeKlV().vj4N41San();
+            Source.GetRowIndex().WriteTracking();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SyncIndexes(WorkbookHandle temp)
         {
-            foreach (var row in Source.uTFexeKlV().RsK6CVo3A())
+            foreach (var row in Source.GetRowIndex().GetRows())
             {
-                var myRow = temp.uTFexeKlV().oU8m8LUUi<RowReference>(row.GetId());
+                var myRow = temp.GetRowIndex().GetById<RowReference>(row.GetId());
                 if (myRow != null)
                 {
                     var dirty = false;
@@ -586,7 +586,7 @@ namespace WorksheetSync
 
                     if (myRow.GetSheetKey() != row.GetSheetKey())
                     {
-                        myRow.SetSheet(temp.MckUAZaDn(row.GetSheetKey()));
+                        myRow.SetSheet(temp.GetSheetByKey(row.GetSheetKey()));
                         dirty = true;
                     }
 
@@ -602,9 +602,9 @@ namespace WorksheetSync
                 }
             }
 
-            foreach (var column in Source.uTFexeKlV().KF3Jy0hc6())
+            foreach (var column in Source.GetRowIndex().GetColumns())
             {
-                var myColumn = temp.uTFexeKlV().oU8m8LUUi<RowReference>(column.GetId());
+                var myColumn = temp.GetRowIndex().GetById<RowReference>(column.GetId());
                 if (myColumn != null)
                 {
                     var dirty = false;
@@ -616,7 +616,7 @@ namespace WorksheetSync
 
                     if (myColumn.GetSheetKey() != column.GetSheetKey())
                     {
-                        myColumn.SetSheet(temp.MckUAZaDn(column.GetSheetKey()));
+                        myColumn.SetSheet(temp.GetSheetByKey(column.GetSheetKey()));
                         dirty = true;
                     }
 
@@ -632,7 +632,7 @@ namespace WorksheetSync
                 }
             }
 
-            temp.uTFexeKlV().vj4N41San();
+            temp.GetRowIndex().WriteTracking();
         }
     }
 }
