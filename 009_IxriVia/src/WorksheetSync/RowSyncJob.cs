@@ -6,7 +6,7 @@ using SolvaTra.Common;
 using SolvaTra.Common.Logging;
 using StringResources;
 using Synchronization;
-using wnTafxPHHtC10cbfJ2G;
+using SyncSets;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace WorksheetSync
@@ -71,35 +71,35 @@ namespace WorksheetSync
             log.Debug(ResourceStrings.ucqPVPIPs(74088));
 
             // Scan Mine
-            JiFSkxPceZJQCFyLj2l ourThemMines = CompareSheets(Destination, Settings,
+            RowChangeSet ourThemMines = CompareSheets(Destination, Settings,
                 processModified);
 
             log.Debug(ResourceStrings.ucqPVPIPs(74134));
 
-            JiFSkxPceZJQCFyLj2l ourThems = CompareSource(processModified);
+            RowChangeSet ourThems = CompareSource(processModified);
 
             log.InfoFormat(ResourceStrings.ucqPVPIPs(74174), ourThems, ourThemMines);
 
-            foreach (var modifiedRow in ((SyncItemSet<RowReference, RowReference>)ourThems).x8ePBoJ7j())
+            foreach (var modifiedRow in ourThems.GetInserted())
             {
                 VisitedNodes.Add(modifiedRow.GetSheet());
             }
 
-            foreach (var modifiedRow in ourThems.mh())
+            foreach (var modifiedRow in ourThems.GetMoved())
             {
                 VisitedNodes.Add(modifiedRow.GetSheet());
             }
 
             // Process all deleted
-            foreach (var modifiedRow in ourThems.lt())
+            foreach (var modifiedRow in ourThems.GetDeleted())
             {
                 VisitedNodes.Add(modifiedRow.GetSheet());
             }
 
             // Only structural changes on either side enter this block. Formatting-only differences
             // are handled after it at 138.
-            if (((SyncItemSet<RowReference, RowReference>)ourThemMines).x8ePBoJ7j().Count > 0 || ourThemMines.mh().Count > 0 || ourThemMines.lt().Count > 0 ||
-                ((SyncItemSet<RowReference, RowReference>)ourThems).x8ePBoJ7j().Count > 0 || ourThems.mh().Count > 0 || ourThems.lt().Count > 0)
+            if (ourThemMines.GetInserted().Count > 0 || ourThemMines.GetMoved().Count > 0 || ourThemMines.GetDeleted().Count > 0 ||
+                ourThems.GetInserted().Count > 0 || ourThems.GetMoved().Count > 0 || ourThems.GetDeleted().Count > 0)
             {
                 if (!bInitialPerformed)
                 {
@@ -110,9 +110,9 @@ namespace WorksheetSync
                     Settings.GetRowIndex().BindAllRowTags();
                 }
 
-                if (((SyncItemSet<RowReference, RowReference>)ourThemMines).x8ePBoJ7j().Count > 0)
+                if (ourThemMines.GetInserted().Count > 0)
                 {
-                    log.InfoFormat(ResourceStrings.ucqPVPIPs(74342), ((SyncItemSet<RowReference, RowReference>)ourThemMines).x8ePBoJ7j().Count);
+                    log.InfoFormat(ResourceStrings.ucqPVPIPs(74342), ourThemMines.GetInserted().Count);
 
                     InsertRows(ourThems, ourThemMines);
 
@@ -128,17 +128,17 @@ namespace WorksheetSync
                         processModified);
                 }
 
-                if (ourThemMines.lt().Count > 0)
+                if (ourThemMines.GetDeleted().Count > 0)
                 {
-                    log.InfoFormat(ResourceStrings.ucqPVPIPs(74572), ourThemMines.lt().Count);
+                    log.InfoFormat(ResourceStrings.ucqPVPIPs(74572), ourThemMines.GetDeleted().Count);
 
                     DeleteRows(ourThemMines);
                 }
 
                 // Local moves are applied only when the other side reports no moves of its own.
-                if (ourThemMines.mh().Count > 0 && ourThems.mh().Count <= 0)
+                if (ourThemMines.GetMoved().Count > 0 && ourThems.GetMoved().Count <= 0)
                 {
-                    log.InfoFormat(ResourceStrings.ucqPVPIPs(74660), ourThemMines.mh().Count);
+                    log.InfoFormat(ResourceStrings.ucqPVPIPs(74660), ourThemMines.GetMoved().Count);
                     MoveRows(ourThemMines);
                 }
 
@@ -147,9 +147,9 @@ namespace WorksheetSync
 
             // Runs even when the block above was skipped, so formatting changes apply without any
             // structural change.
-            if (ourThemMines.lu().Count > 0)
+            if (ourThemMines.GetFormatted().Count > 0)
             {
-                log.InfoFormat(ResourceStrings.ucqPVPIPs(74728), ourThemMines.lu().Count);
+                log.InfoFormat(ResourceStrings.ucqPVPIPs(74728), ourThemMines.GetFormatted().Count);
                 CopyFormatting(ourThemMines);
             }
 
@@ -157,12 +157,12 @@ namespace WorksheetSync
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static JiFSkxPceZJQCFyLj2l CompareSheets(WorkbookHandle sheetTheirTemp, WorkbookHandle sheetMineTemp,
+        private static RowChangeSet CompareSheets(WorkbookHandle sheetTheirTemp, WorkbookHandle sheetMineTemp,
            bool processModified)
         {
             // One row can land in several lists. An inserted row is also added to the list at 162,
             // and a matched row can be both moved and reformatted.
-            var ourThem = new JiFSkxPceZJQCFyLj2l(processModified);
+            var ourThem = new RowChangeSet(processModified);
             foreach (var rowMine in sheetTheirTemp.GetRowIndex().GetRowsOrColumns(processModified))
             {
                 // Rows without a sheet, or rejected by the two checks on their sheet, are not
@@ -174,15 +174,15 @@ namespace WorksheetSync
                     if (rowOriginal == null)
                     {
                         // rowMine is inserted
-                        ((SyncItemSet<RowReference, RowReference>)ourThem).x8ePBoJ7j().Add(rowMine);
-                        ourThem.lu().Add(rowMine);
+                        ourThem.GetInserted().Add(rowMine);
+                        ourThem.GetFormatted().Add(rowMine);
 
                         rowMine.SetFormatDirty(true);
                     }
                     else if (rowMine.IsDeleted)
                     {
                         // rowMine is deleted
-                        ourThem.lt().Add(rowMine);
+                        ourThem.GetDeleted().Add(rowMine);
 
                         rowMine.SetFormatDirty(true);
                     }
@@ -191,14 +191,14 @@ namespace WorksheetSync
                         if (rowMine.PositionEquals(rowOriginal) == false)
                         {
                             // rowOriginal != rowMine so dirty it
-                            ourThem.mh().Add(rowMine);
+                            ourThem.GetMoved().Add(rowMine);
                             rowMine.SetMoved(true);
                         }
 
                         if (rowMine.FormatEquals(rowOriginal) == false)
                         {
                             // rowOriginal != rowMine so dirty it
-                            ourThem.lu().Add(rowMine);
+                            ourThem.GetFormatted().Add(rowMine);
 
                             rowMine.SetFormatDirty(true);
                         }
@@ -210,15 +210,15 @@ namespace WorksheetSync
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private JiFSkxPceZJQCFyLj2l CompareSource(bool processModified)
+        private RowChangeSet CompareSource(bool processModified)
         {
-            JiFSkxPceZJQCFyLj2l ourThems = CompareSheets(Source, Settings,
+            RowChangeSet ourThems = CompareSheets(Source, Settings,
                         processModified);
 
             // When the source has inserts, its indexes are compacted and it is compared again, so
             // the returned set reflects the compacted positions. Indexes are then re-read from
             // Excel.
-            if (((SyncItemSet<RowReference, RowReference>)ourThems).x8ePBoJ7j().Count > 0)
+            if (ourThems.GetInserted().Count > 0)
             {
                 log.Debug(ResourceStrings.ucqPVPIPs(74798));
 
@@ -233,9 +233,9 @@ namespace WorksheetSync
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void InsertRows(JiFSkxPceZJQCFyLj2l whatTheirInserted, JiFSkxPceZJQCFyLj2l myInserted)
+        private void InsertRows(RowChangeSet whatTheirInserted, RowChangeSet myInserted)
         {
-            foreach (var toInsert in ((SyncItemSet<RowReference, RowReference>)myInserted).x8ePBoJ7j())
+            foreach (var toInsert in myInserted.GetInserted())
             {
                 var myRowDown = FindNextExisting(toInsert);
                 if (myRowDown != null)
@@ -268,7 +268,7 @@ namespace WorksheetSync
 
                         // With no existing row below, the position is offset by the count of the
                         // other side's inserts. For example, 2 inserts and an index of 5 give 7.
-                        var index = ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j().Count + toInsert.GetIndex();
+                        var index = whatTheirInserted.GetInserted().Count + toInsert.GetIndex();
 
                         var newRow = RowReference.Create(toInsert.GetId(), toInsert.GetSheet().GetCounterpartSheet(), index, toInsert.IsColumn());
                         Source.GetRowIndex().AddRow(newRow);
@@ -278,9 +278,9 @@ namespace WorksheetSync
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void DeleteRows(JiFSkxPceZJQCFyLj2l directions)
+        private void DeleteRows(RowChangeSet directions)
         {
-            foreach (var toDelete in directions.lt())
+            foreach (var toDelete in directions.GetDeleted())
             {
                 var mine = Source.GetRowIndex().GetById<RowReference>(toDelete.GetId());
                 if (mine != null && !mine.IsDeleted)
@@ -300,13 +300,13 @@ namespace WorksheetSync
 
             // After deletes, every live row's index is re-read from Excel, because the deleted
             // rows shifted the ones below.
-            FixIndexes(directions.x8ePBoJ7j());
+            FixIndexes(directions.IsColumns());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CopyFormatting(JiFSkxPceZJQCFyLj2l directions)
+        private void CopyFormatting(RowChangeSet directions)
         {
-            foreach (var rowChange in directions.lu())
+            foreach (var rowChange in directions.GetFormatted())
             {
                 var mine = Source.GetRowIndex().GetById<RowReference>(rowChange.GetId());
                 if (mine != null && !mine.IsDeleted)
@@ -332,9 +332,9 @@ namespace WorksheetSync
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void MoveRows(JiFSkxPceZJQCFyLj2l directions)
+        private void MoveRows(RowChangeSet directions)
         {
-            log.DebugFormat(ResourceStrings.ucqPVPIPs(75152), directions.mh().Count);
+            log.DebugFormat(ResourceStrings.ucqPVPIPs(75152), directions.GetMoved().Count);
 
             Dictionary<RowReference, RowReference> movedPairs = FindMovedPairs(directions);
 
@@ -372,7 +372,7 @@ namespace WorksheetSync
                     }
 
                     // Setting the correct indexes
-                    FixIndexes(directions.x8ePBoJ7j());
+                    FixIndexes(directions.IsColumns());
 
                     FindLargestMove(movedPairs, movedRowsColumns, out toRow);
                     loopBreaker++;
@@ -386,10 +386,10 @@ namespace WorksheetSync
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private Dictionary<RowReference, RowReference> FindMovedPairs(JiFSkxPceZJQCFyLj2l directions)
+        private Dictionary<RowReference, RowReference> FindMovedPairs(RowChangeSet directions)
         {
             Dictionary<RowReference, RowReference> movedPairs = new Dictionary<RowReference, RowReference>();
-            foreach (var movedRowColumn in directions.mh())
+            foreach (var movedRowColumn in directions.GetMoved())
             {
                 var mine = Source.GetRowIndex().GetById<RowReference>(movedRowColumn.GetId());
 
@@ -515,9 +515,9 @@ namespace WorksheetSync
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void CompactIndexes(WorkbookHandle sheetTemp, JiFSkxPceZJQCFyLj2l whatTheirInserted)
+        private static void CompactIndexes(WorkbookHandle sheetTemp, RowChangeSet whatTheirInserted)
         {
-            foreach (var inserted in ((SyncItemSet<RowReference, RowReference>)whatTheirInserted).x8ePBoJ7j())
+            foreach (var inserted in whatTheirInserted.GetInserted())
             {
                 if (inserted.GetSheet().GetBaselineSheet().IsInUsedRange(inserted))
                 {
