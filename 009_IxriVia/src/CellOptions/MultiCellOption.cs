@@ -31,11 +31,11 @@ namespace CellOptions
                 // synced one, so option 100 later keeps that too.
                 if (!i.GetNewCell().HasFormula() && i.GetSyncedCell().HasFormula())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulaAndComment(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
+                    RangeCopying.RangeCopyExtensions.CopyFormulaAndComment(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
                 }
                 if (!i.GetNewCell().HasFormat() && i.GetSyncedCell().HasFormat())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.PasteFormats(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
+                    RangeCopying.RangeCopyExtensions.PasteFormats(i.GetSyncedCell().GetRange(), i.GetNewCell().GetRange());
                 }
             }
             // The snapshot spans the first to the last new cell, so the list must run in order
@@ -87,7 +87,7 @@ namespace CellOptions
             {
                 // Pasting from the top-left cell, the whole captured block is restored in one
                 // copy.
-                FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(savedSpan.GetRange(), cellChanges[0].GetNewCell().GetRange());
+                RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(savedSpan.GetRange(), cellChanges[0].GetNewCell().GetRange());
             }
             else
             {

@@ -93,7 +93,7 @@ namespace WorkbookSessions
             int rows = bottomRight.GetRow() - topLeft.GetRow() + 1, columns = bottomRight.GetColumn() - topLeft.GetColumn() + 1;
             var span = new CellSpan(GetTempSheet(), nextTempRow, 1, rows, columns);
             nextTempRow += rows;
-            FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(topLeft.GetSheet().GetCell(topLeft.GetRow(), topLeft.GetColumn()).get_Resize(rows, columns), span.GetRange());
+            RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(topLeft.GetSheet().GetCell(topLeft.GetRow(), topLeft.GetColumn()).get_Resize(rows, columns), span.GetRange());
             return span;
         }
 

@@ -32,19 +32,19 @@ namespace MoveOptions
                 i.Resolve();
                 if (i.GetTarget().HasFormula() && !i.GetSource().HasFormula())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulaAndComment(i.GetTarget().GetRange(), i.GetSource().GetRange());
+                    RangeCopying.RangeCopyExtensions.CopyFormulaAndComment(i.GetTarget().GetRange(), i.GetSource().GetRange());
                 }
                 if (i.GetTarget().HasFormat() && !i.GetSource().HasFormat())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.PasteFormats(i.GetTarget().GetRange(), i.GetSource().GetRange());
+                    RangeCopying.RangeCopyExtensions.PasteFormats(i.GetTarget().GetRange(), i.GetSource().GetRange());
                 }
                 if (!i.GetTarget().HasFormula() && i.GetSource().HasFormula())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulaAndComment(i.GetSource().GetRange(), i.GetTarget().GetRange());
+                    RangeCopying.RangeCopyExtensions.CopyFormulaAndComment(i.GetSource().GetRange(), i.GetTarget().GetRange());
                 }
                 if (!i.GetTarget().HasFormat() && i.GetSource().HasFormat())
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.PasteFormats(i.GetSource().GetRange(), i.GetTarget().GetRange());
+                    RangeCopying.RangeCopyExtensions.PasteFormats(i.GetSource().GetRange(), i.GetTarget().GetRange());
                 }
 
                 // Missing synced cells are made on the target sheet's linked sheet, at the
@@ -162,19 +162,19 @@ namespace MoveOptions
                     if (SelectedOption >= SecondOptionValue)
                     {
                         MoveTargetToSource();
-                        FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSource().GetRange());
-                        FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(syncedSpan.GetRange(), mappings[0].GetSyncedCell().GetRange());
+                        RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSource().GetRange());
+                        RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(syncedSpan.GetRange(), mappings[0].GetSyncedCell().GetRange());
                     }
                     else
                     {
-                        FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSource().GetRange());
+                        RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSource().GetRange());
                     }
                     break;
                 case FirstOptionValue + 1:
                     if (SelectedOption >= SecondOptionValue)
                     {
                         MoveTargetToSource();
-                        FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(syncedSpan.GetRange(), mappings[0].GetSyncedCell().GetRange());
+                        RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(syncedSpan.GetRange(), mappings[0].GetSyncedCell().GetRange());
                     }
                     // Runs on every call to this value, not only after a move back.
                     foreach (var i in mappings)
@@ -206,14 +206,14 @@ namespace MoveOptions
                     if (SelectedOption < SecondOptionValue)
                     {
                         MoveSourceToTarget();
-                        FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSyncedCell().GetRange());
+                        RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSyncedCell().GetRange());
                         RestoreLinkedCells();
                     }
                     else
                     {
                         // Already on the target side, so no cut; the source snapshot goes to the
                         // synced sheet at the target's row and column.
-                        FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSyncedCell().GetSheet().GetCell(mappings[0].GetTarget().GetRow(), mappings[0].GetTarget().GetColumn()));
+                        RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(sourceSpan.GetRange(), mappings[0].GetSyncedCell().GetSheet().GetCell(mappings[0].GetTarget().GetRow(), mappings[0].GetTarget().GetColumn()));
                     }
                     break;
                 default:

@@ -75,7 +75,7 @@ namespace RangeOptions
                 if (currentCell.IsDeleted)
                     GetTargetRange().Clear();
                 else
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(savedSpan.GetRange(), GetTargetRange());
+                    RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(savedSpan.GetRange(), GetTargetRange());
             }
             else
             {
@@ -83,7 +83,7 @@ namespace RangeOptions
                 // existing one is cleared.
                 if (currentCell.IsDeleted)
                 {
-                    FtSExqPv7coBLWxcL5d.RangeCopyExtensions.CopyFormulasAndFormats(previousCell.GetRange(), GetTargetRange());
+                    RangeCopying.RangeCopyExtensions.CopyFormulasAndFormats(previousCell.GetRange(), GetTargetRange());
                 }
                 else
                 {

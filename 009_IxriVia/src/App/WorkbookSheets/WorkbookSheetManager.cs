@@ -84,7 +84,7 @@ namespace App.WorkbookSheets
 			{
 				// A fresh status provider is used instead of the ledger's stored status when
 				// useFreshStatus is set.
-				statusProvider = new KjRpE4PrwI4axTg1HMT.GuidStatusProvider();
+				statusProvider = new StatusProviders.GuidStatusProvider();
 			}
 			else
 			{

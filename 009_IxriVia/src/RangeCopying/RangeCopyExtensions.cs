@@ -4,7 +4,7 @@ using SolvaTra.Common.Utilities;
 using StringResources;
 using Excel = Microsoft.Office.Interop.Excel;
 
-namespace FtSExqPv7coBLWxcL5d {
+namespace RangeCopying {
 	internal static class RangeCopyExtensions {
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void CopyFormulasAndFormats(this Excel.Range source, Excel.Range target) {

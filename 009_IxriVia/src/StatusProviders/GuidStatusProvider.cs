@@ -4,7 +4,7 @@ using Bootstrap;
 using Identity;
 using StringResources;
 
-namespace KjRpE4PrwI4axTg1HMT
+namespace StatusProviders
 {
 	internal sealed class GuidStatusProvider : IStatusProvider
 	{
