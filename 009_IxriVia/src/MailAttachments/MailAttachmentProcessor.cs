@@ -71,15 +71,15 @@ namespace MailAttachments {
         public static void AppendAttachmentList( Microsoft.Office.Interop.Outlook.MailItem e ) {
             SolvaTra.Common.Utilities.ArgChecker.AssertArgNotNull( e, nameof( e ) );
 
-            SolvaTra.Common.Collections.SolvatraAttachmentCollection asdf = GetAttachmentCollection( e );
+            SolvaTra.Common.Collections.SolvatraAttachmentCollection attachments = GetAttachmentCollection( e );
 
             var builder = new System.Text.StringBuilder();
 
             if ( e.BodyFormat == Microsoft.Office.Interop.Outlook.OlBodyFormat.olFormatRichText || e.BodyFormat == Microsoft.Office.Interop.Outlook.OlBodyFormat.olFormatHTML ) {
                 // The whole accumulated collection is listed, including attachments shared by
                 // earlier calls on this MailItem, not just the ones removed in this call.
-                for ( var i = 0; i < asdf.Count; i++ ) {
-                    var attachment = asdf[i];
+                for ( var i = 0; i < attachments.Count; i++ ) {
+                    var attachment = attachments[i];
 
                     // Each listed attachment must already carry DocumentMetadata, which is
                     // expected to be set by the upload action.
@@ -117,7 +117,7 @@ namespace MailAttachments {
                 // If no closing body tag exists, firstIndex is -1 and Insert throws.
                 e.HTMLBody = e.HTMLBody.Insert( firstIndex, h1 );
             } else {
-                foreach ( var attachment in asdf ) {
+                foreach ( var attachment in attachments ) {
                     SolvaTra.Common.Utilities.ArgChecker.AssertArgNotNull( attachment.DocumentMetadata, nameof( attachment.DocumentMetadata ) );
                     builder.AppendFormat( "{1}: {0}" + Environment.NewLine, attachment.DocumentMetadata.Uri, attachment.FileName );
                 }
