@@ -1146,7 +1146,7 @@ namespace IxriVia
         }
 
         /// <summary>The server is online again: the sync status button is shown released.</summary>
-        private void hr()
+        private void ReleaseSyncStatusButton()
         {
             syncStatusButton.State = ADXMsoButtonState.adxMsoButtonUp;
         }
@@ -1203,38 +1203,38 @@ namespace IxriVia
         }
 
         // Text setters for the resource keys LoadRibbonResources and LoadTooltips read.
-        private void oULDKXYSx4(string value) { PermissionsControlsToolTip = value; }
-        private void RqaDbOWGUM(string value) { CheckFileUpdatesToolTip = value; }
-        private void k44D8OOsWE(string value) { UpdateFileToolTip = value; }
-        private void hd(string value) { PreviewMergeToolTip = value; }
-        private void DwiD5qESfE(string value) { ManualMergeToolTip = value; }
-        private void IfjDJA0hMk(string value) { AutoMergeToolTip = value; }
-        private void bEjDYhX5S1(string value) { OverrideToolTip = value; }
-        private void pJNDSSo3O9(string value) { WebSearchToolTip = value; }
-        private void nVuDpwK8FF(string value) { ImageSearchToolTip = value; }
-        private void tspDOsYvbL(string value) { SettingsToolTip = value; }
-        private void SSDDIIWraQ(string value) { AccountsToolTip = value; }
-        private void JibDT2f9oI(string value) { OptionsToolTip = value; }
-        private void vJMD7UanSb(string value) { CheckForUpdatesToolTip = value; }
-        private void he(string value) { SendFeedbackToolTip = value; }
-        private void Y9EDNZ7ZKL(string value) { BugReportToolTip = value; }
-        private void qNFDQZIub6(string value) { PermissionsControlsName = value; }
-        private void DPncKnToWa(string value) { PermissionsControlsName = value; }
-        private void bb1cPtdPaq(string value) { DashboardControlsName = value; }
-        private void yDCDM0QSId(string value) { SetCaption(value, checkFileUpdatesRibbonButton, SyncItem, checkFileUpdatesMainButton, checkFileUpdatesContextButton, checkFileUpdatesSideButton, checkFileUpdatesToolbarButton, checkFileUpdatesBarButton, checkFileUpdatesPanelButton); }
-        private void DZmcbG9fhG(string value) { yDCDM0QSId(value); }
-        private void hf(string value) { SetCaption(value, ribbonMenu, mergeModeGallery, updateFileMainButton, updateFileContextButton, updateFileSideButton, updateFileToolbarButton, updateFileBarButton, updateFilePanelButton); }
-        private void hg(string value) { SetCaption(value, previewMergeRibbonButton, OpenItem, previewMergeMainButton, previewMergeContextButton, previewMergeSideButton, previewMergeToolbarButton, previewMergeBarButton, previewMergePanelButton); }
-        private void mRocxL3YLk(string value) { SetCaption(value, manualMergeRibbonButton, PublishItem, manualMergeMainButton, manualMergeContextButton, manualMergeSideButton, manualMergeToolbarButton, manualMergeBarButton, manualMergePanelButton); }
-        private void i2jcdmLyEd(string value) { SetCaption(value, autoMergeRibbonButton, ReviewItem, autoMergeMainButton, autoMergeContextButton, autoMergeSideButton, autoMergeToolbarButton, autoMergeBarButton, autoMergePanelButton); }
-        private void ecUcqPrMGZ(string value) { SetCaption(value, replaceContentRibbonButton, ShareItem, replaceContentMainButton, replaceContentContextButton, replaceContentSideButton, replaceContentToolbarButton, replaceContentBarButton, replaceContentPanelButton); }
-        private void NEyci4Xp4X(string value) { OverrideToolTip = value; }
-        private void xQ0c0ykZxH(string value) { SetCaption(value, mergeRibbonGroup); }
-        private void FAZcfWRc5G(string value) { SetCaption(value, mainRibbonGroup); }
-        private void jIkcVviQNc(string value) { SetCaption(value, saveRibbonButton, SaveItem, saveMainButton, saveContextButton, saveSideButton, saveToolbarButton, saveBarButton, savePanelButton); }
-        private void OflcLSogaX(string value) { SetCaption(value, saveAsRibbonButton, SaveAsItem, saveAsMainButton, saveAsContextButton, saveAsSideButton, saveAsToolbarButton, saveAsBarButton, saveAsPanelButton); }
-        private void JhRceWeFYX(string value) { SetCaption(value, emailRibbonButton, EmailItem, emailMainButton, emailContextButton, emailSideButton, emailToolbarButton, emailBarButton, emailPanelButton); }
-        private void Su8crUcUss(string value) { SetCaption(value, copyLinkRibbonButton, CopyLinkItem, copyLinkMainButton, copyLinkContextButton, copyLinkSideButton, copyLinkToolbarButton, copyLinkBarButton, copyLinkPanelButton); }
-        private void DGocnp3gdf(string value) { SetCaption(value, openOnlineRibbonButton, OpenOnlineItem, openOnlineMainButton, openOnlineContextButton, openOnlineSideButton, openOnlineToolbarButton, openOnlineBarButton, openOnlinePanelButton); }
+        private void SetPermissionsControlsToolTip(string value) { PermissionsControlsToolTip = value; }
+        private void SetCheckFileUpdatesToolTip(string value) { CheckFileUpdatesToolTip = value; }
+        private void SetUpdateFileToolTip(string value) { UpdateFileToolTip = value; }
+        private void SetPreviewMergeToolTip(string value) { PreviewMergeToolTip = value; }
+        private void SetManualMergeToolTip(string value) { ManualMergeToolTip = value; }
+        private void SetAutoMergeToolTip(string value) { AutoMergeToolTip = value; }
+        private void SetOverrideToolTip(string value) { OverrideToolTip = value; }
+        private void SetWebSearchToolTip(string value) { WebSearchToolTip = value; }
+        private void SetImageSearchToolTip(string value) { ImageSearchToolTip = value; }
+        private void SetSettingsToolTip(string value) { SettingsToolTip = value; }
+        private void SetAccountsToolTip(string value) { AccountsToolTip = value; }
+        private void SetOptionsToolTip(string value) { OptionsToolTip = value; }
+        private void SetCheckForUpdatesToolTip(string value) { CheckForUpdatesToolTip = value; }
+        private void SetSendFeedbackToolTip(string value) { SendFeedbackToolTip = value; }
+        private void SetBugReportToolTip(string value) { BugReportToolTip = value; }
+        private void SetPermissionsControlsName(string value) { PermissionsControlsName = value; }
+        private void ReapplyPermissionsControlsName(string value) { PermissionsControlsName = value; }
+        private void SetDashboardControlsName(string value) { DashboardControlsName = value; }
+        private void SetCheckFileUpdatesCaption(string value) { SetCaption(value, checkFileUpdatesRibbonButton, SyncItem, checkFileUpdatesMainButton, checkFileUpdatesContextButton, checkFileUpdatesSideButton, checkFileUpdatesToolbarButton, checkFileUpdatesBarButton, checkFileUpdatesPanelButton); }
+        private void ReapplyCheckFileUpdatesCaption(string value) { SetCheckFileUpdatesCaption(value); }
+        private void SetUpdateFileCaption(string value) { SetCaption(value, ribbonMenu, mergeModeGallery, updateFileMainButton, updateFileContextButton, updateFileSideButton, updateFileToolbarButton, updateFileBarButton, updateFilePanelButton); }
+        private void SetPreviewMergeCaption(string value) { SetCaption(value, previewMergeRibbonButton, OpenItem, previewMergeMainButton, previewMergeContextButton, previewMergeSideButton, previewMergeToolbarButton, previewMergeBarButton, previewMergePanelButton); }
+        private void SetManualMergeCaption(string value) { SetCaption(value, manualMergeRibbonButton, PublishItem, manualMergeMainButton, manualMergeContextButton, manualMergeSideButton, manualMergeToolbarButton, manualMergeBarButton, manualMergePanelButton); }
+        private void SetAutoMergeCaption(string value) { SetCaption(value, autoMergeRibbonButton, ReviewItem, autoMergeMainButton, autoMergeContextButton, autoMergeSideButton, autoMergeToolbarButton, autoMergeBarButton, autoMergePanelButton); }
+        private void SetReplaceContentCaption(string value) { SetCaption(value, replaceContentRibbonButton, ShareItem, replaceContentMainButton, replaceContentContextButton, replaceContentSideButton, replaceContentToolbarButton, replaceContentBarButton, replaceContentPanelButton); }
+        private void SetOverrideToolTipForUnmerge(string value) { OverrideToolTip = value; }
+        private void SetMergeGroupCaption(string value) { SetCaption(value, mergeRibbonGroup); }
+        private void SetMainGroupCaption(string value) { SetCaption(value, mainRibbonGroup); }
+        private void SetSaveCaption(string value) { SetCaption(value, saveRibbonButton, SaveItem, saveMainButton, saveContextButton, saveSideButton, saveToolbarButton, saveBarButton, savePanelButton); }
+        private void SetSaveAsCaption(string value) { SetCaption(value, saveAsRibbonButton, SaveAsItem, saveAsMainButton, saveAsContextButton, saveAsSideButton, saveAsToolbarButton, saveAsBarButton, saveAsPanelButton); }
+        private void SetEmailCaption(string value) { SetCaption(value, emailRibbonButton, EmailItem, emailMainButton, emailContextButton, emailSideButton, emailToolbarButton, emailBarButton, emailPanelButton); }
+        private void SetCopyLinkCaption(string value) { SetCaption(value, copyLinkRibbonButton, CopyLinkItem, copyLinkMainButton, copyLinkContextButton, copyLinkSideButton, copyLinkToolbarButton, copyLinkBarButton, copyLinkPanelButton); }
+        private void SetOpenOnlineCaption(string value) { SetCaption(value, openOnlineRibbonButton, OpenOnlineItem, openOnlineMainButton, openOnlineContextButton, openOnlineSideButton, openOnlineToolbarButton, openOnlineBarButton, openOnlinePanelButton); }
     }
 }

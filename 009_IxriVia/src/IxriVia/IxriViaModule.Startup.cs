@@ -17,32 +17,32 @@ namespace IxriVia
         {
             // Log the currect thread culture(UI and culture) at time of finding the resource text
             SolvaTra.Common.Log.LoggerManager.Logger.Debug($"Initializing addin with ui culture: {System.Threading.Thread.CurrentThread.CurrentUICulture} and culture: {System.Threading.Thread.CurrentThread.CurrentCulture}");
-            oULDKXYSx4(resourceProvider.GetStringResource("chrome_permissions_default_extended"));
-            RqaDbOWGUM(resourceProvider.GetStringResource("chrome_checkfileupdates_default_extended"));
-            k44D8OOsWE(resourceProvider.GetStringResource("chrome_updatefile_default_extended"));
-            hd(resourceProvider.GetStringResource("chrome_previewmerge_default_extended"));
-            DwiD5qESfE(resourceProvider.GetStringResource("chrome_manualmerge_default_extended"));
-            IfjDJA0hMk(resourceProvider.GetStringResource("chrome_automerge_default_extended"));
-            bEjDYhX5S1(resourceProvider.GetStringResource("chrome_override_default_extended"));
-            pJNDSSo3O9(resourceProvider.GetStringResource("chrome_websearch_default_extended"));
-            nVuDpwK8FF(resourceProvider.GetStringResource("chrome_imagesearch_default_extended"));
-            tspDOsYvbL(resourceProvider.GetStringResource("chrome_additionalapp_settings_extended"));
-            SSDDIIWraQ(resourceProvider.GetStringResource("chrome_additionalapp_accounts_extended"));
-            JibDT2f9oI(resourceProvider.GetStringResource("chrome_additionalapp_options_extended"));
-            vJMD7UanSb(resourceProvider.GetStringResource("chrome_additionalapp_checkforupdates_extended"));
-            he(resourceProvider.GetStringResource("chrome_additionalapp_sendfeedback_extended"));
-            Y9EDNZ7ZKL(resourceProvider.GetStringResource("chrome_additionalapp_bugreport_extended"));
-            qNFDQZIub6(resourceProvider.GetStringResource("chrome_permissions_default_title_diet"));
-            yDCDM0QSId(resourceProvider.GetStringResource("chrome_checkfileupdates_default_title_diet"));
-            hf(resourceProvider.GetStringResource("chrome_updatefile_default_title_diet"));
-            bb1cPtdPaq(resourceProvider.GetStringResource("chrome_dashboard_default_title_diet"));
-            hg(resourceProvider.GetStringResource("chrome_rapidinsert_previewmerge_default_title_full"));
-            mRocxL3YLk(resourceProvider.GetStringResource("chrome_rapidinsert_manualmerge_default_title_full"));
-            jIkcVviQNc(resourceProvider.GetStringResource("chrome_resource_text_22"));
-            OflcLSogaX(resourceProvider.GetStringResource("chrome_resource_text_23"));
-            JhRceWeFYX(resourceProvider.GetStringResource("chrome_resource_text_24"));
-            Su8crUcUss(resourceProvider.GetStringResource("chrome_resource_text_25"));
-            DGocnp3gdf(resourceProvider.GetStringResource("chrome_resource_text_26"));
+            SetPermissionsControlsToolTip(resourceProvider.GetStringResource("chrome_permissions_default_extended"));
+            SetCheckFileUpdatesToolTip(resourceProvider.GetStringResource("chrome_checkfileupdates_default_extended"));
+            SetUpdateFileToolTip(resourceProvider.GetStringResource("chrome_updatefile_default_extended"));
+            SetPreviewMergeToolTip(resourceProvider.GetStringResource("chrome_previewmerge_default_extended"));
+            SetManualMergeToolTip(resourceProvider.GetStringResource("chrome_manualmerge_default_extended"));
+            SetAutoMergeToolTip(resourceProvider.GetStringResource("chrome_automerge_default_extended"));
+            SetOverrideToolTip(resourceProvider.GetStringResource("chrome_override_default_extended"));
+            SetWebSearchToolTip(resourceProvider.GetStringResource("chrome_websearch_default_extended"));
+            SetImageSearchToolTip(resourceProvider.GetStringResource("chrome_imagesearch_default_extended"));
+            SetSettingsToolTip(resourceProvider.GetStringResource("chrome_additionalapp_settings_extended"));
+            SetAccountsToolTip(resourceProvider.GetStringResource("chrome_additionalapp_accounts_extended"));
+            SetOptionsToolTip(resourceProvider.GetStringResource("chrome_additionalapp_options_extended"));
+            SetCheckForUpdatesToolTip(resourceProvider.GetStringResource("chrome_additionalapp_checkforupdates_extended"));
+            SetSendFeedbackToolTip(resourceProvider.GetStringResource("chrome_additionalapp_sendfeedback_extended"));
+            SetBugReportToolTip(resourceProvider.GetStringResource("chrome_additionalapp_bugreport_extended"));
+            SetPermissionsControlsName(resourceProvider.GetStringResource("chrome_permissions_default_title_diet"));
+            SetCheckFileUpdatesCaption(resourceProvider.GetStringResource("chrome_checkfileupdates_default_title_diet"));
+            SetUpdateFileCaption(resourceProvider.GetStringResource("chrome_updatefile_default_title_diet"));
+            SetDashboardControlsName(resourceProvider.GetStringResource("chrome_dashboard_default_title_diet"));
+            SetPreviewMergeCaption(resourceProvider.GetStringResource("chrome_rapidinsert_previewmerge_default_title_full"));
+            SetManualMergeCaption(resourceProvider.GetStringResource("chrome_rapidinsert_manualmerge_default_title_full"));
+            SetSaveCaption(resourceProvider.GetStringResource("chrome_resource_text_22"));
+            SetSaveAsCaption(resourceProvider.GetStringResource("chrome_resource_text_23"));
+            SetEmailCaption(resourceProvider.GetStringResource("chrome_resource_text_24"));
+            SetCopyLinkCaption(resourceProvider.GetStringResource("chrome_resource_text_25"));
+            SetOpenOnlineCaption(resourceProvider.GetStringResource("chrome_resource_text_26"));
             // The command bar names use "_lower" variants of the keys, which differ from the keys
             // used for the screen tips and captions.
             mainMenu.CommandBarName         = resourceProvider.GetStringResource("chrome_additionalapps_default_extended_lower");
@@ -173,7 +173,7 @@ namespace IxriVia
         {
             if(args.ServerStatus == SolvaTra.Common.Offline.ServerStatuses.Online)
             {
-                SolvaTra.Common.Utilities.UIThreadHelper.RunInUIThread(() => { this.hr(); });
+                SolvaTra.Common.Utilities.UIThreadHelper.RunInUIThread(() => { this.ReleaseSyncStatusButton(); });
             }
 
             RefreshOnUIThread();
@@ -367,13 +367,13 @@ namespace IxriVia
         /// </summary>
         private void LoadTooltips()
         {
-            xQ0c0ykZxH(resourceProvider.GetStringResource("chrome_group_advanced_merge_new_diet"));
-            FAZcfWRc5G(resourceProvider.GetStringResource("chrome_group_simple_diet"));
-            i2jcdmLyEd(resourceProvider.GetStringResource("chrome_rapidinsert_mergeasnew_default_label"));
-            ecUcqPrMGZ(resourceProvider.GetStringResource("vso_merge_control_unmerge"));
-            NEyci4Xp4X(resourceProvider.GetStringResource("vso_merge_unmerge_toolTip"));
-            DPncKnToWa(resourceProvider.GetStringResource("chrome_permissions_default_title_diet"));
-            DZmcbG9fhG(resourceProvider.GetStringResource("chrome_checkfileupdates_default_title_diet"));
+            SetMergeGroupCaption(resourceProvider.GetStringResource("chrome_group_advanced_merge_new_diet"));
+            SetMainGroupCaption(resourceProvider.GetStringResource("chrome_group_simple_diet"));
+            SetAutoMergeCaption(resourceProvider.GetStringResource("chrome_rapidinsert_mergeasnew_default_label"));
+            SetReplaceContentCaption(resourceProvider.GetStringResource("vso_merge_control_unmerge"));
+            SetOverrideToolTipForUnmerge(resourceProvider.GetStringResource("vso_merge_unmerge_toolTip"));
+            ReapplyPermissionsControlsName(resourceProvider.GetStringResource("chrome_permissions_default_title_diet"));
+            ReapplyCheckFileUpdatesCaption(resourceProvider.GetStringResource("chrome_checkfileupdates_default_title_diet"));
 
             PermissionsControlsToolTip = resourceProvider.GetStringResource("chrome_permissions_default_extended");
             CheckFileUpdatesToolTip = resourceProvider.GetStringResource("chrome_checkfileupdates_default_extended");
