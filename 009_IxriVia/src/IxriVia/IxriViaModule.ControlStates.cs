@@ -671,21 +671,21 @@ namespace IxriVia
 			// caller.
 			if (HostApplication is Word._Application)
 			{
-				Office.CommandBarControl xx = WordApp.CommandBars.ActiveMenuBar.FindControl(Type.Missing, 22, Type.Missing, Type.Missing, true);
-				xx.Execute();
+				Office.CommandBarControl pasteControl = WordApp.CommandBars.ActiveMenuBar.FindControl(Type.Missing, 22, Type.Missing, Type.Missing, true);
+				pasteControl.Execute();
 				// Word and Excel restore the clipboard right after the paste runs.
 				ClipboardHelper.RestoreClipBoard();
 			}
 			if (HostApplication is Excel._Application)
 			{
-				Office.CommandBarControl xx = ExcelApp.CommandBars.ActiveMenuBar.FindControl(Type.Missing, 22, Type.Missing, Type.Missing, true);
-				xx.Execute();
+				Office.CommandBarControl pasteControl = ExcelApp.CommandBars.ActiveMenuBar.FindControl(Type.Missing, 22, Type.Missing, Type.Missing, true);
+				pasteControl.Execute();
 				ClipboardHelper.RestoreClipBoard();
 			}
 			if (HostApplication is PowerPoint._Application)
 			{
-				Office.CommandBarControl xx = PowerPointApp.CommandBars.ActiveMenuBar.FindControl(Type.Missing, 22, Type.Missing, Type.Missing, true);
-				xx.Execute();
+				Office.CommandBarControl pasteControl = PowerPointApp.CommandBars.ActiveMenuBar.FindControl(Type.Missing, 22, Type.Missing, Type.Missing, true);
+				pasteControl.Execute();
 				
 				// PowerPoint restores the clipboard only after 1.5 seconds, through a one-shot
 				// WinForms timer. Each call creates a new timer and assigns it to the field.
