@@ -421,8 +421,7 @@ namespace SolvaTra.Common.Offline
         /// <returns>List of file ids representing the files present in the file structure</returns>
         public List<string> GetFilesByProvider(string providerId)
         {
-            var files = GetFilesByQuery(e => GetAttributeValue(PROVIDERID, e) == providerId);
-            return files;
+            return GetFilesByQuery(e => GetAttributeValue(PROVIDERID, e) == providerId);
         }
 
         /// <summary>

@@ -1262,8 +1262,7 @@ namespace SolvaTra.Common.Offline
 
                 // Returns an empty list when the cache is within the limit, so callers may loop
                 // over the result without a null check.
-                var result = new List<string>(placeHolders.Keys);
-                return result;
+                return new List<string>(placeHolders.Keys);
             }
         }
 

@@ -62,8 +62,7 @@ namespace SolvaTra.Common.SolvaTraCache {
                 }
                 AddParameter(cmd, parameters);
                 // Returns the number of rows affected by the statement.
-                int val = cmd.ExecuteNonQuery();
-                return val;
+                return cmd.ExecuteNonQuery();
             });
         }
         /// <summary>
@@ -81,8 +80,7 @@ namespace SolvaTra.Common.SolvaTraCache {
                 AddParameter(cmd, parameters);
                 // Returns the first column of the first row, or null when the query yields no
                 // rows.
-                object val = cmd.ExecuteScalar();
-                return val;
+                return cmd.ExecuteScalar();
             });
         }
 
@@ -146,14 +144,12 @@ namespace SolvaTra.Common.SolvaTraCache {
                 }
                 // No close here: the shared connection must outlive the call, and an exception
                 // from func leaves it open for the next call.
-                T value = func.Invoke(this._globalDbFileConnection);
-                return value;
+                return func.Invoke(this._globalDbFileConnection);
             } else {
                 using SQLiteConnection con = new SQLiteConnection(this.ConnectionString);
                 con.Open();
                 try {
-                    T value = func.Invoke(con);
-                    return value;
+                    return func.Invoke(con);
                 } finally {
                     // A failure while closing is logged rather than thrown, so it cannot replace
                     // an exception already propagating from func.

@@ -617,8 +617,7 @@ namespace SolvaTra.Common.Utilities
 
         private static int ReadFromStreamToBuffer(Stream fromStream, byte[] buffer)
         {
-            int bytesRead = fromStream.Read(buffer, 0, buffer.Length);
-            return bytesRead;
+            return fromStream.Read(buffer, 0, buffer.Length);
         }
 
         private static JsonObject ReadJsonFromResponse(WebResponse webResponse, AsyncRequestArgs requestArgs)

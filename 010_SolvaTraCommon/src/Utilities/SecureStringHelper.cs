@@ -24,8 +24,7 @@ namespace SolvaTra.Common.Utilities
                 pSecureString = Marshal.SecureStringToBSTR(secureString);
                 // The result is an ordinary managed string. Only the unmanaged BSTR is zeroed
                 // before it is freed; the returned text stays in memory until it is collected.
-                var secureStrVal = Marshal.PtrToStringBSTR(pSecureString);
-                return secureStrVal;
+                return Marshal.PtrToStringBSTR(pSecureString);
             }
             finally
             {

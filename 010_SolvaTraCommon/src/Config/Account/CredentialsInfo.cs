@@ -94,8 +94,7 @@ namespace SolvaTra.Common.Config.Account
             // Writing to the credential store happens as a side effect of serializing, so each
             // Save also updates or deletes the stored secret.
             StoreCredentials();
-            XElement retVal = new XElement(RootNode, new XElement(LoginTypeNode, LoginType));
-            return retVal;
+            return new XElement(RootNode, new XElement(LoginTypeNode, LoginType));
         }
         internal void ReadStoredCredentials()
         {
