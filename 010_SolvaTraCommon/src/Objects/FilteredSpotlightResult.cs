@@ -28,7 +28,7 @@ namespace SolvaTra.Common.Objects
 						// i carries over after this loop, so places are written right after the
 						// last person.
 						for (; i < People.Length; i++)
-							combinedResults[i] = (JiveObjectBase)People[i];
+							combinedResults[i] = People[i];
 					}
 
 					if (Places != null)

@@ -85,7 +85,7 @@ namespace SolvaTra.FileBrowser.Base
 
             // The wait form hands back whatever DeleteAsync raised as an Exception. Null means
             // nothing was reported.
-            Exception ex = (Exception)WaitFormHandler.RunWithWaitForm(string.Format(Resources.ListViewCaptions.OPENING, FileMetadata.Name), DeleteAsync);
+            Exception ex = WaitFormHandler.RunWithWaitForm(string.Format(Resources.ListViewCaptions.OPENING, FileMetadata.Name), DeleteAsync);
             if (ex != null)
             {
                 MessageBox.Show(Resources.ListViewCaptions.FAILED + ex.Message, Resources.ListViewCaptions.FAILED, MessageBoxButtons.OK, MessageBoxIcon.Hand);
