@@ -214,69 +214,69 @@ namespace SolvaTra.ServiceProviders
         }
 
         // ---- one-line accessors the obfuscated parts call by name ----
-        private static bool aw(string text, string value) { return text.Contains(value); }
-        private static int am(string text) { return text.Length; }
-        private static int an(string text, string value) { return text.IndexOf(value, StringComparison.Ordinal); }
-        private static int whU6fmj2IUwEWTwr5Bm(string text, string value) { return text.LastIndexOf(value, StringComparison.Ordinal); }
-        private static string ba(string text) { return text.Trim(); }
-        private static object Cy7Ldsj7ZVgelFcfUxy(string text, int start, int length) { return text.Substring(start, length); }
-        private static object oKPK3xMrwINJqkuXpaG(string text, int start) { return text.Substring(start); }
-        private static object lOyZn7jleM7UoMinald(string text, int length) { return text.Substring(0, length); }
-        private static bool Ev6DaKjmccYMpQtymwo(string text, string value) { return text.EndsWith(value, StringComparison.Ordinal); }
-        private static object rIh1QAMg3cfuPijAOcL(string format, params object[] args) { return string.Format(format, args); }
-        private static object SQaG8lMCpwn26mWUeUr(string text) { return text.ToLower(); }
-        private static bool MMRSbBzZiJ9NFV2Ajl(string text) { return string.IsNullOrEmpty(text); }
-        private static object a3nkh7jOnq3R2EKZUsA(object a, object b) { return string.Concat(a, b); }
-        private static Logger lRCrbAXXxsAQ6p5rYMC() { return LogManager.GetLogger("SolvaTra.ServiceProviders.GoogleSites"); }
-        private static void qnKST4XMo0eWQKKb0sW(Logger logger, string message) { logger.Debug(message); }
-        private static void MLuhDDjnwvgxhmO8ULW(Logger logger, object message) { logger.Error(message); }
-        private static void gy6xwvjDGapglpJFbh7(Logger logger, string format, object a, object b) { logger.Debug(format, a, b); }
-        private static bool kBdPgbjAtkmdKBAumVw(Hashtable table, object key) { return table.ContainsKey(key); }
-        private static object mbmcYDMtWfUEfxEA5LP(Hashtable table, object key) { return table[key]; }
-        private static Hashtable gbvn2pM1JJdl3GEARHO(SolvaTraFileMetadata file) { return file.Attributes; }
-        private static Hashtable eRCxj9jZdBsaukoZ95n(SolvaTraFolder folder) { return folder.Attributes; }
-        private static object xQYyTlMjbeMAEcKuCse(NetworkCredential credential) { return credential.UserName; }
-        private static void fx1mZ3jI48Q6QaPxjuM(SolvaTraProviderCapabilities c, bool value) { c.CanCreateWorkSpaces = value; }
-        private static void m0USQAjcALWUhMJAdNK(SolvaTraProviderCapabilities c, bool value) { c.CanMove = value; }
-        private static void qDjK5qjBKFlZM86tskn(SolvaTraProviderCapabilities c, bool value) { c.CanEdit = value; }
-        private static void G2QtYxja6U4VtqiDA5f(SolvaTraProviderCapabilities c, bool value) { c.CanRenameFiles = value; }
-        private static void tgyjEyjfg5tUTkt5r0Z(SolvaTraProviderCapabilities c, bool value) { c.CanMoveFolders = value; }
-        private static void b62lPyjJJx6vS1aLD5o(SolvaTraProviderCapabilities c, bool value) { c.CanDeleteFolders = value; }
-        private static void GGrfqhj0Crxme2juI0T(SolvaTraProviderCapabilities c, bool value) { c.CanSearchAllFiles = value; }
-        private static void SqTqYdjSsXPmcxnNSyR(SolvaTraProviderCapabilities c, bool value) { c.CanStoreAnyFileType = value; }
-        private static void dlYsIVjKtdjbkT5ErTb(SolvaTraProviderCapabilities c, bool value) { c.CanView = value; }
+        private static bool TextContains(string text, string value) { return text.Contains(value); }
+        private static int TextLength(string text) { return text.Length; }
+        private static int IndexOfOrdinal(string text, string value) { return text.IndexOf(value, StringComparison.Ordinal); }
+        private static int LastIndexOfOrdinal(string text, string value) { return text.LastIndexOf(value, StringComparison.Ordinal); }
+        private static string TrimText(string text) { return text.Trim(); }
+        private static object SubstringOf(string text, int start, int length) { return text.Substring(start, length); }
+        private static object SubstringFrom(string text, int start) { return text.Substring(start); }
+        private static object SubstringUpTo(string text, int length) { return text.Substring(0, length); }
+        private static bool EndsWithOrdinal(string text, string value) { return text.EndsWith(value, StringComparison.Ordinal); }
+        private static object FormatText(string format, params object[] args) { return string.Format(format, args); }
+        private static object ToLowerText(string text) { return text.ToLower(); }
+        private static bool IsNullOrEmptyText(string text) { return string.IsNullOrEmpty(text); }
+        private static object ConcatText(object a, object b) { return string.Concat(a, b); }
+        private static Logger GetSitesLogger() { return LogManager.GetLogger("SolvaTra.ServiceProviders.GoogleSites"); }
+        private static void LogDebug(Logger logger, string message) { logger.Debug(message); }
+        private static void LogError(Logger logger, object message) { logger.Error(message); }
+        private static void LogDebugFormat(Logger logger, string format, object a, object b) { logger.Debug(format, a, b); }
+        private static bool TableContainsKey(Hashtable table, object key) { return table.ContainsKey(key); }
+        private static object GetTableValue(Hashtable table, object key) { return table[key]; }
+        private static Hashtable GetFileAttributes(SolvaTraFileMetadata file) { return file.Attributes; }
+        private static Hashtable GetFolderAttributes(SolvaTraFolder folder) { return folder.Attributes; }
+        private static object GetCredentialUserName(NetworkCredential credential) { return credential.UserName; }
+        private static void SetCanCreateWorkSpaces(SolvaTraProviderCapabilities c, bool value) { c.CanCreateWorkSpaces = value; }
+        private static void SetCanMove(SolvaTraProviderCapabilities c, bool value) { c.CanMove = value; }
+        private static void SetCanEdit(SolvaTraProviderCapabilities c, bool value) { c.CanEdit = value; }
+        private static void SetCanRenameFiles(SolvaTraProviderCapabilities c, bool value) { c.CanRenameFiles = value; }
+        private static void SetCanMoveFolders(SolvaTraProviderCapabilities c, bool value) { c.CanMoveFolders = value; }
+        private static void SetCanDeleteFolders(SolvaTraProviderCapabilities c, bool value) { c.CanDeleteFolders = value; }
+        private static void SetCanSearchAllFiles(SolvaTraProviderCapabilities c, bool value) { c.CanSearchAllFiles = value; }
+        private static void SetCanStoreAnyFileType(SolvaTraProviderCapabilities c, bool value) { c.CanStoreAnyFileType = value; }
+        private static void SetCanView(SolvaTraProviderCapabilities c, bool value) { c.CanView = value; }
         private static void oOSTXhjkDdXgEOUUtgS(SolvaTraProviderCapabilities c, bool value) { c.UploadWithLicenseOnly = value; }
-        private static void bb(SolvaTraProviderCapabilities c, bool value) { c.CanGetCollaborators = value; }
-        private static void bc(SolvaTraProviderCapabilities c, bool value) { c.SupportedFileTypes = value ? c.SupportedFileTypes : new OfficeFileType[0]; }
-        private static void s5HQnnjvO0vj6mJpDRy(SolvaTraProviderCapabilities c, bool value) { c.CanSearchByWorkspace = value; }
-        private static object KlGEUFMKC2IaIZbGKfk(GoogleSitesServiceProvider p, string fileId) { return p.GetFileMetadata(fileId); }
-        private static string dg88d6XUU4XBUjYN1Q3(SolvaTraFileMetadata file) { return file.UniqueId; }
-        private static DateTime bd(SolvaTraFileMetadata file) { return file.LastModified; }
-        private static bool UQ7vjDjb3nW1HCZISnv(GoogleSitesServiceProvider p, DateTime local, DateTime remote) { return p.HasConflict(local, remote); }
-        private static object dE9etCXsPNeoVbRORje(AtomEntry e) { return e.Categories; }
-        private static void ER5FlPXVaVEoNgD7LDj(AtomCategory c, string label) { c.Label = label; }
-        private static object rsmYwpX4DnyRvalQksU(string uri) { return new AtomUri(uri); }
-        private static object GRToqfXH74Yulxrhlog(AtomEntry e) { return e.Links; }
-        private static void qYlG7aXKsJ3TdRdq4g3(AtomLink link, AtomUri href) { link.HRef = href; }
-        private static AtomUri be(AtomEntry e) { return e.SelfUri ?? e.EditUri; }
-        private static void Pq358qMEcK405907X2m(SiteEntry e, MediaFileSource media) { e.MediaSource = media; }
-        private static AtomContent fPssWaXaCUyONpXq7tN(AtomEntry e) { return e.Content; }
-        private static void shuYEtXfW2eheYePxVp(AtomContent c, string type) { c.Type = type; }
-        private static AtomTextConstruct dx4P5OM9sFJrM8DEWwL(AtomEntry e) { return e.Title ?? (e.Title = new AtomTextConstruct()); }
-        private static void bf(AtomTextConstruct t, string text) { t.Text = text; }
-        private static AtomTextConstruct bg(AtomEntry e) { return e.Summary ?? (e.Summary = new AtomTextConstruct()); }
-        private static MediaFileSource Ow4PwIjxQN8lZr8Ub78(SiteEntry e) { return e.MediaSource; }
-        private static string tF7IKcjyD72LhMXZvJ9(MediaFileSource media) { return media.Name; }
-        private static void LXAQdTjtolN3xqPeP6H(AtomEntry e, AtomUri editUri) { e.EditUri = editUri; }
-        private static AtomUri ugYuRiMoLydk4hbmDHi(Uri uri) { return new AtomUri(uri); }
-        private static object x0hCcLXLKV3F0U4dvyy(Service s, Uri uri, AtomEntry e, GDataRequestType type) { return s.EntrySend(uri, e, type); }
-        private static void AKIJcHXvt8W0H0TWYTo(AtomFeed feed, Stream stream, AlternativeFormat format) { feed.Parse(stream, format); }
-        private static object pDqXGfXbXKfaUeEBIWd(AtomFeed feed) { return feed.Entries; }
-        private static void QS9y3VXQ4tBBRSgA8LJ(Stream stream) { stream.Close(); }
-        private static object bh(GDataRequestException ex) { return ex.ResponseString; }
-        private static string wENrXaMljNDEEgfOAkx(object response) { return response.ToString(); }
-        private static object IMwjJ8jWu1JoyWa8eY2(Exception ex) { return ex; }
-        private static void rJnJjejE09AWtRJCo2o(object ex) { HandleSyncException((Exception)ex); }
+        private static void SetCanGetCollaborators(SolvaTraProviderCapabilities c, bool value) { c.CanGetCollaborators = value; }
+        private static void KeepSupportedFileTypes(SolvaTraProviderCapabilities c, bool value) { c.SupportedFileTypes = value ? c.SupportedFileTypes : new OfficeFileType[0]; }
+        private static void SetCanSearchByWorkspace(SolvaTraProviderCapabilities c, bool value) { c.CanSearchByWorkspace = value; }
+        private static object GetFileMetadataOf(GoogleSitesServiceProvider p, string fileId) { return p.GetFileMetadata(fileId); }
+        private static string GetUniqueId(SolvaTraFileMetadata file) { return file.UniqueId; }
+        private static DateTime GetLastModified(SolvaTraFileMetadata file) { return file.LastModified; }
+        private static bool CheckConflict(GoogleSitesServiceProvider p, DateTime local, DateTime remote) { return p.HasConflict(local, remote); }
+        private static object GetCategories(AtomEntry e) { return e.Categories; }
+        private static void SetCategoryLabel(AtomCategory c, string label) { c.Label = label; }
+        private static object ToAtomUri(string uri) { return new AtomUri(uri); }
+        private static object GetLinks(AtomEntry e) { return e.Links; }
+        private static void SetLinkHRef(AtomLink link, AtomUri href) { link.HRef = href; }
+        private static AtomUri GetSelfOrEditUri(AtomEntry e) { return e.SelfUri ?? e.EditUri; }
+        private static void SetMediaSource(SiteEntry e, MediaFileSource media) { e.MediaSource = media; }
+        private static AtomContent GetContent(AtomEntry e) { return e.Content; }
+        private static void SetContentType(AtomContent c, string type) { c.Type = type; }
+        private static AtomTextConstruct GetOrCreateTitle(AtomEntry e) { return e.Title ?? (e.Title = new AtomTextConstruct()); }
+        private static void SetText(AtomTextConstruct t, string text) { t.Text = text; }
+        private static AtomTextConstruct GetOrCreateSummary(AtomEntry e) { return e.Summary ?? (e.Summary = new AtomTextConstruct()); }
+        private static MediaFileSource GetMediaSource(SiteEntry e) { return e.MediaSource; }
+        private static string GetMediaName(MediaFileSource media) { return media.Name; }
+        private static void SetEditUri(AtomEntry e, AtomUri editUri) { e.EditUri = editUri; }
+        private static AtomUri ToAtomUri(Uri uri) { return new AtomUri(uri); }
+        private static object SendEntry(Service s, Uri uri, AtomEntry e, GDataRequestType type) { return s.EntrySend(uri, e, type); }
+        private static void ParseFeed(AtomFeed feed, Stream stream, AlternativeFormat format) { feed.Parse(stream, format); }
+        private static object GetFeedEntries(AtomFeed feed) { return feed.Entries; }
+        private static void CloseStream(Stream stream) { stream.Close(); }
+        private static object GetResponseString(GDataRequestException ex) { return ex.ResponseString; }
+        private static string ToText(object response) { return response.ToString(); }
+        private static object AsObject(Exception ex) { return ex; }
+        private static void ForwardSyncException(object ex) { HandleSyncException((Exception)ex); }
     }
 
     /// <summary>A Sites content entry; it carries the file when it is an attachment.</summary>
