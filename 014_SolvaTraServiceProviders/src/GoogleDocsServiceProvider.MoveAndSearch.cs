@@ -146,12 +146,12 @@ namespace SolvaTra.ServiceProviders
 
                         Uri targetFolderUri = new Uri(documentUri);
 
-                        AtomCategory fooCategory = new AtomCategory(shared_file_category, new AtomUri("http://schemas.google.com/g/2005#kind"));
+                        AtomCategory kindCategory = new AtomCategory(shared_file_category, new AtomUri("http://schemas.google.com/g/2005#kind"));
 
                         AtomEntry entry = new AtomEntry();
                         entry.Id = new AtomId("https://docs.google.com/feeds/default/private/full/" + shared_file_kind + "%3A" + filename);
 
-                        entry.Categories.Add(fooCategory);
+                        entry.Categories.Add(kindCategory);
 
                         LoggerManager.Logger.Debug("Attempting to Insert:");
                         stream = documentsRequest.Service.EntrySend(targetFolderUri, entry, GDataRequestType.Insert);
