@@ -31,7 +31,7 @@ namespace SolvaTra.ServiceProviders
 				WriteDebug(GetLogger(),
 					ConcatObjects("Attempts left: ", retryCount));
 
-				var uniqueId = (string)GetMetadataUniqueId(fileMetadata);
+				var uniqueId = GetMetadataUniqueId(fileMetadata);
 
 				// Login sits outside the try, so a failed login is not retried here and leaves the
 				// method directly.
@@ -43,7 +43,7 @@ namespace SolvaTra.ServiceProviders
 					string documentId, remainder;
 					SplitUrl(uniqueId, out documentId, out remainder);
 
-					var uploadUri = new Uri((string)ConcatStrings(
+					var uploadUri = new Uri(ConcatStrings(
 						"https://docs.google.com/feeds/default/private/full/",
 						documentId));
 					WriteDebug(GetLogger(),
@@ -131,10 +131,10 @@ namespace SolvaTra.ServiceProviders
 					string folderId, remainder;
 					// The folder's unique ID is split the same way as a file's, and the folder ID
 					// goes after "folder%3A", the URL-encoded "folder:" prefix.
-					SplitUrl((string)GetFolderUniqueId(folder),
+					SplitUrl(GetFolderUniqueId(folder),
 						out folderId, out remainder);
 
-					var feedUrl = (string)ConcatStrings(
+					var feedUrl = ConcatStrings(
 						"https://docs.google.com/feeds/default/private/full/folder%3A",
 						folderId);
 					WriteDebug(GetLogger(), ConcatStrings("Feed Url: ", feedUrl));
@@ -214,7 +214,7 @@ namespace SolvaTra.ServiceProviders
 					Login(credentials);
 
 				string feedUri, entryId;
-				SplitUrl((string)GetMetadataUniqueId(fileMetadata),
+				SplitUrl(GetMetadataUniqueId(fileMetadata),
 					out feedUri, out entryId);
 
 				// This runs outside the try, so a missing "ContentType" attribute throws
@@ -260,21 +260,21 @@ namespace SolvaTra.ServiceProviders
 					string fileName;
 					if (!IsNullOrEmptyString(GetMetadataName(fileMetadata)))
 					{
-						fileName = (string)GetMetadataName(fileMetadata);
+						fileName = GetMetadataName(fileMetadata);
 					}
 					else
 					{
 						// When the metadata has no name, the second part that SplitUrl returns
 						// from the unique ID becomes the local file name.
 						string fileUrl, fileId;
-						SplitUrl((string)GetMetadataUniqueId(fileMetadata),
+						SplitUrl(GetMetadataUniqueId(fileMetadata),
 							out fileUrl, out fileId);
 						fileName = fileId;
 					}
 
 					WriteDebug(GetLogger(), ConcatStrings("File name: ", fileName));
 
-					var localPath = (string)CreateDocumentFromBytes(fileData,
+					var localPath = CreateDocumentFromBytes(fileData,
 						GetMetadataFileType(fileMetadata), fileName);
 
 					WriteDebug(GetLogger(), "File saved locally.");

@@ -26,13 +26,13 @@ namespace SolvaTra.ServiceProviders
 
 			// Only categories in the one matching scheme count; if several match, the last one
 			// wins.
-			foreach (AtomCategory category in (AtomCollectionBase<AtomCategory>)GetEntryCategories(entry))
+			foreach (AtomCategory category in GetEntryCategories(entry))
 			{
 				if (!StringEquals(GetUriContent(GetCategoryScheme(category)), StringTable.Messages.GetString(79554)))
 					continue;
 
-				kind = (string)GetCategoryTerm(category);
-				label = (string)GetCategoryLabel(category);
+				kind = GetCategoryTerm(category);
+				label = GetCategoryLabel(category);
 			}
 
 			type = OfficeFileType.Unknown;
@@ -69,7 +69,7 @@ namespace SolvaTra.ServiceProviders
 
 			if (GetEntryAuthors(entry) != null)
 			{
-				foreach (AtomPerson person in (AtomCollectionBase<AtomPerson>)GetEntryAuthors(entry))
+				foreach (AtomPerson person in GetEntryAuthors(entry))
 				{
 					SolvaTraContact author = new SolvaTraContact();
 					SolvaTraEmail email = new SolvaTraEmail();
@@ -102,14 +102,14 @@ namespace SolvaTra.ServiceProviders
 			SetMetadataAlternateUrl(result, GetUriContent(GetEntryAlternateUri(entry)));
 			AddToHashtable(GetMetadataAttributes(result), StringTable.Messages.GetString(80506), GetContentType(GetEntryContent(entry)));
 
-			foreach (AtomLink link in (AtomCollectionBase<AtomLink>)GetEntryLinks(entry))
+			foreach (AtomLink link in GetEntryLinks(entry))
 			{
 				if (StringEquals(GetLinkRel(link), StringTable.Messages.GetString(80532)) && GetLinkHref(link) != null)
 				{
 					// Keeps the href up to and including the last occurrence of the separator. If
 					// the separator is absent, LastIndexOf gives -1, the length becomes 0 and an
 					// empty string is stored.
-					url = (string)GetSubstring(GetLinkHref(link), 0, LastIndexOfString(GetLinkHref(link), StringTable.Messages.GetString(80554)) + 1);
+					url = GetSubstring(GetLinkHref(link), 0, LastIndexOfString(GetLinkHref(link), StringTable.Messages.GetString(80554)) + 1);
 					AddToHashtable(GetMetadataAttributes(result), StringTable.Messages.GetString(80560), url);
 				}
 
@@ -148,10 +148,10 @@ namespace SolvaTra.ServiceProviders
 			{
 				SetMetadataDescription(result, ConcatStringArray(new string[] {
 					StringTable.Messages.GetString(81096),
-					(string)GetNewLine(),
+					GetNewLine(),
 					StringTable.Messages.GetString(81116),
-					(string)GetNewLine(),
-					(string)GetNewLine(),
+					GetNewLine(),
+					GetNewLine(),
 					StringTable.Messages.GetString(81408) }));
 			}
 
@@ -180,18 +180,18 @@ namespace SolvaTra.ServiceProviders
 				StringTable.Messages.GetString(81958),
 				type }));
 
-			feed = documentsRequest.Get<Document>(new Uri((string)GetMetadataUniqueId(mdata)));
+			feed = documentsRequest.Get<Document>(new Uri(GetMetadataUniqueId(mdata)));
 			// First() throws if the feed has no entries.
 			doc = feed.Entries.First();
 
 			if (HashtableContainsKey(GetMetadataAttributes(mdata), StringTable.Messages.GetString(81992)) &&
 				!IsEmptyString(GetHashtableValue(GetMetadataAttributes(mdata), StringTable.Messages.GetString(82018)).ToString()))
 			{
-				stream = (Stream)QueryByUri(documentsRequest.Service, new Uri(GetContentSrc(GetEntryContent(GetDocumentEntry(doc))).ToString()));
+				stream = QueryByUri(documentsRequest.Service, new Uri(GetContentSrc(GetEntryContent(GetDocumentEntry(doc))).ToString()));
 			}
 			else
 			{
-				stream = (Stream)DownloadDocument(documentsRequest, doc, type);
+				stream = DownloadDocument(documentsRequest, doc, type);
 			}
 
 			if (stream == null)
@@ -214,7 +214,7 @@ namespace SolvaTra.ServiceProviders
 					if (bytesread <= 0)
 					{
 						WriteDebug(GetLogger(), StringTable.Messages.GetString(82196));
-						return (byte[])GetStreamBytes(memoryStream);
+						return GetStreamBytes(memoryStream);
 					}
 
 					WriteToStream(memoryStream, buffer, 0, bytesread);

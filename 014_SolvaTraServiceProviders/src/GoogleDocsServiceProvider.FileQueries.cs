@@ -33,7 +33,7 @@ namespace SolvaTra.ServiceProviders
 				loop = false;
 
 				ret = null;
-				st = (String)credentials.Domain;
+				st = credentials.Domain;
 
 				Login(credentials);
 
@@ -244,7 +244,7 @@ namespace SolvaTra.ServiceProviders
 
                     LoggerManager.Logger.Debug("Creating aclFeed");
                     AclFeed aclFeed = new AclFeed(aclAbsoluteUri, this.documentsRequest.Service);
-                    ((AtomFeed)aclFeed).Parse(queryStream, AlternativeFormat.Atom);
+                    aclFeed.Parse(queryStream, AlternativeFormat.Atom);
 
                     LoggerManager.Logger.Debug("Trying to close queryStream");
                     queryStream.Close();
@@ -252,9 +252,9 @@ namespace SolvaTra.ServiceProviders
                     LoggerManager.Logger.Debug("Creating retVal");
                     retVal = new List<SolvaTraCollaborator>();
 
-                    LoggerManager.Logger.Debug("aclFeed.Entries.Count: " + ((AtomFeed)aclFeed).Entries.Count);
+                    LoggerManager.Logger.Debug("aclFeed.Entries.Count: " + aclFeed.Entries.Count);
 
-                    foreach (AtomEntry aclEntry in ((AtomFeed)aclFeed).Entries)
+                    foreach (AtomEntry aclEntry in aclFeed.Entries)
                     {
                         AclEntry aclDocEntry = (AclEntry)aclEntry;
 
@@ -466,17 +466,17 @@ namespace SolvaTra.ServiceProviders
 					LoggerManager.Logger.Debug("getting document info ");
                     docFeed = (DocumentsFeed)this.documentsRequest.Service.Query(query);
 
-					this.UpdateTokens(((AtomFeed)docFeed).Entries);
-                    LoggerManager.Logger.Debug("docFeed.Entries.Count ", ((AtomFeed)docFeed).Entries.Count);
+					this.UpdateTokens(docFeed.Entries);
+                    LoggerManager.Logger.Debug("docFeed.Entries.Count ", docFeed.Entries.Count);
 
                     SolvaTraFileMetadata metadata = null;
                     // Only the first entry of the feed is read, and any further entries are
                     // ignored. An empty feed makes this index throw, and that exception goes
                     // through the catch below.
-                    if (((AtomFeed)docFeed).Entries[0] != null)
+                    if (docFeed.Entries[0] != null)
                     {
                         LoggerManager.Logger.Debug("make sure single entry");
-                        metadata = ReadDocumentEntry((DocumentEntry)((AtomFeed)docFeed).Entries[0]);
+                        metadata = ReadDocumentEntry((DocumentEntry)docFeed.Entries[0]);
 						
 					}
 

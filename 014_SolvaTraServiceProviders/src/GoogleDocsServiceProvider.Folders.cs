@@ -52,7 +52,7 @@ namespace SolvaTra.ServiceProviders
 
                     var fq = new FeedQuery(GoogleDocsQueryAttributes.QueryResource + "?title-exact=true&showfolders=true&title=" + collectionLink);
 
-                    var myAtomFeedDocsList = (AtomFeed)documentsRequest.Service.Query(fq);
+                    var myAtomFeedDocsList = documentsRequest.Service.Query(fq);
                     LoggerManager.Logger.Debug("GetFolderMetadata: got query response");
                     if (myAtomFeedDocsList != null)
                     {

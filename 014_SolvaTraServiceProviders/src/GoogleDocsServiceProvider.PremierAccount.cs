@@ -245,7 +245,7 @@ namespace SolvaTra.ServiceProviders
 					// The upload goes into a real configured folder, and a GUID title keeps the
 					// probe from colliding with an existing document. Success counts as a premier
 					// account, and any exception counts as not premier.
-					checkFile = UploadFile((string)tempFileHandler.FilePath, Guid.NewGuid().ToString(), cfgFolder, false);
+					checkFile = UploadFile(tempFileHandler.FilePath, Guid.NewGuid().ToString(), cfgFolder, false);
 				}
 				finally
 				{

@@ -61,7 +61,7 @@ namespace SolvaTra.ServiceProviders
                     }
 
                         string documentId, resourceId;
-                        SplitUrl((string)GetMetadataUniqueId(fileMetadata), out documentId, out resourceId);
+                        SplitUrl(GetMetadataUniqueId(fileMetadata), out documentId, out resourceId);
 
                         string docFeedType = null;
                         string docUriString = string.Empty;
@@ -86,7 +86,7 @@ namespace SolvaTra.ServiceProviders
                                 {
                                     // Only the first email of each contact is compared, using
                                     // exact, case-sensitive equality with the login name.
-                                    if (string.Equals((string)GetEmailAddress(((SolvaTraContact)GetCollaboratorContact(collaborator)).Emails[0]), credentials.UserName))
+                                    if (string.Equals(GetEmailAddress(GetCollaboratorContact(collaborator).Emails[0]), credentials.UserName))
                                     {
                                         // Permission is Read only - throw 403 for a message on unauthorized permission
                                         if (GetCollaboratorPermissions(collaborator) == SolvaTraPremissions.Read)
@@ -102,7 +102,7 @@ namespace SolvaTra.ServiceProviders
                                 var docCollaborators1 = GetFileCollaborators(fileMetadata);
                                 foreach (var collaborator in docCollaborators1)
                                 {
-                                    if (string.Equals((string)GetEmailAddress(((SolvaTraContact)GetCollaboratorContact(collaborator)).Emails[0]), credentials.UserName))
+                                    if (string.Equals(GetEmailAddress(GetCollaboratorContact(collaborator).Emails[0]), credentials.UserName))
                                     {
                                         // Permission is Read only - throw 403 for a message on unauthorized permission
                                         if (GetCollaboratorPermissions(collaborator) == SolvaTraPremissions.Read)
@@ -163,7 +163,7 @@ namespace SolvaTra.ServiceProviders
                         {
                             WriteDebug(GetLogger(), "After factory.CustomHeaders - localFilePath");
 
-                            AtomEntry entry = documentsRequest.Service.Update(uri, fs, docFeedType, (string)GetMetadataName(fileMetadata));
+                            AtomEntry entry = documentsRequest.Service.Update(uri, fs, docFeedType, GetMetadataName(fileMetadata));
 
                             // Whether the server returned an entry
                             if (entry != null)
@@ -194,7 +194,7 @@ namespace SolvaTra.ServiceProviders
                     if (ex.ToString().Contains("401 (Unauthorized)") || ex.ToString().Contains("403 (Forbidden)"))
                     {
                         WriteDebug(GetLogger(), "Unauthorized||Forbidden");
-                        updatedMetadata = (SolvaTraFileMetadata)GetFileMetadataByPath(this, GetMetadataUniqueId(fileMetadata));
+                        updatedMetadata = GetFileMetadataByPath(this, GetMetadataUniqueId(fileMetadata));
                         WriteDebug(GetLogger(), "File now has full premissions");
                     }
                         // Invalid session - worth a retry

@@ -93,7 +93,7 @@ namespace SolvaTra.ServiceProviders
 
                     var aclLink = string.Format("https://www.google.com/a/feeds/acl/2.0/default/{0}", scope)
                                   + "/user/"
-                                  + ((SolvaTraContact)collaborator.Contact).Emails[0].Address;
+                                  + collaborator.Contact.Emails[0].Address;
 
                     Logger.Debug("ACL link: " + aclLink);
 
@@ -101,7 +101,7 @@ namespace SolvaTra.ServiceProviders
                     // is not granted access here. The else switch has no Added case, so that
                     // collaborator is left unchanged. Both sides index [0], so the contact and the
                     // author must each have at least one e-mail address.
-                    if (collaborator.Status == DataStatusChange.Added && ((SolvaTraContact)collaborator.Contact).Emails[0].Address != fileMetadata.Authors[0].Emails[0].Address)
+                    if (collaborator.Status == DataStatusChange.Added && collaborator.Contact.Emails[0].Address != fileMetadata.Authors[0].Emails[0].Address)
                     {
                         // The entry id is always built with the "document%3A" prefix, whatever the
                         // file type is.
@@ -117,7 +117,7 @@ namespace SolvaTra.ServiceProviders
 
                         AclScope aclScope = new AclScope();
                         aclScope.Type = "user";
-                        aclScope.Value = ((SolvaTraContact)collaborator.Contact).Emails[0].Address;
+                        aclScope.Value = collaborator.Contact.Emails[0].Address;
                         entry.Scope = aclScope;
 
                         entry.EditUri = new AtomUri(aclLink);
@@ -196,7 +196,7 @@ namespace SolvaTra.ServiceProviders
 
                                 var aclScope = new AclScope();
                                 aclScope.Type = "user";
-                                aclScope.Value = ((SolvaTraContact)collaborator.Contact).Emails[0].Address;
+                                aclScope.Value = collaborator.Contact.Emails[0].Address;
                                 entry.Scope = aclScope;
 
                                 // The wildcard ETag makes the update unconditional, so it replaces

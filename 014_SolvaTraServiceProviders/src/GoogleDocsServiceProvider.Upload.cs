@@ -27,7 +27,7 @@ namespace SolvaTra.ServiceProviders
 
             SolvaTraFileMetadata ret = null;
 
-            WriteDebug(GetLogger(), "== GoogleDocsServiceProvider.UploadFile: " + fileName + " to " + documentName + ", " + (string)GetFolderUniqueId(folder));
+            WriteDebug(GetLogger(), "== GoogleDocsServiceProvider.UploadFile: " + fileName + " to " + documentName + ", " + GetFolderUniqueId(folder));
 
             Login(credentials);
 
@@ -61,8 +61,8 @@ namespace SolvaTra.ServiceProviders
 
                 // Files aimed at either of these two folder ids stay where the upload puts them;
                 // every other folder needs an explicit move.
-                if ((string)GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(77474)
-                    && (string)GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(77486))
+                if (GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(77474)
+                    && GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(77486))
                 {
                     WriteDebug(GetLogger(), "== Trying to move to another provider/main");
                     MoveFile2(this, ret, null, folder);
@@ -99,8 +99,8 @@ namespace SolvaTra.ServiceProviders
                     // A failed move of the found file is only logged, so the caller still gets the
                     // file's metadata.
                     try {
-                        if ((string)GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(78222)
-                            && (string)GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(78234))
+                        if (GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(78222)
+                            && GetFolderUniqueId(folder) != StringTable.Messages.mk1X6cchw(78234))
                         {
                             WriteDebug(GetLogger(), "== Trying to move the local file");
                             MoveFile2(this, ret, null, folder);

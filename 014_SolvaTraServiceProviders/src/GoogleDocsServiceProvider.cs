@@ -94,11 +94,11 @@ namespace SolvaTra.ServiceProviders
                 // A null parent or the ROOT_FOLDER marker posts to the top-level feed; any other
                 // parent posts into that folder's contents feed.
                 if ((null != parentFolder) &&
-                    ((string)parentFolder.SolvaTraId != "ROOT_FOLDER"))
+                    (parentFolder.SolvaTraId != "ROOT_FOLDER"))
                 {
                     string parentPath;
                     string parentId;
-                    SplitUrl((string)parentFolder.SolvaTraId, out parentPath, out parentId);
+                    SplitUrl(parentFolder.SolvaTraId, out parentPath, out parentId);
                     targetFolderUri = targetFolderUri + String.Format("/{0}{1}/contents", "folder%3A", parentId);
                 }
 
@@ -185,7 +185,7 @@ namespace SolvaTra.ServiceProviders
             AssertArgNotNull(sourceFolder, "sourceFolder");
             // The ROOT_FOLDER marker is not a real entry id, so it cannot be split into a document
             // id to move.
-            if ((string)sourceFolder.SolvaTraId == "ROOT_FOLDER")
+            if (sourceFolder.SolvaTraId == "ROOT_FOLDER")
                 throw new ArgumentException("Root folder cannot be moved", "sourceFolder");
 
             logger.Debug("Moving folder");
@@ -197,12 +197,12 @@ namespace SolvaTra.ServiceProviders
 
             try
             {
-                SplitUrl((string)sourceFolder.SolvaTraId, out Path, out google_doc_id);
+                SplitUrl(sourceFolder.SolvaTraId, out Path, out google_doc_id);
 
                 // A null destination counts the same as ROOT_FOLDER; then no insert is sent and
                 // only the access-control entries are removed.
                 bool moveToRootFolder = (null == parentDestinationFolder) ||
-                    ((string)parentDestinationFolder.SolvaTraId == "ROOT_FOLDER");
+                    (parentDestinationFolder.SolvaTraId == "ROOT_FOLDER");
                 logger.Debug("moveToRootFolder = " + moveToRootFolder);
 
                 //First, get the folder based on the entry name
@@ -232,7 +232,7 @@ namespace SolvaTra.ServiceProviders
                     string destFolderId;
                     string destPath;
 
-                    SplitUrl((string)parentDestinationFolder.SolvaTraId, out destPath, out destFolderId);
+                    SplitUrl(parentDestinationFolder.SolvaTraId, out destPath, out destFolderId);
 
                     // The move is an insert into the destination's contents feed of an entry that
                     // carries only the source id and a parent category.

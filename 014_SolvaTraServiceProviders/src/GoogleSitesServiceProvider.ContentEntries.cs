@@ -260,8 +260,8 @@ namespace SolvaTra.ServiceProviders
             {
                 // The edit address is built from the file's stored string, so a malformed value
                 // throws UriFormatException here, outside the catch.
-                SetEditUri(entry, ToAtomUri(new Uri((string)GetUniqueId(file))));
-                result = ((Service)ServiceHolder.Service).Update<SiteEntry>(entry);
+                SetEditUri(entry, ToAtomUri(new Uri(GetUniqueId(file))));
+                result = ServiceHolder.Service.Update<SiteEntry>(entry);
             }
             catch (GDataRequestException ex)
             {

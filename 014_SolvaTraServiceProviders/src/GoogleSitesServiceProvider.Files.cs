@@ -212,7 +212,7 @@ namespace SolvaTra.ServiceProviders
 			// Only the exact reader and writer role URIs map to narrower permissions. Any other
 			// value, including null, gives Owner.
 			string aclRole = null;
-			aclRole = (string)role.Value;
+			aclRole = role.Value;
 			if (string.Equals(aclRole, "http://schemas.google.com/acl/2007#reader"))
 			{
 				return SolvaTraPremissions.Read;
@@ -261,7 +261,7 @@ namespace SolvaTra.ServiceProviders
 					LoggerManager.Logger.Debug("Computed query = "+query.Uri.AbsoluteUri);
 					LoggerManager.Logger.Debug("Start,");
 					
-					AtomEntry[] entries = GoogleProvidersCommon.GetByQuery<SitesService>(query,(FeedRequest<SitesService>)ServiceHolder);
+					AtomEntry[] entries = GoogleProvidersCommon.GetByQuery<SitesService>(query,ServiceHolder);
 					LoggerManager.Logger.Debug("After calling GetByQuery - Entries {0}", entries.Length);
 					list = new List<SolvaTraFileMetadata>();
 					foreach (AtomEntry currEntry in entries)

@@ -41,7 +41,7 @@ namespace SolvaTra.ServiceProviders
                 try
                 {
                     FeedQuery query = new FeedQuery(fileId);
-                    feed = (Google.GData.Client.AtomFeed)ServiceHolder.Service.Query(query);
+                    feed = ServiceHolder.Service.Query(query);
 
                     if (feed == null)
                     {

@@ -36,7 +36,7 @@ namespace SolvaTra.ServiceProviders
 			string domain = "site";
 			// For an Apps account the part after the "@" becomes the domain segment of the feed
 			// URL; other accounts keep "site".
-			if (CheckIsAppsAccount((string)Credentials.UserName))
+			if (CheckIsAppsAccount(Credentials.UserName))
 			{
 				domain = Credentials.UserName.Substring(Credentials.UserName.IndexOf("@") + 1);
 			}
@@ -102,7 +102,7 @@ namespace SolvaTra.ServiceProviders
 			Login(Credentials);
 
 			FeedQuery query = new FeedQuery(BuildFeedUrl(SitesFeedType.Activity));
-			AtomFeed feed = ServiceHolder.Service.Query(query) as AtomFeed;
+			AtomFeed feed = ServiceHolder.Service.Query(query);
 
 			foreach (AtomEntry entry in feed.Entries)
 			{
@@ -139,7 +139,7 @@ namespace SolvaTra.ServiceProviders
 				}
 			}
 
-			return (SolvaTraActivity[])ret.ToArray();
+			return ret.ToArray();
 		}
 
 		public void Login(NetworkCredential userCredentials)
@@ -246,7 +246,7 @@ namespace SolvaTra.ServiceProviders
 
 				try
 				{
-					AtomEntry entry = ServiceHolder.Service.Get((string)fileMetadata.relativePath) as AtomEntry;
+					AtomEntry entry = ServiceHolder.Service.Get(fileMetadata.relativePath);
 
 					// Every link whose rel is the sites parent relation is pointed at the target
 					// folder before one Update sends the changed entry back.
@@ -256,7 +256,7 @@ namespace SolvaTra.ServiceProviders
 						string attribute = entry.Links[i].Rel;
 						if (string.Equals(attribute, "http://schemas.google.com/sites/2008#parent"))
 						{
-							entry.Links[i].HRef = new AtomUri((string)targetFolder.relativePath);
+							entry.Links[i].HRef = new AtomUri(targetFolder.relativePath);
 						}
 						i--;
 					}

@@ -52,7 +52,7 @@ namespace SolvaTra.ServiceProviders
                     }
                     FeedQuery feedQuery = new FeedQuery(this.BuildFeedUrl(SitesFeedType.Content) + queryAdjusted);
                     LoggerManager.Logger.Debug("Querying Sites, URI : " + feedQuery.Uri.AbsoluteUri);
-                    AtomFeed atomFeed = ((Service)ServiceHolder.Service).Query(feedQuery);
+                    AtomFeed atomFeed = ServiceHolder.Service.Query(feedQuery);
 
                     if (atomFeed == null)
                     {
@@ -137,7 +137,7 @@ namespace SolvaTra.ServiceProviders
 
                     LoggerManager.Logger.Debug("Parent Link = " + parentLink);
 
-                    GDataRequestFactory factory = ((Service)ServiceHolder.Service).RequestFactory as GDataRequestFactory;
+                    GDataRequestFactory factory = ServiceHolder.Service.RequestFactory as GDataRequestFactory;
                     if(factory == null)
                     {
                         LoggerManager.Logger.Debug("Unexpected factory object. Cannot continue!");
@@ -162,7 +162,7 @@ namespace SolvaTra.ServiceProviders
                         // The current server entry is fetched so its authors, categories, links
                         // and summary can be copied onto the entry that is sent, which keeps them
                         // in the update.
-                        AtomEntry updatedEntry = ((Service)ServiceHolder.Service).Get(fileMetadata.Name);
+                        AtomEntry updatedEntry = ServiceHolder.Service.Get(fileMetadata.Name);
                         using (var fileToUpload = this.OpenReadOnlyFile(localFilePath))
                         {
                             SiteEntry atomEntry = new SiteEntry();
@@ -186,7 +186,7 @@ namespace SolvaTra.ServiceProviders
                             atomEntry.Service = ServiceHolder.Service;
 
                             //SAVE NEW CONTENT!
-                            AtomEntry newEntry = atomEntry.Update() as AtomEntry;
+                            AtomEntry newEntry = atomEntry.Update();
                             if (newEntry != null)
                             {
                                 LoggerManager.Logger.Debug("Content Updated successfully.");
@@ -274,7 +274,7 @@ namespace SolvaTra.ServiceProviders
 
                     // The parent folder entry is fetched again on every attempt, so each retry
                     // uses the freshly logged-in session.
-                    AtomEntry parentEntry = ((Service)ServiceHolder.Service).Get(folder.Path);
+                    AtomEntry parentEntry = ServiceHolder.Service.Get(folder.Path);
                     AtomEntry entry = this.CreateContentEntry(
                         fileName,
                         fileType.ToString(),
