@@ -23,7 +23,7 @@ namespace SolvaTra.ServiceProviders
 
 			// The body runs once per value from 5 down to 0, so there are at most six attempts:
 			// the first try plus five retries.
-			var retryCount = 5;
+			var retryCount = MaxRetryCount;
 			bool retry;
 			do
 			{
@@ -115,7 +115,7 @@ namespace SolvaTra.ServiceProviders
 			WriteDebug(GetLogger(),
 				ConcatStrings("Deleting directory: ", GetFolderUniqueId(folder)));
 
-			var retryCount = 5;
+			var retryCount = MaxRetryCount;
 			bool retry;
 			do
 			{
@@ -192,7 +192,7 @@ namespace SolvaTra.ServiceProviders
 				WriteDebug(GetLogger(), ConcatStrings("Retrieving file: ",
 					GetMetadataUniqueId(fileMetadata)));
 
-			var retryCount = 5;
+			var retryCount = MaxRetryCount;
 			SolvaTraFile result;
 			bool retry;
 			do

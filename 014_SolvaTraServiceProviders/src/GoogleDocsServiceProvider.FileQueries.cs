@@ -21,7 +21,7 @@ namespace SolvaTra.ServiceProviders
 		public SolvaTraFileMetadata[] GetSharedDocuments()
 		{
 			Boolean loop = false;
-			int loopCount = 5;
+			int loopCount = MaxRetryCount;
 			List<SolvaTraFileMetadata> ret;
 			DocumentsListQuery query = null;
 			DocumentsFeed feed, feed2;
@@ -125,7 +125,7 @@ namespace SolvaTra.ServiceProviders
 		public SolvaTraFileMetadata[] GetStaredDocuments()
 		{
 			Boolean loop = false;
-			int loopCount = 5;
+			int loopCount = MaxRetryCount;
 			List<SolvaTraFileMetadata> ret;
 			DocumentsListQuery query = null;
 			DocumentsFeed feed;
@@ -213,7 +213,7 @@ namespace SolvaTra.ServiceProviders
 			LoggerManager.Logger.Debug("fileMetadata: " + fileMetadata.UniqueId);
 
 			Boolean loop = false;
-			int loopCount = 5;
+			int loopCount = MaxRetryCount;
 			
 			List<SolvaTraCollaborator> retVal = null;
 
@@ -350,7 +350,7 @@ namespace SolvaTra.ServiceProviders
 		private List<SolvaTraFileMetadata> GetFilesInFolder(String folderId)
         {
 			Boolean loop = false;
-			int loopCount = 5;
+			int loopCount = MaxRetryCount;
 			 List<SolvaTraFileMetadata> retVal;
 				DocumentsListQuery query;
 				DocumentEntry[] docEnteries;
@@ -437,7 +437,7 @@ namespace SolvaTra.ServiceProviders
         public override SolvaTraFileMetadata GetFileMetadata(string fileId)
         {
 			Boolean loop = false;
-			int loopCount = 5;
+			int loopCount = MaxRetryCount;
 			
 			SolvaTraFileMetadata retVal;
 			DocumentsListQuery query;

@@ -26,7 +26,7 @@ namespace SolvaTra.ServiceProviders
             {
                 return CreateUserFolder();
             }
-            var bTryAgain = 5;
+            var bTryAgain = MaxRetryCount;
             var isNeedToRelogin = false;
             SolvaTraFolder folder = null;
             do
@@ -119,7 +119,7 @@ namespace SolvaTra.ServiceProviders
         {
             LoggerManager.Logger.Debug("GetFoldersList: IN");
             LoggerManager.Logger.Debug("GetFoldersList: login");
-            var bTryAgain = 5;
+            var bTryAgain = MaxRetryCount;
             do
             {
                 var isNeedToRelogin = false;

@@ -36,7 +36,7 @@ namespace SolvaTra.ServiceProviders
 
             LoggerManager.Logger.Debug("Google Docs attempt to move file.");
 
-            int attempt = 5;
+            int attempt = MaxRetryCount;
             while (true)
             {
                 bool restart = false;
@@ -216,7 +216,7 @@ namespace SolvaTra.ServiceProviders
 
             List<SolvaTraFileMetadata> solvaTraFiles = null;
 
-            int attempt = 5;
+            int attempt = MaxRetryCount;
             while (true)
             {
                 bool restart = false;

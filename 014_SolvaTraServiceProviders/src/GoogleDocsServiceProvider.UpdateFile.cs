@@ -29,7 +29,7 @@ namespace SolvaTra.ServiceProviders
             // Retries are counted down from 5. A session failure is retried only while the count
             // is not zero, so there are at most 6 attempts: 5, 4, 3, 2, 1 and a final one at 0
             // whose failure goes to HandleException.
-            int numberOfTries = 5;
+            int numberOfTries = MaxRetryCount;
 
             // A flag that marks if the update should be retried after a new login
             bool allowOverwrite;

@@ -124,7 +124,7 @@ namespace SolvaTra.ServiceProviders
 
                         // An added collaborator is applied through Update on the per-user edit
                         // address, not through an insert into the feed.
-                        for (int retryCount = 5; ; retryCount--)
+                        for (int retryCount = MaxRetryCount; ; retryCount--)
                         {
                             bool retry = false;
                             Logger.Debug("Retrycount: " + retryCount);
@@ -203,7 +203,7 @@ namespace SolvaTra.ServiceProviders
                                 // the server entry whatever version the server holds.
                                 entry.Etag = "*";
                                 entry.EditUri = new AtomUri(aclLink);
-                                for (int retryCount = 5; ; retryCount--)
+                                for (int retryCount = MaxRetryCount; ; retryCount--)
                                 {
                                     bool retry = false;
                                     Logger.Debug("Retrycount: " + retryCount);
@@ -250,7 +250,7 @@ namespace SolvaTra.ServiceProviders
                             case DataStatusChange.Deleted:
                                 // Delete uses the same per-user address. Transient failures are
                                 // retried on the same rules as updates.
-                                for (int retryCount = 5; ; retryCount--)
+                                for (int retryCount = MaxRetryCount; ; retryCount--)
                                 {
                                     bool retry = false;
                                     Logger.Debug("Retrycount: " + retryCount);

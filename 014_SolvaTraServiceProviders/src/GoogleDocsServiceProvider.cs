@@ -69,7 +69,7 @@ namespace SolvaTra.ServiceProviders
             AssertArgNotNullOrEmpty(folderName, "folderName");
             logger.Debug("Creating Google folder");
 
-            int retryCount = 5;
+            int retryCount = MaxRetryCount;
             SolvaTraFolder createdFolder;
             bool thresholdHit = false;
 

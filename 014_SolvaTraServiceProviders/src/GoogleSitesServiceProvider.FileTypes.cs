@@ -279,7 +279,7 @@ namespace SolvaTra.ServiceProviders
                 // The action is tried with a limit of 5 passed to RetryHandler, and
                 // OnRetryException is called for each failure. A failure that escapes the retries
                 // is mapped to a user-facing ApplicationException.
-                RetryHandler.RetryAction(action, exceptionHandler, 5);
+                RetryHandler.RetryAction(action, exceptionHandler, MaxRetryCount);
             }
             catch (Exception e)
             {

@@ -25,7 +25,7 @@ namespace SolvaTra.ServiceProviders
 			LoggerManager.Logger.Debug(string.Concat(new object[] { "Sites DeleteFile. fileId=", fileMetadata.UniqueId, ", overwrite=", overwrite }));
 			// Resolved once, before the loop, so every attempt reads the same UniqueId.
 			ResolveFileKey(fileMetadata);
-			int retryCount = 5;
+			int retryCount = MaxRetryCount;
 			while(true)
 			{
 				bool shouldRetry = false;
@@ -83,7 +83,7 @@ namespace SolvaTra.ServiceProviders
 			ResolveFolderKey(folder);
 			// Same retry scheme as DeleteFile: up to six attempts. Errors are swallowed, so a
 			// failed delete still returns normally.
-			int retryCount = 5;
+			int retryCount = MaxRetryCount;
 			while(true)
 			{
 				bool shouldRetry = false;
@@ -123,7 +123,7 @@ namespace SolvaTra.ServiceProviders
 			ArgChecker.AssertArgNotNull(fileMetadata, "fileMetadata");
 			ResolveFileKey(fileMetadata);
 			LoggerManager.Logger.Debug("Sites GetFile. fileName="+fileMetadata.UniqueId);
-			int retryCount = 5;
+			int retryCount = MaxRetryCount;
 			SolvaTraFile file = null;
 			while(true)
 			{
@@ -240,7 +240,7 @@ namespace SolvaTra.ServiceProviders
 			LoggerManager.Logger.Debug("Entering GetItems");
 			
 			LoggerManager.Logger.Debug("Listing Items in folder"+uniqueId );
-			int retryCount = 5;
+			int retryCount = MaxRetryCount;
 			// Stays null if every attempt fails. A folder with no entries gives an empty list, not
 			// null.
 			List<SolvaTraFileMetadata> list = null;

@@ -25,7 +25,7 @@ namespace SolvaTra.ServiceProviders
                 throw new InvalidOperationException("Sites API doesn't support such operation.");
             }
 
-            int tries = 5;
+            int tries = MaxRetryCount;
             bool repeatRequest = false;
             SolvaTraFileMetadata fileMetadata = null;
 
@@ -154,7 +154,7 @@ namespace SolvaTra.ServiceProviders
             // folder below both read it.
             SetSiteUrl(workspace.Uri);
 
-            int tries = 5;
+            int tries = MaxRetryCount;
             bool repeatRequest = false;
             List<SolvaTraFolder> folderList;
             while (true)
@@ -259,7 +259,7 @@ namespace SolvaTra.ServiceProviders
         public override List<SolvaTraWorkspace> GetWorkspaceList()
         {
             LoggerManager.Logger.Debug("Retrieving list of workspaces (Google Sites).");
-            int tries = 5;
+            int tries = MaxRetryCount;
             bool repeatRequest = false;
             List<SolvaTraWorkspace> workspaceList;
             while (true)

@@ -234,7 +234,7 @@ namespace SolvaTra.ServiceProviders
 			// Up to six passes in all: the attempt at 5, then one per decrement down to 0, because
 			// the loop stops only when no retry is asked for or the count is already at or below
 			// zero.
-			int leftTries = 5;
+			int leftTries = MaxRetryCount;
 			while (true)
 			{
 				bool retry = false;

@@ -25,7 +25,7 @@ namespace SolvaTra.ServiceProviders
 
         private List<SolvaTraFileMetadata> SearchWithRetry(string query)
         {
-            int maxOfRetries = 5;
+            int maxOfRetries = MaxRetryCount;
             List<SolvaTraFileMetadata> listSolvaTraFileMetadata;
 
             do
@@ -108,7 +108,7 @@ namespace SolvaTra.ServiceProviders
             ArgChecker.AssertArgNotNull(fileMetadata, "fileMetadata");
             ArgChecker.AssertArgNotNullOrEmpty(localFilePath, "localFilePath");
             this.ResolveFileKey(fileMetadata);
-            int maxOfRetries = 5;
+            int maxOfRetries = MaxRetryCount;
             SolvaTraFileMetadata updatedFileMetadata;
 
             do
@@ -254,7 +254,7 @@ namespace SolvaTra.ServiceProviders
                 documentName = documentName + Path.GetExtension(fileName);
             }
 
-            int maxOfRetries = 5;
+            int maxOfRetries = MaxRetryCount;
 
             do
             {
