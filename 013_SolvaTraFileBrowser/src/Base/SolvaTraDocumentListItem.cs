@@ -100,8 +100,9 @@ namespace SolvaTra.FileBrowser.Base
             SolvatraAccount.ServiceProvider.DeleteFile(FileMetadata, false);
 
             // DeleteAsync may run off the UI thread while the wait form shows, so the list is
-            // changed through ListView.Invoke when needed.
-            Action method = RemoveSelectedItem;
+            // changed through ListView.Invoke when needed. This item leaves the list, whatever is
+            // selected.
+            Action method = Remove;
             if (ListView.InvokeRequired)
                 ListView.Invoke(method);
             else
@@ -114,12 +115,6 @@ namespace SolvaTra.FileBrowser.Base
                 SolvatraAccount.RemoveCachedFile(Folder.UniqueId, FileMetadata.UniqueId);
                 Folder.Files.Remove(FileMetadata);
             }
-        }
-
-        private void RemoveSelectedItem()
-        {
-            // This removes this item from the list, whatever is selected.
-            Remove();
         }
     }
 }
