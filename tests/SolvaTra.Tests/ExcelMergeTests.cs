@@ -143,6 +143,32 @@ namespace SolvaTra.Tests
             Directory.Delete(dir, true);
         }
 
+        // The pivot pass: the user's new pivot on a paired sheet is copied to the server book; one
+        // on a sheet the user added, which has no counterpart there, is left to the sheet pass.
+        [Fact]
+        public void PivotPassCopiesTheUsersNewPivot_AndSkipsOneOnANewSheet()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pivots-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var app = new Excel.Application();
+            Excel.Workbook book = app.Workbooks.Add();
+            book.SaveAs(Path.Combine(dir, "base.xml"));
+            File.Copy(Path.Combine(dir, "base.xml"), Path.Combine(dir, "server.xml"));
+            File.Copy(Path.Combine(dir, "base.xml"), Path.Combine(dir, "user.xml"));
+            Excel.Workbook server = app.Workbooks.Open(Path.Combine(dir, "server.xml")), user = app.Workbooks.Open(Path.Combine(dir, "user.xml"));
+            var userSheet = (Excel.Worksheet)user.Worksheets["Sheet1"];
+            ((Excel.PivotTables)userSheet.PivotTables()).Add("p1", "Sheet1!A1:A2", Cell(user, 5, 1), 2, 2);
+            var newSheet = (Excel.Worksheet)user.Worksheets.Add(after: userSheet);
+            ((Excel.PivotTables)newSheet.PivotTables()).Add("p2", "Sheet1!A1:A2", (Excel.Range)newSheet.Cells[1, 1], 2, 2);
+
+            object serverHandle, userHandle, baseHandle;
+            Pair(app, dir, server, user, out serverHandle, out userHandle, out baseHandle);
+            Call(New("PivotSync.PivotSyncTask", serverHandle, userHandle, baseHandle), "Execute");
+
+            Assert.Equal("p1", ((Excel.PivotTables)((Excel.Worksheet)server.Worksheets["Sheet1"]).PivotTables()).Cast<Excel.PivotTable>().Single().Name);
+            Directory.Delete(dir, true);
+        }
+
         // A sheet named with a quote is written quoted, the quote doubled, in the tracking; it is
         // read back to the same sheet and cell.
         [Fact]

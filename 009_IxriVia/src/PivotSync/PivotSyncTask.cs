@@ -103,8 +103,7 @@ namespace PivotSync
 			}
 			foreach (SyncItem item in destinationPlan.Added)
 			{
-				// Items whose sheet has no counterpart are skipped here, but AddPivots
-				// dereferences the counterpart unconditionally.
+				// Items whose sheet has no counterpart are skipped here and in AddPivots.
 				if (item.Sheet.Counterpart != null)
 				{
 					VisitedNodes.Add(item.Sheet.Counterpart);
@@ -124,6 +123,10 @@ namespace PivotSync
 			foreach (SyncItem item in plan.Added)
 			{
 				SheetRef target = item.Sheet.Counterpart;
+				if (target == null)
+				{
+					continue;
+				}
 				Excel.PivotTable pivot = PivotTableExtensionMethods.CopyPivotToSheet(item.PivotTable, target.Worksheet);
 				// The copied pivot's source data still refers to Source, so it is re-pointed to
 				// Destination.
