@@ -91,7 +91,7 @@ namespace SolvaTra.ServiceProviders
                     String shared_file_kind = shared_file_category.Substring(shared_file_category.LastIndexOf('#') + 1);
 
                     //make sure that root is not source.
-                    if (sourceFolder != null && !String.IsNullOrEmpty(sourceFolder.UniqueId) && sourceFolder.UniqueId != "0Af9qAOGMA-k8dEZSRWU5RGE1M2FmZGVhY2Y0NmZkNzFmNjI0OGQ5NmY0MWNj")
+                    if (sourceFolder != null && !String.IsNullOrEmpty(sourceFolder.UniqueId) && sourceFolder.UniqueId != GoogleDocsQueryAttributes.RootFolderQuery)
                     {
                         string sourceFolderExtension;
 
@@ -129,9 +129,9 @@ namespace SolvaTra.ServiceProviders
                         }
                     }
 
-                    // Skips the insert when the target is this fixed folder id, the same id the
-                    // delete step treats as the root.
-                    if (targetFolder.UniqueId != null && targetFolder.UniqueId != "0Af9qAOGMA-k8dEZSRWU5RGE1M2FmZGVhY2Y0NmZkNzFmNjI0OGQ5NmY0MWNj")
+                    // Skips the insert when the target is the root folder, as the delete step does
+                    // for the source.
+                    if (targetFolder.UniqueId != null && targetFolder.UniqueId != GoogleDocsQueryAttributes.RootFolderQuery)
                     {
                         LoggerManager.Logger.Debug("Moving File2");
                         // Logs in again before the insert so the second request runs on a current

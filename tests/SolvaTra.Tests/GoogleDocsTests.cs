@@ -81,5 +81,25 @@ namespace SolvaTra.Tests
                 Assert.Equal(new[] { "report.doc" }, docs.GetFilesList(final).Select(f => f.Name));
             }
         }
+
+        [Fact]
+        public void DocsAccountMovesAFileOutOfTheRootFolder()
+        {
+            using (var store = new GDataStore())
+            {
+                store.AddAccount("ann@example.com");
+                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                docs.CreateFolder("Final", (SolvaTraFolder)null);
+                SolvaTraFolder root = docs.GetFoldersList()[0], final = root.Folders.Single();
+                string local = Path.Combine(store.Home, "report.doc");
+                File.WriteAllText(local, "first");
+                SolvaTraFileMetadata file = docs.UploadFile(local, "report", root, false);
+
+                docs.MoveFile(file, root, final);
+                Assert.Equal(new[] { "report.doc" }, docs.GetFilesList(final).Select(f => f.Name));
+            }
+        }
+
     }
 }
