@@ -197,8 +197,6 @@ namespace SolvaTra.ServiceProviders
 
                 FeedQuery dlq = new FeedQuery(GoogleHelper.ResourceDocumentQuery + "/allcollections?title=" + remote + "&title-exact=true&showfolders=true&showdeleted=true");
 
-                // If an exception occurs before this line, the method returns null. After it, the
-                // method returns metadata.
                 result = new SolvaTraFileMetadata(this);
 
                 while (true)
@@ -231,6 +229,7 @@ namespace SolvaTra.ServiceProviders
             catch (Exception e)
             {
                 GoogleHelper.log.Debug("Unable to retreive remote secure file: " + e.Message);
+                HandleSyncException(e);
             }
 
             GoogleHelper.log.Debug("Finished looking up remote file");

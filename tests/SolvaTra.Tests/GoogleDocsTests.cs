@@ -101,5 +101,21 @@ namespace SolvaTra.Tests
             }
         }
 
+        [Fact]
+        public void DocsUploadRefusedAsUnauthorizedFailsWhenTheLookupOfTheFileOnlineFailsToo()
+        {
+            using (var store = new GDataStore())
+            {
+                store.AddAccount("ann@example.com", "pw");
+                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                // The password is changed on the server after the account was added.
+                File.WriteAllText(Path.Combine(store.Path, "ann@example.com", "password"), "changed");
+                string local = Path.Combine(store.Home, "report.doc");
+                File.WriteAllText(local, "first");
+
+                Assert.Throws<ApplicationException>(() => docs.UploadFile(local, "report", new SolvaTraFolder(docs) { Name = "Reports" }, false));
+            }
+        }
     }
 }
