@@ -268,7 +268,7 @@ namespace SolvaTra.Common.Offline
 
             if (string.IsNullOrEmpty(solvaTraFileMetadata.ParentId))
             {
-                solvaTraFileMetadata.ParentId = parent.UniqueId;
+                solvaTraFileMetadata.ParentId = solvaTraFileMetadata.Parent.UniqueId;
             }
 
             var foldersElements = GetFoldersElement(providerElement, solvaTraFileMetadata.ParentId);
