@@ -132,6 +132,18 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
+        public void Handler_StoresAFileGivenOnlyItsFolder_AndRemovesAProvidersFiles()
+        {
+            var handler = new CacheStructureXmlHandler(Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N")));
+            // An uploaded file comes with its folder only.
+            handler.StoreFile(new SolvaTraFileMetadata(Provider.P) { UniqueId = "uploaded", Name = "u.docx", Uri = "http://files/u", UpdateToken = "t1", OfflineUri = "/cache/u", Parent = Folder("docs") });
+            Assert.Equal("uploaded", handler.GetFolderStructure(Provider.Id, null).Single().Files.Single().UniqueId);
+
+            handler.RemoveAllFilesFromFolderStructureByProviderId(Provider.Id);
+            Assert.DoesNotContain(handler.GetFolderStructure(Provider.Id, null), f => f.Files.Count > 0);
+        }
+
+        [Fact]
         public void StoringPastMaxNumberOfFiles_EvictsTheOldestNotPermanentFile()
         {
             var folder = Folder("evict");

@@ -409,7 +409,7 @@ namespace SolvaTra.Common.Offline
         {
             var doc = LoadCacheFolderStructureXml();
 
-            var providerToBeRemoved = FindProviderElement(doc.Element(CACHEFILELOCATIONROOT),
+            var providerToBeRemoved = FindProviderElement(doc.Element(SolvaTraConstants.CACHEFOLDERSTRUCTUREROOT),
                                                           providerId);
             providerToBeRemoved.Remove();
             SaveCacheFolderStructureXmlToFile(doc);
