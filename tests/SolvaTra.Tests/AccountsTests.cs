@@ -169,5 +169,17 @@ namespace SolvaTra.Tests
                 Assert.Equal(text, File.ReadAllText(path + ".invalid_backup"));
             }
         }
+
+        [Fact]
+        public void AccountWithAnonymousCredentials_IsReadBack()
+        {
+            using (var home = new TestHome())
+            {
+                string path = Path.Combine(home.Path, "AccountsSettings.config");
+                new XElement("AccountsSettings", new XElement("Accounts",
+                    new AccountSettings(AccountType.Twitter) { Credentials = new AnonymousCredentialsInfo() }.Serialize())).Save(path);
+                Assert.IsType<AnonymousCredentialsInfo>(AccountsUserSettingsXmlHandler.GetByPath(path).Accounts.Single().Credentials);
+            }
+        }
     }
 }

@@ -194,6 +194,9 @@ namespace SolvaTra.Common.Config.Account
                 case LoginType.WindowsAuthentication:
                     retVal = new WindowsCredentialsInfo();
                     break;
+                case LoginType.Anonymous:
+                    retVal = new AnonymousCredentialsInfo();
+                    break;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
