@@ -268,18 +268,14 @@ namespace SolvaTra.Common.Context
             Type eventType = typeof(T);
 
             object holderObj;
-            // The unlocked fast-path read can run while another thread is adding to the
-            // Dictionary. The second lookup inside the lock keeps two holders from being created
-            // for one type.
-            if (!_eventHolders.TryGetValue(eventType, out holderObj))
+            // The lookup runs under the lock too, so it never reads the Dictionary while another
+            // thread is adding to it, and no two holders are created for one type.
+            lock (_eventHolders)
             {
-                lock (_eventHolders)
+                if (!_eventHolders.TryGetValue(eventType, out holderObj))
                 {
-                    if (!_eventHolders.TryGetValue(eventType, out holderObj))
-                    {
-                        holderObj = new EventHolder<T>();
-                        _eventHolders.Add(eventType, holderObj);
-                    }
+                    holderObj = new EventHolder<T>();
+                    _eventHolders.Add(eventType, holderObj);
                 }
             }
 
