@@ -56,15 +56,14 @@ namespace SolvaTra.Common.Utilities
         }
 
         /// <summary>
-        /// Calls made while a run is in progress are ignored, yet _runWorkIndex is still reset to
-        /// 0. The stopwatch is never reset, so times add up over repeated runs.
+        /// Calls made while a run is in progress are ignored. The stopwatch is never reset, so
+        /// times add up over repeated runs.
         /// </summary>
         public void RunWork()
         {
-            _runWorkIndex = 0;
-
             if (this.Count > 0 && !_isWorking)
             {
+                _runWorkIndex = 0;
                 _isWorking = true;
                 _stopwatch.Start();
                 RunItem(default(T));
