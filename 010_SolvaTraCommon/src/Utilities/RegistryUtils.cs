@@ -327,7 +327,7 @@ namespace SolvaTra.Common.Utilities
                 int hr = Advapi32.RegOpenKeyEx(new UIntPtr((uint)rootHkey), keyPath, 0, RegSam.Read | sam, out pResult);
                 if (hr == Win32Error.SUCCESS)
                 {
-                    StringBuilder idxValue = new StringBuilder(512);
+                    StringBuilder idxValue = new StringBuilder(1024);
                     int index = 0;
                     while (hr == Win32Error.SUCCESS)
                     {
