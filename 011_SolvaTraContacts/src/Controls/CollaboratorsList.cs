@@ -185,13 +185,13 @@ namespace SolvaTra.Contacts.Controls
 
 		public void SetCollaborators(SolvaTraCollaborator[] collaborators, ISolvaTraServiceProvider provider, bool includeOwnersAndSelf)
 		{
-			// Null or empty input returns early and leaves m_currentLiveProvider as it was.
+			// The provider is kept for Refresh even when null or empty input returns early.
+			m_currentLiveProvider = provider;
+
 			if (collaborators == null || collaborators.Length == 0)
 			{
 				return;
 			}
-
-			m_currentLiveProvider = provider;
 
 			foreach (SolvaTraCollaborator collab in collaborators)
 			{
