@@ -85,6 +85,38 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
+        public void CollaboratorsList_Refresh_KeepsTheRowsWhenTheQueryFails_AndListsTheCollaboratorsOfAFileThatHadNone()
+        {
+            var answers = new Queue<List<SolvaTraCollaborator>>(new[] { null, new List<SolvaTraCollaborator>
+                { new SolvaTraCollaborator(new SolvaTraContact { Emails = { new SolvaTraEmail("bob@x.test", SolvaTraEmailTypes.Work) } }, SolvaTraPremissions.Readwrite) } });
+            var provider = Fake.Of<ISolvaTraServiceProvider>(m => m == "GetContactProvider" ? new AddressBook() : m == "GetFileCollaborators" ? answers.Dequeue() : (object)"me@x.test");
+            using (var form = new Form())
+            {
+                var list = new CollaboratorsList { Dock = DockStyle.Fill };
+                form.Controls.Add(list);
+                form.Show();
+                list.Initialize(new[] { provider }, provider, new SolvaTraFileMetadata(provider));
+                list.AddNewSharedControl().Email = "carl@x.test";
+                int errors = 0;
+                var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) => MessageBoxes.Open().ForEach(box => { errors++; box.DialogResult = DialogResult.OK; });
+                timer.Start();
+                var refresh = list.Controls.OfType<Button>().Single(b => b.Name == "hidden882");
+
+                // The query answers nothing: an error, and the unsaved row stays.
+                refresh.PerformClick();
+                Assert.Equal(1, errors);
+                Assert.Equal(new[] { "carl@x.test" }, list.SelectedCollaborators.Select(c => c.Contact.Emails[0].Address));
+
+                // The file had no collaborators when the list opened; a refresh still asks its provider.
+                refresh.PerformClick();
+                timer.Stop();
+                Assert.Equal(1, errors);
+                Assert.Equal(new[] { "bob@x.test" }, list.SelectedCollaborators.Select(c => c.Contact.Emails[0].Address));
+            }
+        }
+
+        [Fact]
         public void ContactPicker_SuggestsEveryAddressOfAllProviders()
         {
             using (var form = new Form())

@@ -378,15 +378,13 @@ namespace SolvaTra.Contacts.Controls
 					collaborators = m_currentLiveProvider.GetFileCollaborators(m_fileMetadata);
 				});
 
-			// The list is cleared before the result is checked, so a failed refresh leaves it
-			// empty.
-			ClearAll();
-
 			if (exception != null || collaborators == null)
 			{
 				MessageBoxHandler.ShowError(GalriTo.Instance.GetStringResource(SolvaTraResourceNames.SharePointMetadataRetrieveFailedError));
 				return;
 			}
+
+			ClearAll();
 
 			SetCollaborators(collaborators.ToArray(), m_currentLiveProvider, true);
 		}
