@@ -163,7 +163,7 @@ namespace SolvaTra.Contacts.ContactProviders
 				if (IsTimePassed(cacheKey))
 				{
 					LoggerManager.Logger.Debug("GetContacts: The autoupdate time has passed, get from google");
-					updateCache = GetContactsFromGoogle(cacheKey, ref solvaTraContacts);
+					updateCache = GetContactsFromGoogle(cacheKey, group, ref solvaTraContacts);
 					LoggerManager.Logger.Debug("GetContacts: Got from google results: " + updateCache);
 				}
 			}
@@ -532,10 +532,11 @@ namespace SolvaTra.Contacts.ContactProviders
 		/// Get the updated contacts from google
 		/// </summary>
 		/// <param name="cacheKey"></param>
+		/// <param name="group"></param>
 		/// <param name="solvaTraContacts"></param>
 		/// <returns>true if successfully got from google, false otherwise</returns>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private bool GetContactsFromGoogle(string cacheKey, ref List<SolvaTraContact> solvaTraContacts)
+		private bool GetContactsFromGoogle(string cacheKey, SolvaTraContactsGroup group, ref List<SolvaTraContact> solvaTraContacts)
 		{
 			LoggerManager.Logger.Debug("GetContactsFromGoogle: Start");
 			var sucessfulUpdate = true;
@@ -551,7 +552,8 @@ namespace SolvaTra.Contacts.ContactProviders
 			if (DateTime.TryParse(cacheUpdateTimeValue, out cacheUpdateTime))
 			{
 				LoggerManager.Logger.Debug("GetContactsFromGoogle: TryParse");
-				var query = new ContactsQuery(ContactsQuery.CreateContactsUri("default"));
+				// A group's list asks only for that group's contacts, as its first fetch does.
+				var query = new ContactsQuery(ContactsQuery.CreateContactsUri("default")) { Group = group == null ? null : group.Id };
 				// StartDate limits the feed to entries changed after the last refresh, and
 				// ShowDeleted also returns entries removed since then, so the merge below can drop
 				// them. The stored time is local, so it is converted to UTC for the query.
