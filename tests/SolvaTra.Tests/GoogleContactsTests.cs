@@ -66,5 +66,46 @@ namespace SolvaTra.Tests
                 }
             }
         }
+
+        [Fact]
+        public void GoogleContactChanges_MergeIntoAGroupsListOnlyItsMembers_AndNoEntriesDeletedSinceTheLastFetch()
+        {
+            using (var store = new GDataStore())
+            {
+                string user = Guid.NewGuid().ToString("N") + "@example.com";
+                store.AddAccount(user);
+                var service = new ContactsService { Credentials = new GDataCredentials(user, "pw") };
+                string contacts = ContactsQuery.CreateContactsUri("default"), groups = GroupsQuery.CreateGroupsUri("default");
+                Action<string, string, string, bool> add = (feed, name, group, deleted) =>
+                {
+                    var entry = new ContactEntry { Title = new AtomTextConstruct(AtomTextConstructElementType.Title, name), Deleted = deleted };
+                    if (group != null) entry.GroupMembership.Add(new GroupMembership { HRef = group });
+                    service.Insert(new Uri(feed), entry);
+                };
+                add(groups, "Friends", null, false);
+                try
+                {
+                    var provider = new GoogleContactProvider(new NetworkCredential(user, "pw"));
+                    SolvaTraContactsGroup friends = provider.GetContactGroups().Single();
+                    add(contacts, "Bob", friends.Id, false);
+                    Assert.Equal(new[] { "Bob" }, provider.GetContacts(friends).Select(c => c.Name));
+                    Assert.Equal(new[] { "Bob" }, provider.GetContacts().Select(c => c.Name));
+
+                    // Dan is no friend; Eve and the Old group were made and deleted since the last fetch.
+                    add(contacts, "Dan", null, false);
+                    add(contacts, "Eve", friends.Id, true);
+                    add(groups, "Old", null, true);
+                    ConfigManager.SetSetting(ConfigManager.SettingName.AutoUpdateSyncDataTimeInMin, "0");
+                    Thread.Sleep(1100);
+                    Assert.Equal(new[] { "Bob" }, provider.GetContacts(friends).Select(c => c.Name));
+                    Assert.Equal(new[] { "Bob", "Dan" }, provider.GetContacts().Select(c => c.Name).OrderBy(n => n));
+                    Assert.Equal(new[] { "Friends" }, provider.GetContactGroups().Select(g => g.Title));
+                }
+                finally
+                {
+                    ConfigManager.SetSetting(ConfigManager.SettingName.AutoUpdateSyncDataTimeInMin, null);
+                }
+            }
+        }
     }
 }

@@ -576,9 +576,9 @@ namespace SolvaTra.Contacts.ContactProviders
 						foreach (var oContact in solvaTraContacts)
 						{
 							// Contacts are matched by Id. A changed contact replaces the cached
-							// one, a deleted one is only removed, and an unmatched one is
-							// appended. The break right after Remove keeps the enumerator from
-							// being used once the list has changed.
+							// one, a deleted one is only removed, and an unmatched one that is
+							// not deleted is appended. The break right after Remove keeps the
+							// enumerator from being used once the list has changed.
 							if (oContact.Id == gContact.Id)
 							{
 								solvaTraContacts.Remove(oContact);
@@ -591,7 +591,7 @@ namespace SolvaTra.Contacts.ContactProviders
 							}
 						}
 
-						if (updateCache)
+						if (updateCache && !gContact.Deleted)
 						{
 							solvaTraContacts.Add(gContact);
 						}
@@ -652,7 +652,8 @@ namespace SolvaTra.Contacts.ContactProviders
 						foreach (var oGroup in groups)
 						{
 							// Same merge rule as for contacts: groups are matched by Id, replaced
-							// when changed, dropped when deleted, and appended when new.
+							// when changed, dropped when deleted, and appended when new and not
+							// deleted.
 							if (oGroup.Id == gGroup.Id)
 							{
 								groups.Remove(oGroup);
@@ -665,7 +666,7 @@ namespace SolvaTra.Contacts.ContactProviders
 							}
 						}
 
-						if (updateCache)
+						if (updateCache && !gGroup.Deleted)
 						{
 							groups.Add(gGroup);
 						}
