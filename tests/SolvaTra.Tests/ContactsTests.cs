@@ -24,10 +24,10 @@ namespace SolvaTra.Tests
             public event GetContactGroupsCompletedEventHandler GetContactGroupsCompleted;
             public List<SolvaTraContact> GetContacts() => _contacts;
             public List<SolvaTraContact> GetContacts(SolvaTraContactsGroup group) => _contacts;
-            public void GetContactsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactsCompleted(this, new GetContactsCompletedEventArgs(_contacts) { UserToken = token }));
+            public void GetContactsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactsCompleted?.Invoke(this, new GetContactsCompletedEventArgs(_contacts) { UserToken = token }));
             public void GetContactsAsync(SolvaTraContactsGroup group, object token) => GetContactsAsync(token);
             public List<SolvaTraContactsGroup> GetContactGroups() => new List<SolvaTraContactsGroup>();
-            public void GetContactGroupsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactGroupsCompleted(this, FailGroups
+            public void GetContactGroupsAsync(object token) => ThreadPool.QueueUserWorkItem(_ => GetContactGroupsCompleted?.Invoke(this, FailGroups
                 ? new GetContactGroupsCompletedEventArgs(null) { UserToken = token, Errors = new Exception("offline") }
                 : new GetContactGroupsCompletedEventArgs(GetContactGroups()) { UserToken = token }));
             /// <summary>The groups request fails, as a provider's does offline.</summary>
@@ -113,6 +113,7 @@ namespace SolvaTra.Tests
                 timer.Stop();
                 Assert.Equal(1, errors);
                 Assert.Equal(new[] { "bob@x.test" }, list.SelectedCollaborators.Select(c => c.Contact.Emails[0].Address));
+                Until(() => Find<TextBox>(list, "hidden2008").AutoCompleteCustomSource.Count == 6);
             }
         }
 
