@@ -5,6 +5,7 @@ using System.Net;
 using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Core;
 using SolvaTra.Common.Exceptions;
+using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.ServiceProviders;
 using Solvatra.Providers.ServiceProviders.Google.Common;
@@ -15,6 +16,14 @@ namespace SolvaTra.Tests
     [Collection("Environment")]
     public class GoogleDocsTests
     {
+        // ann@example.com in the store (with a password file when one is given), added as a Google Docs account.
+        private static ISolvaTraServiceProvider AddDocsAccount(GDataStore store, string password = null)
+        {
+            store.AddAccount("ann@example.com", password);
+            var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
+            return AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+        }
+
         [Fact]
         public void CredentialValidatorAcceptsTheStoreAccountAndRefusesAWrongPassword()
         {
@@ -34,9 +43,7 @@ namespace SolvaTra.Tests
         {
             using (var store = new GDataStore())
             {
-                store.AddAccount("ann@example.com");
-                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
-                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                var docs = AddDocsAccount(store);
                 Assert.Contains(docs, ServiceProviderFactory.GetAllProviderInstances("Google Docs Storage"));
 
                 docs.CreateFolder("Reports", (SolvaTraFolder)null);
@@ -65,9 +72,7 @@ namespace SolvaTra.Tests
         {
             using (var store = new GDataStore())
             {
-                store.AddAccount("ann@example.com");
-                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
-                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                var docs = AddDocsAccount(store);
                 docs.CreateFolder("Drafts", (SolvaTraFolder)null);
                 docs.CreateFolder("Final", (SolvaTraFolder)null);
                 var folders = docs.GetFoldersList()[0].Folders;
@@ -87,9 +92,7 @@ namespace SolvaTra.Tests
         {
             using (var store = new GDataStore())
             {
-                store.AddAccount("ann@example.com");
-                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
-                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                var docs = AddDocsAccount(store);
                 docs.CreateFolder("Final", (SolvaTraFolder)null);
                 SolvaTraFolder root = docs.GetFoldersList()[0], final = root.Folders.Single();
                 string local = Path.Combine(store.Home, "report.doc");
@@ -106,9 +109,7 @@ namespace SolvaTra.Tests
         {
             using (var store = new GDataStore())
             {
-                store.AddAccount("ann@example.com", "pw");
-                var settings = new AccountSettings(AccountType.Jive) { UniqueId = "docs-" + Guid.NewGuid().ToString("N"), UserName = "ann@example.com", ServiceProvider = "GoogleDocs" };
-                var docs = AbstractServiceProvider.AddAccount(settings, new NetworkCredential("ann@example.com", "pw"));
+                var docs = AddDocsAccount(store, "pw");
                 // The password is changed on the server after the account was added.
                 File.WriteAllText(Path.Combine(store.Path, "ann@example.com", "password"), "changed");
                 string local = Path.Combine(store.Home, "report.doc");
