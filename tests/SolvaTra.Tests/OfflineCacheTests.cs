@@ -144,6 +144,27 @@ namespace SolvaTra.Tests
         }
 
         [Fact]
+        public void Handler_MergesListsThatDropAnEntry_AndFindsACachedFileUnderAFolder()
+        {
+            var handler = new CacheStructureXmlHandler(Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N")));
+            Func<string[], List<SolvaTraWorkspace>> workspaces = ids => ids.Select(id => new SolvaTraWorkspace(Provider.P) { UniqueId = id, Name = id }).ToList();
+            handler.MergeWorkspaceStructure(workspaces(new[] { "a", "b", "c" }), Provider.Id);
+            handler.MergeWorkspaceStructure(workspaces(new[] { "b", "c" }), Provider.Id);
+            Assert.Equal(new[] { "b", "c" }, handler.GetWorkspaceStructure(Provider.Id).Select(w => w.UniqueId));
+
+            // The first cached folder is empty and gone from the list; the next one's sub-folder was renamed.
+            handler.MergeFolderStructure(new List<SolvaTraFolder> { Folder("x"), Folder("y", Folder("y1")), Folder("z") }, Provider.Id, null);
+            var renamed = Folder("y1");
+            renamed.Name = "Renamed";
+            handler.MergeFolderStructure(new List<SolvaTraFolder> { Folder("y", renamed), Folder("z") }, Provider.Id, null);
+            Assert.Equal(new[] { "Folder y/Renamed", "Folder z/" }, handler.GetFolderStructure(Provider.Id, null).Select(f => f.Name + "/" + string.Join(",", f.Folders.Select(s => s.Name))));
+
+            handler.StoreFile(new SolvaTraFileMetadata(Provider.P) { UniqueId = "kept", Name = "k.docx", Uri = "http://files/k", UpdateToken = "t1", OfflineUri = "/cache/k.docx", Parent = renamed });
+            Assert.True(handler.IsFileUnderObject("y", Provider.Id));
+            Assert.False(handler.IsFileUnderObject("z", Provider.Id));
+        }
+
+        [Fact]
         public void StoringPastMaxNumberOfFiles_EvictsTheOldestNotPermanentFile()
         {
             var folder = Folder("evict");

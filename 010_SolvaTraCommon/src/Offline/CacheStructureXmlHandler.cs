@@ -445,7 +445,7 @@ namespace SolvaTra.Common.Offline
         }
 
         /// <summary>
-        /// To identify if the given file is from the specified provider
+        /// To identify if a cached file of the provider's application is under the given folder or workspace
         /// </summary>
         /// <param name="id"></param>
         /// <param name="providerId"></param>
@@ -461,8 +461,8 @@ namespace SolvaTra.Common.Offline
             {
                 if (element.Name != SolvaTraConstants.CACHEFOLDERSTRUCTUREROOT)
                 {
-                    var fileId = GetAttributeValue(OFFLINEID, element);
-                    if (id == fileId)
+                    var elementId = (string)element.Attribute(ID);
+                    if (id == elementId)
                         return IsFileElementUnderProvider(element, providerId);
                 }
             }
@@ -820,10 +820,10 @@ namespace SolvaTra.Common.Offline
             var descendants = element.Descendants();
             foreach (var item in descendants)
             {
-                if (item.Name == FILE)
+                if (item.Name == SolvaTraConstants.FILEREF)
                 {
                     var serviceProvider = ServiceProviderFactory.GetProviderInstance(providerId);
-                    var offlineId = GetAttributeValue(OFFLINEID, item);
+                    var offlineId = GetAttributeValue(SolvaTraConstants.FI, item);
                     var fileMeta = GetFileFromFileStructure(offlineId);
                     var list = SolvaTraObjectHelper.GetFileTypesForApplication(serviceProvider.CurrentApplication);
                     if (fileMeta != null && list.Contains(
@@ -1170,7 +1170,7 @@ namespace SolvaTra.Common.Offline
         {
             var childNodes = element.Elements(WORKSPACE);
             var matchFoundIds = new List<string>();
-            foreach (var childNode in childNodes)
+            foreach (var childNode in childNodes.ToList())
             {
                 var id = childNode.Attribute(ID);
                 if (id != null)
@@ -1250,7 +1250,7 @@ namespace SolvaTra.Common.Offline
         {   
             var childNodes = element.Elements(SolvaTraConstants.FOLDER);
             var matchFoundIds = new List<string>();
-            foreach (var childNode in childNodes)
+            foreach (var childNode in childNodes.ToList())
             {
                 var id = childNode.Attribute(SolvaTraConstants.ID);
                 if (id != null)
